@@ -1,0 +1,9 @@
+using UnityEditor;
+using UnityEditor.Callbacks;
+using UnityEngine;
+
+/// <summary>
+/// Holds no members, so it takes part in no build step.
+/// </summary>
+public class CustomPostprocessScript {
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+using UnityCommon.Singleton;
+using Game;
+using Game.Shared.Localization;
+
+public class BuyMoreButton : MonoBehaviour {
+    
+    /// <summary>
+    /// Press is received but nothing happens.
+    /// </summary>
+    void OnPress(bool isDown) {
+    }
+}

@@ -1,0 +1,26 @@
+using Role = Game.Shared.PlayerStateStaticBase.CommandXPEnum;
+using Sirenix.OdinInspector;
+using Sirenix.Serialization;
+using UI;
+using Game.Shared;
+using UnityEngine;
+using Bundles;
+
+namespace Game
+{
+    public class PlayerStateStatic : PlayerStateStaticBase
+    {
+        /// <summary>
+        /// Island camera prefab assigned in the inspector; the JSON constructor never fills it.
+        /// </summary>
+        [ShowInInspector]
+        [FoldoutGroup("Islands", 0)]
+        public GameObject DefaultIslandCamera;
+
+        public PlayerStateStatic(int dataFormat, javax.json.JsonObject json)
+            : base(dataFormat, json)
+        {
+
+        }
+    }
+}

@@ -1,0 +1,59 @@
+namespace Game.Shared.Command
+{
+  /// <summary>
+  /// Admin request naming a preset to load for a user, with an optional note.
+  /// </summary>
+  public class AdminLoadPreset : AdminCommand
+  {
+    public const int commandCode = 3007;
+
+    protected string note;
+    protected string userId;
+    protected string presetName;
+
+    public AdminLoadPreset(string userId, string presetName, string note, ServerTime when) : base(when)
+    {
+      this.userId = userId;
+      this.note = note;
+      this.presetName = presetName;
+    }
+
+    public AdminLoadPreset()
+        : base()
+    {
+    }
+
+    public override int commandType() { return commandCode; }
+
+    public override string commandName() { return "admin_load_preset"; }
+
+    public override JsonObjectBuilder buildJson()
+    {
+        JsonObjectBuilder commandData = base.buildJson();
+
+        // A null note is left out of the JSON.
+        if(note != null)
+            commandData.add("note", note);
+
+        commandData.add(USER_KEY, userId);
+        commandData.add(PRESET_KEY, presetName);
+
+        return commandData;
+    }
+
+    public override void fromJson(JsonObject json)
+    {
+        base.fromJson(json);
+        this.note = json.getString("note");
+        userId = json.getString(USER_KEY);
+        presetName = json.getString(PRESET_KEY);
+    }
+
+    /// <summary>
+    /// Nothing changes on the local player state.
+    /// </summary>
+    public override void internalProcess(PlayerState player, MetricsData additionalMetricsData)
+    {
+    }
+  }
+}

@@ -1,0 +1,109 @@
+using fentatra;
+
+namespace Game.Shared.Command
+{
+
+	public class GameMarketDelist : global::Game.Shared.Command.UnauthenticatedServerCommand
+	{
+		public const int commandCode = 305;
+
+		protected string user;
+		protected int slot;
+
+		public GameMarketDelist(global::Game.Shared.Command.ServerTime when, string user, int slot)
+			: base(when)
+		{
+			this.user = user;
+			this.slot = slot;
+		}
+
+		public GameMarketDelist()
+			: base()
+		{
+		}
+
+		public override int commandType()
+		{
+			return commandCode;
+		}
+
+		public override string commandName()
+		{
+			return "market_delist";
+		}
+
+		public override javax.json.JsonObjectBuilder buildJson()
+		{
+			javax.json.JsonObjectBuilder json = base.buildJson();
+			json.add(USER_KEY, user);
+			json.add(SLOT_KEY, slot);
+			return json;
+		}
+
+		public override void fromJson(javax.json.JsonObject json)
+		{
+			base.fromJson(json);
+			user = json.getString(USER_KEY);
+			slot = json.getInt(SLOT_KEY);
+		}
+
+		protected override ValidationCode checkValidity(global::PlayerState player)
+		{
+			//check player level
+			if (player.getLevel() < global::GameServerState.Instance.getStaticData().getPlayerStaticState().getMarket().getLevel())
+				return ValidationCode.INSUFFICIENT_LEVEL;
+
+			Market.MarketListing listing = player.getMarket().listings[slot];
+
+			//check for time limits
+			if (player.getMarket().lastModified.elapsedSeconds(@when) < global::GameServerState.Instance.getStaticData().getPlayerStaticState().marketModifyTimer)
+				return ValidationCode.TIMER_DELAYED;
+
+			if (!user.Equals(player.getUserId()))
+				return ValidationCode.UNKNOWN_FAILURE;
+
+			int requiredCapacity = player.getInventory().calcInventoryRequired(listing.itemId, listing.count);
+			if (GameServerState.Instance.getStaticDataVersion() > 11722)
+			{
+				requiredCapacity += player.getInventory().getRequiredSpaces();
+			}
+
+			if (requiredCapacity > GameServerStateBase.getPlayerInventoryLimit(player))
+			{
+				return ValidationCode.INSUFFICIENT_INVENTORY_SPACE;
+			}
+
+			if (player.getInventory().count(global::GameServerStateBase.CoinsID()) < buybackCoinCost(player.getMarket().listings[slot]))
+			{
+				return ValidationCode.INSUFFICIENT_CURRENCY;
+			}
+
+
+			return ValidationCode.SUCCESS;
+		}
+
+		public override System.Collections.Generic.IList<InventoryEntity> reward(global::PlayerState player)
+		{
+			Market.MarketListing listing = player.getMarket().listings[slot];
+			System.Collections.Generic.IList<InventoryEntity> rewards = global::GameServerState.GetInventoryEntityList();
+			rewards.Add(new InventoryEntity(listing.itemId, listing.count));
+			return rewards;
+		}
+
+		public static long buybackCoinCost(Market.MarketListing listing)
+		{
+			return GameServerState.Instance.getStaticData().getPlayerStaticState().multiplyMarketDelistPercent(listing.price);
+		}
+
+		public override System.Collections.Generic.List<InventoryEntity> cost(global::PlayerState player)
+		{
+			Market.MarketListing listing = player.getMarket().listings[slot];
+			return new System.Collections.Generic.List<InventoryEntity>() { new InventoryEntity(global::GameServerStateBase.CoinsID(), buybackCoinCost(listing)) };
+		}
+
+		public override void internalProcess(global::PlayerState player, MetricsData additionalMetricsData)
+		{
+			global::GameServerState.debugPrintCommand("market delist from player: {0} slot#{1} at time: {2}", user, slot, when.getLong());
+		}
+	}
+}

@@ -1,0 +1,66 @@
+namespace Game.Shared.Command
+{
+	/// <summary>
+	/// No longer sent back by the server!
+	/// </summary>
+	[System.ObsoleteAttribute("Server no longer sends this response. Deprecated as of 09/10/2015")]
+	public class ResponseMailView : global::Game.Shared.Command.ServerCommandResponse
+	{
+		public const int commandCode = 316;
+
+		protected MailSystem.Mailbox mailbox;
+
+		public ResponseMailView(MailSystem.Mailbox mailbox, global::Game.Shared.Command.ServerTime when)
+			: base(when)
+		{
+			this.mailbox = mailbox;
+		}
+
+		public ResponseMailView()
+		{
+		}
+
+		public override int commandType()
+		{
+			return commandCode;
+		}
+
+		public override string commandName()
+		{
+			return "mail_view_response";
+		}
+
+		public override javax.json.JsonObjectBuilder buildJson()
+		{
+			javax.json.JsonObjectBuilder json = base.buildJson();
+			json.add(DATA_KEY, mailbox.toJson());
+			return json;
+		}
+
+		public override void fromJson(javax.json.JsonObject json)
+		{
+			base.fromJson(json);
+			mailbox = new MailSystem.Mailbox(-1, json.getJsonObject(DATA_KEY));
+		}
+
+		public override System.Collections.Generic.IList<InventoryEntity> reward(global::PlayerState player)
+		{
+			return null;
+		}
+
+		public override System.Collections.Generic.List<InventoryEntity> cost(global::PlayerState player)
+		{
+			return null;
+		}
+
+		public override int diamondCost(global::PlayerState player)
+		{
+			return 0;
+		}
+
+		public override void internalProcess(global::PlayerState player, MetricsData additionalMetricsData)
+		{
+			GameServerState.debugPrintCommand("mail view response for player: {0} at time: {1}", mailbox, when.getLong());
+		}
+	}
+}

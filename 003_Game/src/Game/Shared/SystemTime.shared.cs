@@ -1,0 +1,12 @@
+namespace Game.Shared
+{
+    /// <summary>
+    /// Has no state of its own.
+    /// </summary>
+    public class SystemTimeBase
+    {
+        public SystemTimeBase()
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty placeholder component with no behaviour beyond MonoBehaviour itself.
+/// </summary>
+public class GameCenterEventListener : MonoBehaviour {
+}
