@@ -5,7 +5,7 @@ using System.Text;
 using UnityCommon.Singleton;
 using UnityEngine;
 
-public class SOLVEDEXWebRequest
+public class SOLVEDEXWebRequest : IWebRequest
 {
     // =========
     // Public API
@@ -172,4 +172,8 @@ public class SOLVEDEXWebRequest
             SOLVEDEXWebController.Instance.StartCoroutine(Timeout());
         }
     }
+
+    SOLVEDEXWebRequest.Response IWebRequest.response { get { return response; } }
+
+    Exception IWebRequest.exception { get { return exception; } }
 }

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using Game;
 using Game.Shared;
 using Game.Shared.Command;
-using Game.Shared.RewardTable;
 
 /// <summary>
 /// Recipe entry that shows only the coin cost of the craft command after the best offer is applied.

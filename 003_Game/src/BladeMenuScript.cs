@@ -4,7 +4,6 @@ using DG.Tweening;
 using Game;
 using Game.Shared;
 using Prime31.TransitionKit;
-using StringExtender;
 using UnityCommon;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using UIExtentions;
 using UnityIAP;
 
 public class BundlePackProperties : SaleStickerProperties 

@@ -7,6 +7,7 @@ using UnityCommon;
 
 using ads;
 using Game.Shared;
+using Game.Shared.Command;
 
 /// <summary>
 /// Lists the items the player is missing for an order, a recipe or a command. It can also offer an

@@ -2,7 +2,6 @@ using UnityEngine;
 
 using UnityCommon.Singleton;
 using Game;
-using Game.Shared.Localization;
 
 public class BuyMoreButton : MonoBehaviour {
     

@@ -1,6 +1,4 @@
-using Game.View.ViewObjectBehaviors;
 using UnityEngine;
-using Vectrosity;
 
 public class CameraFocalPoint : MonoBehaviour {
 

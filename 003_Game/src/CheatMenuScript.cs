@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Hive;
 
 /// <summary>
 /// Holds UI references and counters for a cheat panel.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using LuaInterface;
 using UnityEngine;
 
 using UnityCommon.Singleton;

@@ -1,7 +1,6 @@
 using Game;
 using UnityCommon.Util;
 using Game.Shared.Command;
-using Game.Shared.Event;
 using Game.Shared;
 using System;
 using Sirenix.OdinInspector;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using UIExtentions;
 using System.Collections.Generic;
 using Prime31;
 using Prime31.TransitionKit;

@@ -4,7 +4,6 @@ using UnityEngine;
 using Game;
 using Game.Shared;
 using Game.Shared.Command;
-using Game.Shared.Event;
 using javax.json;
 
 public class FriendsMenuScript : MenuScript

@@ -1,13 +1,8 @@
 using Game;
 using Game.Shared;
-using Game.Shared.PushNotifications;
 using Game.Shared.Command;
-using Game.Shared.Messaging;
 using Game.Shared.Admin;
-using Game.Shared.Social;
 
-using RestKitInterLayer;
-using RestKitInterLayer.Backend;
 
 
 using UnityEngine;

@@ -6,7 +6,6 @@ using UnityCommon.Midi;
 using UnityCommon.Singleton;
 using Game;
 using Game.Shared;
-using Game.Boss;
 using DLC;
 using Prime31.TransitionKit;
 using System.Linq;

@@ -2,8 +2,6 @@ using DLC;
 using Game;
 using Game.Shared;
 using Game.Shared.Command;
-using Game.Shared.Leveling;
-using Game.Shared.Terrain;
 using System;
 using System.Collections;
 using System.Collections.Generic;

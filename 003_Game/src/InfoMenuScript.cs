@@ -7,7 +7,6 @@ using Game;
 using Game.Shared;
 using DLC;
 using Game.Shared.Command;
-using Game.Animations;
 
 public class InfoMenuScript : MenuScript {
 	public enum InfoPage

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Game;
 using Localization;
-using Game.Prices;
 
 /// <summary>
 /// Base popup that shows an entity's icon and localized name; subclasses add more.

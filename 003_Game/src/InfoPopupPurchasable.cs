@@ -1,7 +1,6 @@
 using UnityEngine;
 using Game;
 using Game.Shared;
-using combat;
 using System.Collections.Generic;
 
 

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using Game;
 using UnityCommon.Singleton;
-using melrotix.Logger;
 
 /// <summary>
 /// Keeps a quantity between min and max, with the label text as the single source of truth;

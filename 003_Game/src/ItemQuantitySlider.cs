@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using Game;
 using UnityCommon.Singleton;
-using melrotix.Logger;
 
 /// <summary>
 /// Slider-only quantity picker; the quantity comes straight from the slider position rather than

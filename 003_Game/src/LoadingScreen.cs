@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Security.Cryptography;
-using LitJson;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;

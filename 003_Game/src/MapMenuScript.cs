@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using Game;
 using System.Collections.Generic;
-using SmartLocalization;
 using UnityCommon;
 using DLC;
 

@@ -5,7 +5,6 @@ using System.Text.RegularExpressions;
 using DG.Tweening;
 using Game;
 using Game.Shared.Command;
-using Game.Shared.Logging;
 using Market;
 using UnityCommon;
 using UnityEngine;

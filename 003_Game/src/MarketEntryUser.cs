@@ -6,7 +6,6 @@ using Market;
 using Game;
 using Game.Shared;
 using Game.Shared.Command;
-using Game.Shared.Network;
 using UnityCommon;
 
 /// <summary>

@@ -2,7 +2,6 @@ using System.Collections;
 using Game;
 using Game.Shared.Command;
 using Market;
-using Game.Shared.Network;
 using UnityCommon;
 using UnityEngine;
 

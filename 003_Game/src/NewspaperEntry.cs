@@ -1,6 +1,5 @@
 using Game.Shared.Command;
 using Market;
-using ConstReader;
 using Game;
 using Game.Shared;
 using UnityCommon;

@@ -6,8 +6,6 @@ using Game;
 using Game.Shared;
 using Game.Shared.Command;
 using System.Collections;
-using Game.Confirmation;
-using Game.Market;
 using ads;
 
 /// <summary>

@@ -4,8 +4,6 @@ using System.Text.RegularExpressions;
 using Game;
 using Game.Shared;
 using Game.Shared.Command;
-using Project;
-using UI.NGUI;
 using UnityCommon.Singleton;
 using UnityCommon.Util;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Game;
-using Amazon.Runtime;
 
 
 public class SystemEvents : MonoBehaviour {

@@ -2,8 +2,6 @@ using Game;
 using UnityCommon.GUI;
 using UnityCommon.Sprites;
 using UnityEngine;
-using Common;
-using Common.Networking;
 
 public class TapjoyRewardEntry : EntityStaticRepresentation
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Common.Networking;
 using Game;
 using Game.Shared;
 using Game.Shared.Command;

@@ -2,8 +2,6 @@ using System;
 using Game;
 using Game.Shared;
 using Game.Shared.Command;
-using Common;
-using Common.Networking;
 using UnityEngine;
 using UnityCommon.Sprites;
 

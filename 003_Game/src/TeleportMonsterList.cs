@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Game;
 using Game.Shared.Command;
-using Common.Networking;
 using UnityEngine;
 
 public class TeleportMonsterList : MonoBehaviour

@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using Sirenix.OdinInspector;
 
 using DLC;
-using DLC.GlobalLookupManager;
+using static DLC.GlobalLookupManager;
 using UnityCommon.Anim2D;
 
 using Game;

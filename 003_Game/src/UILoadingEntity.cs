@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 using DLC;
-using DLC.GlobalLookupManager;
+using static DLC.GlobalLookupManager;
 
 using UnityCommon.Anim2D;
 using UnityCommon.Util;

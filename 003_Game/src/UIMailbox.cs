@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using ObviLia.Storage;
 using Sirenix.OdinInspector;
 using Game;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using ObviLia.Storage;
 using Sirenix.OdinInspector;
 using Game;
 

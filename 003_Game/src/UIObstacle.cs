@@ -5,7 +5,6 @@ using System.Text.RegularExpressions;
 using Game;
 using Game.Shared;
 using Game.Shared.Command;
-using Game.Shared.State;
 using Sirenix.OdinInspector;
 using UnityCommon.Anim;
 using UnityCommon.Anim2D;

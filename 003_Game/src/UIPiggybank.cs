@@ -2,7 +2,6 @@ using System;
 using Game;
 using Game.Shared;
 using Game.Shared.Command;
-using Game.Shared.State;
 using Sirenix.OdinInspector;
 using UnityCommon.Anim;
 using UnityCommon.Singleton;

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Game;
 using Game.Shared;
-using Game.Shared.Database;
-using Game.Shared.State;
 using UnityCommon.Anim2D;
 using UnityCommon.Singleton;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
-using SmartLocalization;
 using UnityEngine;
 using UnityCommon.Anim2D;
 using Sirenix.OdinInspector;

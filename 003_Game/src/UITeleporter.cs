@@ -1,9 +1,6 @@
 using System;
 using UnityEngine;
 using Sirenix.OdinInspector;
-using Stores.Steps;
-using KingdomCore;
-using Stores;
 using Game;
 /// <summary>
 /// View for the teleporter: collecting sends the won creature to an island through a loaded

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Sirenix.OdinInspector;
-using KingdomCore;
 using Game;
 
 public class UIVault : UIStructure

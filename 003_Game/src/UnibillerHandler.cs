@@ -8,6 +8,7 @@ using MailSystem;
 using Unibill;
 using Unibill.Impl;
 using UnityEngine;
+using javax.json;
 
 public class UnibillerHandler
 {

@@ -5,7 +5,6 @@ using DG.Tweening;
 using UnityCommon;
 using Game;
 
-using LuaInterface;
 
 /// <summary>
 /// Volume slider that pops up under its context button and writes the value to the selected

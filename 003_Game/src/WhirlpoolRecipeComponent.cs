@@ -1,4 +1,3 @@
-using DataSerialization;
 using Game;
 using UnityEngine;
 

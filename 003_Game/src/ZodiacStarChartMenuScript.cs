@@ -3,7 +3,6 @@ using System.Collections;
 using Game;
 using Game.Shared;
 using Game.Shared.Command;
-using Attributes;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 

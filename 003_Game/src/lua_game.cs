@@ -4,9 +4,7 @@ using S = System;
 using System.Collections.Generic;
 using Game;
 using Game.Shared;
-using Game.Shared.AI;
 using Game.Shared.Command;
-using Game.Shared.Offers;
 
 /// <summary>
 /// Lua module that exposes UI types and a component lookup by name.

@@ -83,7 +83,7 @@ namespace DLC {
 	}
 	
 	[System.Serializable]
-	public class ObjectRef<T>:ObjectRefBase where T:UnityEngine.Object, new() {
+	public class ObjectRef<T>:ObjectRefBase where T:UnityEngine.Object {
 		public override bool Equals(object obj) {
 			return base.Equals(obj);
 		}

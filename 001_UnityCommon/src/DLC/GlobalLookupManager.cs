@@ -10,7 +10,7 @@ using AdvancedInspector;
 namespace DLC
 {
     [System.Serializable]
-	public class GlobalLookupManager : SingletonBehaviour<GlobalLookupManager>
+	public partial class GlobalLookupManager : SingletonBehaviour<GlobalLookupManager>
 	{
 		public float forceWaitBundle;
 		
@@ -272,7 +272,7 @@ namespace DLC
 			}
 		}
 
-		public ObjLoadRequest<T> LoadObjectAsync<T>(ObjectRef<T> o) where T : UnityEngine.Object, new()
+		public ObjLoadRequest<T> LoadObjectAsync<T>(ObjectRef<T> o) where T : UnityEngine.Object
 		{
 			Log ("LoadGameObjectAsync<T>: guid="+o.guid+" name="+globalData.GetPath(o.guid).path);
 			return new ObjLoadRequest<T>(this, o,false);
@@ -306,7 +306,7 @@ namespace DLC
 			}
 		}
 		
-		public ObjLoadRequest<T> LoadAllAsync<T>(ObjectRef<T> o) where T : UnityEngine.Object, new()
+		public ObjLoadRequest<T> LoadAllAsync<T>(ObjectRef<T> o) where T : UnityEngine.Object
 		{
 			Log ("LoadAllAsync<T>: guid="+o.guid);
 			return new ObjLoadRequest<T>(this, o,true);
@@ -669,7 +669,7 @@ namespace DLC
 		
 	
 
-		public class ObjLoadRequest<T> where T : UnityEngine.Object, new()
+		public partial class ObjLoadRequest<T> where T : UnityEngine.Object
 		{
 			public T ResultObject;
 			private GlobalLookupManager manager;

@@ -16,7 +16,7 @@ namespace UnityCommon
     /// This class holds a collection of FileSystems - and allows accessing them using dynamically created keys. By default the key <see cref="DEFAULT_SYSTEM"/>
     /// can be used to access the VFS.<see cref="Default"/> which is a <see cref="FileSystem"/> that merges together data and user files
     /// </summary>
-    public static class VFS
+    public static partial class VFS
     {
 		#region Helper Classes and Structs
         /// <summary>

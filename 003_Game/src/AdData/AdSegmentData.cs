@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Game;
 using Game.Shared;
-using MessagePack;
 using javax.json;
 
 namespace AdData

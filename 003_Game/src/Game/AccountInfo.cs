@@ -1,11 +1,9 @@
 using System;
 using UnityEngine;
-using DarkTonic.MasterAudio;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using CodeStage.AntiCheat.ObscuredTypes;
 using javax.json;
-using Security;
+using Game.Shared;
 
 namespace Game {
     /// <summary>

@@ -1,7 +1,5 @@
 using Game.Shared.Command;
 using Market;
-using ItemSystem.Shared;
-using PlayerShared;
 
 namespace Game {
     class ClientResponseMarketView : ResponseMarketView {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Game.Shared.State;
 using Game.Shared;
 using javax.json;
 

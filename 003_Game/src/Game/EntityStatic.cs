@@ -13,7 +13,7 @@ namespace Game
     [DataBindable]
     public class EntityStatic : EntityStaticBase
     {
-        [DescriptorAttribute("Icon", "Store / Vault Icon"), Inspect(Priority = 100), Group("Audio / Visual")]
+        [AdvancedInspector.DescriptorAttribute("Icon", "Store / Vault Icon"), Inspect(Priority = 100), Group("Audio / Visual")]
         public AlphaSpriteRef IconRef = new AlphaSpriteRef();
 
         [Inspect, Group("Audio / Visual")]

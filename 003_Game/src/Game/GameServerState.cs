@@ -2,7 +2,6 @@ using UnityEngine;
 
 using System;
 using System.IO;
-using SOLVEDEX;
 using UnityCommon;
 
 using javax.json;
@@ -24,7 +23,6 @@ using Options;
 using UnityCommon.Save;
 using UnityCommon.Util;
 using UnityCommon.Singleton;
-using Hiddenmonsters;
 using System.Linq;
 using System.Text;
 using System.Reflection;

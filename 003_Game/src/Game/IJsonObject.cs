@@ -1,4 +1,4 @@
-namespace Game
+namespace javax.json
 {
     /// <summary>
     /// Each add returns a builder so calls can be chained; build produces the finished array.

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Globalization;
 
-namespace Game
+namespace javax.json
 {
 	/// <summary>
 	/// Thin wrapper over a decoded ArrayList; reads cast or convert the stored element, so a wrong

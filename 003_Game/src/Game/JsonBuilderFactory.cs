@@ -1,6 +1,6 @@
 using System.Collections;
 
-namespace Game
+namespace javax.json
 {
 	/// <summary>
 	/// Hands out builders that fill a fresh collection and return it from build(); build() returns

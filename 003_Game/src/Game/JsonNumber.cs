@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 
-namespace Game
+namespace javax.json
 {
 	/// <summary>
 	/// Holds a decoded number of whatever numeric type the parser produced and converts it on

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Globalization;
 
-namespace Game
+namespace javax.json
 {
 	/// <summary>
 	/// Wraps a decoded Hashtable; a missing key yields null, which casts to null for strings but
@@ -84,6 +84,14 @@ namespace Game
 		public bool containsKey(string key)
 		{
 			return obj.ContainsKey (key);
+		}
+
+		/// <summary>
+		/// The names of all entries, in no set order.
+		/// </summary>
+		public ICollection keySet()
+		{
+			return obj.Keys;
 		}
 		
 	  public string toString()

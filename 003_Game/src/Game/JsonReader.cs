@@ -1,4 +1,4 @@
-namespace Game
+namespace javax.json
 {
 	//http://www.ietf.org/rfc/rfc4627.txt
   public class JsonReader 

@@ -1,5 +1,4 @@
 using Game.Shared;
-using MessagePack;
 
 namespace Game
 {

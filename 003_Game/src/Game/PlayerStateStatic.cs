@@ -1,10 +1,8 @@
 using Role = Game.Shared.PlayerStateStaticBase.CommandXPEnum;
 using Sirenix.OdinInspector;
 using Sirenix.Serialization;
-using UI;
 using Game.Shared;
 using UnityEngine;
-using Bundles;
 
 namespace Game
 {

@@ -1,4 +1,3 @@
-using UI;
 using javax.json;
 using UnityEngine;
 using Game.Shared;

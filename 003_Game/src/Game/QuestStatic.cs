@@ -1,6 +1,5 @@
 using UnityEngine;
 using javax.json;
-using UI;
 using Game.Shared;
 using Sirenix.OdinInspector;
 using Sirenix.Serialization;

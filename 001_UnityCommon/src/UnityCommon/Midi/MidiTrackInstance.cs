@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityCommon.Debugging;
-using UnityCommon.Interfaces;
 
 
 using UnityCommon.Anim2D;

@@ -8,7 +8,7 @@ namespace UnityCommon.Util
     //
     // This class holds useful functions that aren't tied to a specific purpose
     //
-    public static class Utils
+    public static partial class Utils
     {
         /// <summary>
         /// Gets the platform-specific save directory with specified file name appended.

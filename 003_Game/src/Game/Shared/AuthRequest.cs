@@ -1,5 +1,4 @@
 using javax.json;
-using SmallDeviceUtils;
 
 namespace Game.Shared
 {

@@ -1,7 +1,5 @@
 namespace Game.Shared
 {
-using Game.Logic;
-using Game.Logic.Quests;
 using System.Collections.Generic;
 
 /// <summary>

@@ -6,10 +6,7 @@ using Sirenix.OdinInspector;
 using javax.json;
 using UnityEngine;
 
-using Logic;
-using Logic.Quests;
 using Localization;
-using Database;
 
 /// <summary>
 /// Daily goal settings. Each missing JSON key falls back to the same defaults the int-only

@@ -1,6 +1,5 @@
 namespace Game.Shared
 {
-using Game.Logic;
 using UnityEngine;
 
 /// <summary>

@@ -2,7 +2,6 @@ namespace Game.Shared
 {
 using UnityEngine;
 using javax.json;
-using Game.Logic;
 
 public class DecorationBase : WorldEntity
 {

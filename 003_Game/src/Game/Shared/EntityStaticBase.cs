@@ -46,7 +46,7 @@ namespace Game.Shared
         [SerializeField,
         DataBindingName,
         Inspect(-2), Group("Text", -5),
-        Descriptor(Name = "Name"),
+        AdvancedInspector.Descriptor(Name = "Name"),
         SOLVEDEXLocalized]
         public string entityName = string.Empty;
 
@@ -54,7 +54,7 @@ namespace Game.Shared
         [SerializeField, SOLVEDEXLocalized]
         public string description = string.Empty;
 
-        [Inspect, Group("Data"), SerializeField, Descriptor(Name = "Unlock Level")]
+        [Inspect, Group("Data"), SerializeField, AdvancedInspector.Descriptor(Name = "Unlock Level")]
         protected int level = 0;
 
         [Inspect, Group("Data"), SerializeField, Expandable]

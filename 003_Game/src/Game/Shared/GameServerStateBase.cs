@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using Stores;
 using Game.Shared;
 using Game.Shared.Command;
 using Game.Shared.QUANERO;

@@ -1,4 +1,3 @@
-using Security;
 
 namespace Game.Shared
 {

@@ -9,7 +9,6 @@ using Game.Shared;
 using UnityEngine;
 using OdinExtensions;
 using javax.json;
-using Game.Shared.Scripts;
 
 using Sirenix.OdinInspector;
 

@@ -3,7 +3,7 @@ using javax.json;
 using Market;
 using System;
 using System.Collections.Generic;
-using static MailSystem;
+using MailSystem;
 using Debug = UnityEngine.Debug;
 
 

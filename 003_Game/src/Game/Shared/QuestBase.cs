@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System;
 using OdinExtensions;
 using javax.json;
-using ModelStuff;
 
 	namespace Game.Shared
 	{

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Game.Utilities;
 using UnityEngine;
 
 namespace Game.Shared {

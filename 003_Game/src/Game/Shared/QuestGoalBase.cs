@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Game.Shared;
-using Game.Utilities;
 using javax.json;
 using UnityEngine;
 using Localization;

@@ -2,6 +2,8 @@
 // ResponseAccountCreated.cs
 //--------------------------------------------------------------------------------
 
+using javax.json;
+
 namespace Game.Shared
 {
     /// <summary>

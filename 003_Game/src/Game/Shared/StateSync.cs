@@ -1,13 +1,10 @@
-using FullSerializer;
 
 using javax.json;
 
-using Amazon.S3;
 
 using UnityEngine;
 using UnityEngine.Assertions;
 
-using Stores;
 
 namespace Game.Shared {
 	/// <summary>

@@ -1,16 +1,10 @@
 using System;
 using System.Collections.Generic;
 
-using com.taldevik.barebonestardew.hub.schema;
-using com.taldevik.barebonestardew.schema.item;
 using UnityEngine;
 using Sirenix.OdinInspector;
-using Zenject;
 using javax.json;
 using OdinExtensions;
-using Game.Combat.Shared;
-using Game.Shared.Events;
-using FANG.CommonScripts;
 
 namespace Game.Shared
 {

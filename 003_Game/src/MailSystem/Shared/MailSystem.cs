@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using Game;
-using Game.Shared.Rewards;
 using UnityEngine;
 
 namespace MailSystem.Shared {
    using MasterTextSystem;
-   using Game.Gold;
    using System.Collections;
    using Game.Shared;
 

@@ -1,5 +1,6 @@
 using Game.Shared;
 using Game.Shared.Command;
+using javax.json;
 namespace Game.Shared.Admin
 {
 	public class AdminRequestMasterText

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 
 using UnityEngine;
+using javax.json;
 
 namespace Game.Shared.Command
 {

@@ -1,4 +1,5 @@
 using UnityEngine;
+using javax.json;
 
 namespace Game.Shared.Command
 {

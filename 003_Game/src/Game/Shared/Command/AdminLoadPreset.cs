@@ -1,3 +1,5 @@
+using javax.json;
+
 namespace Game.Shared.Command
 {
   /// <summary>

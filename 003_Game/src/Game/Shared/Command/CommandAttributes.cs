@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using javax.json;
-using SmallDeviceUtils;
 
 namespace Game.Shared.Command
 {

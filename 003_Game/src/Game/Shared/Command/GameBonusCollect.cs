@@ -1,4 +1,3 @@
-using Game.Shared.Display;
 using javax.json;
 using System.Collections.Generic;
 

@@ -1,7 +1,7 @@
 using javax.json;
 using System;
 using System.Collections.Generic;
-using CraftingQueuedItem = Game.Shared.CraftingQueue.CraftingQueuedItem;
+using CraftingQueuedItem = Game.Shared.CraftingQueuedItem;
 
 namespace Game.Shared.Command
 {

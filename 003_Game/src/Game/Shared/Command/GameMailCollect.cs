@@ -11,7 +11,7 @@ namespace Game.Shared.Command
 		protected bool flip;
 		protected string mailId;
 
-		public GameMailCollect(global::Game.Shared.Command.ServerTime when, string mailId, string attachmentId, int islandId, int gridId, int x, int y, bool flip)
+		public GameMailCollect(global::Game.Shared.ServerTime when, string mailId, string attachmentId, int islandId, int gridId, int x, int y, bool flip)
 			: base(when, islandId, gridId, x, y)
 		{
 			this.mailId = mailId;
@@ -55,7 +55,7 @@ namespace Game.Shared.Command
 			flip = json.getBoolean(FLIP_KEY);
 		}
 
-		protected override ValidationCode checkValidity(global::PlayerState player)
+		protected override ValidationCode checkValidity(global::Game.PlayerState player)
 		{
 			if (!player.mailbox.containsMailWithID(mailId))
 				return ValidationCode.NO_ITEMS_FOUND;
@@ -65,7 +65,7 @@ namespace Game.Shared.Command
 				return ValidationCode.NO_ITEMS_FOUND;
 
 			MailSystem.Attachment attachment = mail.getAttachment(attachmentId);
-			EntityStatic entity = global::GameServerState.Instance.getStaticData().getItemByID(attachment.dbId);
+			EntityStatic entity = global::Game.GameServerState.Instance.getStaticData().getItemByID(attachment.dbId);
 
 			if (entity == null)
 				return ValidationCode.UNKNOWN_FAILURE;
@@ -78,22 +78,22 @@ namespace Game.Shared.Command
 			
 			if (entity.getType() == EntityType.MONSTER)
 			{
-				if (islandId == global::GameServerState.coreIsland().getDatabaseID())
+				if (islandId == global::Game.GameServerState.coreIsland().getDatabaseID())
 				{
-					long totalFreeBeds = global::GameServerState.Instance.bedCount(islandId) - global::GameServerState.Instance.usedBeds(islandId);
+					long totalFreeBeds = global::Game.GameServerState.Instance.bedCount(islandId) - global::Game.GameServerState.Instance.usedBeds(islandId);
 					if (totalFreeBeds < ((MonsterStatic)entity).getBeds())
 						return ValidationCode.INSUFFICIENT_BEDS;
 
-					totalFreeBeds = global::GameServerState.Instance.storageBedCount(islandId) - global::GameServerState.Instance.usedStorageBeds(islandId);
+					totalFreeBeds = global::Game.GameServerState.Instance.storageBedCount(islandId) - global::Game.GameServerState.Instance.usedStorageBeds(islandId);
 					if (totalFreeBeds < 0)
 						return ValidationCode.INSUFFICIENT_STORAGE;
 				}
 
-				return global::GameServerState.Instance.canPlaceItem(entity, islandId, gridId, x, y, flip);
+				return global::Game.GameServerState.Instance.canPlaceItem(entity, islandId, gridId, x, y, flip);
 			}
 			else if (entity.getType() == EntityType.STRUCTURE || entity.getType() == EntityType.DECORATION)
 			{
-				return global::GameServerState.Instance.canPlaceItem(entity, islandId, gridId, x, y, flip);
+				return global::Game.GameServerState.Instance.canPlaceItem(entity, islandId, gridId, x, y, flip);
 			}
 			else if (entity.getType() == EntityType.GENERIC)
 			{
@@ -113,7 +113,7 @@ namespace Game.Shared.Command
 			return ValidationCode.SUCCESS;
 		}
 
-		public override System.Collections.Generic.IList<InventoryEntity> reward(global::PlayerState player)
+		public override System.Collections.Generic.IList<InventoryEntity> reward(global::Game.PlayerState player)
 		{
 			// a convenience function to show the player what they just received!
 			MailSystem.Mail commandMail = player.mailbox[mailId];
@@ -158,12 +158,12 @@ namespace Game.Shared.Command
 			return 0;
 		}
 
-		public override void internalProcess(global::PlayerState player, MetricsData additionalMetricsData)
+		public override void internalProcess(global::Game.PlayerState player, MetricsData additionalMetricsData)
 		{
 			this.specialProcess(player, additionalMetricsData);
 		}
 
-		public global::WorldEntity specialProcess(global::PlayerState player, MetricsData additionalMetricsData)
+		public global::Game.WorldEntity specialProcess(global::Game.PlayerState player, MetricsData additionalMetricsData)
 		{
 			MailSystem.Mail commandMail = player.mailbox[mailId];
 			if (commandMail.canCollectAttachment(attachmentId) == false)
@@ -172,30 +172,30 @@ namespace Game.Shared.Command
 			MailSystem.Attachment attachment = commandMail.getAttachment(attachmentId);
 			int itemsToCollect = 1;
 
-			global::GameServerState.debugPrintCommand("collecting an instance of id: {0} at time: {1}", attachment.dbId, when.getLong());
+			global::Game.GameServerState.debugPrintCommand("collecting an instance of id: {0} at time: {1}", attachment.dbId, when.getLong());
 
-			EntityStatic entity = global::GameServerState.Instance.getStaticData().getItemByID(attachment.dbId);
+			EntityStatic entity = global::Game.GameServerState.Instance.getStaticData().getItemByID(attachment.dbId);
 			if (entity.getType() == EntityType.MONSTER)
 			{
-				global::GameServerState.Instance.getQuestManager().triggerEvent(player, when,
+				global::Game.GameServerState.Instance.getQuestManager().triggerEvent(player, when,
 					new QuestEvent(QuestEventName.MONSTER_HATCH, entity.getDatabaseID()),
 					new QuestEvent(QuestEventName.ISLAND_STATIC, islandId));
 			}
 			else if (entity.getType() == EntityType.STRUCTURE)
 			{
-				global::GameServerState.Instance.getQuestManager().triggerEvent(player, when,
+				global::Game.GameServerState.Instance.getQuestManager().triggerEvent(player, when,
 					new QuestEvent(QuestEventName.STRUCTURE_BUY, entity.getDatabaseID()),
 					new QuestEvent(QuestEventName.ISLAND_STATIC, islandId));
 			}
 			else if(entity.getType() == EntityType.DECORATION)
 			{
-				global::GameServerState.Instance.getQuestManager().triggerEvent(player, when,
+				global::Game.GameServerState.Instance.getQuestManager().triggerEvent(player, when,
 					new QuestEvent(QuestEventName.ENTITY_BUY, 0),
 					new QuestEvent(QuestEventName.DECORATION_STATIC, entity.getDatabaseID()),
 					new QuestEvent(QuestEventName.ISLAND_STATIC, islandId));
 			}
 
-			WorldEntity instance = global::GameServerStateBase.createEntityInstanceFromStatic<WorldEntity>(
+			WorldEntity instance = global::Game.Shared.GameServerStateBase.createEntityInstanceFromStatic<WorldEntity>(
 				entity, player.getMyGlobalRNG(), player.generateInstanceId());
 
 			if (entity.getType() == EntityType.GENERIC || entity.getType() == EntityType.RECIPE)
@@ -212,7 +212,7 @@ namespace Game.Shared.Command
 				}
 
 				commandMail.collectAttachment(attachmentId, itemsToCollect);
-				global::GameServerState.debugPrintCommand("Giving player solvedex_id = {0} {1} instances of {2} at time: {3}", player.getUserId(), itemsToCollect, attachment.dbId, when.getLong());
+				global::Game.GameServerState.debugPrintCommand("Giving player solvedex_id = {0} {1} instances of {2} at time: {3}", player.getUserId(), itemsToCollect, attachment.dbId, when.getLong());
 				InventoryEntity item = new InventoryEntity(attachment.dbId, itemsToCollect);
 				player.addItem(PlayerStateBase.InventoryType.Default, item);
 				additionalMetricsData.add(STATIC_ID_KEY, item);

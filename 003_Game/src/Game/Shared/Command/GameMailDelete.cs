@@ -6,7 +6,7 @@ namespace Game.Shared.Command
 
 		protected string mailId;
 
-		public GameMailDelete(global::Game.Shared.Command.ServerTime when, string mailId)
+		public GameMailDelete(global::Game.Shared.ServerTime when, string mailId)
 			: base(when)
 		{
 			this.mailId = mailId;
@@ -39,7 +39,7 @@ namespace Game.Shared.Command
 			mailId = json.getString("mail");
 		}
 
-		protected override ValidationCode checkValidity(global::PlayerState player)
+		protected override ValidationCode checkValidity(global::Game.PlayerState player)
 		{
 			if(player.mailbox.containsMailWithID(mailId) && !player.mailbox[mailId].allAttachmentsCollected())
 				return ValidationCode.MAIL_NOT_EMPTY;
@@ -47,22 +47,22 @@ namespace Game.Shared.Command
 			return ValidationCode.SUCCESS;
 		}
 
-		public override System.Collections.Generic.IList<InventoryEntity> reward(global::PlayerState player)
+		public override System.Collections.Generic.IList<InventoryEntity> reward(global::Game.PlayerState player)
 		{
 			return null;
 		}
 
-		public override System.Collections.Generic.List<InventoryEntity> cost(global::PlayerState player)
+		public override System.Collections.Generic.List<InventoryEntity> cost(global::Game.PlayerState player)
 		{
 			return null;
 		}
 
-		public override int diamondCost(global::PlayerState player)
+		public override int diamondCost(global::Game.PlayerState player)
 		{
 			return 0;
 		}
 
-		public override void internalProcess(global::PlayerState player, MetricsData additionalMetricsData)
+		public override void internalProcess(global::Game.PlayerState player, MetricsData additionalMetricsData)
 		{
 		}
 	}

@@ -4,7 +4,7 @@ namespace Game.Shared.Command
 	{
 		public const int commandCode = 319;
 
-		public GameMailRefresh(global::Game.Shared.Command.ServerTime when)
+		public GameMailRefresh(global::Game.Shared.ServerTime when)
 			: base(when)
 		{
 		}
@@ -29,27 +29,27 @@ namespace Game.Shared.Command
 			return json;
 		}
 
-		protected override ValidationCode checkValidity(global::PlayerState player)
+		protected override ValidationCode checkValidity(global::Game.PlayerState player)
 		{
 			return ValidationCode.SUCCESS;
 		}
 
-		public override System.Collections.Generic.IList<InventoryEntity> reward(global::PlayerState player)
+		public override System.Collections.Generic.IList<InventoryEntity> reward(global::Game.PlayerState player)
 		{
 			return null;
 		}
 
-		public override System.Collections.Generic.List<InventoryEntity> cost(global::PlayerState player)
+		public override System.Collections.Generic.List<InventoryEntity> cost(global::Game.PlayerState player)
 		{
 			return null;
 		}
 
-		public override int diamondCost(global::PlayerState player)
+		public override int diamondCost(global::Game.PlayerState player)
 		{
 			return 0;
 		}
 
-		public override void internalProcess(global::PlayerState player, MetricsData additionalMetricsData)
+		public override void internalProcess(global::Game.PlayerState player, MetricsData additionalMetricsData)
 		{
             GameServerState.debugPrintCommand("requesting mail refresh at time: {0}", when.getLong());
 		}

@@ -6,7 +6,7 @@ namespace Game.Shared.Command
 
         protected string viewedMail;
         
-        public GameMailView(global::Game.Shared.Command.ServerTime when, string viewedMail)
+        public GameMailView(global::Game.Shared.ServerTime when, string viewedMail)
             : base(when)
         {
             this.viewedMail = viewedMail;
@@ -39,27 +39,27 @@ namespace Game.Shared.Command
             viewedMail = json.getString("mail");
         }
 
-        protected override ValidationCode checkValidity(global::PlayerState player)
+        protected override ValidationCode checkValidity(global::Game.PlayerState player)
         {
             return ValidationCode.SUCCESS;
         }
 
-		public override System.Collections.Generic.IList<InventoryEntity> reward(global::PlayerState player)
+		public override System.Collections.Generic.IList<InventoryEntity> reward(global::Game.PlayerState player)
 		{
 			return null;
 		}
 
-		public override System.Collections.Generic.List<InventoryEntity> cost(global::PlayerState player)
+		public override System.Collections.Generic.List<InventoryEntity> cost(global::Game.PlayerState player)
 		{
 			return null;
 		}
 
-		public override int diamondCost(global::PlayerState player)
+		public override int diamondCost(global::Game.PlayerState player)
         {
             return 0;
         }
 
-        public override void internalProcess(global::PlayerState player, MetricsData additionalMetricsData)
+        public override void internalProcess(global::Game.PlayerState player, MetricsData additionalMetricsData)
         {
            //This command is empty, nothing to do.
         }

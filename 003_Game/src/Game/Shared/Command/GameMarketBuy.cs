@@ -10,7 +10,7 @@ namespace Game.Shared.Command
         protected int price;
         protected string user;        
 
-        public GameMarketBuy(global::Game.Shared.Command.ServerTime when, string user, int slot, int item, int count, int price)
+        public GameMarketBuy(global::Game.Shared.ServerTime when, string user, int slot, int item, int count, int price)
             : base(when)
         {
             this.user = user;
@@ -56,55 +56,55 @@ namespace Game.Shared.Command
             price = json.getInt(COST_KEY);
         }
 
-        protected override ValidationCode checkValidity(global::PlayerState player)
+        protected override ValidationCode checkValidity(global::Game.PlayerState player)
         {
             //check the requested amounts
             if (count < 1 || price < 0)
                 return ValidationCode.UNKNOWN_FAILURE;
 
             //check player level
-            if (player.getLevel() < global::GameServerState.Instance.getStaticData().getPlayerStaticState().getMarket().getLevel())
+            if (player.getLevel() < global::Game.GameServerState.Instance.getStaticData().getPlayerStaticState().getMarket().getLevel())
                 return ValidationCode.INSUFFICIENT_LEVEL;
 
             //check item level
-            if (player.getLevel() < global::GameServerState.Instance.getStaticData().getItemByID(item).getLevel())
+            if (player.getLevel() < global::Game.GameServerState.Instance.getStaticData().getItemByID(item).getLevel())
                 return ValidationCode.INSUFFICIENT_LEVEL;
 
             //limit
-            long freeSpace = global::GameServerStateBase.getPlayerInventoryLimit(player) - global::GameServerStateBase.getPlayerInventoryUsed(player);
+            long freeSpace = global::Game.Shared.GameServerStateBase.getPlayerInventoryLimit(player) - global::Game.Shared.GameServerStateBase.getPlayerInventoryUsed(player);
             if (freeSpace < count)
                 return ValidationCode.INSUFFICIENT_INVENTORY_SPACE;
 
             //funding
-            if (player.getInventory().count(global::GameServerStateBase.CoinsID()) < price)
+            if (player.getInventory().count(global::Game.Shared.GameServerStateBase.CoinsID()) < price)
                 return ValidationCode.INSUFFICIENT_CURRENCY;           
 
             return ValidationCode.SUCCESS;
         }
 
-        public override System.Collections.Generic.IList<InventoryEntity> reward(global::PlayerState player)
+        public override System.Collections.Generic.IList<InventoryEntity> reward(global::Game.PlayerState player)
         {
-            System.Collections.Generic.IList<InventoryEntity> rewards = global::GameServerState.GetInventoryEntityList();
+            System.Collections.Generic.IList<InventoryEntity> rewards = global::Game.GameServerState.GetInventoryEntityList();
             rewards.Add(new InventoryEntity(item, count));
             return rewards;
         }
 
-        public override System.Collections.Generic.List<InventoryEntity> cost(global::PlayerState player)
+        public override System.Collections.Generic.List<InventoryEntity> cost(global::Game.PlayerState player)
         {
-            InventoryEntity coinCost = new InventoryEntity(global::GameServerStateBase.CoinsID(), price);
+            InventoryEntity coinCost = new InventoryEntity(global::Game.Shared.GameServerStateBase.CoinsID(), price);
             System.Collections.Generic.List<InventoryEntity> costs = new System.Collections.Generic.List<InventoryEntity>();
             costs.Add(coinCost);
             return costs;
         }
 
-        public override int diamondCost(global::PlayerState player)
+        public override int diamondCost(global::Game.PlayerState player)
         {
             return 0;
         }
 
-        public override void internalProcess(global::PlayerState player, MetricsData additionalMetricsData)
+        public override void internalProcess(global::Game.PlayerState player, MetricsData additionalMetricsData)
         {
-            global::GameServerState.debugPrintCommand("market buy from player: {0} slot#{1} buying {2} of {3} for $ {4} at time: {5}", user, slot, count, item, price, when.getLong());
+            global::Game.GameServerState.debugPrintCommand("market buy from player: {0} slot#{1} buying {2} of {3} for $ {4} at time: {5}", user, slot, count, item, price, when.getLong());
         }
     }
 }

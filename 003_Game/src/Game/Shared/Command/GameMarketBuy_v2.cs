@@ -15,7 +15,7 @@ namespace Game.Shared.Command
 		protected int count;
 		protected string user;        
 
-		public GameMarketBuy_v2(global::Game.Shared.Command.ServerTime when, string user, int slot, int item, int count, int price)
+		public GameMarketBuy_v2(global::Game.Shared.ServerTime when, string user, int slot, int item, int count, int price)
 			: base(when)
 		{
 			this.user = user;
@@ -61,14 +61,14 @@ namespace Game.Shared.Command
 			price = json.getInt(COST_KEY);
 		}
 
-		protected override ValidationCode checkValidity(global::PlayerState player)
+		protected override ValidationCode checkValidity(global::Game.PlayerState player)
 		{
 			//check the requested amounts
 			if (count < 1 || price < 0)
 				return ValidationCode.UNKNOWN_FAILURE;
 
 			//check player level
-			if (player.getLevel() < global::GameServerState.Instance.getStaticData().getPlayerStaticState().getMarket().getLevel())
+			if (player.getLevel() < global::Game.GameServerState.Instance.getStaticData().getPlayerStaticState().getMarket().getLevel())
 				return ValidationCode.INSUFFICIENT_LEVEL;
 
 			//check item level
@@ -76,8 +76,8 @@ namespace Game.Shared.Command
 			if (player.getLevel() < buyingEntity.getLevel())
 				return ValidationCode.INSUFFICIENT_LEVEL;
 
-			int playerLimit = global::GameServerStateBase.getPlayerInventoryLimit(player);
-			if (global::GameServerState.Instance.getClientVersion() < 11895)
+			int playerLimit = global::Game.Shared.GameServerStateBase.getPlayerInventoryLimit(player);
+			if (global::Game.GameServerState.Instance.getClientVersion() < 11895)
 			{
 				//Excessive storage space check
 				if (player.getInventory().calcRemainingTotalSpace(buyingEntity, playerLimit) < 1)
@@ -91,37 +91,37 @@ namespace Game.Shared.Command
 			}
 
 			//funding
-			if (player.getInventory().count(global::GameServerStateBase.CoinsID()) < price)
+			if (player.getInventory().count(global::Game.Shared.GameServerStateBase.CoinsID()) < price)
 				return ValidationCode.INSUFFICIENT_CURRENCY;           
 
 			return ValidationCode.SUCCESS;
 		}
 
-		public override System.Collections.Generic.IList<InventoryEntity> reward(global::PlayerState player)
+		public override System.Collections.Generic.IList<InventoryEntity> reward(global::Game.PlayerState player)
 		{
-			System.Collections.Generic.IList<InventoryEntity> rewards = global::GameServerState.GetInventoryEntityList();
+			System.Collections.Generic.IList<InventoryEntity> rewards = global::Game.GameServerState.GetInventoryEntityList();
 			rewards.Add(new InventoryEntity(item, count));
 			return rewards;
 		}
 
-		public override System.Collections.Generic.List<InventoryEntity> cost(global::PlayerState player)
+		public override System.Collections.Generic.List<InventoryEntity> cost(global::Game.PlayerState player)
 		{
-			InventoryEntity coinCost = new InventoryEntity(global::GameServerStateBase.CoinsID(), price);
+			InventoryEntity coinCost = new InventoryEntity(global::Game.Shared.GameServerStateBase.CoinsID(), price);
 			System.Collections.Generic.List<InventoryEntity> costs = new System.Collections.Generic.List<InventoryEntity>();
 			costs.Add(coinCost);
 			return costs;
 		}
 
-		public override int diamondCost(global::PlayerState player)
+		public override int diamondCost(global::Game.PlayerState player)
 		{
 			return 0;
 		}
 
-		public override void internalProcess(global::PlayerState player, MetricsData additionalMetricsData)
+		public override void internalProcess(global::Game.PlayerState player, MetricsData additionalMetricsData)
 		{
-			global::GameServerState.debugPrintCommand("market buy from player: {0} slot#{1} buying {2} of {3} for $ {4} at time: {5}", user, slot, count, item, price, when.getLong());
-			InventoryEntity removeCoins = new InventoryEntity(global::GameServerStateBase.CoinsID(), price);
-			player.removeItem(global::PlayerStateBase.InventoryType.Default, removeCoins);
+			global::Game.GameServerState.debugPrintCommand("market buy from player: {0} slot#{1} buying {2} of {3} for $ {4} at time: {5}", user, slot, count, item, price, when.getLong());
+			InventoryEntity removeCoins = new InventoryEntity(global::Game.Shared.GameServerStateBase.CoinsID(), price);
+			player.removeItem(global::Game.Shared.PlayerStateBase.InventoryType.Default, removeCoins);
 		}
 	}
 }

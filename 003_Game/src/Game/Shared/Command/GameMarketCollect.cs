@@ -6,7 +6,7 @@ namespace Game.Shared.Command
 
         protected int slot;
 
-        public GameMarketCollect(global::Game.Shared.Command.ServerTime when, int slot)
+        public GameMarketCollect(global::Game.Shared.ServerTime when, int slot)
             : base(when)
         {
             this.slot = slot;
@@ -40,7 +40,7 @@ namespace Game.Shared.Command
             slot = json.getInt(SLOT_KEY);            
         }
 
-        protected override ValidationCode checkValidity(global::PlayerState player)
+        protected override ValidationCode checkValidity(global::Game.PlayerState player)
         {
             //check player level
             if (player.getLevel() < GameServerState.Instance.getStaticData().getPlayerStaticState().getMarket().getLevel())
@@ -65,13 +65,13 @@ namespace Game.Shared.Command
             return ValidationCode.SUCCESS;
         }
 
-        public override System.Collections.Generic.IList<InventoryEntity> reward(global::PlayerState player)
+        public override System.Collections.Generic.IList<InventoryEntity> reward(global::Game.PlayerState player)
         {
             if (player.getMarket().listings.ContainsKey(slot))
             {
-                System.Collections.Generic.IList<InventoryEntity> rewards = global::GameServerState.GetInventoryEntityList();
+                System.Collections.Generic.IList<InventoryEntity> rewards = global::Game.GameServerState.GetInventoryEntityList();
                 int amount = player.getMarket().listings[slot].price;
-                InventoryEntity reward = new InventoryEntity(global::GameServerStateBase.CoinsID(), amount);
+                InventoryEntity reward = new InventoryEntity(global::Game.Shared.GameServerStateBase.CoinsID(), amount);
                 rewards.Add(reward);
                 return rewards;
             }
@@ -79,35 +79,35 @@ namespace Game.Shared.Command
                 return null;
         }
 
-        public override System.Collections.Generic.List<InventoryEntity> cost(global::PlayerState player)
+        public override System.Collections.Generic.List<InventoryEntity> cost(global::Game.PlayerState player)
         {
             return null;
         }
 
-        public override int diamondCost(global::PlayerState player)
+        public override int diamondCost(global::Game.PlayerState player)
         {
             return 0;
         }
 
-        public override void internalProcess(global::PlayerState player, MetricsData additionalMetricsData)
+        public override void internalProcess(global::Game.PlayerState player, MetricsData additionalMetricsData)
         {
-			global::GameServerState.debugPrintCommand("market slot#{0} collecting at time:{1}", slot, when.getLong());
+			global::Game.GameServerState.debugPrintCommand("market slot#{0} collecting at time:{1}", slot, when.getLong());
 
 			int amount = player.getMarket().listings[slot].price;
 
-			InventoryEntity collect = new InventoryEntity(global::GameServerStateBase.CoinsID(), amount);
+			InventoryEntity collect = new InventoryEntity(global::Game.Shared.GameServerStateBase.CoinsID(), amount);
 
 			QuestEvent questEvent = new QuestEvent(QuestEventName.MARKET_AD_SELL, player.getMarket().listings[slot].itemId);
 			questEvent.setCount(player.getMarket().listings[slot].count);
 
-			global::GameServerState.Instance.getQuestManager().triggerEvent(player, when, questEvent);
+			global::Game.GameServerState.Instance.getQuestManager().triggerEvent(player, when, questEvent);
 
 			// remove sell offer from list as soon as it is complete
 			player.getMarket().listings.Remove(slot);
 			player.getMarket().soldItems.Remove(slot);
 
 			// update player's coins
-			player.addItem(global::PlayerStateBase.InventoryType.Default, collect);
+			player.addItem(global::Game.Shared.PlayerStateBase.InventoryType.Default, collect);
 			additionalMetricsData.add(STATIC_ID_KEY, collect);
         }
     }

@@ -1,4 +1,3 @@
-using fentatra;
 
 namespace Game.Shared.Command
 {
@@ -10,7 +9,7 @@ namespace Game.Shared.Command
 		protected string user;
 		protected int slot;
 
-		public GameMarketDelist(global::Game.Shared.Command.ServerTime when, string user, int slot)
+		public GameMarketDelist(global::Game.Shared.ServerTime when, string user, int slot)
 			: base(when)
 		{
 			this.user = user;
@@ -47,16 +46,16 @@ namespace Game.Shared.Command
 			slot = json.getInt(SLOT_KEY);
 		}
 
-		protected override ValidationCode checkValidity(global::PlayerState player)
+		protected override ValidationCode checkValidity(global::Game.PlayerState player)
 		{
 			//check player level
-			if (player.getLevel() < global::GameServerState.Instance.getStaticData().getPlayerStaticState().getMarket().getLevel())
+			if (player.getLevel() < global::Game.GameServerState.Instance.getStaticData().getPlayerStaticState().getMarket().getLevel())
 				return ValidationCode.INSUFFICIENT_LEVEL;
 
 			Market.MarketListing listing = player.getMarket().listings[slot];
 
 			//check for time limits
-			if (player.getMarket().lastModified.elapsedSeconds(@when) < global::GameServerState.Instance.getStaticData().getPlayerStaticState().marketModifyTimer)
+			if (player.getMarket().lastModified.elapsedSeconds(@when) < global::Game.GameServerState.Instance.getStaticData().getPlayerStaticState().marketModifyTimer)
 				return ValidationCode.TIMER_DELAYED;
 
 			if (!user.Equals(player.getUserId()))
@@ -73,7 +72,7 @@ namespace Game.Shared.Command
 				return ValidationCode.INSUFFICIENT_INVENTORY_SPACE;
 			}
 
-			if (player.getInventory().count(global::GameServerStateBase.CoinsID()) < buybackCoinCost(player.getMarket().listings[slot]))
+			if (player.getInventory().count(global::Game.Shared.GameServerStateBase.CoinsID()) < buybackCoinCost(player.getMarket().listings[slot]))
 			{
 				return ValidationCode.INSUFFICIENT_CURRENCY;
 			}
@@ -82,10 +81,10 @@ namespace Game.Shared.Command
 			return ValidationCode.SUCCESS;
 		}
 
-		public override System.Collections.Generic.IList<InventoryEntity> reward(global::PlayerState player)
+		public override System.Collections.Generic.IList<InventoryEntity> reward(global::Game.PlayerState player)
 		{
 			Market.MarketListing listing = player.getMarket().listings[slot];
-			System.Collections.Generic.IList<InventoryEntity> rewards = global::GameServerState.GetInventoryEntityList();
+			System.Collections.Generic.IList<InventoryEntity> rewards = global::Game.GameServerState.GetInventoryEntityList();
 			rewards.Add(new InventoryEntity(listing.itemId, listing.count));
 			return rewards;
 		}
@@ -95,15 +94,15 @@ namespace Game.Shared.Command
 			return GameServerState.Instance.getStaticData().getPlayerStaticState().multiplyMarketDelistPercent(listing.price);
 		}
 
-		public override System.Collections.Generic.List<InventoryEntity> cost(global::PlayerState player)
+		public override System.Collections.Generic.List<InventoryEntity> cost(global::Game.PlayerState player)
 		{
 			Market.MarketListing listing = player.getMarket().listings[slot];
-			return new System.Collections.Generic.List<InventoryEntity>() { new InventoryEntity(global::GameServerStateBase.CoinsID(), buybackCoinCost(listing)) };
+			return new System.Collections.Generic.List<InventoryEntity>() { new InventoryEntity(global::Game.Shared.GameServerStateBase.CoinsID(), buybackCoinCost(listing)) };
 		}
 
-		public override void internalProcess(global::PlayerState player, MetricsData additionalMetricsData)
+		public override void internalProcess(global::Game.PlayerState player, MetricsData additionalMetricsData)
 		{
-			global::GameServerState.debugPrintCommand("market delist from player: {0} slot#{1} at time: {2}", user, slot, when.getLong());
+			global::Game.GameServerState.debugPrintCommand("market delist from player: {0} slot#{1} at time: {2}", user, slot, when.getLong());
 		}
 	}
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using javax.json;
 
 namespace Game.Shared.Command
 {

@@ -22,7 +22,7 @@ namespace Game.Shared.Command {
 
 		public override JsonObjectBuilder buildJson() {
 			JsonObjectBuilder json = base.buildJson();
-			json.Add(FACEBOOK_ID_KEY, id);
+			json.add(FACEBOOK_ID_KEY, id);
 			return json;
 		}
 
@@ -66,7 +66,7 @@ namespace Game.Shared.Command {
 
 		public override JsonObjectBuilder buildJson() {
 			JsonObjectBuilder json = base.buildJson();
-			json.Add(PLAYER_IMAGE_KEY, image);
+			json.add(PLAYER_IMAGE_KEY, image);
 			return json;
 		}
 
@@ -109,7 +109,7 @@ namespace Game.Shared.Command {
 
 		public override JsonObjectBuilder buildJson() {
 			JsonObjectBuilder json = base.buildJson();
-			json.Add(PLAYER_MESSAGE_KEY, message);
+			json.add(PLAYER_MESSAGE_KEY, message);
 			return json;
 		}
 
@@ -160,7 +160,7 @@ namespace Game.Shared.Command {
 
 		public override JsonObjectBuilder buildJson() {
 			JsonObjectBuilder json = base.buildJson();
-			json.Add(PLAYER_NAME_KEY, name);
+			json.add(PLAYER_NAME_KEY, name);
 			return json;
 		}
 
@@ -205,7 +205,7 @@ namespace Game.Shared.Command {
 
 		public override JsonObjectBuilder buildJson() {
 			JsonObjectBuilder json = base.buildJson();
-			json.Add(REDEMPTION_CODE_KEY, code);
+			json.add(REDEMPTION_CODE_KEY, code);
 			return json;
 		}
 
@@ -259,7 +259,7 @@ namespace Game.Shared.Command {
 
 		public override JsonObjectBuilder buildJson() {
 			JsonObjectBuilder json = base.buildJson();
-			json.Add(REDEMPTION_CODE_KEY, code);
+			json.add(REDEMPTION_CODE_KEY, code);
 			return json;
 		}
 
@@ -306,9 +306,9 @@ namespace Game.Shared.Command {
 
 		public override JsonObjectBuilder buildJson() {
 			JsonObjectBuilder json = base.buildJson();
-			json.Add(REDEMPTION_CODE_KEY, code);
-			json.Add(DATA_FORMAT_KEY, dataFormat);
-			json.Add(GIFT_LIST_KEY, InventoryEntityBase.listToJsonArrayFormat0(rewardItems));
+			json.add(REDEMPTION_CODE_KEY, code);
+			json.add(DATA_FORMAT_KEY, dataFormat);
+			json.add(GIFT_LIST_KEY, InventoryEntityBase.listToJsonArrayFormat0(rewardItems));
 			return json;
 		}
 

@@ -27,8 +27,8 @@ namespace Game.Shared.Command {
 
 		public override JsonObjectBuilder buildJson() {
 			JsonObjectBuilder json = base.buildJson();
-			json.Add(DATA_KEY, quest.toJson());
-			json.Add(INSTANCE_ID_KEY, instanceId);
+			json.add(DATA_KEY, quest.toJson());
+			json.add(INSTANCE_ID_KEY, instanceId);
 			return json;
 		}
 
@@ -83,7 +83,7 @@ namespace Game.Shared.Command {
 
 		public override JsonObjectBuilder buildJson() {
 			JsonObjectBuilder json = base.buildJson();
-			json.Add(DATA_KEY, QuestBase.dictToJson(quests));
+			json.add(DATA_KEY, QuestBase.dictToJson(quests));
 			return json;
 		}
 

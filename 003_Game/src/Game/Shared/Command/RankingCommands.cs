@@ -112,7 +112,7 @@ namespace Game.Shared.Command {
 
 		public override JsonObjectBuilder buildJson() {
 			JsonObjectBuilder json = base.buildJson();
-			json.Add(FREE_QUEST_TRIGGER_ID, triggerId);
+			json.add(FREE_QUEST_TRIGGER_ID, triggerId);
 			return json;
 		}
 
@@ -243,7 +243,7 @@ namespace Game.Shared.Command {
 
 		public override JsonObjectBuilder buildJson() {
 			JsonObjectBuilder json = base.buildJson();
-			json.Add(FREE_QUEST_EVENT_TRIGGER_ID, triggerId);
+			json.add(FREE_QUEST_EVENT_TRIGGER_ID, triggerId);
 			return json;
 		}
 

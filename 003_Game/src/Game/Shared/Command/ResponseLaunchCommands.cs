@@ -27,10 +27,10 @@ namespace Game.Shared.Command {
 
 		public override JsonObjectBuilder buildJson() {
 			JsonObjectBuilder json = base.buildJson();
-			json.Add(COMMANDS_BATCH_KEY, commands.toJson());
+			json.add(COMMANDS_BATCH_KEY, commands.toJson());
 			// The mode key is written only when it differs from the default, so a missing key
 			// reads back as MODE_SKIP_INVALIDS.
-			if (mode != MODE_SKIP_INVALIDS) { json.Add(COMMANDS_MODE_KEY, mode); }
+			if (mode != MODE_SKIP_INVALIDS) { json.add(COMMANDS_MODE_KEY, mode); }
 			return json;
 		}
 

@@ -10,7 +10,7 @@ namespace Game.Shared.Command
 
 		protected MailSystem.Mailbox mailbox;
 
-		public ResponseMailRefresh(MailSystem.Mailbox mailbox, global::Game.Shared.Command.ServerTime when)
+		public ResponseMailRefresh(MailSystem.Mailbox mailbox, global::Game.Shared.ServerTime when)
 			: base(when)
 		{
 			this.mailbox = mailbox;
@@ -43,22 +43,22 @@ namespace Game.Shared.Command
 			mailbox = new MailSystem.Mailbox(-1, json.getJsonObject(DATA_KEY));
 		}
 
-		public override System.Collections.Generic.IList<InventoryEntity> reward(global::PlayerState player)
+		public override System.Collections.Generic.IList<InventoryEntity> reward(global::Game.PlayerState player)
 		{
 			return null;
 		}
 
-		public override System.Collections.Generic.List<InventoryEntity> cost(global::PlayerState player)
+		public override System.Collections.Generic.List<InventoryEntity> cost(global::Game.PlayerState player)
 		{
 			return null;
 		}
 
-		public override int diamondCost(global::PlayerState player)
+		public override int diamondCost(global::Game.PlayerState player)
 		{
 			return 0;
 		}
 
-		public override void internalProcess(global::PlayerState player, MetricsData additionalMetricsData)
+		public override void internalProcess(global::Game.PlayerState player, MetricsData additionalMetricsData)
 		{
 			GameServerState.debugPrintCommand("mail refresh response for player: {0} at time: {1}", mailbox, when.getLong());
 			GameServerState.Instance.internalSetLastViewedMailList(mailbox);

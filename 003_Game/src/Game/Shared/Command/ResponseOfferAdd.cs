@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using javax.json;
 
 namespace Game.Shared.Command
 {
@@ -39,7 +40,7 @@ namespace Game.Shared.Command
     /// <summary>
     /// Fails validation by default with UNKNOWN_FAILURE.
     /// </summary>
-    protected override ValidationCode checkValidity(PlayerState player)
+    protected new ValidationCode checkValidity(PlayerState player)
     {
       return ValidationCode.UNKNOWN_FAILURE;
     }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Game.Shared.Command;
+using javax.json;
 
 namespace Game.Shared.Command
 {
@@ -42,7 +43,7 @@ namespace Game.Shared.Command
     /// <summary>
     /// Fails validation by default with UNKNOWN_FAILURE, like ResponseOfferAdd.
     /// </summary>
-    protected override ValidationCode checkValidity(PlayerState player)
+    protected new ValidationCode checkValidity(PlayerState player)
     {
       return ValidationCode.UNKNOWN_FAILURE;
     }

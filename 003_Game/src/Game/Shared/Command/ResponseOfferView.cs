@@ -2,6 +2,7 @@
 // ResponseOfferView.cs
 //--------------------------------------------------------------------------------
 using System.Collections.Generic;
+using javax.json;
 
 namespace Game.Shared.Command
 {
@@ -53,7 +54,7 @@ namespace Game.Shared.Command
             offers = Offer.jsonArrayToDict(-1, json.getJsonArray(OFFERS_KEY));
         }
 
-        protected override ServerCommand.ValidationCode checkValidity(PlayerState player)
+        protected new ServerCommand.ValidationCode checkValidity(PlayerState player)
         {
             // Validation always reports UNKNOWN_FAILURE for this response.
             return ServerCommand.ValidationCode.UNKNOWN_FAILURE;

@@ -30,9 +30,9 @@ namespace Game.Shared.Command {
 
 		public override JsonObjectBuilder buildJson() {
 			JsonObjectBuilder json = base.buildJson();
-			json.Add(STATIC_ID_KEY, item);
-			json.Add(COUNT_KEY, count);
-			json.Add(COST_KEY, price);
+			json.add(STATIC_ID_KEY, item);
+			json.add(COUNT_KEY, count);
+			json.add(COST_KEY, price);
 			return json;
 		}
 

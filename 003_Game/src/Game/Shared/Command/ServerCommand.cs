@@ -67,6 +67,9 @@ namespace Game.Shared.Command
 		protected const string COUPONS_KEY = "coupons";
 		protected const string COUPONS_ID_KEY = "coupons_id";
 
+		protected const string OFFERS_KEY = "offers";
+		protected const string OFFERS_ID_KEY = "offers_id";
+
 		protected const string REDEMPTION_CODE_KEY = "redemption_code";
 
 		protected const string FREE_QUEST_TRIGGER_ID = "free_quest_trigger_id";

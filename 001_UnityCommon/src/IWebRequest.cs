@@ -1,0 +1,12 @@
+using System;
+
+/// <summary>
+/// A finished web request as its result handlers see it: the server's response, or the exception
+/// that stopped the request. Either may be null.
+/// </summary>
+public interface IWebRequest
+{
+    SOLVEDEXWebRequest.Response response { get; }
+
+    Exception exception { get; }
+}

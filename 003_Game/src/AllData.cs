@@ -1,0 +1,240 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Game;
+using Game.Shared;
+using javax.json;
+
+/// <summary>
+/// The static catalogue: islands, monsters and every other entity, recipes, quests, achievements,
+/// XP and loot tables, genes, portraits, the player and daily quest rules, plus the menu sounds and
+/// tutorial setup the screens use. The catalogue itself is read from the static data file, which
+/// is in the game's static-data JSON format (the format GameStaticStateBase reads and toJson
+/// writes); GameStaticState.BuildFromDataRuntime then builds the game's static state from it.
+/// </summary>
+public class AllData : SingletonScriptableObjectWithPath<AllData>, IScriptablePath
+{
+    /// <summary>
+    /// The static data file, in the streaming assets folder.
+    /// </summary>
+    public const string DATA_FILE_NAME = "AllData.json";
+
+    /// <summary>
+    /// A list of catalogue entries that can be looked up by database id.
+    /// </summary>
+    [Serializable]
+    public class DataList<T> where T : class, DatabaseIDHolder
+    {
+        public List<T> Items = new List<T>();
+
+        /// <summary>
+        /// Returns null when no entry has the id.
+        /// </summary>
+        public T FindByDatabaseID(int databaseId)
+        {
+            return GameStaticStateBase.findInList(databaseId, Items);
+        }
+    }
+
+    /// <summary>
+    /// The genes in the order the game sorts them by.
+    /// </summary>
+    [Serializable]
+    public class GeneList
+    {
+        public List<MonsterGene> sortOrder = new List<MonsterGene>();
+    }
+
+    /// <summary>
+    /// Sounds the menus and in-world objects play for common events.
+    /// </summary>
+    [Serializable]
+    public class MenuSounds
+    {
+        public AudioClip SoundError;
+        public AudioClip SoundPurchase;
+        public AudioClip SoundTapItem;
+        public AudioClip SoundDropItem;
+        public AudioClip SoundStorageFull;
+        public AudioClip SoundStorageItemAdded;
+        public AudioClip SoundItemEntersVault;
+        public AudioClip SoundGainCoins;
+        public AudioClip SoundGainDiamonds;
+        public AudioClip SoundNewQuest;
+        public AudioClip SoundQuestProgress;
+        public AudioClip SoundQuestComplete;
+        public AudioClip SoundProgressBarStarts;
+    }
+
+    /// <summary>
+    /// Reads the static data sections with the game's own parser, and gives access to the XP
+    /// tables, which the static state keeps to itself.
+    /// </summary>
+    private class CatalogueReader : GameStaticState
+    {
+        public CatalogueReader(int dataFormat, JsonObject json) : base(dataFormat, json)
+        {
+        }
+
+        public List<XPTable> XPTables
+        {
+            get { return xpTables; }
+        }
+    }
+
+    public MenuSounds MenuData = new MenuSounds();
+
+    public TutorialManagerStatic tutorials;
+
+    public PlayerStateStatic PlayerStateStatic;
+
+    public DailyQuestStaticState DailyQuestStatic;
+
+    public DataList<IslandDataContainer> Islands = new DataList<IslandDataContainer>();
+
+    public DataList<MonsterDataContainer> Monsters = new DataList<MonsterDataContainer>();
+
+    public DataList<EntityStatic> Entities = new DataList<EntityStatic>();
+
+    public DataList<RecipeStatic> Recipes = new DataList<RecipeStatic>();
+
+    public DataList<QuestStatic> Quests = new DataList<QuestStatic>();
+
+    public DataList<QuestStatic> Achievements = new DataList<QuestStatic>();
+
+    public DataList<XPTable> xpTables = new DataList<XPTable>();
+
+    public DataList<LootTableStatic> lootTables = new DataList<LootTableStatic>();
+
+    public GeneList monsterGenes = new GeneList();
+
+    public DataList<PortraitStatic> Portraits = new DataList<PortraitStatic>();
+
+    /// <summary>
+    /// Loads the AllData asset (or makes an empty one when no asset is referenced), fills its
+    /// catalogue from the static data file, makes it the instance and tells the server state that
+    /// the static data is ready.
+    /// </summary>
+    public static IEnumerator PerformLoad(MonoBehaviour owner, AllDataRef allDataRef)
+    {
+        AllData allData = null;
+        if (allDataRef)
+        {
+            DLC.WaitForObjLoadRequest<AllData> request = new DLC.WaitForObjLoadRequest<AllData>(allDataRef);
+            yield return request;
+            allData = request.Result;
+        }
+        if (allData == null)
+        {
+            allData = ScriptableObject.CreateInstance<AllData>();
+        }
+
+        string text = null;
+        yield return owner.StartCoroutine(ReadDataFile(delegate(string result) { text = result; }));
+
+        if (string.IsNullOrEmpty(text))
+        {
+            Debug.LogError("Could not read the static data file " + DataFilePath);
+        }
+        else
+        {
+            allData.fromJson(GameServerState.Instance.getDataFormatVersion(), JsonReader.createReader(text).readObject());
+        }
+
+        Instance = allData;
+
+        GameServerState.Instance.AllDataReady(GameServerState.Instance.getStaticDataVersion());
+    }
+
+    public static string DataFilePath
+    {
+        get { return Path.Combine(Application.streamingAssetsPath, DATA_FILE_NAME); }
+    }
+
+    /// <summary>
+    /// Paths with a scheme, such as Android's jar URLs, cannot be read with File, so they go
+    /// through WWW. A file that cannot be read gives null.
+    /// </summary>
+    private static IEnumerator ReadDataFile(Action<string> onRead)
+    {
+        string path = DataFilePath;
+        string text = null;
+        if (path.Contains("://"))
+        {
+            WWW reader = new WWW(path);
+            while (!reader.isDone)
+            {
+                yield return null;
+            }
+            text = reader.text;
+        }
+        else
+        {
+            try
+            {
+                text = File.ReadAllText(path);
+            }
+            catch (Exception e)
+            {
+                Debug.Log(e.Message);
+            }
+        }
+        onRead(text);
+    }
+
+    /// <summary>
+    /// Replaces the catalogue with the one in json. Each island gets a container, and each monster
+    /// a container with one entry per island whose monster data lists it.
+    /// </summary>
+    public void fromJson(int dataFormat, JsonObject json)
+    {
+        CatalogueReader catalogue = new CatalogueReader(dataFormat, json);
+
+        PlayerStateStatic = catalogue.getPlayerStaticState();
+        DailyQuestStatic = catalogue.getDailyQuestStaticState();
+
+        Entities.Items = new List<EntityStatic>(catalogue.itemList().Values);
+        Recipes.Items = new List<RecipeStatic>(catalogue.recipeList());
+        Quests.Items = new List<QuestStatic>(catalogue.questList());
+        Achievements.Items = new List<QuestStatic>(catalogue.achievementList());
+        xpTables.Items = new List<XPTable>(catalogue.XPTables);
+        lootTables.Items = new List<LootTableStatic>(catalogue.getLootTables());
+        monsterGenes.sortOrder = new List<MonsterGene>(catalogue.monsterGeneList());
+        Portraits.Items = new List<PortraitStatic>(catalogue.portraitList());
+
+        List<IslandStatic> islands = catalogue.islandList();
+        Islands.Items = new List<IslandDataContainer>();
+        for (int i = 0; i < islands.Count; i++)
+        {
+            Islands.Items.Add(new IslandDataContainer(islands[i]));
+        }
+
+        Monsters.Items = new List<MonsterDataContainer>();
+        foreach (EntityStatic entity in Entities.Items)
+        {
+            MonsterStatic monster = entity as MonsterStatic;
+            if (monster == null)
+            {
+                continue;
+            }
+            MonsterDataContainer container = new MonsterDataContainer(monster);
+            for (int i = 0; i < islands.Count; i++)
+            {
+                MonsterIslandDataStatic data;
+                if (islands[i].getMonsterIslandDataMap().TryGetValue(monster.getDatabaseID(), out data))
+                {
+                    // Serialized references are never null in a loaded asset, so an entry read
+                    // from the file gets an empty one when it names none.
+                    if (data.IslandMonsterData == null)
+                    {
+                        data.IslandMonsterData = new MonsterDataIslandRef();
+                    }
+                    container.IslandData.Add(new MonsterDataContainer.IslandEntry(islands[i], data));
+                }
+            }
+            Monsters.Items.Add(container);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Game
+{
+    public class SelectionContextStatic : ScriptableObject
+    {
+    }
+}

@@ -1,0 +1,330 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using Game;
+using UnityCommon.Singleton;
+
+/// <summary>
+/// The game's sign-in service. It owns the auth client plugin, keeps the user game id and token of
+/// the last successful login, and passes the game's login, logout, account and support requests on
+/// to the plugin. Accounts saved by the older sign-in code (OldSOLVEDEXAuth) are handed to the
+/// plugin once, in the auth client format, when the plugin is first used.
+/// </summary>
+public class SOLVEDEXAuth : SingletonBehaviour<SOLVEDEXAuth>
+{
+    // Results of the platform account requests made through the login methods
+    public event EventHandler<AuthAccountCreationEventArgs> AccountCreated;
+    public event EventHandler<AuthExistingAccountsEventArgs> ExistingAccountsReceived;
+    public event EventHandler<AuthBindEventArgs> LoginBound;
+    public event EventHandler<AuthTokenEventArgs> TokenReceived;
+    public event EventHandler<AuthErrorArgs> RequestFailed;
+
+    private AuthClientPlugin plugin;
+    private bool pluginInitialized = false;
+
+    private string userGameId;
+    private string token;
+
+    /// <summary>
+    /// Null until Awake has created the plugin; login callbacks can only be attached after that.
+    /// </summary>
+    public AuthClientPlugin Plugin
+    {
+        get { return plugin; }
+    }
+
+    public bool IsLoggedIn
+    {
+        get { return !string.IsNullOrEmpty(userGameId) && !string.IsNullOrEmpty(token); }
+    }
+
+    public string UserGameId
+    {
+        get { return userGameId; }
+    }
+
+    public string Token
+    {
+        get { return token; }
+    }
+
+    void Awake()
+    {
+        // The plugin is created first and this object's handlers attached before anyone else's,
+        // so the id and token are already up to date when the game's own handlers run.
+        plugin = new AuthClientPlugin();
+        plugin.OnLoginSuccess += Plugin_OnLoginSuccess;
+        plugin.OnLogout += Plugin_OnLogout;
+    }
+
+    void OnDestroy()
+    {
+        if (plugin != null)
+        {
+            plugin.OnLoginSuccess -= Plugin_OnLoginSuccess;
+            plugin.OnLogout -= Plugin_OnLogout;
+        }
+    }
+
+    private void Plugin_OnLoginSuccess(AuthClientLoginData loginData)
+    {
+        userGameId = loginData.userGameId;
+        token = loginData.token;
+    }
+
+    private void Plugin_OnLogout()
+    {
+        userGameId = null;
+        token = null;
+    }
+
+    /// <summary>
+    /// Runs once, on the first request: starts the plugin for this game and auth server and gives
+    /// it the accounts the older sign-in code saved, if there are any.
+    /// </summary>
+    private void ensureInitialized()
+    {
+        if (pluginInitialized)
+        {
+            return;
+        }
+        pluginInitialized = true;
+
+        OldSOLVEDEXAuth oldAuth = OldSOLVEDEXAuth.Instance;
+        oldAuth.initialize(null, GameServerState.SOLVEDEX_AUTH_GAME_ID, GameServerState.solvedexAuthServerAddress);
+        string legacyData = oldAuth.HasAccountInfo ? oldAuth.convertDataToAuthClientFormat() : null;
+
+        plugin.Initialize(GameServerState.SOLVEDEX_AUTH_GAME_ID, GameServerState.solvedexAuthServerAddress, legacyData);
+    }
+
+    #region Login
+    public bool hasSaveData()
+    {
+        ensureInitialized();
+        return plugin.HasSaveData();
+    }
+
+    public bool isLoggedOut()
+    {
+        ensureInitialized();
+        return plugin.IsLoggedOut();
+    }
+
+    /// <summary>
+    /// Opens the plugin's login; the result arrives through the plugin's login events.
+    /// </summary>
+    public void login()
+    {
+        ensureInitialized();
+        plugin.Login();
+    }
+
+    /// <summary>
+    /// Logs in again with the saved account, without showing any login screen.
+    /// </summary>
+    public void silentLogin()
+    {
+        ensureInitialized();
+        plugin.SilentLogin();
+    }
+
+    public void logout()
+    {
+        ensureInitialized();
+        plugin.Logout();
+    }
+
+    public void show()
+    {
+        ensureInitialized();
+        plugin.Show();
+    }
+
+    public void bind()
+    {
+        ensureInitialized();
+        plugin.Bind();
+    }
+
+    public void getSupport()
+    {
+        ensureInitialized();
+        plugin.GetSupport();
+    }
+    #endregion Login
+
+    #region Platform accounts
+    public void createNewGameCenterAccount(string playerId, string bundleId, Dictionary<string, string> signature)
+    {
+        createAccount(OldSOLVEDEXAuth.RequestType.CREATE_GAMECENTER, OldSOLVEDEXAuth.LoginType.GAME_CENTER, playerId, gameCenterCredential(bundleId, signature));
+    }
+
+    public void getExistingAccountsWithGameCenter(string playerId, string bundleId, Dictionary<string, string> signature)
+    {
+        getExistingAccounts(OldSOLVEDEXAuth.LoginType.GAME_CENTER, playerId, gameCenterCredential(bundleId, signature));
+    }
+
+    public void addGameCenterLoginToAccount(string accountUsername, string accountPwd, string accountType, string playerId, string bundleId, Dictionary<string, string> signature)
+    {
+        addLoginToAccount(accountUsername, accountPwd, accountType, OldSOLVEDEXAuth.LoginType.GAME_CENTER, playerId, gameCenterCredential(bundleId, signature));
+    }
+
+    public void getTokenWithGameCenter(string playerId, string bundleId, Dictionary<string, string> signature)
+    {
+        getToken(OldSOLVEDEXAuth.LoginType.GAME_CENTER, playerId, gameCenterCredential(bundleId, signature));
+    }
+
+    public void createNewGooglePlayAccount(string playerId, string authToken)
+    {
+        createAccount(OldSOLVEDEXAuth.RequestType.CREATE_GOOGLEPLAY, OldSOLVEDEXAuth.LoginType.GOOGLE_PLAY, playerId, authToken);
+    }
+
+    public void getExistingAccountsWithGooglePlay(string playerId, string authToken)
+    {
+        getExistingAccounts(OldSOLVEDEXAuth.LoginType.GOOGLE_PLAY, playerId, authToken);
+    }
+
+    public void addGooglePlayLoginToAccount(string accountUsername, string accountPwd, string accountType, string playerId, string authToken)
+    {
+        addLoginToAccount(accountUsername, accountPwd, accountType, OldSOLVEDEXAuth.LoginType.GOOGLE_PLAY, playerId, authToken);
+    }
+
+    public void getTokenWithGooglePlay(string playerId, string authToken)
+    {
+        getToken(OldSOLVEDEXAuth.LoginType.GOOGLE_PLAY, playerId, authToken);
+    }
+
+    public void createNewAmazonAccount(string userId, string authToken)
+    {
+        createAccount(OldSOLVEDEXAuth.RequestType.CREATE_AMAZON, OldSOLVEDEXAuth.LoginType.AMAZON, userId, authToken);
+    }
+
+    public void getExistingAccountsWithAmazon(string userId, string authToken)
+    {
+        getExistingAccounts(OldSOLVEDEXAuth.LoginType.AMAZON, userId, authToken);
+    }
+
+    public void addAmazonLoginToAccount(string accountUsername, string accountPwd, string accountType, string userId, string authToken)
+    {
+        addLoginToAccount(accountUsername, accountPwd, accountType, OldSOLVEDEXAuth.LoginType.AMAZON, userId, authToken);
+    }
+
+    public void getTokenWithAmazon(string userId, string authToken)
+    {
+        getToken(OldSOLVEDEXAuth.LoginType.AMAZON, userId, authToken);
+    }
+
+    /// <summary>
+    /// The Game Center signature travels as one JSON credential together with the bundle id.
+    /// </summary>
+    private static string gameCenterCredential(string bundleId, Dictionary<string, string> signature)
+    {
+        Hashtable json = new Hashtable();
+        json["bid"] = bundleId;
+        if (signature != null)
+        {
+            foreach (KeyValuePair<string, string> item in signature)
+            {
+                json[item.Key] = item.Value;
+            }
+        }
+        return HTTP.JsonSerializer.Encode(json);
+    }
+
+    private void createAccount(OldSOLVEDEXAuth.RequestType requestType, string loginType, string username, string password)
+    {
+        ensureInitialized();
+        plugin.LoginWithCredentials(loginType, username, password, true,
+            delegate(AuthClientLoginData loginData)
+            {
+                if (AccountCreated != null)
+                {
+                    AccountCreated(this, new AuthAccountCreationEventArgs()
+                    {
+                        username = username,
+                        password = password,
+                        userGameId = loginData.userGameId,
+                        loginType = loginType,
+                        token = loginData.token,
+                        timeCreated = SystemTime.GetTimeInMs(),
+                    });
+                }
+            },
+            delegate(AuthClientPlugin.AuthClientError error, string message)
+            {
+                raiseError(requestType, error, message);
+            });
+    }
+
+    private void getExistingAccounts(string loginType, string username, string password)
+    {
+        ensureInitialized();
+        plugin.GetExistingAccounts(loginType, username, password,
+            delegate(string accountsJson)
+            {
+                if (ExistingAccountsReceived != null)
+                {
+                    ExistingAccountsReceived(this, new AuthExistingAccountsEventArgs() { accountsJson = accountsJson });
+                }
+            },
+            delegate(AuthClientPlugin.AuthClientError error, string message)
+            {
+                raiseError(OldSOLVEDEXAuth.RequestType.EXISTING_ACCOUNTS, error, message);
+            });
+    }
+
+    private void addLoginToAccount(string accountUsername, string accountPwd, string accountType, string loginType, string username, string password)
+    {
+        ensureInitialized();
+        plugin.BindLogin(accountUsername, accountPwd, accountType, loginType, username, password,
+            delegate(string boundUserGameId)
+            {
+                if (LoginBound != null)
+                {
+                    LoginBound(this, new AuthBindEventArgs()
+                    {
+                        username = username,
+                        password = password,
+                        userGameId = boundUserGameId,
+                        loginType = loginType,
+                    });
+                }
+            },
+            delegate(AuthClientPlugin.AuthClientError error, string message)
+            {
+                raiseError(OldSOLVEDEXAuth.RequestType.BIND_LOGIN, error, message);
+            });
+    }
+
+    private void getToken(string loginType, string username, string password)
+    {
+        ensureInitialized();
+        plugin.LoginWithCredentials(loginType, username, password, false,
+            delegate(AuthClientLoginData loginData)
+            {
+                if (TokenReceived != null)
+                {
+                    TokenReceived(this, new AuthTokenEventArgs()
+                    {
+                        token = loginData.token,
+                        userGameId = loginData.userGameId,
+                        updateUserGameId = loginData.userChanged,
+                    });
+                }
+            },
+            delegate(AuthClientPlugin.AuthClientError error, string message)
+            {
+                raiseError(OldSOLVEDEXAuth.RequestType.TOKEN, error, message);
+            });
+    }
+
+    private void raiseError(OldSOLVEDEXAuth.RequestType requestType, AuthClientPlugin.AuthClientError error, string message)
+    {
+        if (RequestFailed != null)
+        {
+            RequestFailed(this, new AuthErrorArgs() { requestType = (int)requestType, id = (int)error, message = message });
+        }
+    }
+    #endregion Platform accounts
+}

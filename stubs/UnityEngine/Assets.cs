@@ -1,0 +1,327 @@
+// Stand-in for the Unity engine API: asset types (textures, sprites, text, audio clips, shaders,
+// materials, meshes, asset bundles). Assets the project does not hold arrive blank.
+using System;
+using System.Collections.Generic;
+using System.Text;
+
+namespace UnityEngine
+{
+    public class Texture : Object
+    {
+        public virtual int width { get; set; }
+        public virtual int height { get; set; }
+        public float mipMapBias { get; set; }
+        public Vector2 texelSize { get { return new Vector2(width > 0 ? 1f / width : 0f, height > 0 ? 1f / height : 0f); } }
+    }
+
+    // Holds its pixels in memory; LoadImage keeps the encoded bytes and reads the size from the PNG/JPEG header.
+    public class Texture2D : Texture
+    {
+        private static Texture2D white;
+        private Color32[] pixels;
+        private byte[] encoded;
+
+        // A blank texture asset.
+        private Texture2D() : this(0, 0) { }
+
+        public Texture2D(int width, int height)
+        {
+            Resize(width, height);
+        }
+
+        public static Texture2D whiteTexture
+        {
+            get
+            {
+                if (white == null)
+                {
+                    white = new Texture2D(4, 4) { name = "whiteTexture" };
+                    for (int i = 0; i < white.pixels.Length; i++)
+                        white.pixels[i] = new Color32(255, 255, 255, 255);
+                }
+                return white;
+            }
+        }
+
+        private void Resize(int w, int h)
+        {
+            width = w;
+            height = h;
+            pixels = new Color32[Math.Max(0, w * h)];
+        }
+
+        public Color GetPixel(int x, int y)
+        {
+            x = Mathf.Clamp(x, 0, width - 1);
+            y = Mathf.Clamp(y, 0, height - 1);
+            return pixels[y * width + x];
+        }
+
+        public void SetPixel(int x, int y, Color color)
+        {
+            if (x >= 0 && x < width && y >= 0 && y < height)
+                pixels[y * width + x] = color;
+        }
+
+        // Copies pixels from the active render target (the screen has no pixels: they read as clear).
+        public void ReadPixels(Rect source, int destX, int destY)
+        {
+            RenderTexture rt = RenderTexture.active;
+            for (int y = 0; y < (int)source.height; y++)
+            {
+                for (int x = 0; x < (int)source.width; x++)
+                {
+                    int sx = (int)source.x + x, sy = (int)source.y + y;
+                    Color32 c = new Color32();
+                    if (rt != null && sx >= 0 && sx < rt.width && sy >= 0 && sy < rt.height)
+                        c = rt.pixels[sy * rt.width + sx];
+                    if (destX + x < width && destY + y < height)
+                        pixels[(destY + y) * width + destX + x] = c;
+                }
+            }
+        }
+
+        public bool LoadImage(byte[] data)
+        {
+            int w, h;
+            if (data == null || !ReadImageSize(data, out w, out h))
+                return false;
+            encoded = data;
+            Resize(w, h);
+            return true;
+        }
+
+        private static bool ReadImageSize(byte[] d, out int w, out int h)
+        {
+            w = h = 0;
+            // PNG: signature, then the IHDR chunk with big-endian width and height.
+            if (d.Length >= 24 && d[0] == 0x89 && d[1] == (byte)'P' && d[2] == (byte)'N' && d[3] == (byte)'G')
+            {
+                w = (d[16] << 24) | (d[17] << 16) | (d[18] << 8) | d[19];
+                h = (d[20] << 24) | (d[21] << 16) | (d[22] << 8) | d[23];
+                return true;
+            }
+            // JPEG: walk the segments up to a start-of-frame marker.
+            if (d.Length >= 4 && d[0] == 0xFF && d[1] == 0xD8)
+            {
+                int i = 2;
+                while (i + 9 < d.Length)
+                {
+                    if (d[i] != 0xFF) { i++; continue; }
+                    byte marker = d[i + 1];
+                    int len = (d[i + 2] << 8) | d[i + 3];
+                    if (marker >= 0xC0 && marker <= 0xCF && marker != 0xC4 && marker != 0xC8 && marker != 0xCC)
+                    {
+                        h = (d[i + 5] << 8) | d[i + 6];
+                        w = (d[i + 7] << 8) | d[i + 8];
+                        return true;
+                    }
+                    i += 2 + len;
+                }
+            }
+            return false;
+        }
+    }
+
+    // A render target; nothing renders into it, so it keeps its cleared pixels.
+    public class RenderTexture : Texture
+    {
+        internal readonly Color32[] pixels;
+
+        public RenderTexture(int width, int height, int depth)
+        {
+            this.width = width;
+            this.height = height;
+            pixels = new Color32[Math.Max(0, width * height)];
+        }
+
+        public static RenderTexture active { get; set; }
+    }
+
+    public class Sprite : Object
+    {
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+        public Rect textureRect { get { return rect; } }
+        public Vector2 textureRectOffset { get { return Vector2.zero; } }
+        public Vector2 pivot { get; private set; }
+        public bool packed { get { return false; } }
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
+        {
+            return new Sprite { texture = texture, rect = rect, pivot = pivot, name = texture != null ? texture.name : string.Empty };
+        }
+    }
+
+    public class TextAsset : Object
+    {
+        private readonly byte[] data;
+
+        public TextAsset() : this(string.Empty) { }
+        public TextAsset(string text) { data = Encoding.UTF8.GetBytes(text ?? string.Empty); }
+        public TextAsset(byte[] bytes) { data = bytes ?? new byte[0]; }
+
+        public string text { get { return Encoding.UTF8.GetString(data); } }
+        public byte[] bytes { get { return data; } }
+        public override string ToString() { return text; }
+    }
+
+    public class Font : Object
+    {
+    }
+
+    public class AudioClip : Object
+    {
+        public float length { get; set; }
+    }
+
+    public class Shader : Object
+    {
+        private static readonly Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
+
+        // Every shader name resolves to one shared blank shader of that name.
+        public static Shader Find(string name)
+        {
+            Shader s;
+            if (!shaders.TryGetValue(name, out s))
+            {
+                s = new Shader { name = name };
+                shaders[name] = s;
+            }
+            return s;
+        }
+    }
+
+    public class Material : Object
+    {
+        private readonly Dictionary<string, object> properties = new Dictionary<string, object>();
+
+        // A blank material asset.
+        private Material() : this((Shader)null) { }
+
+        public Material(Shader shader) { this.shader = shader; name = shader != null ? shader.name : string.Empty; }
+        public Material(Material source)
+        {
+            shader = source.shader;
+            name = source.name;
+            foreach (KeyValuePair<string, object> p in source.properties)
+                properties[p.Key] = p.Value;
+        }
+
+        public Shader shader { get; set; }
+        public int renderQueue { get; set; } = -1;
+        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
+        public Color color { get { object v; return properties.TryGetValue("_Color", out v) && v is Color ? (Color)v : Color.white; } set { SetColor("_Color", value); } }
+
+        public void SetFloat(string name, float value) { properties[name] = value; }
+        public float GetFloat(string name) { object v; return properties.TryGetValue(name, out v) && v is float ? (float)v : 0f; }
+        public void SetVector(string name, Vector4 value) { properties[name] = value; }
+        public void SetColor(string name, Color value) { properties[name] = value; }
+        public void SetTexture(string name, Texture value) { properties[name] = value; }
+        public Texture GetTexture(string name) { object v; return properties.TryGetValue(name, out v) ? v as Texture : null; }
+    }
+
+    public class MaterialPropertyBlock
+    {
+        private readonly Dictionary<string, object> properties = new Dictionary<string, object>();
+
+        public void SetColor(string name, Color value) { properties[name] = value; }
+        public void SetFloat(string name, float value) { properties[name] = value; }
+        public void SetTexture(string name, Texture value) { properties[name] = value; }
+        public void Clear() { properties.Clear(); }
+
+        internal void CopyTo(MaterialPropertyBlock other)
+        {
+            other.properties.Clear();
+            foreach (KeyValuePair<string, object> p in properties)
+                other.properties[p.Key] = p.Value;
+        }
+    }
+
+    public sealed class Mesh : Object
+    {
+        private readonly Dictionary<int, int[]> subMeshes = new Dictionary<int, int[]>();
+
+        public Vector3[] vertices { get; set; } = new Vector3[0];
+        public Vector2[] uv { get; set; } = new Vector2[0];
+        public Color32[] colors32 { get; set; } = new Color32[0];
+        public int subMeshCount { get; set; } = 1;
+        public Bounds bounds { get; private set; }
+
+        public int[] triangles
+        {
+            get { int[] t; return subMeshes.TryGetValue(0, out t) ? t : new int[0]; }
+            set { subMeshes[0] = value ?? new int[0]; }
+        }
+
+        public void SetTriangles(int[] triangles, int submesh) { subMeshes[submesh] = triangles ?? new int[0]; }
+        public int[] GetTriangles(int submesh) { int[] t; return subMeshes.TryGetValue(submesh, out t) ? t : new int[0]; }
+        public void MarkDynamic() { }
+        public void Optimize() { }
+
+        public void RecalculateBounds()
+        {
+            if (vertices.Length == 0)
+            {
+                bounds = new Bounds(Vector3.zero, Vector3.zero);
+                return;
+            }
+            Bounds b = new Bounds(vertices[0], Vector3.zero);
+            foreach (Vector3 v in vertices)
+                b.Encapsulate(v);
+            bounds = b;
+        }
+    }
+
+    public struct Hash128 : IEquatable<Hash128>
+    {
+        private readonly uint u0, u1, u2, u3;
+
+        public Hash128(uint u32_0, uint u32_1, uint u32_2, uint u32_3) { u0 = u32_0; u1 = u32_1; u2 = u32_2; u3 = u32_3; }
+
+        public bool isValid { get { return u0 != 0 || u1 != 0 || u2 != 0 || u3 != 0; } }
+        public bool Equals(Hash128 o) { return u0 == o.u0 && u1 == o.u1 && u2 == o.u2 && u3 == o.u3; }
+        public override bool Equals(object obj) { return obj is Hash128 && Equals((Hash128)obj); }
+        public override int GetHashCode() { return (int)(u0 ^ u1 ^ u2 ^ u3); }
+        public override string ToString() { return string.Format("{0:x8}{1:x8}{2:x8}{3:x8}", u0, u1, u2, u3); }
+    }
+
+    // The download cache: nothing is ever cached here, every bundle is fetched.
+    public static class Caching
+    {
+        public static bool ready { get { return true; } }
+        public static bool IsVersionCached(string url, Hash128 hash) { return false; }
+    }
+
+    // An asset bundle whose contents the stand-in engine cannot read: it names no assets, and
+    // asset loads go to Resources (blank assets).
+    public class AssetBundle : Object
+    {
+        internal AssetBundle(string name) { this.name = name; }
+
+        public string[] GetAllAssetNames() { return new string[0]; }
+        public bool Contains(string name) { return false; }
+        public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
+        public Object LoadAsset(string name, Type type) { return Resources.Load(name, type); }
+        public T LoadAsset<T>(string name) where T : Object { return LoadAsset(name, typeof(T)) as T; }
+        public AssetBundleRequest LoadAssetAsync(string name, Type type) { return new AssetBundleRequest(LoadAsset(name, type)); }
+        public AssetBundleRequest LoadAllAssetsAsync() { return new AssetBundleRequest(null); }
+        public void Unload(bool unloadAllLoadedObjects) { }
+    }
+
+    public class AssetBundleRequest : AsyncOperation
+    {
+        internal AssetBundleRequest(Object asset) { this.asset = asset; done = true; }
+
+        public Object asset { get; private set; }
+        public Object[] allAssets { get { return asset != null ? new Object[] { asset } : new Object[0]; } }
+    }
+
+    // The manifest of a bundle the stand-in engine cannot read: it lists no bundles.
+    public class AssetBundleManifest : Object
+    {
+        public string[] GetAllAssetBundles() { return new string[0]; }
+        public string[] GetAllDependencies(string assetBundleName) { return new string[0]; }
+        public Hash128 GetAssetBundleHash(string assetBundleName) { return new Hash128(); }
+    }
+}
