@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class Device
+public partial class Device
 {
     public static string getDeviceId()
     {

@@ -6,7 +6,7 @@ using System;
 /// </summary>
 public interface IWebRequest
 {
-    SOLVEDEXWebRequest.Response response { get; }
+    IWebResponse response { get; }
 
     Exception exception { get; }
 }

@@ -47,13 +47,17 @@ public class SOLVEDEXWebRequest : IWebRequest
         }
     }
 
-    public class Response
+    public class Response : IWebResponse
     {
         public byte[] Bytes;
         public Headers headers = new Headers();
         public long status;
 
         public Response() { }
+
+        byte[] IWebResponse.Bytes { get { return Bytes; } }
+
+        long IWebResponse.status { get { return status; } }
     }
 
     // =========
@@ -173,7 +177,7 @@ public class SOLVEDEXWebRequest : IWebRequest
         }
     }
 
-    SOLVEDEXWebRequest.Response IWebRequest.response { get { return response; } }
+    IWebResponse IWebRequest.response { get { return response; } }
 
     Exception IWebRequest.exception { get { return exception; } }
 }

@@ -6,6 +6,7 @@ using Game.Shared;
 using Prime31.TransitionKit;
 using UnityCommon;
 using UnityEngine;
+using Command = Game.Shared.Command;
 
 public class BladeMenuScript : MenuScript
 {

@@ -26,7 +26,7 @@ public class BulletinMenuScript : MenuScript{
 		Game.Shared.Offer offer = GameServerState.Instance.findBestOffer(cmd, false);
 		GameServerState.Instance.applyOffer(cmd, offer);
 			
-		if (GameServerState.Instance.commandValidate(cmd) == ERuleResultResult.accepted) {
+		if (GameServerState.Instance.commandValidate(cmd) == ServerCommand.ValidationCode.VALID) {
 			GameServerState.Instance.commandExecute(cmd);
 		}
 

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using UIExtentions;
 using UnityIAP;
 
 public class BundlePackProperties : SaleStickerProperties 

@@ -1,6 +1,7 @@
 using UnityEngine;
 using Game.Shared;
 using Sirenix.OdinInspector;
+using Game;
 
 public class ConnectionStatusInterpreter : MonoBehaviour
 {
@@ -71,7 +72,7 @@ public class ConnectionStatusInterpreter : MonoBehaviour
             bool spawnPopup = false;
             // Going back to IDLE plays the exit animation in its success variant and closes any
             // open connection popup.
-            if (newStatus == ConnectionStatusRelay.Status.IDLE)
+            if (newStatus == ConnectionStatusRelay.Status.GOOD)
             {
                 wifiBacking.sprite2D = idleGoodColor;
                 SetVisible(false, true);

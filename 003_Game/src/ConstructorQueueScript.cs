@@ -1,15 +1,12 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using UnityCommon.Extensions;
 using System.Text.RegularExpressions;
 using Game;
 using Game.Shared;
 using System;
 using Game.Shared.Command;
 using UnityCommon.Singleton;
-using UnityCommon.Popup;
-using UnityCommon.Pooling;
 using DG.Tweening;
 
 /// <summary>

@@ -5,7 +5,6 @@ using Game.Shared;
 using Game;
 using System.Collections.Generic;
 using DG.Tweening;
-using UnityCommon.Templates;
 using System;
 
 /// <summary>

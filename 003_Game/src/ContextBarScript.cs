@@ -354,6 +354,12 @@ public class ContextBarScript : MenuDefinition
     }
   }
 
+  //Queue a context with no source object or entity.
+  public void QueueContext(Game.ContextStatic context)
+  {
+    QueueContext(null, null, context);
+  }
+
   //Queue the default context for whatever is appropriate here.
   public void ShowDefault()
   {
@@ -456,7 +462,7 @@ public class ContextBarScript : MenuDefinition
   }
 
   //Return the default context given the current state (minigame, visiting or not.)
-  protected Game.ContextStatic DefaultContext()
+  public Game.ContextStatic DefaultContext()
   {
     Game.ContextStatic context = defaultContext;
 

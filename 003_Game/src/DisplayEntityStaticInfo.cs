@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using Game;
-using UnityCommon.Extensions;
 
 /// <summary>
 /// Shows an info popup for an entity after a 0.35 s press; release, drag or destroy removes it.

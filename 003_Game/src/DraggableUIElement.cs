@@ -3,7 +3,6 @@ using UnityEngine;
 using Game;
 using Game.Shared;
 using System.Linq;
-using Sirenix.Utilities;
 using DG.Tweening;
 using UnityCommon.Anim2D;
 using System;

@@ -16,7 +16,8 @@ public class EntityAnchorSet {
     {
 
         GameObject,
-        HUD
+        HUD,
+        ResultSlot
 
     }
 

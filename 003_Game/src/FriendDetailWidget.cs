@@ -6,7 +6,6 @@ using Game.Shared.Command;
 using UnityCommon;
 using UnityCommon.Singleton;
 
-using UnityCommon.Debugger;
 #endregion
 
 public class FriendDetailWidget : MonoBehaviour, IAndroidBackHandleable

@@ -102,7 +102,7 @@ public class GoalMenuScript : MenuScript
 		
 		if (fader != null)
 		{
-			Island currentIsland = GameStateManager.Instance.GetCurrentIsland();
+			IslandDataContainer currentIsland = GameStateManager.Instance.GetCurrentIsland();
 			if (currentIsland == null)
 			{
 				fader.enabled = true;

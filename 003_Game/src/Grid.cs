@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using UnityCommon.Singleton;
 using UnityEngine;
 
-public class Grid : MonoBehaviour {
+public class Grid : MonoBehaviour, Game.IslandService {
    private const float TIME_TO_SELECT = 0.5f;
    private const int TOUCH_THRESHOLD = 20;
    [Range(0, 1024)] public float tileWidth = 1.0f;
@@ -361,7 +361,7 @@ public class Grid : MonoBehaviour {
             float pressTime = 0f;
             Vector2 touchDown = Vector2.zero;
             Vector2 touchUp = Vector2.zero;
-            InputManager.GetTouchUp(0, ref pressTime, ref touchDown, ref touchUp);
+            InputManager.GetTouchUp(0, out pressTime, out touchDown, out touchUp);
 
             float dpi = Screen.dpi;
             // Screen.dpi is 0 when unknown; 160 is used as a baseline.

@@ -2,6 +2,7 @@ using System.Text.RegularExpressions;
 using UnityCommon.Anim2D;
 using UnityCommon.Singleton;
 using UnityEngine;
+using Game;
 
 /// <summary>
 /// The menu shown after a hatch. It offers place, sell and share, and reports through

@@ -8,6 +8,7 @@ using ads;
 using Game;
 using Game.Shared;
 using UnityCommon.Singleton;
+using Game.Shared.Command;
 
 public class IAPMenuScript : IAPMenu 
 {

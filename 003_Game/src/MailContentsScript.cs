@@ -287,7 +287,7 @@ public class MailContentsScript : MonoBehaviour, IAndroidBackHandleable {
             placementArgs.IslandId = selectedAttachment.Attachment.islandId;
 			placementArgs.AttachmentId = selectedAttachmentId;
 
-			var transition = new Prime31.TransitionKit.IslandTransition
+			var transition = new IslandTransition
 			{
 				OnScreenObscured = () =>
 				{

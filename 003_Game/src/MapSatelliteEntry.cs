@@ -165,7 +165,7 @@ public class MapSatelliteEntry : MonoBehaviour
     /// Tint is multiplied, not set: enabling doubles and disabling halves, so each call must flip
     /// the state. The early return keeps repeat calls from compounding.
     /// </summary>
-    public void SetEnabled(bool enabled, bool allowUnavailble)
+    public void SetEnabled(bool enabled, bool allowUnavailble = false)
     {
         if (this.enabled == enabled)
             return;

@@ -292,7 +292,8 @@ public class MenuScript : MonoBehaviour, IAndroidBackHandleable // parent class 
     {
         Block,
         PopMenu,
-        Passthrough
+        Passthrough,
+        RESET
     }
 
     public delegate void PopEventDelegate();

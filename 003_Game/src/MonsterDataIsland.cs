@@ -12,7 +12,7 @@ public class MonsterDataIsland : ScriptableObject
 
     public AnimData2D SleepAnimation;
 
-    public MidiNoteConfig[] NoteConfig;
+    public MidiTrackNoteConfig NoteConfig;
 
-    public MidiAnimConfig[] AnimConfig;
+    public MidiTrackAnimConfig AnimConfig;
 }

@@ -4,6 +4,7 @@ using Game.Shared.Command;
 using Market;
 using UnityCommon;
 using UnityEngine;
+using Game.Shared;
 
 /// <summary>
 /// Purchase popup for a newspaper listing; it stays over its entry and blocks input while a

@@ -414,7 +414,7 @@ public class NewspaperMenuScript : MenuScript
 
 		// The market menu is pushed only after this menu pops, and it is given the same target.
 		target.ActiveMenu = UIManager.Instance.PushMenu("menu_market_user", null);
-		target.ActiveMenu.GetComponent<MarketMenuUser>().Init(fetchInitialAction: true);
+		target.ActiveMenu.GetComponent<MarketMenuUser>().Init(returnToPaper: true);
 		target.ActiveMenu.GetComponent<MarketMenuUser>().FetchMarket(args.owner.user);
         target.ActiveMenu.GetComponent<MarketMenuUser>().target = target;
     }
@@ -424,7 +424,7 @@ public class NewspaperMenuScript : MenuScript
         UIManager.Instance.PopMenu();
 
         target.ActiveMenu = UIManager.Instance.PushMenu("menu_market_user", null);
-		target.ActiveMenu.GetComponent<MarketMenuUser>().Init(fetchInitialAction: true);
+		target.ActiveMenu.GetComponent<MarketMenuUser>().Init(returnToPaper: true);
 		target.ActiveMenu.GetComponent<MarketMenuUser>().FetchMarket(paperListing.owner.user);
 		target.ActiveMenu.GetComponent<MarketMenuUser>().target = target;
 		target.ActiveMenu.GetComponent<MarketMenuUser>().FocusOn(paperListing.listing);

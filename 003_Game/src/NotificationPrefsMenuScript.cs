@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityCommon;
 using Options;
+using Game;
 
 public class NotificationPrefsMenuScript : MenuScript
 {

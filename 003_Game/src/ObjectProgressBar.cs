@@ -119,7 +119,7 @@ public class ObjectProgressBar : MonoBehaviour
 		gameEntity.onEntityFlipped += UIGameEntity_onEntityFlipped;
 	}
 
-	public void FadeIn(string reason)
+	public void FadeIn(string reason = null)
 	{
 		foreach(Graphic g in GetComponentsInChildren<Graphic>())
 		{
@@ -127,7 +127,7 @@ public class ObjectProgressBar : MonoBehaviour
 		}
 	}
 
-	public void FadeOut(string reason)
+	public void FadeOut(string reason = null)
 	{
 		// Any registered reason blocks fading out for that reason only; fading in is never
 		// blocked.

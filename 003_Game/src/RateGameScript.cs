@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using UnityCommon;
+using Game;
 
 public class RateGameScript : MenuScript
 {

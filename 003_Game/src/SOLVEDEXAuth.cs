@@ -49,8 +49,10 @@ public class SOLVEDEXAuth : SingletonBehaviour<SOLVEDEXAuth>
         get { return token; }
     }
 
-    void Awake()
+    protected override void Awake()
     {
+        base.Awake();
+
         // The plugin is created first and this object's handlers attached before anyone else's,
         // so the id and token are already up to date when the game's own handlers run.
         plugin = new AuthClientPlugin();
@@ -58,13 +60,14 @@ public class SOLVEDEXAuth : SingletonBehaviour<SOLVEDEXAuth>
         plugin.OnLogout += Plugin_OnLogout;
     }
 
-    void OnDestroy()
+    protected override void OnDestroy()
     {
         if (plugin != null)
         {
             plugin.OnLoginSuccess -= Plugin_OnLoginSuccess;
             plugin.OnLogout -= Plugin_OnLogout;
         }
+        base.OnDestroy();
     }
 
     private void Plugin_OnLoginSuccess(AuthClientLoginData loginData)

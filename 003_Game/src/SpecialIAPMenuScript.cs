@@ -4,6 +4,7 @@ using UnityCommon;
 using Game;
 using Game.Shared.Command;
 using Game.Shared;
+using Singleton = UnityCommon.Singleton;
 
 /// <summary>
 /// Menu listing limited-time offers; it links itself to the IAP handler on open so purchase results

@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityCommon;
 using Game;
 using Game.Shared;
+using Singleton = UnityCommon.Singleton;
 
 /// <summary>
 /// Sums collectable diamond and coin mail attachments into a reward popup and collects them when it

@@ -1,6 +1,4 @@
 using Game;
-using UnityCommon.GUI;
-using UnityCommon.Sprites;
 using UnityEngine;
 
 public class TapjoyRewardEntry : EntityStaticRepresentation

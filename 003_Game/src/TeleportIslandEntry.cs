@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using Game;
 using UnityEngine;
-using UnityCommon.Sprites;
 
 public class TeleportIslandEntry : MonoBehaviour
 {

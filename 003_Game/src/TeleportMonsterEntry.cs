@@ -3,7 +3,6 @@ using Game;
 using Game.Shared;
 using Game.Shared.Command;
 using UnityEngine;
-using UnityCommon.Sprites;
 
 public class TeleportMonsterEntry : MonoBehaviour
 {

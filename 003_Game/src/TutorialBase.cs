@@ -376,13 +376,25 @@ public class TutorialBase : MonoBehaviour
 
     protected UIGameEntity FindUIGameEntity(Game.EntityStatic entityStatic)
     {
-        Grid g = islandGrid;
-        if (g == null || entityStatic == null)
+        return FindUIGameEntity(islandGrid, entityStatic);
+    }
+
+    /// <summary>
+    /// The first object of that kind on the grid; with no grid given, on the grid of the island
+    /// shown.
+    /// </summary>
+    public static UIGameEntity FindUIGameEntity(Grid grid, Game.EntityStatic entityStatic)
+    {
+        if (grid == null)
+        {
+            grid = Object.FindObjectOfType<Grid>();
+        }
+        if (grid == null || entityStatic == null)
         {
             return null;
         }
 
-        foreach (UIGameEntity entity in g.IslandEntityMap.Values)
+        foreach (UIGameEntity entity in grid.IslandEntityMap.Values)
         {
             if (entity != null && entity.EntityStatic != null && entity.EntityStatic.getDatabaseID() == entityStatic.getDatabaseID())
             {

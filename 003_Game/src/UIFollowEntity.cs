@@ -6,6 +6,14 @@ public class UIFollowEntity : UIFollowPosition
     private UIGameEntity targetEntity;
     private AnimRenderer2D animRenderer;
 
+    /// <summary>
+    /// Follows the entity at the offset already set on this component.
+    /// </summary>
+    public void Init(UIGameEntity targetEntity)
+    {
+        Init(targetEntity, localOffset);
+    }
+
     public void Init(UIGameEntity targetEntity, Vector2 localOffset)
     {
         this.targetEntity = targetEntity;

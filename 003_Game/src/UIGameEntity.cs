@@ -1206,7 +1206,7 @@ public class UIGameEntity :  MonoBehaviour, IAndroidBackHandleable
   {
     if (args.confirmed)
     {
-      if (args.speedupOption == SpeedupConfirmationScript.SpeedupOption.GEMS)
+      if (args.speedupOption == SpeedupConfirmationScript.SpeedupOption.DIAMONDS)
       {
         SpeedUpStructure();
       }

@@ -6,7 +6,6 @@ using Game;
 using Game.Shared;
 using Game.Shared.Command;
 using Sirenix.OdinInspector;
-using UnityCommon.Anim;
 using UnityCommon.Anim2D;
 using UnityCommon.Singleton;
 using UnityEngine;

@@ -3,7 +3,6 @@ using Game;
 using Game.Shared;
 using Game.Shared.Command;
 using Sirenix.OdinInspector;
-using UnityCommon.Anim;
 using UnityCommon.Singleton;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using Game;
 using Game.Shared;
 using Game.Shared.Command;
-using UnityCommon.Anim;
 using UnityCommon.Singleton;
 using UnityEngine;
 

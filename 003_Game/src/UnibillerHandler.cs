@@ -6,7 +6,6 @@ using Game.Shared;
 using Game.Shared.Command;
 using MailSystem;
 using Unibill;
-using Unibill.Impl;
 using UnityEngine;
 using javax.json;
 

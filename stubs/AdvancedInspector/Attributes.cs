@@ -7,7 +7,6 @@ namespace AdvancedInspector
     /// <summary>
     /// Turns on the advanced inspector for a class.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct)]
     public class AdvancedInspectorAttribute : Attribute
     {
         public bool InspectDefaultItems { get; set; }
@@ -35,7 +34,6 @@ namespace AdvancedInspector
     /// Shows a member in the inspector, ordered by Priority; with MethodName it is shown only while
     /// that method returns Condition.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property | AttributeTargets.Method)]
     public class InspectAttribute : Attribute
     {
         public int Priority { get; set; }
@@ -85,7 +83,6 @@ namespace AdvancedInspector
     /// <summary>
     /// Puts a member into a named, ordered group.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property | AttributeTargets.Method)]
     public class GroupAttribute : Attribute
     {
         public string Name { get; set; }
@@ -113,7 +110,6 @@ namespace AdvancedInspector
     /// <summary>
     /// Draws a member with the named field editor.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class FieldEditorAttribute : Attribute
     {
         public string Type { get; set; }
@@ -147,7 +143,6 @@ namespace AdvancedInspector
     /// <summary>
     /// Base of attributes that pick a custom field drawer.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public abstract class FieldAttribute : Attribute
     {
     }

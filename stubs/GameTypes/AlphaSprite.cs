@@ -21,9 +21,9 @@ public class AlphaSprite : ScriptableObject
     }
 
     /// <summary>
-    /// Wraps a plain sprite, which has no separate alpha texture.
+    /// A plain sprite, which has no separate alpha texture, wrapped on the fly.
     /// </summary>
-    public static explicit operator AlphaSprite(Sprite sprite)
+    public static implicit operator AlphaSprite(Sprite sprite)
     {
         if ((object)sprite == null)
         {

@@ -4,12 +4,10 @@ using System;
 
 namespace SharpLua
 {
-    [AttributeUsage(AttributeTargets.Class)]
     public class LuaModuleAttribute : Attribute
     {
     }
 
-    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Method)]
     public class LuaFunctionAttribute : Attribute
     {
     }

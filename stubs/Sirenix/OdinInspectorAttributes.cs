@@ -17,7 +17,6 @@ namespace Sirenix.OdinInspector
     /// <summary>
     /// Keeps an attribute on a list itself rather than on each of its elements.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Class)]
     public class DontApplyToListElementsAttribute : Attribute
     {
     }

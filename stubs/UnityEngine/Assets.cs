@@ -214,7 +214,6 @@ namespace UnityEngine
         public Color color { get { object v; return properties.TryGetValue("_Color", out v) && v is Color ? (Color)v : Color.white; } set { SetColor("_Color", value); } }
 
         public void SetFloat(string name, float value) { properties[name] = value; }
-        public float GetFloat(string name) { object v; return properties.TryGetValue(name, out v) && v is float ? (float)v : 0f; }
         public void SetVector(string name, Vector4 value) { properties[name] = value; }
         public void SetColor(string name, Color value) { properties[name] = value; }
         public void SetTexture(string name, Texture value) { properties[name] = value; }
@@ -226,9 +225,6 @@ namespace UnityEngine
         private readonly Dictionary<string, object> properties = new Dictionary<string, object>();
 
         public void SetColor(string name, Color value) { properties[name] = value; }
-        public void SetFloat(string name, float value) { properties[name] = value; }
-        public void SetTexture(string name, Texture value) { properties[name] = value; }
-        public void Clear() { properties.Clear(); }
 
         internal void CopyTo(MaterialPropertyBlock other)
         {
@@ -255,7 +251,6 @@ namespace UnityEngine
         }
 
         public void SetTriangles(int[] triangles, int submesh) { subMeshes[submesh] = triangles ?? new int[0]; }
-        public int[] GetTriangles(int submesh) { int[] t; return subMeshes.TryGetValue(submesh, out t) ? t : new int[0]; }
         public void MarkDynamic() { }
         public void Optimize() { }
 
@@ -279,7 +274,6 @@ namespace UnityEngine
 
         public Hash128(uint u32_0, uint u32_1, uint u32_2, uint u32_3) { u0 = u32_0; u1 = u32_1; u2 = u32_2; u3 = u32_3; }
 
-        public bool isValid { get { return u0 != 0 || u1 != 0 || u2 != 0 || u3 != 0; } }
         public bool Equals(Hash128 o) { return u0 == o.u0 && u1 == o.u1 && u2 == o.u2 && u3 == o.u3; }
         public override bool Equals(object obj) { return obj is Hash128 && Equals((Hash128)obj); }
         public override int GetHashCode() { return (int)(u0 ^ u1 ^ u2 ^ u3); }
@@ -314,7 +308,6 @@ namespace UnityEngine
         internal AssetBundleRequest(Object asset) { this.asset = asset; done = true; }
 
         public Object asset { get; private set; }
-        public Object[] allAssets { get { return asset != null ? new Object[] { asset } : new Object[0]; } }
     }
 
     // The manifest of a bundle the stand-in engine cannot read: it lists no bundles.

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine API: random numbers, log types, gradients, immediate-mode GUI,
-// serialization callbacks, message options and assertions.
+// serialization callbacks and assertions.
 using System;
 
 namespace UnityEngine
@@ -9,8 +9,6 @@ namespace UnityEngine
         private static System.Random rng = new System.Random();
 
         public static void InitState(int seed) { rng = new System.Random(seed); }
-
-        public static float value { get { return (float)rng.NextDouble(); } }
 
         // Integer range: min inclusive, max exclusive (max if max <= min).
         public static int Range(int min, int max) { return max > min ? rng.Next(min, max) : min; }

@@ -80,11 +80,6 @@ namespace UnityEngine
             names.Add(layerName);
             return names.Count - 1;
         }
-
-        public static string LayerToName(int layer)
-        {
-            return layer >= 0 && layer < names.Count ? names[layer] : string.Empty;
-        }
     }
 
     public class Collider : Component
@@ -97,7 +92,6 @@ namespace UnityEngine
         }
 
         public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
 
         public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 

@@ -61,7 +61,7 @@ namespace UnityEngine
             if (propertyBlock != null)
                 propertyBlock.CopyTo(dest);
             else
-                dest.Clear();
+                new MaterialPropertyBlock().CopyTo(dest);
         }
     }
 
@@ -83,7 +83,6 @@ namespace UnityEngine
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
         public bool flipX { get; set; }
-        public bool flipY { get; set; }
     }
 
     public class MeshFilter : Component
@@ -114,7 +113,6 @@ namespace UnityEngine
         public float depth { get; set; }
         public int cullingMask { get; set; } = -1;
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-        public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public TransparencySortMode transparencySortMode { get; set; }
         public RenderTexture targetTexture { get; set; }
         public int pixelWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
@@ -230,16 +228,10 @@ namespace UnityEngine
         }
     }
 
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-
     public sealed class Canvas : Behaviour
     {
-        public RenderMode renderMode { get; set; }
         public Camera worldCamera { get; set; }
         public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public bool overrideSorting { get; set; }
-        public float scaleFactor { get; set; } = 1f;
 
         public bool isRootCanvas
         {

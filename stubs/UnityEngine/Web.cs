@@ -17,7 +17,7 @@ namespace UnityEngine
         {
             if (body.Length > 0)
                 body.Append('&');
-            body.Append(Uri.EscapeDataString(fieldName)).Append('=').Append(Uri.EscapeDataString(value ?? string.Empty));
+            body.Append(WWW.EscapeURL(fieldName)).Append('=').Append(WWW.EscapeURL(value ?? string.Empty));
         }
 
         public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }

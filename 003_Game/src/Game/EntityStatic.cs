@@ -16,6 +16,13 @@ namespace Game
         [AdvancedInspector.DescriptorAttribute("Icon", "Store / Vault Icon"), Inspect(Priority = 100), Group("Audio / Visual")]
         public AlphaSpriteRef IconRef = new AlphaSpriteRef();
 
+        /// <summary>
+        /// The icon itself, for screens that set it straight on a sprite; IconRef is the one loaded
+        /// through the DLC lookup.
+        /// </summary>
+        [Inspect, Group("Audio / Visual")]
+        public AlphaSprite Icon;
+
         [Inspect, Group("Audio / Visual")]
         public FontProperties fontProperties;
 

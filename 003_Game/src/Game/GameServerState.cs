@@ -20,7 +20,6 @@ using Localization.Sources;
 using Market;
 using MailSystem;
 using Options;
-using UnityCommon.Save;
 using UnityCommon.Util;
 using UnityCommon.Singleton;
 using System.Linq;
@@ -424,7 +423,7 @@ namespace Game
         {
             return new BetterList<InventoryEntity>();
         }
-        public static void ReturnInventoryEntityList(IList<InventoryEntity> list, bool returnItems)
+        public static void ReturnInventoryEntityList(IList<InventoryEntity> list, bool returnItems = true)
         {
         }
 
@@ -2356,6 +2355,16 @@ namespace Game
             return true;
         }
 
+        /// <summary>
+        /// Same as the out form, for callers that only need the progress.
+        /// </summary>
+        public CraftingProgress craftingProgress(Entity obj)
+        {
+            CraftingProgress ret;
+            craftingProgress(obj, out ret);
+            return ret;
+        }
+
         Dictionary<int, CraftingProgress> CraftingProgressCache = new Dictionary<int, CraftingProgress>();
 
         /// <summary>
@@ -2806,6 +2815,14 @@ namespace Game
             return new GameVerifyPurchase(receipt, purchaseCommand, platform);
         }
 
+        /// <summary>
+        /// Verification of a receipt that comes without its purchase command; it is sent now.
+        /// </summary>
+        public GameVerifyPurchase verifyPurchase(string receipt, string platform)
+        {
+            return new GameVerifyPurchase(getTime(), receipt, platform);
+        }
+
         public void sendNotificationToken(string token, string platform)
         {
             ServerCommand command = new GameNotificationToken(getTime(), token, platform);
@@ -2926,7 +2943,7 @@ namespace Game
             return new GameEntityMute(getTime(), item.getInstanceId(), volume);
         }
 
-        public GameHatcherCollect hatcherCollect(Entity item, int gridId, int x, int y, bool flip)
+        public GameHatcherCollect hatcherCollect(Entity item, int gridId, int x = -1, int y = -1, bool flip = false)
         {
             return new GameHatcherCollect(getTime(), item.getInstanceId(), gridId, x, y, flip);
         }
@@ -4330,7 +4347,7 @@ namespace Game
             return getUIPlayer().hasIsland(p);
         }
 
-        public GameEntityRefreshFavorite refreshFavorites(int instanceId)
+        public GameEntityRefreshFavorite refreshFavorites(int instanceId = 0)
         {
             return new GameEntityRefreshFavorite(getTime(), instanceId);
         }

@@ -69,5 +69,30 @@ namespace Game
             }
             
         }
+
+        /// <summary>
+        /// Offers the server sent this player (ResponseOfferView, ResponseOfferAdd and
+        /// ResponseOfferExpire), keyed by offer ID, and the version of that list.
+        /// </summary>
+        public System.Collections.Generic.SortedDictionary<int, Offer> offers = new System.Collections.Generic.SortedDictionary<int, Offer>();
+        public int offersVersionId;
+
+        public void setOffers(int versionId, System.Collections.Generic.SortedDictionary<int, Offer> newOffers)
+        {
+            offersVersionId = versionId;
+            offers = newOffers;
+        }
+
+        public void addOffer(int versionId, Offer offer)
+        {
+            offersVersionId = versionId;
+            offers[offer.getDatabaseID()] = offer;
+        }
+
+        public void removeOffer(int versionId, int offerId)
+        {
+            offersVersionId = versionId;
+            offers.Remove(offerId);
+        }
     }
 }

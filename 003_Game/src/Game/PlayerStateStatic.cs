@@ -1,6 +1,5 @@
 using Role = Game.Shared.PlayerStateStaticBase.CommandXPEnum;
 using Sirenix.OdinInspector;
-using Sirenix.Serialization;
 using Game.Shared;
 using UnityEngine;
 

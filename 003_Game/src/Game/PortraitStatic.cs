@@ -3,7 +3,6 @@ using UnityEngine;
 using Game.Shared;
 using Game.Shared.Command;
 using Sirenix.OdinInspector;
-using Sirenix.Serialization;
 
 namespace Game {
     [DataBindable]

@@ -2,7 +2,6 @@ using System;
 using javax.json;
 using UnityEngine;
 using Game.Shared;
-using Sirenix.Serialization;
 
 namespace Game
 {

@@ -44,7 +44,7 @@ namespace Game
             }
         }
 
-        public override void addQuest(PlayerStateBase player, Quest quest, bool isAchievement)
+        public override void addQuest(PlayerStateBase player, Quest quest, bool isAchievement = false)
         {
             base.addQuest(player, quest, isAchievement);
             if (QuestAdded != null) {

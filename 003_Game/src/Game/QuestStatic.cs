@@ -2,7 +2,6 @@ using UnityEngine;
 using javax.json;
 using Game.Shared;
 using Sirenix.OdinInspector;
-using Sirenix.Serialization;
 
 namespace Game
 {
@@ -11,6 +10,18 @@ namespace Game
     [DataBindable]
     public class QuestStatic : QuestStaticBase
     {
+        /// <summary>
+        /// Quest property bits the quest manager checks by name; they sit above the bits of
+        /// PropertiesEnum.
+        /// </summary>
+        public static class Property
+        {
+            /// <summary>
+            /// Announced but not yet playable; the quest manager skips such quests.
+            /// </summary>
+            public const int comingSoon = 1 << 5;
+        }
+
         /// <summary>
         /// Shown in the inspector only while isEditing is true.
         /// </summary>

@@ -4,7 +4,6 @@ using javax.json;
 
 using Game.Shared;
 using Sirenix.OdinInspector;
-using Sirenix.Serialization;
 
 namespace Game
 {

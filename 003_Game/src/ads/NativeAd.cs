@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityCommon.Util;
-using UnityCommon.Logging;
+using BELMEVEL;
 
 namespace ads
 {

@@ -5,6 +5,7 @@ using System;
 using System.Text;
 using System.Linq;
 using UnityCommon.Util;
+using BELMEVEL;
 
 namespace ads {
 	

@@ -4,7 +4,9 @@ namespace UnityCommon.Singleton
 {
     /// <summary>
     /// One shared component of type T. Instance uses the registered object, else one found in the
-    /// scene, else creates a GameObject named after T that survives scene loads.
+    /// scene, else creates a GameObject named after T that survives scene loads. Once destroyed
+    /// while the application quits (and not marked willRecreate), Instance returns null instead of
+    /// building a stray new object.
     /// </summary>
     public class SingletonBehaviour<T> : SingletonBehaviourBase where T : MonoBehaviour
     {
@@ -62,7 +64,7 @@ namespace UnityCommon.Singleton
             if (ReferenceEquals(instance_, this))
             {
                 instance_ = null;
-                destroyed_ = !willRecreate;
+                destroyed_ = applicationQuitting && !willRecreate;
             }
         }
     }

@@ -9,10 +9,20 @@ namespace UnityCommon.Singleton
     public class SingletonBehaviourBase : MonoBehaviour
     {
         /// <summary>
+        /// Set once the application starts quitting; singletons destroyed from then on are not
+        /// created again.
+        /// </summary>
+        protected static bool applicationQuitting = false;
+
+        /// <summary>
         /// Set before a deliberate destroy (a game reset) so the singleton may be created again
-        /// afterwards. A singleton destroyed without it is taken as gone for good, as at shutdown,
-        /// and Instance then returns null instead of building a stray new object.
+        /// afterwards even while quitting.
         /// </summary>
         public bool willRecreate = false;
+
+        protected virtual void OnApplicationQuit()
+        {
+            applicationQuitting = true;
+        }
     }
 }

@@ -644,7 +644,7 @@ namespace Game.Shared
 				return rawRewards;
 			}
 
-			IList<InventoryEntity> modifiedRewards = Game.Shared.GameServerState.GetInventoryEntityList();
+			IList<InventoryEntity> modifiedRewards = Game.GameServerState.GetInventoryEntityList();
 
 			foreach (var reward in rawRewards)
 			{
@@ -1293,7 +1293,7 @@ namespace Game.Shared
 		            // versions before 5501.
 		            if (g.UnlockAtLevel <= 1 || getClientVersion() < 5501)
 		            {
-		                pstate.addGridPopulated(id.Id, g.gridId);
+		                pstate.addGridPopulated(id.Id, g.gridId, getTime());
 		            }
 		        }
 		    }

@@ -33,7 +33,7 @@ namespace Game.Shared {
             return inventory;
         }
 
-        public Inventory filterVisible(bool visible) {
+        public Inventory filterVisible(bool visible = true) {
             List<InventoryEntity> itemList = new List<InventoryEntity>();
             foreach (InventoryEntity inventoryItem in inventory) {
                 if (inventoryItem.getInventoryVisible() == visible) {
@@ -87,6 +87,13 @@ namespace Game.Shared {
             }
 
             return item.getCount();
+        }
+
+        /// <summary>
+        /// Same as count(int), for IDs held in a long.
+        /// </summary>
+        public long count(long searchId) {
+            return count((int)searchId);
         }
 
         //how many stacks the item will occupy in the inventory (available for all items)

@@ -23,7 +23,16 @@ namespace Game.Shared
             XP_MULTIPLIER,
             TIME_MULTIPLIER,
             RARE_MULTIPLIER,
-            REQUIREMENTS_MULTIPLIER
+            REQUIREMENTS_MULTIPLIER,
+
+            // Names the store screens use: coin packs take the gold multiplier, and diamond
+            // (cash) packs the diamond multiplier.
+            COOKIES = GOLD_MULTIPLIER,
+            STORE_COINS = GOLD_MULTIPLIER,
+            TYPE_COINS = GOLD_MULTIPLIER,
+            DIAMONDS = DIAMOND_MULTIPLIER,
+            STORE_CASH = DIAMOND_MULTIPLIER,
+            TYPE_DIAMONDS = DIAMOND_MULTIPLIER
         }
         
         public const string VERSION_KEY = "versionCode";
@@ -203,6 +212,15 @@ namespace Game.Shared
 
         [SerializeField, HideInInspector]
         protected List<string> platforms = new List<string>() { "ios", "android", "amazon", "PC" };
+
+        public Offer()
+        {
+        }
+
+        public Offer(int dataFormat, JsonObject json)
+        {
+            fromJson(dataFormat, json);
+        }
 
         public void fromJson(int dataFormat, JsonObject json)
         {

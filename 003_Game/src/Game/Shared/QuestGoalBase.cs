@@ -46,7 +46,11 @@ namespace Game.Shared {
       CompleteAll,
       CompleteAny,
       BooleanAND,
-      BooleanOR
+      BooleanOR,
+
+      // Names the quest screens use for a single event goal.
+      Goal = Event,
+      Single = Event
     }
 
     public enum OperatorType {
@@ -147,6 +151,13 @@ namespace Game.Shared {
     }
 
     public abstract QuestGoalBase get(int index);
+
+    /// <summary>
+    /// Same as get, in indexer form.
+    /// </summary>
+    public QuestGoalBase this[int index] {
+      get { return get(index); }
+    }
 
     public abstract void set(int index, QuestGoalBase value);
 

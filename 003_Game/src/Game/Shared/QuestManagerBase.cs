@@ -298,7 +298,7 @@ public class QuestManagerBase
 		return player.getCompletedQuests().Contains(quest.getDatabaseID());
 	}
 
-	virtual public void addQuest(PlayerStateBase player, Quest quest, bool isAchievement) {
+	virtual public void addQuest(PlayerStateBase player, Quest quest, bool isAchievement = false) {
         // From this data version on, obsolete quests are silently not added.
         if (GameServerState.Instance.getStaticDataVersion() >= 10632 && quest.getStaticQuest().isObsolete) {
             return;

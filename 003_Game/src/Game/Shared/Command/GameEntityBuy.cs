@@ -217,7 +217,7 @@ namespace Game.Shared.Command {
 		/// <summary>
 		/// Same as cost, but lets the caller choose whether inventory copies count as payment.
 		/// </summary>
-		public List<InventoryEntity> costWithStorage(PlayerState player, bool includeInventory) {
+		public List<InventoryEntity> costWithStorage(PlayerState player, bool includeInventory = false) {
 			var entity = GameServerState.Instance.getStaticData().getItemByID(databaseId);
 			var costs = buyCost(player, entity, islandId, includeInventory);
 			List<InventoryEntity> adjCosts = new List<InventoryEntity>();

@@ -116,7 +116,7 @@ namespace Game.Shared.Command
 						// 10506 on; below that, a new quest starts without counting them.
 						if (GameServerState.Instance.getStaticDataVersion() >= 10506) {
 							for (int i = 0; i < q.getStaticQuest().goals.Count; i++) {
-								if (q.getStaticQuest().goals[i].eventName == QuestEventName.STRUCTURE_OWNED) {
+								if (q.getStaticQuest().goals.get(i).eventName == QuestEventName.STRUCTURE_OWNED) {
 									GameServerState.Instance.getQuestManager().updateOwnedStructures(player, q, when); 
 								}
 							}

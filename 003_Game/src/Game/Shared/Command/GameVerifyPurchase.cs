@@ -40,6 +40,16 @@ namespace Game.Shared.Command
 		{
 		}
 
+		/// <summary>
+		/// A receipt without its purchase command: nothing wraps it, so no offer id goes along.
+		/// </summary>
+		public GameVerifyPurchase(ServerTime when, string receipt, string platform)
+			: base(when)
+		{
+			this.receipt = receipt;
+			this.platform = platform;
+		}
+
 		public override int commandType()
 		{
 			return GameVerifyPurchase.commandCode;

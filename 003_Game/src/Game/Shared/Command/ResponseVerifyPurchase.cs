@@ -214,7 +214,7 @@ namespace Game.Shared.Command
 					foreach (System.Collections.Generic.KeyValuePair<string, MailSystem.Attachment> attach in m.attachments)
 					{
 						MailSystem.Attachment a = attach.Value;
-						InventoryEntity ie = GameServerState.Instance.getStaticData().getItemByID(a.dbId);
+						EntityStatic ie = GameServerState.Instance.getStaticData().getItemByID(a.dbId);
 						totalSellPrice += ie.sellPrice(a.amount);
 					}
 				}

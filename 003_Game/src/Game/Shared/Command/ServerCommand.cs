@@ -165,7 +165,16 @@ namespace Game.Shared.Command
 			RECEIPT_DUPLICATE,
 			RECEIPT_PLATFORM_DISABLED,
 			RECEIPT_WRONG_ENVIRONMENT,
-			RECEIPT_UNKNOWN_ERROR
+			RECEIPT_UNKNOWN_ERROR,
+
+			// Other names the client code uses for SUCCESS.
+			OK = SUCCESS,
+			VALID = SUCCESS,
+			NONE = SUCCESS,
+			NO_ERROR = SUCCESS,
+			NO_VALIDATION_ISSUE = SUCCESS,
+			CHECK_SUCCESS = SUCCESS,
+			kVALID = SUCCESS
 		}
 
 		protected ServerTime when;
