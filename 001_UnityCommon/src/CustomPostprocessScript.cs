@@ -1,5 +1,3 @@
-using UnityEditor;
-using UnityEditor.Callbacks;
 using UnityEngine;
 
 /// <summary>

@@ -162,7 +162,7 @@ public class AirshipMenuScript : MenuScript
 		Game.Shared.Command.GameOrderComplete goc = GameServerState.Instance.orderComplete(masterQuest);
 		masterQuestCompleteOffer = GameServerState.Instance.findBestOffer(goc);
 		GameServerState.Instance.applyOffer(goc, masterQuestCompleteOffer);
-		List<InventoryEntity> compositeRewards = GameServerState.Instance.commandReward(goc);			
+		IList<InventoryEntity> compositeRewards = GameServerState.Instance.commandReward(goc);			
 		
 		foreach(InventoryEntity reward in compositeRewards)
 		{
@@ -253,7 +253,7 @@ public class AirshipMenuScript : MenuScript
 		bool valid = GameServerState.Instance.isValidCommand(c, false);
 		if(valid)
 		{	
-			List<InventoryEntity> rewards =GameServerState.Instance.commandReward(c);			
+			IList<InventoryEntity> rewards =GameServerState.Instance.commandReward(c);			
 			GameServerState.Instance.commandExecute(c);
 			if(rewards.Count > 0)
 			{

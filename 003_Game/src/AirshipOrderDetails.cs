@@ -116,7 +116,7 @@ public class AirshipOrderDetails : MonoBehaviour
 			{
 				// Rewards are read before execute, so they reflect the command before it changes
 				// inventory.
-				List<InventoryEntity> rewardEntities = GameServerState.Instance.commandReward(orderCmd);
+				IList<InventoryEntity> rewardEntities = GameServerState.Instance.commandReward(orderCmd);
 				GameServerState.Instance.commandExecute(orderCmd);
 				
 				if (rewardEntities != null)

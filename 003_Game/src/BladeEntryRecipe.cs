@@ -74,7 +74,7 @@ public class BladeEntryRecipe : BladeEntryScript
         parentPanel = parent.panel;
         objectSprite.load(recipeEntity.IconRef);
 
-        ServerCommand craftAdd = GameServerState.Instance.craftQueueAdd(parent.target.InstanceItem, recipeStatic);
+        GameCraftQueueAdd craftAdd = GameServerState.Instance.craftQueueAdd(parent.target.InstanceItem, recipeStatic);
         Offer bestOffer = GameServerState.Instance.findBestOffer(craftAdd, false);
         GameServerState.Instance.applyOffer(craftAdd, bestOffer);
         GameObject widgetType = timeWidgetBasePrefab;
@@ -170,7 +170,7 @@ public class BladeEntryRecipe : BladeEntryScript
             WorldEntity node = monsters[i];
             Quest dialogState = GameServerState.Instance.getUIOrder(node);
 
-            if (dialogState != null && dialogState.timer.isActiveAt((long)GameServerState.Instance.getTime()))
+            if (dialogState != null && dialogState.timer.isActiveAt(GameServerState.Instance.getTime()))
             {
                 for (int j = 0; j < dialogState.getStaticQuest().goals.Count; ++j)
                 {

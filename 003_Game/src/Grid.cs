@@ -531,7 +531,7 @@ public class Grid : MonoBehaviour, Game.IslandService {
          ServerCommand.ValidationCode res = Game.GameServerState.Instance.commandValidate(cmd);
          if (res == ServerCommand.ValidationCode.SUCCESS) {
             newEntity = Game.GameServerState.Instance.specialExecute_v2(cmd);
-            WorldEntityStatic itemport = newEntity.getStaticData();
+            WorldEntityStatic itemport = (WorldEntityStatic)newEntity.getStaticData();
             Game.GameServerState.Instance.getPlayerOptions().SetEntityNew(itemport, false);
             GameEntityRefreshFavorite refreshFavorites = Game.GameServerState.Instance.refreshFavorites(0);
             Offer offerRefresh = Game.GameServerState.Instance.findBestOffer(refreshFavorites, false);

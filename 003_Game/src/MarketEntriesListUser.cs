@@ -629,7 +629,7 @@ public class MarketEntriesListUser : MonoBehaviour
             // Only one purchase is tracked at a time. A second buy before the response would
             // overwrite this entry.
             buyingFromEntry = args.user;
-            IList<InventoryEntity> costItem = GameServerState.Instance.commandCost(serverCommand);
+            List<InventoryEntity> costItem = GameServerState.Instance.commandCost(serverCommand);
             GameServerState.Instance.commandExecute(serverCommand);
             UIManager.Instance.hud.ItemRemoved(costItem);
         }
@@ -688,7 +688,7 @@ public class MarketEntriesListUser : MonoBehaviour
             if (confirmingCommand != null &&
                 GameServerState.Instance.isValidCommand(confirmingCommand))
             {
-                IList<InventoryEntity> costItem = GameServerState.Instance.commandCost(confirmingCommand);
+                List<InventoryEntity> costItem = GameServerState.Instance.commandCost(confirmingCommand);
                 GameServerState.Instance.commandExecute(confirmingCommand);
                 UIManager.Instance.hud.ItemRemoved(costItem);
                 // Unlocks one locked slot per cost item, which is one slot when the cost has a

@@ -195,7 +195,7 @@ public class MonsterLevelBar : MonoBehaviour
 	/// </summary>
 	public void UpdateLeadingProgress()
 	{
-        Quest activeQuest = GameServerState.Instance.getUIOrder(target.InstanceItem as Monster).getStaticQuest();
+        QuestStatic activeQuest = GameServerState.Instance.getUIOrder(target.InstanceItem as Monster).getStaticQuest();
 		
 		// Highlight the XP Reward for feeding the Monster
 		List<InventoryEntity> questRewards = activeQuest.rewards;

@@ -134,7 +134,7 @@ public class SellItemProcessManager : MonoBehaviour
 
 		// The starting price is the default coin price for one unit, since the quantity was just
 		// reset to 1.
-		Game.InventoryEntity cost = new Game.InventoryEntity( Game.Shared.GameServerStateBase.CoinsID(), Game.Shared.Command.GameMarketSell.defaultPrice(entry.EntityStatic.getDatabaseID(), 1) );
+		Game.InventoryEntity cost = new Game.InventoryEntity( Game.Shared.GameServerStateBase.CoinsID(), (long)Game.Shared.Command.GameMarketSell.defaultPrice(entry.EntityStatic.getDatabaseID(), 1) );
 		itemDisplay.SetCost( cost );
 
 		if ( !slidersWidget.gameObject.activeSelf )

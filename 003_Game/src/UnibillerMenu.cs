@@ -1,5 +1,6 @@
 using Game;
 using System;
+using Unibill;
 
 /// <summary>
 /// Base menu for in-app purchases, with empty Unibill callbacks for subclasses to override as

@@ -170,7 +170,7 @@ public class ZodiacMiniGame : MonoBehaviour
 		// but the island load below still runs.
 		if (!Game.GameServerState.Instance.hasIsland(zodiacDatabaseId)) {
 			Game.Shared.Command.GameAddIsland addIslandCommand = Game.GameServerState.Instance.addIsland(zodiacDatabaseId);
-			Game.Shared.Offer bestOffer = Game.GameServerState.Instance.findBestOffer(addIslandCommand, exclusions: false);
+			Game.Shared.Offer bestOffer = Game.GameServerState.Instance.findBestOffer(addIslandCommand, preferTokens: false);
 			Game.GameServerState.Instance.applyOffer(addIslandCommand, bestOffer);
 			Game.Shared.Command.ServerCommand.ValidationCode validationCode = Game.GameServerState.Instance.commandValidate(addIslandCommand);
 			if (validationCode != Game.Shared.Command.ServerCommand.ValidationCode.NO_ERROR) {
@@ -206,8 +206,8 @@ public class ZodiacMiniGame : MonoBehaviour
 
     void RequestNewBoard() {
         var command = Game.GameServerState.Instance.bonusNewBoard(0);
-        Game.GameServerState.Instance.applyOffer(command, Game.GameServerState.Instance.findBestOffer(command, exclusions: false));
-        if (Game.GameServerState.Instance.isValidCommand(command, suppressDialog: false)) {
+        Game.GameServerState.Instance.applyOffer(command, Game.GameServerState.Instance.findBestOffer(command, preferTokens: false));
+        if (Game.GameServerState.Instance.isValidCommand(command, showError: true)) {
             Game.GameServerState.Instance.commandExecute(command);
         }
     }
@@ -227,7 +227,7 @@ public class ZodiacMiniGame : MonoBehaviour
 		Game.SpinnerBoardProgress activeBoardProgress = Game.GameServerState.Instance.getActivePlayer().getActiveBoardProgress();
 		if (activeBoardProgress == null) {
 			var command = Game.GameServerState.Instance.bonusNewBoard(0);
-			Game.GameServerState.Instance.applyOffer(command, Game.GameServerState.Instance.findBestOffer(command, exclusions: false));
+			Game.GameServerState.Instance.applyOffer(command, Game.GameServerState.Instance.findBestOffer(command, preferTokens: false));
 
 			Game.Shared.Command.ServerCommand.ValidationCode r = Game.GameServerState.Instance.commandValidate(command);
 			// IS_RESPONSE is accepted along with NO_ERROR. On any other code no board is requested
@@ -358,14 +358,14 @@ public class ZodiacMiniGame : MonoBehaviour
 						if (args.Confirmed) {
 							Game.Shared.Command.ServerCommand command = null;
 							Game.Shared.Command.GameBonusCollect collect = Game.GameServerState.Instance.bonusCollect(boardId, slotId, GameStateManager.Instance.GetCurrentIsland().getDatabaseID(), args.Chunk.chunkId, args.GridX, args.GridY, args.Flipped);
-							Game.GameServerState.Instance.applyOffer(collect, Game.GameServerState.Instance.findBestOffer(collect, exclusions: false));
+							Game.GameServerState.Instance.applyOffer(collect, Game.GameServerState.Instance.findBestOffer(collect, preferTokens: false));
 
 							// During a buyout the collect command is wrapped so the diamond
 							// purchase covers the steps not yet reached. The offer is applied to
 							// the inner collect and also to the wrapper.
 							if (buyMissing) {
 								command = Game.GameServerState.Instance.diamondBuyMissing(collect);
-								Game.GameServerState.Instance.applyOffer(command, Game.GameServerState.Instance.findBestOffer(command, exclusions: false));
+								Game.GameServerState.Instance.applyOffer(command, Game.GameServerState.Instance.findBestOffer(command, preferTokens: false));
 							} else {
 								command = collect;
 							}
@@ -399,7 +399,7 @@ public class ZodiacMiniGame : MonoBehaviour
 									// here.
 									if (args.EntityStatic.getType() == Game.Shared.EntityType.MONSTER) {
 										Game.Shared.Command.GameEntityRefreshFavorite refreshFavCommand = Game.GameServerState.Instance.refreshFavorites(0);
-										Game.Shared.Offer refreshFavOffer = Game.GameServerState.Instance.findBestOffer(refreshFavCommand, exclusions: false);
+										Game.Shared.Offer refreshFavOffer = Game.GameServerState.Instance.findBestOffer(refreshFavCommand, preferTokens: false);
 										Game.GameServerState.Instance.applyOffer(refreshFavCommand, refreshFavOffer);
 
 										Game.Shared.Command.ServerCommand.ValidationCode favValCode = Game.GameServerState.Instance.commandValidate(refreshFavCommand);

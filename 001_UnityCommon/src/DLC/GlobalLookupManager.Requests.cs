@@ -24,6 +24,22 @@ namespace DLC
 			/// failed).
 			/// </summary>
 			public delegate void LoadRequestCallback(ObjectRef<T> objRef, T result);
+
+			/// <summary>
+			/// Waits for the load on the GlobalLookupManager, then calls back. The wait outlives
+			/// owner, so the callback must check that owner still exists.
+			/// </summary>
+			public void ManagedWait(MonoBehaviour owner, LoadRequestCallback callback)
+			{
+				Log("ManagedWait: " + owner + " waits for guid=" + objref.guid);
+				manager.StartCoroutine(WaitAndCall(callback));
+			}
+
+			private IEnumerator WaitAndCall(LoadRequestCallback callback)
+			{
+				yield return manager.StartCoroutine(WaitForLoaded());
+				callback(objref, ResultObject);
+			}
 		}
 
 		/// <summary>

@@ -35,7 +35,7 @@ namespace DLC
 
 		private List<string> remainingBundles;
 
-		public delegate void DLCErrorDelegate(DLCError error);
+		public delegate void DLCErrorDelegate(DLCError error, string description);
 		public delegate void OnDLCEndedDelegate(bool dlcIsNew, int version);
 		public static event OnDLCEndedDelegate OnDLCEnded;
 
@@ -167,7 +167,7 @@ namespace DLC
 				{
 					SOLVEDEXDebug.LogErrorFormat("DLC Failed to retrieve: {0}", www.url);
 					SOLVEDEXDebug.LogError(www.error);
-					setError(DLCError.RemoteBundle);
+					setError(DLCError.RemoteBundle, www.error);
 					return false;
 				}
 				bundles.Add(bundleName, www.assetBundle);
@@ -233,7 +233,7 @@ namespace DLC
 				{
 					SOLVEDEXDebug.LogErrorFormat("DLC Failed to retrieve: {0}", www.url);
 					SOLVEDEXDebug.LogError(www.error);
-					setError(DLCError.RemoteBundle);
+					setError(DLCError.RemoteBundle, www.error);
 					loadingBundles.Remove(bundleName);
 					yield break;
 				}
@@ -337,11 +337,11 @@ namespace DLC
 		}
 
 		public DLCError error {get;private set;}
-		public void setError(DLCError error)
+		public void setError(DLCError error, string description)
 		{
 			this.error = error;
 			if(OnError!=null)
-				OnError.Invoke(this.error);
+				OnError.Invoke(this.error, description);
 		}
 
 		public float RemainingProgress{get;private set;}
@@ -375,7 +375,7 @@ namespace DLC
 					{
 						SOLVEDEXDebug.LogErrorFormat("DLC Failed to retrieve: {0}", www.url);
 						SOLVEDEXDebug.LogError(www.error);
-						setError(DLCError.RemoteBundle);
+						setError(DLCError.RemoteBundle, www.error);
 						remainingBundlesDownloading.Remove(bundleName);
 						yield break;
 					}
@@ -450,7 +450,7 @@ namespace DLC
 				{	
 					SOLVEDEXDebug.LogErrorFormat("DLC Failed to retrieve: {0}", www.url);
 					SOLVEDEXDebug.LogError(www.error);
-					setError(DLCError.RemoteBundle);
+					setError(DLCError.RemoteBundle, www.error);
 				}
 			}
 		}
@@ -475,7 +475,7 @@ namespace DLC
 				{	
 					SOLVEDEXDebug.LogErrorFormat("DLC Failed to retrieve: {0}", www.url);
 					SOLVEDEXDebug.LogError(www.error);
-					setError(DLCError.RemoteBundle);
+					setError(DLCError.RemoteBundle, www.error);
 				}
 			}
 		}
@@ -638,7 +638,7 @@ namespace DLC
 					{
 						SOLVEDEXDebug.LogErrorFormat("DLC Failed to retrieve: {0}", www.url);
 						SOLVEDEXDebug.LogError(www.error);
-						setError(DLCError.RemoteBundle);
+						setError(DLCError.RemoteBundle, www.error);
 						yield break;
 					}
 					

@@ -42,7 +42,8 @@ namespace UnityCommon.Anim2D
         [SerializeField]
         protected Color tintColor = Color.white;
 
-        public event OnAnimChangeHandler OnAnimChange;
+        public event OnAnimChangeHandler OnBeforeAnimChange;
+        public event OnAnimChangeHandler OnAfterAnimChange;
 
         /// <summary>
         /// Spawns particle objects only in play mode; ParticleNodes must be non-null or Length
@@ -348,21 +349,25 @@ namespace UnityCommon.Anim2D
         }
 
         /// <summary>
-        /// Tears everything down and rebuilds it, then reports the previous and new data to
-        /// OnAnimChange listeners.
+        /// Tells OnBeforeAnimChange listeners, tears everything down and rebuilds it, then reports the
+        /// previous and new data to OnAfterAnimChange listeners.
         /// </summary>
         public void SetAnimData(AnimData2D data, float starttime = -999999f, AnimController2D controller = null, AnimData2DProperties properties = null)
         {
             AnimData2D oldanimdata = this.AnimData;
+            if (this.OnBeforeAnimChange != null)
+            {
+                this.OnBeforeAnimChange(this, oldanimdata, data);
+            }
             this.Kill();
             this.AnimData = data;
             this.StartTime = starttime;
             this.AnimController = controller;
             this._animProperties = properties;
             this.Initialize();
-            if (this.OnAnimChange != null)
+            if (this.OnAfterAnimChange != null)
             {
-                this.OnAnimChange(this, oldanimdata, this.AnimData);
+                this.OnAfterAnimChange(this, oldanimdata, this.AnimData);
             }
         }
 

@@ -1,7 +1,5 @@
 using javax.json;
 
-using Cache = UnityCommon.Cache;
-using CachedObjectFlags = UnityCommon.Cache.CachedObjectFlags;
 using GameObject = UnityEngine.GameObject;
 using UnityEngine;
 

@@ -1,0 +1,35 @@
+// Starts the game headless: host RUN_FOLDER [MAX_FRAMES]. Prints the load screen's status texts,
+// then the HUD's coins, diamonds and level and the island loaded.
+using System;
+using Game;
+using UnityEngine;
+
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        string runFolder = args.Length > 0 ? args[0] : "run";
+        int maxFrames = args.Length > 1 ? int.Parse(args[1]) : 3000;
+        MainGameHost.Setup(runFolder);
+        bool loaded = MainGameHost.Boot(maxFrames, delegate(string text) { Console.WriteLine("status: " + text); });
+        if (!loaded)
+        {
+            Console.WriteLine("the game did not finish loading within " + maxFrames + " frames");
+            return 1;
+        }
+        HUDScript hud = UIManager.Instance.hud;
+        Console.WriteLine("coins: " + hud.coinsLabel.text);
+        Console.WriteLine("diamonds: " + hud.diamondLabel.text);
+        Console.WriteLine("level: " + hud.levelLabel.text);
+        int islandId = GameStateManager.Instance.GetCurrentIslandId();
+        Island island = GameServerState.Instance.getActivePlayer().getIslandByID(islandId);
+        int objects = 0;
+        foreach (WorldEntity entity in island.getInstanceItems())
+        {
+            objects++;
+        }
+        Console.WriteLine("island: " + GameStateManager.Instance.GetCurrentIsland().IslandInfo.getIslandName() + " (" + objects + " objects)");
+        Engine.RunFrames(5);
+        return 0;
+    }
+}
