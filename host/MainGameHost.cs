@@ -1,7 +1,8 @@
 // The start: does the engine's part for the MainGame scene. It maps the engine's folders under a run
-// folder, ships the static catalogue into the streaming assets folder, creates the scene's objects
+// folder, ships the static catalogue into the streaming assets folder, the local DLC bundles
+// and the Resources assets into the data folder, creates the scene's objects
 // (GameStartLoadScreen, GameServerSingleton, GameStateStartUp, UIManager) and runs the frame loop
-// until the game reports its load complete.
+// until the game reports its load complete and the island is loaded.
 using System;
 using System.IO;
 using UnityEngine;
@@ -12,6 +13,9 @@ public static class MainGameHost
 
     public static bool LoadComplete { get; private set; }
 
+    // Set when the island's grid reports all its entities loaded (GameStartLoadScreen.onIslandLoadComplete).
+    public static bool IslandLoaded { get; private set; }
+
     /// <summary>
     /// Sets the folders under runFolder and registers the MainGame scene's setup.
     /// </summary>
@@ -21,9 +25,24 @@ public static class MainGameHost
         Engine.SetDataFolder(runFolder);
         string catalogue = Path.Combine(AppContext.BaseDirectory, "data", AllData.DATA_FILE_NAME);
         File.Copy(catalogue, Path.Combine(Application.streamingAssetsPath, AllData.DATA_FILE_NAME), true);
+        // The local asset bundles (manifest, master lookup data, assets) that GlobalLookupManager reads.
+        string dlc = Path.Combine(Application.dataPath, "DLC");
+        Directory.CreateDirectory(dlc);
+        foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "data", "DLC")))
+        {
+            File.Copy(file, Path.Combine(dlc, Path.GetFileName(file)), true);
+        }
+        // The build's Resources assets that hold values (the client version).
+        foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "data", "Resources")))
+        {
+            File.Copy(file, Path.Combine(Engine.ResourcesFolder, Path.GetFileName(file)), true);
+        }
         LoadComplete = false;
+        IslandLoaded = false;
         GameStartLoadScreen.onGameStartLoadComplete -= OnLoadComplete;
         GameStartLoadScreen.onGameStartLoadComplete += OnLoadComplete;
+        GameStartLoadScreen.onIslandLoadComplete -= OnIslandLoaded;
+        GameStartLoadScreen.onIslandLoadComplete += OnIslandLoaded;
         Engine.RegisterScene(SceneName, CreateSceneObjects);
     }
 
@@ -32,20 +51,31 @@ public static class MainGameHost
         LoadComplete = true;
     }
 
+    static void OnIslandLoaded()
+    {
+        IslandLoaded = true;
+    }
+
     /// <summary>
     /// The scene's objects, as the MainGame scene holds them; their inspector-set references are
     /// blank placeholders.
     /// </summary>
     static void CreateSceneObjects()
     {
-        Placeholder.CreateGameObject("UIManager").AddComponent<UIManager>();
+        Placeholder.CreateGameObject("QUANEROLocalizationGlobal").AddComponent<Localization.QUANEROLocalizationGlobal>();
+        UIManager ui = Placeholder.CreateGameObject("UIManager").AddComponent<UIManager>();
+        // The scene's HUD prefab reference: the blank asset "hud" (listed in data/DLC/master.unity3d).
+        ui.hudPrefab.guid = "hud";
         Placeholder.CreateGameObject("GameServerSingleton").AddComponent(Type.GetType("GameServerSingleton, Game"));
         Placeholder.CreateGameObject("GameStateStartUp").AddComponent<GameStateStartUp>();
-        Placeholder.CreateGameObject("GameStartLoadScreen").AddComponent<GameStartLoadScreen>();
+        GameStartLoadScreen screen = Placeholder.CreateGameObject("GameStartLoadScreen").AddComponent<GameStartLoadScreen>();
+        // The scene's reference to the AllData asset: the blank asset "AllData".
+        screen.allDataRef.guid = "AllData";
     }
 
     /// <summary>
-    /// Loads the MainGame scene and runs frames until the load completes or maxFrames pass;
+    /// Loads the MainGame scene and runs frames until the load completes and the island is
+    /// loaded (GameStateManager's current island), or maxFrames pass;
     /// status gets each load-status text the load screen shows.
     /// </summary>
     public static bool Boot(int maxFrames, Action<string> status)
@@ -61,7 +91,7 @@ public static class MainGameHost
                 status(text);
             }
             shown = text;
-            return LoadComplete;
+            return LoadComplete && GameStateManager.Instance.GetCurrentIsland() != null;
         }, maxFrames);
     }
 }

@@ -17,6 +17,8 @@ public static class Program
             Console.WriteLine("the game did not finish loading within " + maxFrames + " frames");
             return 1;
         }
+        // The HUD counts its coins and diamonds up over at most a second.
+        Engine.RunFrames(2 * Engine.FramesPerSecond);
         HUDScript hud = UIManager.Instance.hud;
         Console.WriteLine("coins: " + hud.coinsLabel.text);
         Console.WriteLine("diamonds: " + hud.diamondLabel.text);
@@ -29,6 +31,7 @@ public static class Program
             objects++;
         }
         Console.WriteLine("island: " + GameStateManager.Instance.GetCurrentIsland().IslandInfo.getIslandName() + " (" + objects + " objects)");
+        Console.WriteLine("island grid entities loaded: " + MainGameHost.IslandLoaded);
         Engine.RunFrames(5);
         return 0;
     }

@@ -192,7 +192,10 @@ public class AllData : SingletonScriptableObjectWithPath<AllData>, IScriptablePa
     {
         CatalogueReader catalogue = new CatalogueReader(dataFormat, json);
 
+        // The island camera prefab is the asset's own (set in the inspector), not the file's.
+        GameObject islandCamera = PlayerStateStatic != null ? PlayerStateStatic.DefaultIslandCamera : null;
         PlayerStateStatic = catalogue.getPlayerStaticState();
+        PlayerStateStatic.DefaultIslandCamera = islandCamera;
         DailyQuestStatic = catalogue.getDailyQuestStaticState();
 
         Entities.Items = new List<EntityStatic>(catalogue.itemList().Values);
@@ -204,11 +207,21 @@ public class AllData : SingletonScriptableObjectWithPath<AllData>, IScriptablePa
         monsterGenes.sortOrder = new List<MonsterGene>(catalogue.monsterGeneList());
         Portraits.Items = new List<PortraitStatic>(catalogue.portraitList());
 
+        // Each island container's assets (level prefab, music, icons, set in the inspector) are
+        // the asset's own, listed in the file's island order; the island rules are the file's.
+        // The grids get names, as assets have, by which the level prefabs' chunks refer to them.
         List<IslandStatic> islands = catalogue.islandList();
+        List<IslandDataContainer> islandAssets = Islands.Items;
         Islands.Items = new List<IslandDataContainer>();
         for (int i = 0; i < islands.Count; i++)
         {
-            Islands.Items.Add(new IslandDataContainer(islands[i]));
+            IslandDataContainer container = i < islandAssets.Count ? islandAssets[i] : new IslandDataContainer();
+            container.IslandInfo = islands[i];
+            foreach (GridStatic grid in islands[i].Grids)
+            {
+                grid.name = "Island " + islands[i].getDatabaseID() + " Grid " + grid.gridId;
+            }
+            Islands.Items.Add(container);
         }
 
         Monsters.Items = new List<MonsterDataContainer>();

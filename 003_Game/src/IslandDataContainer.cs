@@ -10,7 +10,8 @@ public class IslandDataContainer : DatabaseIDHolder
 {
     public IslandStatic IslandInfo;
 
-    public PrefabRef IslandLevelPrefab = new PrefabRef();
+    // Unset references have an empty guid, as the engine's serializer leaves them.
+    public PrefabRef IslandLevelPrefab = new PrefabRef { guid = "" };
 
     public TextAsset MidiDataFile;
 
@@ -22,7 +23,7 @@ public class IslandDataContainer : DatabaseIDHolder
 
     public bool useCustomMapEntry;
 
-    public PrefabRef customMapPrefab = new PrefabRef();
+    public PrefabRef customMapPrefab = new PrefabRef { guid = "" };
 
     public IslandDataContainer()
     {

@@ -42,6 +42,8 @@ public class UIManager : SingletonBehaviour<UIManager>
     /// </summary>
     public static event StartCompleteDelegate OnStartComplete;
 
+    // Set by LoadHUD.
+    [NonSerialized]
     public HUDScript hud;
 
     // HUD prefab, loaded and instantiated by LoadHUD.

@@ -287,17 +287,94 @@ namespace UnityEngine
         public static bool IsVersionCached(string url, Hash128 hash) { return false; }
     }
 
-    // An asset bundle whose contents the stand-in engine cannot read: it names no assets, and
-    // asset loads go to Resources (blank assets).
+    // A bundle file, as the stand-in engine reads it: a JSON object from asset name to the
+    // serialized fields of that asset. Its assets come back as blank placeholders of the asked
+    // type with those fields set; for a prefab (GameObject), the fields are given per component,
+    // under the component's type name, and "children" maps each child object's name to its
+    // components in the same form (a child holds just the components listed). A string given for
+    // a ScriptableObject reference names the asset referred to: the live ScriptableObject of the
+    // field's type with that name. A name the bundle does not hold goes to Resources.
     public class AssetBundle : Object
     {
-        internal AssetBundle(string name) { this.name = name; }
+        private readonly Newtonsoft.Json.Linq.JObject assets;
 
-        public string[] GetAllAssetNames() { return new string[0]; }
-        public bool Contains(string name) { return false; }
+        internal AssetBundle(string name, byte[] data)
+        {
+            this.name = name;
+            string json = data == null ? "" : System.Text.Encoding.UTF8.GetString(data).Trim();
+            assets = json.StartsWith("{") ? Newtonsoft.Json.Linq.JObject.Parse(json) : new Newtonsoft.Json.Linq.JObject();
+        }
+
+        public string[] GetAllAssetNames()
+        {
+            List<string> names = new List<string>();
+            foreach (var asset in assets)
+                names.Add(asset.Key);
+            return names.ToArray();
+        }
+        public bool Contains(string name) { return assets[name] != null; }
         public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
-        public Object LoadAsset(string name, Type type) { return Resources.Load(name, type); }
+        public Object LoadAsset(string name, Type type)
+        {
+            if (assets[name] == null)
+                return Resources.Load(name, type);
+            Object asset = Placeholder.CreateAsset(type, name);
+            GameObject prefab = asset is Component ? ((Component)asset).gameObject : asset as GameObject;
+            if ((object)prefab != null)
+                SetComponents(prefab, (Newtonsoft.Json.Linq.JObject)assets[name]);
+            else if (asset != null)
+                SetFields(asset, (Newtonsoft.Json.Linq.JObject)assets[name]);
+            return asset;
+        }
+
+        static void SetComponents(GameObject go, Newtonsoft.Json.Linq.JObject components)
+        {
+            foreach (var component in components)
+            {
+                if (component.Key != "children")
+                {
+                    Type type = ComponentType(component.Key);
+                    SetFields(go.GetComponent(type) ?? go.AddComponent(type), (Newtonsoft.Json.Linq.JObject)component.Value);
+                    continue;
+                }
+                foreach (var child in (Newtonsoft.Json.Linq.JObject)component.Value)
+                {
+                    GameObject childObject = new GameObject(child.Key);
+                    childObject.transform.SetParent(go.transform, false);
+                    SetComponents(childObject, (Newtonsoft.Json.Linq.JObject)child.Value);
+                }
+            }
+        }
+
+        static void SetFields(object target, Newtonsoft.Json.Linq.JObject fields)
+        {
+            fields = (Newtonsoft.Json.Linq.JObject)fields.DeepClone();
+            foreach (System.Reflection.FieldInfo f in Object.SerializedFields(target.GetType()))
+            {
+                Newtonsoft.Json.Linq.JToken value = fields[f.Name];
+                if (value != null && value.Type == Newtonsoft.Json.Linq.JTokenType.String && typeof(ScriptableObject).IsAssignableFrom(f.FieldType))
+                {
+                    ScriptableObject referred = Engine.FindScriptable(f.FieldType, (string)value);
+                    if ((object)referred == null)
+                        Debug.LogError("Bundle data refers to " + f.FieldType.Name + " '" + value + "', which is not loaded");
+                    f.SetValue(target, referred);
+                    fields.Remove(f.Name);
+                }
+            }
+            Newtonsoft.Json.JsonConvert.PopulateObject(fields.ToString(), target);
+        }
         public T LoadAsset<T>(string name) where T : Object { return LoadAsset(name, typeof(T)) as T; }
+
+        static Type ComponentType(string name)
+        {
+            foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                Type t = assembly.GetType(name);
+                if (t != null && typeof(Component).IsAssignableFrom(t))
+                    return t;
+            }
+            throw new ArgumentException("No component type " + name);
+        }
         public AssetBundleRequest LoadAssetAsync(string name, Type type) { return new AssetBundleRequest(LoadAsset(name, type)); }
         public AssetBundleRequest LoadAllAssetsAsync() { return new AssetBundleRequest(null); }
         public void Unload(bool unloadAllLoadedObjects) { }

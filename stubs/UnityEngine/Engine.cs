@@ -19,6 +19,9 @@ namespace UnityEngine
         internal static readonly List<GameObject> gameObjects = new List<GameObject>();
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         static readonly List<Object> pendingDestroy = new List<Object>();
+        // The live ScriptableObjects, as the engine keeps them until destroyed (bundle data refers
+        // to them by name, Assets.cs).
+        static readonly List<ScriptableObject> scriptables = new List<ScriptableObject>();
         static readonly List<KeyValuePair<AsyncOperation, Action>> pendingOperations = new List<KeyValuePair<AsyncOperation, Action>>();
         static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
         internal static string activeScene = "";
@@ -187,14 +190,20 @@ namespace UnityEngine
         // folders stay.
         public static void Reset()
         {
-            foreach (GameObject go in gameObjects.ToArray())
+            // Objects made by OnDisable/OnDestroy while destroying (a singleton asked for again)
+            // go in a further pass.
+            for (int pass = 0; pass < 10 && gameObjects.Exists(go => !go.destroyed); pass++)
             {
-                if (!go.destroyed && (object)go.transform.parentTransform == null)
-                    DestroyNow(go);
+                foreach (GameObject go in gameObjects.ToArray())
+                {
+                    if (!go.destroyed && (object)go.transform.parentTransform == null)
+                        DestroyNow(go);
+                }
             }
             gameObjects.Clear();
             behaviours.Clear();
             pendingDestroy.Clear();
+            scriptables.Clear();
             pendingOperations.Clear();
             Coroutines.Clear();
             Resources.Clear();
@@ -291,9 +300,20 @@ namespace UnityEngine
             }
         }
 
+        // The project's behaviours and scriptable objects come with their serialized fields set up
+        // as the engine's serializer leaves them (Object.InitSerializedFields).
+        // A ScriptableObject class without a parameterless constructor is made without running one,
+        // as the engine does.
         internal static object NewInstance(Type type)
         {
-            return Activator.CreateInstance(type, true);
+            object o;
+            if (typeof(ScriptableObject).IsAssignableFrom(type) && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null)
+                o = Object.NewUninitialized(type);
+            else
+                o = Activator.CreateInstance(type, true);
+            if (type.Assembly != typeof(Object).Assembly && (o is MonoBehaviour || o is ScriptableObject))
+                Object.InitSerializedFields(o, 0);
+            return o;
         }
 
         static void Activate(MonoBehaviour b)
@@ -371,6 +391,7 @@ namespace UnityEngine
         internal static void AwakeScriptable(ScriptableObject so)
         {
             so.awoken = true;
+            scriptables.Add(so);
             Messages m = MessagesOf(so.GetType());
             Call(m.awake, so, null);
             Call(m.onEnable, so, null);
@@ -423,6 +444,7 @@ namespace UnityEngine
                 Messages m = MessagesOf(so.GetType());
                 Call(m.onDisable, so, null);
                 Call(m.onDestroy, so, null);
+                scriptables.Remove(so);
             }
             obj.destroyed = true;
         }
@@ -475,6 +497,31 @@ namespace UnityEngine
         }
 
         // ---- finding ----
+
+        // The newest live clone of a blank placeholder asset made in this frame that stands at the
+        // scene root (see Placeholder.cs).
+        internal static GameObject NewestPlaceholderInstance()
+        {
+            for (int i = gameObjects.Count - 1; i >= 0; i--)
+            {
+                GameObject go = gameObjects[i];
+                if (go.instantiatedFrame == frameCount && !go.destroyed && go.liveActive && (object)go.transform.parentTransform == null)
+                    return go;
+            }
+            return null;
+        }
+
+        // The newest live ScriptableObject of the type with the name, or null.
+        internal static ScriptableObject FindScriptable(Type type, string name)
+        {
+            for (int i = scriptables.Count - 1; i >= 0; i--)
+            {
+                ScriptableObject so = scriptables[i];
+                if (!so.destroyed && type.IsInstanceOfType(so) && so.objectName == name)
+                    return so;
+            }
+            return null;
+        }
 
         // Components (or GameObjects) of the type on objects active in the scene, in creation order.
         internal static List<Object> FindObjects(Type type, bool firstOnly)

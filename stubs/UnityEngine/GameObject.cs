@@ -24,6 +24,8 @@ namespace UnityEngine
         internal bool asset;
         // 0 or more: a blank placeholder; the depth bounds how far its fields get placeholders.
         internal int placeholderDepth = -1;
+        // The frame in which this object was made as a clone of a placeholder asset, else -1.
+        internal int instantiatedFrame = -1;
         internal string sceneName;
 
         public GameObject() : this("New Game Object")
@@ -85,6 +87,8 @@ namespace UnityEngine
             Engine.RefreshActive(this);
         }
 
+        // With no live object of that name, the newest placeholder prefab instance made in this
+        // frame gets a blank child of that name (Placeholder.cs).
         public static GameObject Find(string name)
         {
             foreach (GameObject go in Engine.gameObjects.ToArray())
@@ -92,7 +96,8 @@ namespace UnityEngine
                 if (go.liveActive && go.objectName == name)
                     return go;
             }
-            return null;
+            GameObject instance = Engine.NewestPlaceholderInstance();
+            return (object)instance != null ? Placeholder.CreateChild(instance, name) : null;
         }
 
         // ---- components ----

@@ -129,10 +129,15 @@ namespace UnityEngine
             return (T)FindObjectOfType(typeof(T));
         }
 
+        // With no live object of the type, the newest placeholder prefab instance made in this
+        // frame is asked for the component (Placeholder.cs).
         public static Object FindObjectOfType(Type type)
         {
             List<Object> found = Engine.FindObjects(type, true);
-            return found.Count > 0 ? found[0] : null;
+            if (found.Count > 0)
+                return found[0];
+            GameObject instance = typeof(Component).IsAssignableFrom(type) ? Engine.NewestPlaceholderInstance() : null;
+            return (object)instance != null ? instance.GetComponent(type) : null;
         }
 
         public static T[] FindObjectsOfType<T>() where T : Object
@@ -150,6 +155,13 @@ namespace UnityEngine
         }
 
         // ---- cloning ----
+
+        internal static Object NewUninitialized(Type type)
+        {
+            Object o = (Object)RuntimeHelpers.GetUninitializedObject(type);
+            o.instanceId = ++lastInstanceId;
+            return o;
+        }
 
         static Object Clone(Object original)
         {
@@ -173,6 +185,13 @@ namespace UnityEngine
                 copy.transform.localPosition = go.transform.position;
                 copy.transform.localRotation = go.transform.rotation;
                 copy.activeSelfValue = go.activeSelf;
+                if (go.IsPlaceholder)
+                {
+                    copy.instantiatedFrame = Engine.frameCount;
+                    // An instance of a prefab holds the prefab's whole content: its blank
+                    // placeholders count their depth from the instance again.
+                    RebaseDepth(copy, go.placeholderDepth);
+                }
                 Engine.RefreshActive(copy);
                 return (object)component != null ? map[component] : copy;
             }
@@ -191,6 +210,14 @@ namespace UnityEngine
             plain.instanceId = ++lastInstanceId;
             plain.objectName = original.objectName + "(Clone)";
             return plain;
+        }
+
+        static void RebaseDepth(GameObject go, int by)
+        {
+            if (go.placeholderDepth >= 0)
+                go.placeholderDepth = Math.Max(0, go.placeholderDepth - by);
+            foreach (Transform child in go.transform.children)
+                RebaseDepth(child.gameObject, by);
         }
 
         // Builds the copy inactive (no messages yet); the caller fills the fields and activates it.
@@ -262,6 +289,35 @@ namespace UnityEngine
             }
             serializedFields[type] = list;
             return list;
+        }
+
+        // What the engine's serializer gives a new MonoBehaviour or ScriptableObject of the project:
+        // null serialized strings become "", lists and arrays empty, and objects of [Serializable]
+        // classes are made (their own fields likewise, down to MaxInitDepth levels). Engine object
+        // references stay null.
+        const int MaxInitDepth = 7;
+
+        internal static void InitSerializedFields(object target, int depth)
+        {
+            foreach (FieldInfo f in SerializedFields(target.GetType()))
+            {
+                if (f.GetValue(target) != null)
+                    continue;
+                Type t = f.FieldType;
+                if (t == typeof(string))
+                    f.SetValue(target, "");
+                else if (t.IsArray)
+                    f.SetValue(target, Array.CreateInstance(t.GetElementType(), 0));
+                else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+                    f.SetValue(target, Activator.CreateInstance(t));
+                else if (depth < MaxInitDepth && !typeof(Object).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface
+                    && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                {
+                    object value = Activator.CreateInstance(t, true);
+                    InitSerializedFields(value, depth + 1);
+                    f.SetValue(target, value);
+                }
+            }
         }
 
         static bool IsSerializable(Type t)

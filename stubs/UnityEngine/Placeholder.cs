@@ -4,6 +4,11 @@
 // it gets a blank placeholder for each null GameObject, Component or ScriptableObject reference
 // among its serialized fields (public or [SerializeField]), and null lists and arrays become
 // empty. Placeholders made for fields sit one level deeper; from MaxDepth on, no more are made.
+// Instantiating a placeholder asset gives a placeholder instance; while the frame in which it was
+// made lasts, FindObjectOfType<T>() that finds no live T asks the newest such instance that stands
+// at the scene root for T, and GameObject.Find(name) that finds nothing gets a blank child of that
+// name on it (so a blank level prefab, just instantiated, holds the components and objects the
+// code looks for in it).
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -44,6 +49,11 @@ namespace UnityEngine
             {
                 return null;
             }
+        }
+
+        internal static GameObject CreateChild(GameObject parent, string name)
+        {
+            return NewGameObject(name, parent.transform, true, parent.placeholderDepth + 1);
         }
 
         static GameObject NewGameObject(string name, Component owner, bool inScene, int depth)

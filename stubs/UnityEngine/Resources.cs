@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Resources (Unity engine). A text file under Engine.ResourcesFolder
-// (any extension, as the engine drops it from the asset path) loads as a TextAsset; any other
-// asset comes back as a blank placeholder (Placeholder.cs), the same one for the same path.
+// (any extension, as the engine drops it from the asset path) loads as a TextAsset, or, asked for
+// a ScriptableObject, as that asset with the file's JSON object as its serialized fields; any
+// other asset comes back as a blank placeholder (Placeholder.cs), the same one for the same path.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -42,6 +43,9 @@ namespace UnityEngine
             if (!loaded.TryGetValue(key, out asset) || asset == null)
             {
                 asset = Placeholder.CreateAsset(prefab ? typeof(GameObject) : type, Path.GetFileName(path));
+                string file = asset is ScriptableObject ? FindFile(path) : null;
+                if (file != null)
+                    Newtonsoft.Json.JsonConvert.PopulateObject(File.ReadAllText(file), asset);
                 loaded[key] = asset;
             }
             if (prefab && typeof(Component).IsAssignableFrom(type))

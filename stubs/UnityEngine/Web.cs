@@ -89,13 +89,12 @@ namespace UnityEngine
             }
         }
 
-        // Bundle contents cannot be read by the stand-in engine: a fetched bundle arrives blank.
         public AssetBundle assetBundle
         {
             get
             {
                 if (bundle == null && isDone && errorText == null)
-                    bundle = new AssetBundle(Path.GetFileName(new Uri(url).AbsolutePath));
+                    bundle = new AssetBundle(Path.GetFileName(new Uri(url).AbsolutePath), data);
                 return bundle;
             }
         }

@@ -7,6 +7,9 @@ namespace Game {
         public ClientResponseMarketView() : base() {
         }
 
+        public ClientResponseMarketView(Market.PlayerMarket market, Game.Shared.ServerTime when) : base(market, when) {
+        }
+
         public override void internalProcess(PlayerState player, MetricsData additionalMetricsData) {
             base.internalProcess(player, additionalMetricsData);
 

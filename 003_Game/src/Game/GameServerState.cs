@@ -70,7 +70,7 @@ namespace Game
 		const string GOOGLE_APP_STORE_URL = "https://play.google.com/store/apps/details?id=com.example.msm2";
 		const string AMAZON_APP_STORE_URL = "http://www.amazon.com/gp/mas/dl/android?p=com.example.msm2";
 
-        public static bool disableServer = false;
+        public static bool disableServer = !ServerSettings.serverEnabled;
 
         protected List<ResponseLaunchCommands> serverForcedCommands = null;
 
@@ -2751,7 +2751,7 @@ namespace Game
 
             if (disableServer)
             {
-                ResponseMarketView cheat = new ResponseMarketView(new PlayerMarket(-1, getActivePlayer().getMarket().toJson()), getTime());
+                ClientResponseMarketView cheat = new ClientResponseMarketView(new PlayerMarket(-1, getActivePlayer().getMarket().toJson()), getTime());
                 cheat.market.owner.playerName = "tempName";
                 retVal = cheat;
             }
@@ -4501,6 +4501,7 @@ namespace Game
             extraFiles.Add("ExtraInfo.json", extraFileBuilder.build().toString());
             extraFiles.Add("Logs.json", CSRLogMonitor.toJson().toString());
 
+            CSRSupport.Address = Instance.CSRAddress;
             if (userGameId != null)
             {
                 CSRSupport.SendCSRData("MSM2", name, category, displayName, level, loginType, email, subject, message, clientVersion, deviceModel, os, userGameId, files, extraFiles);

@@ -27,6 +27,8 @@ namespace UnityIAP
 
         public UnityIAPHandler()
         {
+            // The purchase files' pack, which support requests attach.
+            SOLVEDEXSocial.setupFileSystem("solvedexUnibill");
             ConfigurationBuilder builder = ConfigurationBuilder.Instance(StandardPurchasingModule.Instance());
             foreach (ProductCatalogItem product in ProductCatalog.LoadDefaultCatalog().allProducts)
             {

@@ -46,7 +46,11 @@ namespace UnityCommon.Midi
             {
                 Unload();
             }
-            Midi.readMidi(midiData);
+            // No song data (an island whose data names no MIDI file) loads as a song without tracks.
+            if (midiData != null)
+            {
+                Midi.readMidi(midiData);
+            }
             for (int i = 0; i < Midi.tracks(); i++)
             {
                 Midi.track(i).setDisabled();

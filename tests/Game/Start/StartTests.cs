@@ -1,0 +1,71 @@
+using System.IO;
+using Game;
+using Game.Shared.Command;
+using UnityEngine;
+using Xunit;
+
+namespace GameTests
+{
+    [Collection("Engine")]
+    public class StartTests
+    {
+        static long Coins()
+        {
+            PlayerState player = GameServerState.Instance.getActivePlayer();
+            return player.getInventory().count(GameServerState.Instance.getStaticData().getPlayerStaticState().getCoins().getDatabaseID());
+        }
+
+        [Fact]
+        public void FirstStart_CreatesThePlayerFromTheCatalogue_OnTheCoreIsland()
+        {
+            GameStart.Boot();
+            GameStart.Frames(2 * Engine.FramesPerSecond);
+
+            PlayerState player = GameServerState.Instance.getActivePlayer();
+            Assert.Equal(5000, Coins());
+            Assert.Equal(50, player.getInventory().count(GameServerState.Instance.getStaticData().getPlayerStaticState().getDiamonds().getDatabaseID()));
+            Assert.Equal(1, player.getLevel());
+            HUDScript hud = UIManager.Instance.hud;
+            Assert.Equal("5,000", hud.coinsLabel.text);
+            Assert.Equal("50", hud.diamondLabel.text);
+            Assert.Equal("1", hud.levelLabel.text);
+
+            IslandDataContainer island = GameStateManager.Instance.GetCurrentIsland();
+            Assert.Equal(1, island.getDatabaseID());
+            int objects = 0;
+            foreach (WorldEntity entity in player.getIslandByID(1).getInstanceItems())
+            {
+                objects++;
+            }
+            Assert.Equal(13, objects);
+        }
+
+        [Fact]
+        public void SecondStart_LoadsTheSavedPlayer_WithItsChanges()
+        {
+            string run = GameStart.Boot();
+            string userId = GameServerState.Instance.getActivePlayer().getUserId();
+            // A Flower Bed (400, 50 coins) bought onto the core island's grid 0.
+            GameEntityBuy buy = GameServerState.Instance.entityBuy_v2(400, 1, 0, 18, 18, false);
+            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, GameServerState.Instance.commandValidate(buy));
+            GameServerState.Instance.commandExecute(buy);
+            GameStart.Frames(10);
+            GameServerState.Instance.checkSaveStateDirty();
+            Assert.True(Directory.GetFiles(Path.Combine(Application.persistentDataPath, GameServerState.packName), "*.sav", SearchOption.AllDirectories).Length > 0);
+
+            GameStart.Boot(run);
+
+            Assert.Equal(userId, GameServerState.Instance.getActivePlayer().getUserId());
+            Assert.Equal(4950, Coins());
+            int flowerBeds = 0;
+            foreach (WorldEntity entity in GameServerState.Instance.getActivePlayer().getIslandByID(1).getInstanceItems())
+            {
+                if (entity.getStaticData().getDatabaseID() == 400)
+                {
+                    flowerBeds++;
+                }
+            }
+            Assert.Equal(1, flowerBeds);
+        }
+    }
+}
