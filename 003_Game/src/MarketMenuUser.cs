@@ -78,6 +78,13 @@ public class MarketMenuUser : MenuScript
         base.Init();
     }
 
+    public void DisplayMarket(Market.PlayerMarket playerMarket, bool selfMarket)
+    {
+        this.playerMarket = playerMarket;
+        this.selfMarket = selfMarket;
+        marketEntriesList.DisplayMarket(playerMarket);
+    }
+
     /// <summary>
     /// This adds a loading-status handler on every call, on top of the one added in
     /// CreateMarketList. Repeated fetches on the same list therefore run the handler more than

@@ -31,7 +31,7 @@ public class MarketSellProcess : MenuScript
 		processManager.CancelItemSell += SellItemProcessManager_CancelItemSell;
 	}
 
-	private void SellItemProcessManager_ListingComplete ()
+	private void SellItemProcessManager_ListingComplete (SellItemProcessManager sender = null)
 	{
 		UIManager.Instance.PopMenu();
 		

@@ -22,6 +22,7 @@ public class SellItemProcessManager : MonoBehaviour
 	public event CancelItemSellDelegate CancelItemSell;
 
 	public SellItemMarketItem itemDisplay;
+	public MarketEntryUser sellingEntryScript;
 	public SellItemItemSelector itemSelector;
 
 	public UIButton finishProcessButton;

@@ -1,0 +1,403 @@
+using System.Collections.Generic;
+using System.Linq;
+using Game;
+using Game.Shared;
+using Game.Shared.Command;
+using UnityEngine;
+using Xunit;
+
+namespace GameTests
+{
+    /// <summary>
+    /// What the production screens share: the island's objects, the player's counts, and the
+    /// game clock, which is the wall clock (SystemTime); timed work is finished with the game's
+    /// own speed-up and then collected once the clock has moved on.
+    /// </summary>
+    static class Production
+    {
+        public const int Coins = 1, Diamonds = 2, XP = 3, Plank = 20, Stone = 21, Rope = 22;
+        public const int Castle = 300, Nest = 301, Nursery = 302, Workshop = 303, Mossback = 100, Puffwing = 101;
+
+        public static GameServerState Game
+        {
+            get { return GameServerState.Instance; }
+        }
+
+        public static long Count(int item)
+        {
+            return Game.getPlayerInventory().count(item);
+        }
+
+        public static T Find<T>(int databaseId) where T : WorldEntity
+        {
+            return (T)Game.getIslandItems(1).First(e => e.getEntityDatabaseID() == databaseId);
+        }
+
+        public static RecipeStatic Recipe(int id)
+        {
+            return Game.getStaticData().recipe(id);
+        }
+
+        /// <summary>
+        /// As the screens do: the best offer is applied, then the command validated.
+        /// </summary>
+        public static ServerCommand.ValidationCode Offer(ServerCommand command)
+        {
+            Game.applyOffer(command, Game.findBestOffer(command, false));
+            return Game.commandValidate(command);
+        }
+
+        /// <summary>
+        /// Validates with the best offer and executes; returns the diamonds it cost.
+        /// </summary>
+        public static long Execute(ServerCommand command)
+        {
+            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Offer(command));
+            long diamonds = Count(Diamonds);
+            Game.commandExecute(command);
+            GameStart.Frames(1);
+            return diamonds - Count(Diamonds);
+        }
+
+        /// <summary>
+        /// Speeds up each structure's current work with diamonds (UIGameEntity.SpeedUpStructure),
+        /// then runs frames until the game clock has passed its end, so it can be collected.
+        /// </summary>
+        public static long SpeedUp(params WorldEntity[] entities)
+        {
+            long spent = 0;
+            foreach (WorldEntity entity in entities)
+            {
+                spent += Execute(Game.structureSpeedup(entity, 0));
+            }
+            ClockPassesASecond();
+            return spent;
+        }
+
+        /// <summary>
+        /// A sped-up item ends exactly now and is collectable once the clock is a second further.
+        /// </summary>
+        public static void ClockPassesASecond()
+        {
+            long start = Game.getTime().getLong();
+            Assert.True(Engine.RunUntil(() => Game.getTime().getLong() - start > 1000, 100000));
+        }
+    }
+
+    [Collection("Engine")]
+    public class ProductionOrderTests
+    {
+        /// <summary>
+        /// MonsterOrderMenuScript.CompleteOrder: the goods are missing, so it offers to buy them
+        /// (AutoCompleteOrder); returns the order's XP reward.
+        /// </summary>
+        static long CompleteBuyingMissing(Monster monster)
+        {
+            Quest order = Production.Game.getOrder(monster);
+            long xpReward = order.getStaticQuest().rewards.Where(GameServerState.isXP).Sum(r => r.getCount());
+            long coinReward = order.getStaticQuest().rewards.Where(GameServerState.isCoins).Sum(r => r.getCount());
+            long coins = Production.Count(Production.Coins);
+
+            GameOrderComplete complete = Production.Game.orderComplete(monster);
+            Assert.Equal(ServerCommand.ValidationCode.REQUIREMENTS_NOT_MET, Production.Offer(complete));
+            GameDiamondsBuyMissing buy = Production.Game.diamondBuyMissing(complete);
+            Production.Offer(buy);
+            long price = Production.Game.commandCost(buy)[0].getCount();
+            Assert.True(price > 0);
+            Assert.Equal(price, Production.Execute(buy));
+
+            Assert.Equal(coins + coinReward, Production.Count(Production.Coins));
+            Quest next = Production.Game.getOrder(monster);
+            Assert.NotEqual(order.getStaticQuest().getDatabaseID(), next.getStaticQuest().getDatabaseID());
+            return xpReward;
+        }
+
+        [Fact]
+        public void CompletedOrdersLevelTheMonster()
+        {
+            GameStart.Boot();
+            Monster monster = Production.Find<Monster>(Production.Mossback);
+            int needed = monster.nextLevel();
+            long xp = 0;
+            for (int i = 0; i < 5 && monster.getLevel() == 1; i++)
+            {
+                xp += CompleteBuyingMissing(monster);
+            }
+            // MonsterLevelBar shows the level and the XP carried over.
+            Assert.Equal(2, monster.getLevel());
+            Assert.Equal(xp - needed, monster.getXP());
+        }
+
+        [Fact]
+        public void BoughtGoodsAreHandedOverOnComplete()
+        {
+            GameStart.Boot();
+            Monster monster = Production.Find<Monster>(Production.Puffwing);
+            QuestGoalBase goal = Production.Game.getOrder(monster).getStaticQuest().goals.get(0);
+
+            // The older buy-missing command puts the goods in the inventory for diamonds.
+#pragma warning disable 618
+            long price = Production.Execute(new GameOrderBuyMissing(Production.Game.getTime(), monster.getInstanceId()));
+#pragma warning restore 618
+            Assert.True(price > 0);
+            Assert.Equal(goal.count.count, Production.Count((int)goal.value));
+
+            Production.Execute(Production.Game.orderComplete(monster));
+            Assert.Equal(0, Production.Count((int)goal.value));
+            Assert.True(monster.getXP() > 0);
+        }
+
+        [Fact]
+        public void CancelledOrderComesBackAfterTheTimerOrASpeedUp()
+        {
+            GameStart.Boot();
+            Monster monster = Production.Find<Monster>(Production.Mossback);
+            int old = Production.Game.getOrder(monster).getStaticQuest().getDatabaseID();
+
+            // UIMonster.RequestNewOrder cancels the order; the new one waits monsterOrderTimer.
+            Production.Execute(Production.Game.orderCancel(monster));
+            Quest next = Production.Game.getOrder(monster);
+            Assert.NotEqual(old, next.getStaticQuest().getDatabaseID());
+            Assert.False(next.timer.isActiveAt(Production.Game.getTime()));
+            Assert.Equal(ServerCommand.ValidationCode.QUEST_INACTIVE, Production.Offer(Production.Game.orderComplete(monster)));
+
+            // A moment under 30 minutes left: 1 diamond plus 1 per full 15 minutes.
+            Assert.Equal(2, Production.Execute(Production.Game.structureSpeedup(monster, 0)));
+            Assert.True(Production.Game.getOrder(monster).timer.isActiveAt(Production.Game.getTime()));
+            Assert.Equal(ServerCommand.ValidationCode.REQUIREMENTS_NOT_MET, Production.Offer(Production.Game.orderComplete(monster)));
+        }
+
+        [Fact]
+        public void OrdersOnlyForThingsThatHaveThem()
+        {
+            GameStart.Boot();
+            // A structure has no order to cancel; the menu shows the validation error.
+            Assert.False(Production.Game.isValidCommand(Production.Game.orderCancel(Production.Find<Structure>(Production.Nest)), true));
+            NotificationScript note = UIManager.Instance.TopMenu().GetComponent<NotificationScript>();
+            Assert.Equal("ERROR_QUEST_INVALID", note.notificationText_.text);
+            // Requesting a new order is for airships only.
+            Assert.Equal(ServerCommand.ValidationCode.INCORRECT_OBJECT_TYPE,
+                Production.Offer(new GameOrderRequestOrder(Production.Game.getTime(), Production.Find<Monster>(Production.Mossback).getInstanceId())));
+        }
+    }
+
+    [Collection("Engine")]
+    public class ProductionBreedingTests
+    {
+        [Fact]
+        public void BreedCollectEggAndHatch()
+        {
+            GameStart.Boot();
+            Structure nest = Production.Find<Structure>(Production.Nest);
+            Structure nursery = Production.Find<Structure>(Production.Nursery);
+            Monster mossback = Production.Find<Monster>(Production.Mossback);
+            Monster puffwing = Production.Find<Monster>(Production.Puffwing);
+
+            // UIBreedingGround.BreedMonsters
+            Production.Execute(Production.Game.breederBreed(nest, mossback, puffwing));
+            Assert.Single(nest.craftingQueue.internalQueuedItems());
+            Assert.Equal(ServerCommand.ValidationCode.NO_ITEMS_FOUND, Production.Offer(Production.Game.breederCollect(nest, nursery)));
+            Assert.Equal(1, Production.SpeedUp(nest));
+
+            // UIBreedingGround.CollectRewards moves the egg to the nursery.
+            long xp = Production.Count(Production.XP);
+            Production.Execute(Production.Game.breederCollect(nest, nursery));
+            Assert.Empty(nest.craftingQueue.internalQueuedItems());
+            Assert.Single(nursery.craftingQueue.internalQueuedItems());
+            Assert.Equal(xp + 1, Production.Count(Production.XP));
+            int baby = Recipe(nursery.craftingQueue.peek().recipeId).getRewards()[0].getDatabaseID();
+
+            // UIHatchery: the hatched monster is placed where the player drops it.
+            Production.SpeedUp(nursery);
+            GameHatcherCollect hatch = Production.Game.hatcherCollect(nursery, 0, 16, 16);
+            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Production.Offer(hatch));
+            WorldEntity born = Production.Game.hatcheryExecute(hatch);
+            Assert.Equal(baby, born.getEntityDatabaseID());
+            Assert.Equal(1, born.getLevel());
+            Assert.Equal(16, born.getX());
+            Assert.Same(born, Production.Game.findItemInstance(born.getInstanceId()));
+            Assert.NotNull(Production.Game.getOrder(born));
+            Assert.Empty(nursery.craftingQueue.internalQueuedItems());
+        }
+
+        static RecipeStatic Recipe(int id)
+        {
+            return Production.Recipe(id);
+        }
+
+        [Fact]
+        public void ReadyEggWaitsForRoomOrIsSold()
+        {
+            GameStart.Boot();
+            Structure nest = Production.Find<Structure>(Production.Nest);
+            Structure nursery = Production.Find<Structure>(Production.Nursery);
+            Monster mossback = Production.Find<Monster>(Production.Mossback);
+            Monster puffwing = Production.Find<Monster>(Production.Puffwing);
+            Assert.Equal(ServerCommand.ValidationCode.INCORRECT_OBJECT_TYPE, Production.Offer(Production.Game.breederBreed(nursery, mossback, puffwing)));
+            Production.Execute(Production.Game.breederBreed(nest, mossback, puffwing));
+            Production.SpeedUp(nest);
+            Production.Execute(Production.Game.breederCollect(nest, nursery));
+            Production.Execute(Production.Game.breederBreed(nest, mossback, puffwing));
+            Production.SpeedUp(nest, nursery);
+            // The nursery's one slot holds the first egg; UIBreedingGround shows NOTIFICATION_NURSERY_FULL.
+            Assert.Equal(ServerCommand.ValidationCode.INSUFFICIENT_CRAFTING_SLOTS, Production.Offer(Production.Game.breederCollect(nest, nursery)));
+            // The castle stands at (2,2).
+            Assert.Equal(ServerCommand.ValidationCode.INVALID_GRID_SPACE, Production.Offer(Production.Game.hatcherCollect(nursery, 0, 2, 2)));
+
+            // UIHatchery.SellCompletedMonster sells the hatched monster for coins instead.
+            GameCraftQueueSell sell = Production.Game.craftQueueSell(nursery);
+            Production.Offer(sell);
+            long value = Production.Game.commandReward(sell)[0].getCount();
+            long coins = Production.Count(Production.Coins);
+            int monsters = Production.Game.getIslandItems(1).OfType<Monster>().Count();
+            Production.Execute(sell);
+            Assert.Equal(coins + value, Production.Count(Production.Coins));
+            Assert.Empty(nursery.craftingQueue.internalQueuedItems());
+            Assert.Equal(monsters, Production.Game.getIslandItems(1).OfType<Monster>().Count());
+        }
+    }
+
+    [Collection("Engine")]
+    public class ProductionCraftingTests
+    {
+        [Fact]
+        public void QueueSpeedUpAndCollect()
+        {
+            GameStart.Boot();
+            Structure workshop = Production.Find<Structure>(Production.Workshop);
+            long coins = Production.Count(Production.Coins);
+
+            // ConstructorQueueScript.ElementDropped queues the recipe dropped on the workshop.
+            Production.Execute(Production.Game.craftQueueAdd(workshop, Production.Recipe(500)));
+            Assert.Equal(coins - 10, Production.Count(Production.Coins));
+            Assert.Single(workshop.craftingQueue.internalQueuedItems());
+            Assert.Equal(ServerCommand.ValidationCode.NO_ITEMS_FOUND, Production.Offer(Production.Game.craftQueueCollect(workshop)));
+
+            // UIGameEntity.ConfirmSpeedUp asks first; SpeedupConfirmationScript.UseDiamonds pays:
+            // 60 seconds left cost 1 diamond.
+            UIStructure ui = new GameObject("Workshop").AddComponent<UIStructure>();
+            ui.Init(workshop.getStaticData());
+            ui.InstanceItem = workshop;
+            long diamonds = Production.Count(Production.Diamonds);
+            ui.ConfirmSpeedUp();
+            UIManager.Instance.TopMenu().GetComponent<SpeedupConfirmationScript>().UseDiamonds();
+            GameStart.Frames(1);
+            Assert.Equal(diamonds - 1, Production.Count(Production.Diamonds));
+            Production.ClockPassesASecond();
+            long xp = Production.Count(Production.XP);
+            Production.Execute(Production.Game.craftQueueCollect(workshop));
+            Assert.Equal(1, Production.Count(Production.Plank));
+            Assert.Equal(xp + 1, Production.Count(Production.XP));
+            Assert.Empty(workshop.craftingQueue.internalQueuedItems());
+        }
+
+        [Fact]
+        public void FullQueueAndCancelWithoutRefund()
+        {
+            GameStart.Boot();
+            Structure workshop = Production.Find<Structure>(Production.Workshop);
+            long coins = Production.Count(Production.Coins);
+            Production.Execute(Production.Game.craftQueueAdd(workshop, Production.Recipe(500)));
+            Production.Execute(Production.Game.craftQueueAdd(workshop, Production.Recipe(501)));
+            Assert.Equal(ServerCommand.ValidationCode.INSUFFICIENT_CRAFTING_SLOTS, Production.Offer(Production.Game.craftQueueAdd(workshop, Production.Recipe(500))));
+
+            // ConstructorQueueScript.qss_OnCancelCraftingRequested for the second slot.
+            Production.Execute(Production.Game.craftQueueCancel(workshop, 1));
+            Assert.Equal(500, workshop.craftingQueue.internalQueuedItems().Single().recipeId);
+            Assert.Equal(coins - 25, Production.Count(Production.Coins));
+            Assert.Equal(ServerCommand.ValidationCode.NO_ITEMS_FOUND, Production.Offer(Production.Game.craftQueueCancel(workshop, 1)));
+        }
+
+        [Fact]
+        public void MissingMaterialsAreBoughtWithDiamonds()
+        {
+            GameStart.Boot();
+            Structure workshop = Production.Find<Structure>(Production.Workshop);
+            // Rope needs a Plank the player does not have.
+            GameCraftQueueAdd rope = Production.Game.craftQueueAdd(workshop, Production.Recipe(502));
+            Assert.Equal(ServerCommand.ValidationCode.REQUIREMENTS_NOT_MET, Production.Offer(rope));
+            long price = Production.Game.entityDiamondCost(Production.Game.getStaticData().getItemByID(Production.Plank), 1);
+            Assert.True(price > 0);
+            Assert.Equal(price, Production.Execute(Production.Game.diamondBuyMissing(rope)));
+            Assert.Equal(502, workshop.craftingQueue.peek().recipeId);
+            Assert.Equal(0, Production.Count(Production.Plank));
+
+            // The older command only buys the materials.
+#pragma warning disable 618
+            Assert.Equal(price, Production.Execute(new GameCraftBuyMissing(Production.Game.getTime(), 502)));
+#pragma warning restore 618
+            Assert.Equal(1, Production.Count(Production.Plank));
+        }
+
+        [Fact]
+        public void ExtraSlotCostsDiamondsUpToTheMaximum()
+        {
+            GameStart.Boot();
+            Structure workshop = Production.Find<Structure>(Production.Workshop);
+            // QueueSlotScript.UnlockQueueSlot -> ConstructorQueueScript confirmation.
+            GameStructureAddSlot add = Production.Game.structureAddSlot(workshop);
+            Production.Offer(add);
+            long price = Production.Game.commandCost(add)[0].getCount();
+            Assert.Equal(price, Production.Execute(add));
+            Assert.Equal(3, workshop.craftingQueue.getSlotCount());
+
+            Production.Execute(Production.Game.structureAddSlot(workshop));
+            Assert.Equal(4, workshop.craftingQueue.getSlotCount());
+            Assert.Equal(ServerCommand.ValidationCode.INSUFFICIENT_LEVEL, Production.Offer(Production.Game.structureAddSlot(workshop)));
+        }
+
+        [Theory]
+        [InlineData(503, ServerCommand.ValidationCode.INSUFFICIENT_LEVEL)]
+        [InlineData(515, ServerCommand.ValidationCode.RECIPE_NOT_FOUND)]
+        public void RecipesTheWorkshopRefuses(int recipe, ServerCommand.ValidationCode code)
+        {
+            GameStart.Boot();
+            Assert.Equal(code, Production.Offer(Production.Game.craftQueueAdd(Production.Find<Structure>(Production.Workshop), Production.Recipe(recipe))));
+        }
+    }
+
+    [Collection("Engine")]
+    public class ProductionUpgradeTests
+    {
+        /// <summary>
+        /// UpgradeMenuScript.UpgradeStructure: the structure's upgrade command, with the missing
+        /// materials bought for diamonds when they are short; then the upgrade is built.
+        /// </summary>
+        static void Upgrade(Structure structure, UIStructure ui)
+        {
+            ServerCommand upgrade = ui.UpgradeCommand();
+            if (Production.Offer(upgrade) == ServerCommand.ValidationCode.REQUIREMENTS_NOT_MET)
+            {
+                upgrade = Production.Game.diamondBuyMissing(upgrade);
+            }
+            Production.Execute(upgrade);
+            Production.SpeedUp(structure);
+            Production.Execute(Production.Game.craftQueueCollect(structure));
+        }
+
+        [Fact]
+        public void CastleUpgradesAddBedsUpToItsMaximumLevel()
+        {
+            GameStart.Boot();
+            Structure castle = Production.Find<Structure>(Production.Castle);
+            UICastle ui = new GameObject("Castle").AddComponent<UICastle>();
+            ui.Init(castle.getStaticData());
+            ui.InstanceItem = castle;
+            int beds = Production.Game.bedCount(1);
+            long coins = Production.Count(Production.Coins);
+
+            // The recipe whose upgrade count is the next level.
+            Assert.Equal(520, ui.UpgradeRecipe().getDatabaseID());
+            Upgrade(castle, ui);
+            Assert.Equal(2, castle.getLevel());
+            Assert.Equal(coins - 1000, Production.Count(Production.Coins));
+            Assert.True(Production.Game.bedCount(1) > beds);
+
+            Assert.Equal(522, ui.UpgradeRecipe().getDatabaseID());
+            Upgrade(castle, ui);
+            Assert.Equal(3, castle.getLevel());
+            // At the castle's maximum level there is nothing left to upgrade (UpgradeButtonAttachment).
+            Assert.Null(ui.UpgradeCommand());
+        }
+    }
+}
