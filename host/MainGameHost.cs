@@ -63,6 +63,13 @@ public static class MainGameHost
     static void CreateSceneObjects()
     {
         Placeholder.CreateGameObject("QUANEROLocalizationGlobal").AddComponent<Localization.QUANEROLocalizationGlobal>();
+        // The NGUI root with its UI camera, as the scene holds them.
+        GameObject uiRoot = Placeholder.CreateGameObject("UI Root");
+        uiRoot.AddComponent<UIRoot>();
+        GameObject uiCamera = new GameObject("Camera");
+        uiCamera.transform.parent = uiRoot.transform;
+        uiCamera.AddComponent<Camera>();
+        uiCamera.AddComponent<UICamera>();
         UIManager ui = Placeholder.CreateGameObject("UIManager").AddComponent<UIManager>();
         // The scene's HUD prefab reference: the blank asset "hud" (listed in data/DLC/master.unity3d).
         ui.hudPrefab.guid = "hud";

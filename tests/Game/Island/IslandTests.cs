@@ -1,0 +1,533 @@
+using System.Collections.Generic;
+using System.Linq;
+using Game;
+using Game.Shared;
+using Game.Shared.Command;
+using UnityEngine;
+using Xunit;
+
+namespace GameTests
+{
+    /// <summary>
+    /// Island jobs: buy from the store and place, buy missing with diamonds; move, flip, sell, store,
+    /// restore and remove obstacles; collect monster coins and the piggybank; hotel and vault
+    /// storage; crystals. The island prefab's grid chunks are engine assets, so the in-world objects
+    /// are not built here; the tests run the calls those objects make on the game's server state.
+    /// </summary>
+    [Collection("Engine")]
+    public class IslandTests
+    {
+        const int Core = 1;
+        const int CoinsId = 1;
+        const int DiamondsId = 2;
+        const int XpId = 3;
+        const int ClearAwayId = 5;
+        const int PiggyCoinId = 8;
+        const int HammerId = 9;
+        const int FlowerBed = 400;
+        const int StoneLamp = 401;
+        const int Castle = 300;
+        const int Workshop = 303;
+        const int Hotel = 305;
+        const int MossyRock = 320;
+        const int Mossback = 100;
+        const int CrystalTree = 312;
+
+        static GameServerState Server
+        {
+            get { return GameServerState.Instance; }
+        }
+
+        static PlayerState Player
+        {
+            get { return GameServerState.Instance.getActivePlayer(); }
+        }
+
+        static long Count(int itemId)
+        {
+            return Player.getInventory().count(itemId);
+        }
+
+        static WorldEntity OnIsland(int databaseId)
+        {
+            return Server.getIslandItems(Core).First(e => e.getEntityDatabaseID() == databaseId);
+        }
+
+        /// <summary>
+        /// What Grid.PlaceGameEntityAt does for an entity not yet bought: build the buy, apply the
+        /// best offer, validate.
+        /// </summary>
+        static GameEntityBuy StoreBuy(int databaseId, int x, int y, bool flip = false)
+        {
+            GameEntityBuy cmd = Server.entityBuy_v2(databaseId, Core, 0, x, y, flip);
+            Server.applyOffer(cmd, Server.findBestOffer(cmd, false));
+            return cmd;
+        }
+
+        static T Prepared<T>(T cmd) where T : ServerCommand
+        {
+            Server.applyOffer(cmd, Server.findBestOffer(cmd, false));
+            return cmd;
+        }
+
+        static string TopNotification()
+        {
+            GameObject top = UIManager.Instance.TopMenu();
+            Assert.NotNull(top);
+            NotificationScript note = top.GetComponent<NotificationScript>();
+            return note.notificationText_.text;
+        }
+
+        // ---- 3: buy from the store and place ----
+
+        [Fact]
+        public void StoreBuy_PlacesEntityOnGridAndTakesItsPrice()
+        {
+            GameStart.Boot();
+            EntityStatic flower = Server.getStaticData().getItemByID(FlowerBed);
+            // The store entry shows the price of its buy command.
+            GameEntityBuy shown = BladeEntryGameEntity.GenerateCommand(flower, Core);
+            Assert.Equal(50, Server.commandCost(shown)[0].getCount());
+            long coins = Count(CoinsId);
+            long xp = Count(XpId);
+
+            GameEntityBuy cmd = StoreBuy(FlowerBed, 0, 0);
+            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Server.commandValidate(cmd));
+            WorldEntity placed = Server.specialExecute_v2(cmd);
+            GameStart.Frames(2);
+
+            Assert.Equal(coins - 50, Count(CoinsId));
+            Assert.Equal(xp + 5, Count(XpId));
+            Assert.Same(placed, Player.findGridItem(Core, 0, 0, 0));
+            Assert.Equal(FlowerBed, placed.getEntityDatabaseID());
+        }
+
+        [Theory]
+        [InlineData(StoneLamp, 0, 0, ServerCommand.ValidationCode.INSUFFICIENT_LEVEL)]
+        [InlineData(Castle, 0, 0, ServerCommand.ValidationCode.PLACING_INVALID_ITEM_TYPE)]
+        [InlineData(FlowerBed, 2, 2, ServerCommand.ValidationCode.INVALID_GRID_SPACE)]
+        public void StoreBuy_RefusedByRules(int databaseId, int x, int y, ServerCommand.ValidationCode expected)
+        {
+            GameStart.Boot();
+            long coins = Count(CoinsId);
+            GameEntityBuy cmd = StoreBuy(databaseId, x, y);
+            Assert.Equal(expected, Server.commandValidate(cmd));
+            Assert.Equal(coins, Count(CoinsId));
+        }
+
+        /// <summary>
+        /// Too few coins: Grid.PurchaseNewEntity opens the buy-currency popup listing the price; a
+        /// store buy has no diamond price, so buying its missing coins with diamonds is refused.
+        /// </summary>
+        [Fact]
+        public void StoreBuy_TooFewCoins_OffersCurrencyNotDiamondBuyMissing()
+        {
+            GameStart.Boot();
+            Player.addItem(PlayerStateBase.InventoryType.Default, CoinsId, -(Count(CoinsId) - 20));
+            GameEntityBuy cmd = StoreBuy(FlowerBed, 0, 0);
+            ServerCommand.ValidationCode res = Server.commandValidate(cmd);
+            Assert.Equal(ServerCommand.ValidationCode.INSUFFICIENT_CURRENCY, res);
+
+            GameObject popup = UIManager.Instance.DisplayBuyCurrency("ERROR_" + res, cmd);
+            BuyMaterialsConfirmationScript script = popup.GetComponent<BuyMaterialsConfirmationScript>();
+            Assert.Single(script.Items);
+            Assert.Equal(CoinsId, script.Items[0].entity.getDatabaseID());
+            Assert.Equal(50, script.Items[0].count);
+
+            GameDiamondsBuyMissing buyMissing = Prepared(Server.diamondBuyMissing(cmd));
+            Assert.Equal(ServerCommand.ValidationCode.INVALID_COST_LIST, Server.commandValidate(buyMissing));
+            Assert.Null(Player.findGridItem(Core, 0, 0, 0));
+        }
+
+        // ---- 4: move, flip, sell, store, restore, remove obstacles ----
+
+        [Fact]
+        public void Move_FlipsAndMovesEntityOnGrid()
+        {
+            GameStart.Boot();
+            WorldEntity monster = OnIsland(Mossback);
+            int oldX = monster.getX();
+            int oldY = monster.getY();
+
+            // Grid.MoveGameEntity
+            GameEntityMove cmd = Prepared(Server.entityMove(monster, Core, 0, 0, 0, true));
+            Assert.True(Server.isValidCommand(cmd, true));
+            Server.commandExecute(cmd);
+            GameStart.Frames(2);
+
+            Assert.Same(monster, Player.findGridItem(Core, 0, 0, 0));
+            Assert.True(monster.getFlip());
+            Assert.Null(Player.findGridItem(Core, 0, oldX, oldY));
+        }
+
+        [Theory]
+        [InlineData(Mossback, Core, 2, 2, ServerCommand.ValidationCode.INVALID_GRID_SPACE)]
+        [InlineData(Mossback, 3, 0, 0, ServerCommand.ValidationCode.INVALID_ISLAND)]
+        [InlineData(Castle, Core, 0, 0, ServerCommand.ValidationCode.INCORRECT_OBJECT_TYPE)]
+        public void Move_RefusedShowsNotification(int databaseId, int islandId, int x, int y, ServerCommand.ValidationCode expected)
+        {
+            GameStart.Boot();
+            WorldEntity item = OnIsland(databaseId);
+            GameEntityMove cmd = Prepared(Server.entityMove(item, islandId, 0, x, y, false));
+            Assert.False(Server.isValidCommand(cmd, true));
+            Assert.Equal(expected, Server.commandValidate(cmd));
+            Assert.Equal("ERROR_" + expected, TopNotification());
+        }
+
+        [Fact]
+        public void Sell_RemovesEntityAndPaysHalfItsPrice()
+        {
+            GameStart.Boot();
+            WorldEntity workshop = OnIsland(Workshop);
+            long coins = Count(CoinsId);
+
+            // Grid.SellGameEntity
+            GameEntitySell cmd = Prepared(Server.sellItem(workshop));
+            Assert.True(Server.isValidCommand(cmd, true));
+            IList<InventoryEntity> reward = Server.commandReward(cmd);
+            long paid = reward.Single(r => r.getDatabaseID() == CoinsId).getCount();
+            Server.commandExecute(cmd);
+            GameStart.Frames(2);
+
+            Assert.True(paid > 0);
+            Assert.Equal(coins + paid, Count(CoinsId));
+            Assert.Null(Server.findItemInstance(workshop.getInstanceId()));
+            Assert.DoesNotContain(Server.getIslandItems(Core), e => e.getEntityDatabaseID() == Workshop);
+        }
+
+        [Fact]
+        public void Sell_RefusedForDecorationAndLastMonster()
+        {
+            GameStart.Boot();
+            WorldEntity flower = Server.specialExecute_v2(StoreBuy(FlowerBed, 0, 0));
+            Assert.Equal(ServerCommand.ValidationCode.INCORRECT_OBJECT_TYPE, Server.commandValidate(Prepared(Server.sellItem(flower))));
+
+            // Two monsters: the first sells, the last one left on the core island does not.
+            WorldEntity first = OnIsland(Mossback);
+            Server.commandExecute(Prepared(Server.sellItem(first)));
+            WorldEntity last = Server.getIslandItems(Core).Single(e => e is Monster);
+            GameEntitySell sellLast = Prepared(Server.sellItem(last));
+            Assert.Equal(ServerCommand.ValidationCode.LAST_ENTITY_OF_TYPE, Server.commandValidate(sellLast));
+        }
+
+        [Fact]
+        public void StoreAndRestore_StructureAndDecoration()
+        {
+            GameStart.Boot();
+            WorldEntity workshop = OnIsland(Workshop);
+            int x = workshop.getX();
+            int y = workshop.getY();
+
+            // Grid.StoreGameEntity on a structure: it leaves the grid for storage.
+            GameEntityStorage store = Prepared(Server.storeItem(workshop));
+            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Server.commandValidate(store));
+            Server.commandExecute(store);
+            Assert.Null(Player.findGridItem(Core, 0, x, y));
+            Assert.Contains(workshop, Server.getStoredItems(EntityType.STRUCTURE, Core));
+
+            // Grid.PlaceFromStorage: restore it on another spot.
+            GameEntityRestore restore = Prepared(Server.entityRestore(workshop, Core, 0, 0, 0, false));
+            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Server.commandValidate(restore));
+            Server.commandExecute(restore);
+            Assert.Same(workshop, Player.findGridItem(Core, 0, 0, 0));
+            Assert.DoesNotContain(workshop, Server.getStoredItems(EntityType.STRUCTURE, Core));
+
+            // A stored decoration becomes one in the inventory (the vault), and placing it again
+            // costs that item instead of coins.
+            WorldEntity flower = Server.specialExecute_v2(StoreBuy(FlowerBed, 5, 5));
+            Server.commandExecute(Prepared(Server.storeItem(flower)));
+            Assert.Equal(1, Count(FlowerBed));
+            Assert.Null(Server.findItemInstance(flower.getInstanceId()));
+            long coins = Count(CoinsId);
+            GameEntityBuy again = StoreBuy(FlowerBed, 6, 6);
+            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Server.commandValidate(again));
+            WorldEntity placed = Server.specialExecute_v2(again);
+            Assert.Equal(0, Count(FlowerBed));
+            Assert.Equal(coins, Count(CoinsId));
+            Assert.Same(placed, Player.findGridItem(Core, 0, 6, 6));
+        }
+
+        [Fact]
+        public void RemoveObstacle_PaysRecipeThenClearsItWhenDone()
+        {
+            GameStart.Boot();
+            WorldEntity rock = OnIsland(MossyRock);
+            RecipeStatic clear = Server.getStaticData().recipe(540);
+            long coins = Count(CoinsId);
+
+            // UIObstacle.DestroyObstacle without confirmation.
+            GameCraftQueueAdd destroy = Prepared(Server.craftQueueAdd(rock, clear));
+            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Server.commandValidate(destroy));
+            Server.commandExecute(destroy);
+            Assert.Equal(coins - 100, Count(CoinsId));
+
+            Player.cheatTime += 60;
+            GameStart.Frames(2);
+            // UIObstacle collects the finished clearing; the Clear Away reward removes the obstacle.
+            GameCraftQueueCollect collect = Prepared(Server.craftQueueCollect(rock));
+            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Server.commandValidate(collect));
+            List<InventoryEntity> loot = Server.commandReward(collect).Where(r => r.getDatabaseID() != ClearAwayId && r.getDatabaseID() != XpId).ToList();
+            Server.commandExecute(collect);
+            Assert.Null(Server.findItemInstance(rock.getInstanceId()));
+            Assert.Null(Player.findGridItem(Core, 0, rock.getX(), rock.getY()));
+            Assert.NotEmpty(loot);
+            foreach (InventoryEntity item in loot)
+            {
+                Assert.Equal(item.getCount(), Count(item.getDatabaseID()));
+            }
+        }
+
+        /// <summary>
+        /// Too few coins to clear an obstacle: the missing coins are bought with diamonds.
+        /// </summary>
+        [Fact]
+        public void RemoveObstacle_TooFewCoins_BuysMissingWithDiamonds()
+        {
+            GameStart.Boot();
+            Player.addItem(PlayerStateBase.InventoryType.Default, CoinsId, -(Count(CoinsId) - 40));
+            WorldEntity rock = OnIsland(MossyRock);
+            GameCraftQueueAdd destroy = Prepared(Server.craftQueueAdd(rock, Server.getStaticData().recipe(540)));
+            ServerCommand.ValidationCode res = Server.commandValidate(destroy);
+            Assert.True(res == ServerCommand.ValidationCode.REQUIREMENTS_NOT_MET || res == ServerCommand.ValidationCode.INSUFFICIENT_CURRENCY, res.ToString());
+
+            GameDiamondsBuyMissing buyMissing = Prepared(Server.diamondBuyMissing(destroy));
+            int price = Server.commandDiamondCost(buyMissing.ChildCommand);
+            long diamonds = Count(DiamondsId);
+            Assert.True(price > 0);
+            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Server.commandValidate(buyMissing));
+            Server.commandExecute(buyMissing);
+
+            Assert.Equal(diamonds - price, Count(DiamondsId));
+            Assert.Equal(0, Count(CoinsId));
+        }
+
+        // ---- 5: monster coins and piggybank ----
+
+        /// <summary>
+        /// A monster's coin timer starts with its order (at 0 for a new order), and each collect
+        /// restarts it; coins build up over a day at most.
+        /// </summary>
+        [Fact]
+        public void CollectMonsterCoins_PaysForTimeSinceLastCollect()
+        {
+            GameStart.Boot();
+            WorldEntity monster = OnIsland(Mossback);
+            long coins = Count(CoinsId);
+            long piggy = Count(PiggyCoinId);
+
+            // UIMonster.Tick builds and validates the collect; UIMonster.Select runs it.
+            GameEntityCollect collect = Prepared(Server.entityCollect(monster));
+            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Server.commandValidate(collect));
+            IList<InventoryEntity> purse = Server.commandReward(collect);
+            Assert.Equal(2400, purse.Single(r => r.getDatabaseID() == CoinsId).getCount());
+            Server.commandExecute(collect);
+            Assert.Equal(coins + 2400, Count(CoinsId));
+            Assert.Equal(piggy + 2400, Count(PiggyCoinId));
+
+            GameEntityCollect again = Prepared(Server.entityCollect(monster));
+            Assert.Equal(ServerCommand.ValidationCode.NO_ITEMS_FOUND, Server.commandValidate(again));
+
+            Player.cheatTime += 2 * 3600;
+            GameStart.Frames(2);
+            GameEntityCollect later = Prepared(Server.entityCollect(monster));
+            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Server.commandValidate(later));
+            Server.commandExecute(later);
+            Assert.Equal(coins + 2400 + 200, Count(CoinsId));
+        }
+
+        [Fact]
+        public void CollectCoins_RefusedForStructure()
+        {
+            GameStart.Boot();
+            GameEntityCollect collect = Prepared(Server.entityCollect(OnIsland(Workshop)));
+            Assert.Equal(ServerCommand.ValidationCode.INCORRECT_OBJECT_TYPE, Server.commandValidate(collect));
+        }
+
+        [Fact]
+        public void Piggybank_EmptyThenBrokenWithHammerForDiamonds()
+        {
+            GameStart.Boot();
+            PiggybankStatusScript.ShowPiggybankMenu(null, null);
+            GameStart.Frames(2);
+            PiggybankMenuScript menu = UIManager.Instance.TopMenu().GetComponent<PiggybankMenuScript>();
+            Assert.Equal("TEMP_EMPTY", menu.buyLabel.text);
+
+            Player.addPiggybank(PlayerStateStaticBase.CommandXPEnum.ENTITY_COLLECT, 3000000 - Count(PiggyCoinId));
+            UIManager.Instance.PopSpecificMenu(menu.gameObject);
+            GameStart.Frames(2);
+            PiggybankStatusScript.ShowPiggybankMenu(null, null);
+            GameStart.Frames(2);
+            menu = UIManager.Instance.TopMenu().GetComponent<PiggybankMenuScript>();
+            Assert.Equal("TEMP_COLLECT", menu.buyLabel.text);
+            Assert.Equal("3", menu.diamondAmount.text);
+            long diamonds = Count(DiamondsId);
+
+            menu.PurchasePiggybank();
+            GameStart.Frames(2);
+
+            Assert.Equal(diamonds + 3, Count(DiamondsId));
+            Assert.Equal(0, Count(HammerId));
+            Assert.Equal(Server.getStaticData().getPlayerStaticState().getPiggybankRefill(), Count(PiggyCoinId));
+        }
+            // ---- 19: hotel and vault storage ----
+
+        /// <summary>
+        /// UIHotel.ConfirmStoring stores the chosen monsters (Grid.StoreGameEntity); the hotel menu
+        /// lists them and HotelMenuScript's drag puts one back (Grid.PlaceFromStorage).
+        /// </summary>
+        [Fact]
+        public void Hotel_StoresMonsterListsItAndChecksItOut()
+        {
+            GameStart.Boot();
+            WorldEntity hotel = Server.specialExecute_v2(StoreBuy(Hotel, 0, 0));
+            WorldEntity monster = OnIsland(Mossback);
+            int x = monster.getX();
+            int y = monster.getY();
+            GameEntityStorage store = Prepared(Server.storeItem(monster));
+            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Server.commandValidate(store));
+            Server.commandExecute(store);
+            Assert.Null(Player.findGridItem(Core, 0, x, y));
+            Assert.Equal(1, Server.usedStorageBeds(Core));
+
+            GameObject menuObject = UIManager.Instance.PushMenu("menu_hotel");
+            HotelMenuScript menu = menuObject.GetComponent<HotelMenuScript>();
+            menu.Init();
+            GameStart.Frames(2);
+            Assert.False(menu.emptyHotelLabel.gameObject.activeSelf);
+            HotelEntryScript entry = menu.uiGrid.transform.GetChild(0).GetComponent<HotelEntryScript>();
+            Assert.Same(monster, entry.WorldEntity);
+            Assert.Equal("1 / 4", menu.capacityWidget.capacityLabel.text);
+
+            // A hotel with a guest can't be sold.
+            Assert.Equal(ServerCommand.ValidationCode.STRUCTURE_NOT_EMPTY, Server.commandValidate(Prepared(Server.sellItem(hotel))));
+
+            GameEntityRestore restore = Prepared(Server.entityRestore(monster, Core, 0, 4, 0, false));
+            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Server.commandValidate(restore));
+            Server.commandExecute(restore);
+            Assert.Same(monster, Player.findGridItem(Core, 0, 4, 0));
+            Assert.Empty(Server.getStoredItems(EntityType.MONSTER, Core));
+            Assert.Equal(0, Server.usedStorageBeds(Core));
+        }
+
+        [Fact]
+        public void Hotel_SecondHotelAndCheckoutOntoTakenSpotRefused()
+        {
+            GameStart.Boot();
+            Server.specialExecute_v2(StoreBuy(Hotel, 0, 0));
+            Assert.Equal(ServerCommand.ValidationCode.LIMIT_EXCEEDED, Server.commandValidate(StoreBuy(Hotel, 4, 0)));
+
+            WorldEntity monster = OnIsland(Mossback);
+            Server.commandExecute(Prepared(Server.storeItem(monster)));
+            GameEntityRestore restore = Prepared(Server.entityRestore(monster, Core, 0, 2, 2, false));
+            Assert.Equal(ServerCommand.ValidationCode.INVALID_GRID_SPACE, Server.commandValidate(restore));
+        }
+
+        /// <summary>
+        /// A stored decoration shows in the vault (UIVault opens menu_vault) with the space it
+        /// takes.
+        /// </summary>
+        [Fact]
+        public void Vault_ListsStoredDecoration()
+        {
+            GameStart.Boot();
+            WorldEntity flower = Server.specialExecute_v2(StoreBuy(FlowerBed, 0, 0));
+            Server.commandExecute(Prepared(Server.storeItem(flower)));
+            Assert.Equal(1, Count(FlowerBed));
+
+            VaultMenuScript menu = OpenVault();
+            VaultEntryScript entry = menu.vaultUI.nonStackableItemGrid.GetComponentsInChildren<VaultEntryScript>()
+                .Single(e => e.EntityData.getDatabaseID() == FlowerBed);
+            Assert.Equal("vault_entry_" + SOLVEDEXLocalization.Instance.getString("Flower Bed").ToLower(), entry.gameObject.name);
+            Assert.Equal(Server.getPlayerInventoryUsed() + " / " + Server.getPlayerInventoryLimit(), menu.vaultUI.capacityLabel.text);
+        }
+
+        /// <summary>
+        /// Trashing through TrashItemPopup ends in HUDScript.ItemGained, whose flying item needs the
+        /// scene's main and UI cameras, which the host does not create yet.
+        /// </summary>
+        [Fact]
+        public void Vault_TrashesSelectedItem()
+        {
+            GameStart.Boot();
+            WorldEntity flower = Server.specialExecute_v2(StoreBuy(FlowerBed, 0, 0));
+            Server.commandExecute(Prepared(Server.storeItem(flower)));
+            VaultMenuScript menu = OpenVault();
+            VaultEntryScript entry = menu.vaultUI.nonStackableItemGrid.GetComponentsInChildren<VaultEntryScript>()
+                .Single(e => e.EntityData.getDatabaseID() == FlowerBed);
+
+            entry.Select();
+            menu.DestroySelectedItem();
+            TrashItemPopup trash = UIManager.Instance.TopMenu().GetComponent<TrashItemPopup>();
+            Assert.Equal(1, trash.quantitySelector.Count());
+            trash.TrashSelectedItem();
+            GameStart.Frames(2);
+
+            Assert.Equal(0, Count(FlowerBed));
+            Assert.DoesNotContain(menu.vaultUI.nonStackableItemGrid.GetComponentsInChildren<VaultEntryScript>(), e => e.EntityData.getDatabaseID() == FlowerBed);
+        }
+
+        static VaultMenuScript OpenVault()
+        {
+            GameObject menuObject = UIManager.Instance.PushMenu("menu_vault", null);
+            VaultMenuScript menu = menuObject.GetComponent<VaultMenuScript>();
+            menu.Init();
+            GameStart.Frames(20);
+            return menu;
+        }
+
+        // ---- 20: crystals ----
+
+        /// <summary>
+        /// UICrystalSpawner reads the crystal tree's timer, ForceSpawnCrystal adds a crystal and
+        /// collecting it (HiddenObjectState.CollectCrystal) gives the grid's crystal reward. The
+        /// catalogue's crystal is the grid recipe's reward item.
+        /// </summary>
+        [Fact]
+        public void Crystals_ForceSpawnThenCollect()
+        {
+            GameStart.Boot();
+            Structure tree = (Structure)OnIsland(CrystalTree);
+            RecipeStatic crystalRecipe = Player.getIslandByID(Core).getGridByID(0).getStaticData().crystalRecipe;
+            int crystalId = crystalRecipe.getRewards()[0].getDatabaseID();
+
+            // UICrystalSpawner.InitOnGrid
+            LimitedCollectionTimer timer = Server.resultsCrystalSpawner(tree);
+            Assert.Equal(0, timer.currentCount(Server.getTime()));
+            GameHiddenObjCollect early = Prepared(new GameHiddenObjCollect(Server.getTime(), crystalId, Core, tree.getInstanceId()));
+            Assert.Equal(ServerCommand.ValidationCode.HIDDEN_OBJECT_NOT_READY, Server.commandValidate(early));
+
+            // UICrystalSpawner.WaitForSpawnCommand
+            GameHiddenObjForceSpawn spawn = Server.hiddenObjSpawn(Core, tree);
+            Assert.True(Server.isValidCommand(spawn, false));
+            Server.commandExecute(spawn);
+            // UICrystalSpawner.Tick
+            timer.read(tree.craftingQueue.internalGetSpecializedData());
+            Assert.Equal(1, timer.currentCount(Server.getTime()));
+
+            long before = Count(crystalId);
+            GameHiddenObjCollect collect = Prepared(new GameHiddenObjCollect(Server.getTime(), crystalId, Core, tree.getInstanceId()));
+            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Server.commandValidate(collect));
+            Server.commandExecute(collect);
+            Assert.Equal(before + 1, Count(crystalId));
+            timer.read(tree.craftingQueue.internalGetSpecializedData());
+            Assert.Equal(0, timer.currentCount(Server.getTime()));
+        }
+
+        [Fact]
+        public void Crystals_GrowOverTimeAndRefuseWrongType()
+        {
+            GameStart.Boot();
+            Structure tree = (Structure)OnIsland(CrystalTree);
+            LimitedCollectionTimer timer = Server.resultsCrystalSpawner(tree);
+            int baseTime = Player.getIslandByID(Core).getGridByID(0).getStaticData().crystalRecipe.getBaseTime();
+
+            Player.cheatTime += baseTime + 1;
+            GameStart.Frames(2);
+            timer.read(tree.craftingQueue.internalGetSpecializedData());
+            Assert.Equal(1, timer.currentCount(Server.getTime()));
+
+            GameHiddenObjCollect wrong = Prepared(new GameHiddenObjCollect(Server.getTime(), FlowerBed, Core, tree.getInstanceId()));
+            Assert.Equal(ServerCommand.ValidationCode.INCORRECT_OBJECT_TYPE, Server.commandValidate(wrong));
+        }
+    }
+}
