@@ -82,7 +82,8 @@ public static class MainGameHost
 
     /// <summary>
     /// Loads the MainGame scene and runs frames until the load completes and the island is
-    /// loaded (GameStateManager's current island), or maxFrames pass;
+    /// loaded (GameStateManager's current island), or the star chart (where a player who has
+    /// finished the tutorial starts on a day with a spin), or maxFrames pass;
     /// status gets each load-status text the load screen shows.
     /// </summary>
     public static bool Boot(int maxFrames, Action<string> status)
@@ -98,7 +99,7 @@ public static class MainGameHost
                 status(text);
             }
             shown = text;
-            return LoadComplete && GameStateManager.Instance.GetCurrentIsland() != null;
+            return LoadComplete && (GameStateManager.Instance.GetCurrentIsland() != null || UnityEngine.Object.FindObjectsOfType<ZodiacMiniGame>().Length > 0);
         }, maxFrames);
     }
 }

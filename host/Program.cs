@@ -23,15 +23,23 @@ public static class Program
         Console.WriteLine("coins: " + hud.coinsLabel.text);
         Console.WriteLine("diamonds: " + hud.diamondLabel.text);
         Console.WriteLine("level: " + hud.levelLabel.text);
-        int islandId = GameStateManager.Instance.GetCurrentIslandId();
-        Island island = GameServerState.Instance.getActivePlayer().getIslandByID(islandId);
-        int objects = 0;
-        foreach (WorldEntity entity in island.getInstanceItems())
+        IslandDataContainer current = GameStateManager.Instance.GetCurrentIsland();
+        if (current == null)
         {
-            objects++;
+            // A player who has finished the tutorial starts a day with a spin on the star chart.
+            Console.WriteLine("star chart loaded");
         }
-        Console.WriteLine("island: " + GameStateManager.Instance.GetCurrentIsland().IslandInfo.getIslandName() + " (" + objects + " objects)");
-        Console.WriteLine("island grid entities loaded: " + MainGameHost.IslandLoaded);
+        else
+        {
+            Island island = GameServerState.Instance.getActivePlayer().getIslandByID(current.getDatabaseID());
+            int objects = 0;
+            foreach (WorldEntity entity in island.getInstanceItems())
+            {
+                objects++;
+            }
+            Console.WriteLine("island: " + current.IslandInfo.getIslandName() + " (" + objects + " objects)");
+            Console.WriteLine("island grid entities loaded: " + MainGameHost.IslandLoaded);
+        }
         Engine.RunFrames(5);
         return 0;
     }

@@ -4,6 +4,8 @@
 // it gets a blank placeholder for each null GameObject, Component or ScriptableObject reference
 // among its serialized fields (public or [SerializeField]), and null lists and arrays become
 // empty. Placeholders made for fields sit one level deeper; from MaxDepth on, no more are made.
+// A field of the type of a behaviour whose message is running when the placeholder is made stays
+// null: such a prefab refers back to that scene object, which only its code can set.
 // Instantiating a placeholder asset gives a placeholder instance; while the frame in which it was
 // made lasts, FindObjectOfType<T>() that finds no live T asks the newest such instance that stands
 // at the scene root for T, and GameObject.Find(name) that finds nothing gets a blank child of that
@@ -86,6 +88,16 @@ namespace UnityEngine
             return !type.IsAbstract && !type.ContainsGenericParameters;
         }
 
+        // A prefab that a running behaviour of the field's type makes refers back to that behaviour
+        // through code (a prefab cannot refer to scene objects), so the field is left to it.
+        static bool SetByRunningCode(Type t)
+        {
+            foreach (object o in Engine.running)
+                if (t.IsInstanceOfType(o))
+                    return true;
+            return false;
+        }
+
         internal static void Fill(Object target, int depth)
         {
             Component owner = target as Component;
@@ -109,7 +121,7 @@ namespace UnityEngine
                 Object value = null;
                 if (t == typeof(GameObject))
                     value = NewGameObject(f.Name, owner, false, depth + 1);
-                else if (typeof(Component).IsAssignableFrom(t) && CanAdd(t))
+                else if (typeof(Component).IsAssignableFrom(t) && CanAdd(t) && !SetByRunningCode(t))
                     value = NewGameObject(f.Name, owner, false, depth + 1).GetComponent(t);
                 else if (typeof(ScriptableObject).IsAssignableFrom(t) && CanAdd(t))
                     value = NewScriptable(t, f.Name, depth + 1);

@@ -1,0 +1,73 @@
+using System.Linq;
+using Game;
+using Game.Shared;
+using Game.Shared.Command;
+using Market;
+using Xunit;
+
+namespace GameTests
+{
+    /// <summary>
+    /// Job 21: the whirlpool's lottery command (GameInventoryLotto), and job 15: the airship help
+    /// commands. WhirlpoolMenuScript.Brew is empty in the first commit and nothing in the client
+    /// builds GameInventoryLotto, so the command runs here through GameServerState.commandExecute.
+    /// Airship orders and friends' help requests come from the game server (ResponseOrderCreation,
+    /// the friend's market), so offline only the refusals run.
+    /// </summary>
+    [Collection("Engine")]
+    public class AdventureTradeTests
+    {
+        static GameServerState Server { get { return GameServerState.Instance; } }
+        static PlayerState Player { get { return GameServerState.Instance.getActivePlayer(); } }
+
+        static ServerCommand.ValidationCode Validate(ServerCommand command)
+        {
+            Server.applyOffer(command, Server.findBestOffer(command, false));
+            return Server.commandValidate(command);
+        }
+
+        [Fact]
+        public void TheWhirlpoolTakesTheItemsPutIn()
+        {
+            GameStart.Boot();
+            Assert.Equal(1, Player.getInventory().count(7));
+            GameInventoryLotto lotto = new GameInventoryLotto(Server.getTime(), "whirlpool", 7, 1);
+            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Validate(lotto));
+            Server.commandExecute(lotto);
+            Assert.Equal(0, Player.getInventory().count(7));
+        }
+
+        [Theory]
+        [InlineData(0, ServerCommand.ValidationCode.INV_SELL_INVALID_COUNT)]
+        [InlineData(2, ServerCommand.ValidationCode.NO_ITEMS_FOUND)]
+        public void TheWhirlpoolRefusesCountsItCannotTake(int count, ServerCommand.ValidationCode expected)
+        {
+            GameStart.Boot();
+            Assert.Equal(expected, Validate(new GameInventoryLotto(Server.getTime(), "whirlpool", 7, count)));
+        }
+
+        /// <summary>
+        /// Help is collected only once a friend assisted, and a friend's request is filled only with
+        /// the items it asks for.
+        /// </summary>
+        [Theory]
+        [InlineData("collect help nobody gave", ServerCommand.ValidationCode.REQUIREMENTS_NOT_MET)]
+        [InlineData("help a friend without the items", ServerCommand.ValidationCode.REQUIREMENTS_NOT_MET)]
+        public void AirshipHelpIsRefused(string situation, ServerCommand.ValidationCode expected)
+        {
+            GameStart.Boot();
+            Quest quest = Player.getActiveQuests().First(q => q.getStaticQuest().getDatabaseID() == 900);
+            ServerCommand command;
+            switch (situation)
+            {
+                case "collect help nobody gave":
+                    command = Server.orderCollectHelp(quest);
+                    break;
+                default:
+                    command = Server.orderHelpFriend(new MarketOwner("friend", "Friend"), new MarketListing(1, 23, 2, 40, 0));
+                    break;
+            }
+            Assert.Equal(expected, Validate(command));
+        }
+    }
+}
