@@ -21,13 +21,23 @@ namespace GameTests
         /// Boots on the saved state of runFolder (the folder a previous Boot returned), or on an
         /// emptied run folder when null, as a first start; returns the folder.
         /// </summary>
+        static bool booted;
+
         public static string Boot(string runFolder = null)
         {
+            if (runFolder != null && booted)
+            {
+                // Drops the game's state as the game's own reset does (ResetHelper calls OnReset),
+                // so this start reads the saves as a new start of the program does.
+                Engine.Reset();
+                Game.GameServerState.Instance.OnReset();
+            }
             if (runFolder == null && Directory.Exists(RunFolder))
             {
                 Directory.Delete(RunFolder, true);
             }
             runFolder = RunFolder;
+            booted = true;
             MainGameHost.Setup(runFolder);
             Assert.True(MainGameHost.Boot(MaxFrames, null), "the game did not finish loading");
             return runFolder;

@@ -67,5 +67,26 @@ namespace GameTests
             }
             Assert.Equal(1, flowerBeds);
         }
+    
+
+        // The load screen's sign-in handlers: a cancelled sign-in brings back the login button,
+        // a failed one shows the error popup over the load screen.
+        [Fact]
+        public void SignIn_CancelledShowsLoginButton_FailedShowsError()
+        {
+            GameStart.Boot();
+            GameStartLoadScreen screen = UnityEngine.Object.FindObjectsOfType<GameStartLoadScreen>()[0];
+
+            screen.LoginButton.SetActive(false);
+            screen.OnLoginCancelled();
+            Assert.True(screen.LoginButton.activeSelf);
+            Assert.False(screen.LoadStatusObject.activeSelf);
+
+            screen.OnLoginError(AuthClientPlugin.AuthClientError.NO_SAVED_LOGIN, "no login");
+            NotificationScript popup = UIManager.Instance.TopMenu().GetComponent<NotificationScript>();
+            Assert.NotNull(popup);
+            Assert.Equal("menu_login_notification", UIManager.Instance.TopMenu().name.Replace("(Clone)", ""));
+            Assert.Equal("", screen.LoadGameUIStatusLabel.text);
+        }
     }
 }
