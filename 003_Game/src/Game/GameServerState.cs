@@ -2588,6 +2588,10 @@ namespace Game
 
         public ServerCommand bonusNewBoard(int databaseId)
         {
+            if (disableServer)
+            {
+                return new ClientResponseBonusNewBoard(getTime(), new SpinnerBoardProgress(new RNG(), databaseId != 0 ? databaseId : SpinnerBoardStaticBase.GetAssociatedFreeBoard(getTime())));
+            }
             return new GameBonusNewBoard(getTime(), databaseId);
         }
 

@@ -7,10 +7,11 @@ using Xunit;
 namespace GameTests
 {
     /// <summary>
-    /// Job 18: star charts, with the calls ZodiacMiniGame and ZodiacStarChartMenuScript make
-    /// (bonusNewBoard, bonusSpin, bonusCollect). A new board comes only from the game server's
-    /// answer (ResponseBonusNewBoard); offline the request goes out and no board arrives, so the
-    /// board here is the answer the server would give, processed as the client processes it.
+    /// Job 18: star charts. A player who finished the tutorial and has a daily spin starts on the
+    /// star chart; ZodiacMiniGame asks for a board there (bonusNewBoard, answered offline by the
+    /// game itself). The spin and the collect are the calls ZodiacStarChartMenuScript.RollDice and
+    /// ZodiacMiniGame.CollectBoardReward make: RollDice hands the loot to the dice roller, whose
+    /// die endpoints and roll animations are set in the menu prefab, which the project does not hold.
     /// </summary>
     [Collection("Engine")]
     public class AdventureStarChartTests
@@ -30,22 +31,30 @@ namespace GameTests
             Server.commandExecute(command);
         }
 
-        static SpinnerBoardProgress ReceiveBoard()
+        /// <summary>
+        /// A player who has finished the tutorial (it ends once the island is up) starts the next
+        /// run on the star chart.
+        /// </summary>
+        static ZodiacMiniGame StartOnTheStarChart()
         {
-            Execute(Server.bonusNewBoard(0));
-            Assert.Null(Player.getActiveBoardProgress());
-            Assert.True(Server.hasDailySpin());
-            Server.commandExecute(new ResponseBonusNewBoard(Server.getTime(), new SpinnerBoardProgress(new RNG(), 700)));
-            return Player.getActiveBoardProgress();
+            string run = GameStart.Boot();
+            Assert.True(UnityEngine.Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<Grid>().GridEntitiesLoaded, 600), "the island's entities did not load");
+            GameStart.Frames(10);
+            Server.saveState();
+            GameStart.Boot(run);
+            GameStart.Frames(5);
+            return UnityEngine.Object.FindObjectOfType<ZodiacMiniGame>();
         }
 
         [Fact]
         public void TheDailySpinWalksTheChartAndAReachedPrizeIsCollected()
         {
-            GameStart.Boot();
-            SpinnerBoardProgress board = ReceiveBoard();
+            ZodiacMiniGame chart = StartOnTheStarChart();
+            SpinnerBoardProgress board = Player.getActiveBoardProgress();
+            Assert.Same(board, chart.SpinnerBoardProgress);
             Assert.Equal(700, board.getStaticData().getDatabaseID());
             Assert.Equal(0, board.getPosition());
+            Assert.True(Server.hasDailySpin());
 
             GameBonusSpin spin = Server.bonusSpin(700, 0);
             Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Validate(spin));
@@ -64,20 +73,20 @@ namespace GameTests
 
         /// <summary>
         /// The daily spin comes once a day; a paid spin spends a Star Spin and is refused without
-        /// one; a prize already collected is not paid twice; no board, no spin.
+        /// one; a prize already collected is not paid twice; a board the player does not hold
+        /// takes no spin.
         /// </summary>
         [Theory]
         [InlineData("second daily spin", ServerCommand.ValidationCode.TIMER_DELAYED)]
         [InlineData("paid spin without Star Spin", ServerCommand.ValidationCode.INSUFFICIENT_CURRENCY)]
         [InlineData("prize collected twice", ServerCommand.ValidationCode.NO_ITEMS_FOUND)]
-        [InlineData("no board", ServerCommand.ValidationCode.INCORRECT_OBJECT_TYPE)]
+        [InlineData("board not held", ServerCommand.ValidationCode.INCORRECT_OBJECT_TYPE)]
         public void StarChartCommandsRefuse(string situation, ServerCommand.ValidationCode expected)
         {
-            GameStart.Boot();
-            ServerCommand command = Server.bonusSpin(700, 0);
-            if (situation != "no board")
+            StartOnTheStarChart();
+            ServerCommand command = Server.bonusSpin(situation == "board not held" ? 701 : 700, 0);
+            if (situation != "board not held")
             {
-                ReceiveBoard();
                 Execute(Server.bonusSpin(700, 0));
             }
             if (situation == "paid spin without Star Spin")

@@ -2,20 +2,26 @@ using System.Linq;
 using Game;
 using Game.Shared;
 using Game.Shared.Command;
+using UnityEngine;
 using Xunit;
 
 namespace GameTests
 {
     /// <summary>
-    /// Job 17: teleporting a monster to another island through the Teleporter, with the calls
-    /// TeleporterMenuScript and TeleportMonsterEntry make (addIsland for a new destination,
-    /// teleportPrep) and the HUD's teleportCollect once the trip is done.
+    /// Job 17: teleporting a monster to another island through the Teleporter. The teleporter's
+    /// menu (TeleporterMenuScript, as UITeleporter.DisplayMenu opens it) adds the picked island
+    /// and lists each monster with its teleportPrep command; the drop onto the teleporter
+    /// (HandleTeleport) executes that command, and the HUD's teleportCollect places the monster
+    /// once the trip is done. The drop needs the teleporter prefab's collider, which the blank
+    /// structure prefab lacks, so the test executes the listed command as HandleTeleport does.
     /// </summary>
     [Collection("Engine")]
     public class AdventureTeleportTests
     {
         static GameServerState Server { get { return GameServerState.Instance; } }
         static PlayerState Player { get { return GameServerState.Instance.getActivePlayer(); } }
+
+        static Grid Grid { get { return UnityEngine.Object.FindObjectOfType<Grid>(); } }
 
         static long Coins { get { return Player.getInventory().count(GameServerStateBase.CoinsID()); } }
 
@@ -32,22 +38,16 @@ namespace GameTests
         }
 
         /// <summary>
-        /// Level 2 (the Teleporter's level), a Teleporter on the home island and Reed Island added.
+        /// Level 2 (the Teleporter's level) and a Teleporter on the home island.
         /// </summary>
-        static Structure Setup()
+        static Structure BuyTeleporter()
         {
             GameStart.Boot();
             Player.addItem(PlayerStateBase.InventoryType.Default, GameServerStateBase.XPID(), 100);
             Server.checkPlayerLevel();
             GameEntityBuy buy = Server.entityBuy_v2(307, 1, 0, 16, 16, false);
             Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Validate(buy));
-            Structure teleporter = (Structure)Server.specialExecute_v2(buy);
-            Assert.False(Player.hasIsland(2));
-            long coins = Coins;
-            Execute(Server.addIsland(2));
-            Assert.True(Player.hasIsland(2));
-            Assert.Equal(coins - 1000, Coins);
-            return teleporter;
+            return (Structure)Server.specialExecute_v2(buy);
         }
 
         static Monster Owned(int databaseId)
@@ -58,12 +58,24 @@ namespace GameTests
         [Fact]
         public void AMonsterTravelsToReedIslandAndIsPlacedThere()
         {
-            Structure teleporter = Setup();
-            Monster mossback = Owned(100);
-            long coins = Coins;
+            Structure teleporter = BuyTeleporter();
+            // The island is shown again with the teleporter on it.
+            GameStateManager.Instance.LoadIsland(1);
+            Assert.True(Engine.RunUntil(() => Grid != null && Grid.GridEntitiesLoaded && Grid.IslandEntityMap.ContainsKey((int)teleporter.getInstanceId()), 600), "the teleporter did not load");
+            TeleporterMenuScript menu = UIManager.Instance.PushMenu("menu_teleporter", null).GetComponent<TeleporterMenuScript>();
+            menu.target = Grid.IslandEntityMap[(int)teleporter.getInstanceId()];
+            menu.Init();
 
-            Execute(Server.teleportPrep(teleporter, mossback, 2));
-            Assert.Equal(coins - 200, Coins);
+            Assert.False(Player.hasIsland(2));
+            long coins = Coins;
+            menu.GetComponentsInChildren<TeleportIslandEntry>(true).First(e => e.IslandStatic.getDatabaseID() == 2).Pressed();
+            Assert.True(Player.hasIsland(2));
+            Assert.Equal(coins - 1000, Coins);
+
+            Monster mossback = Owned(100);
+            TeleportMonsterEntry entry = menu.GetComponentsInChildren<TeleportMonsterEntry>(true).Single(e => e.Monster == mossback);
+            Execute(entry.TeleportPrepCommand);
+            Assert.Equal(coins - 1200, Coins);
             Assert.Equal(3, mossback.getIslandDatabaseID());
 
             Player.cheatTime += 61;
@@ -84,7 +96,8 @@ namespace GameTests
         [InlineData(2, 3900, ServerCommand.ValidationCode.INSUFFICIENT_CURRENCY)]
         public void TeleportingIsRefused(int island, long coinsToSpend, ServerCommand.ValidationCode expected)
         {
-            Structure teleporter = Setup();
+            Structure teleporter = BuyTeleporter();
+            Execute(Server.addIsland(2));
             Player.removeItem(PlayerStateBase.InventoryType.Default, new InventoryEntity(GameServerStateBase.CoinsID(), System.Math.Min(coinsToSpend, Coins)));
             Assert.Equal(expected, Validate(Server.teleportPrep(teleporter, Owned(101), island)));
         }

@@ -80,26 +80,43 @@ namespace GameTests
 
         // ---- 3: buy from the store and place ----
 
+        /// <summary>
+        /// The store's buy (BladeInfoScreenScript.BuyItem, or a drag from BladeMenuScript) creates
+        /// the entity moving on the grid and hooks Grid.PurchaseNewEntity; the context bar's confirm
+        /// (ContextbarFunctions.ConfirmMove) buys it where it stands. The store menu itself needs the
+        /// scene's main camera with its CameraScroller, which Camera.main does not give yet.
+        /// </summary>
         [Fact]
         public void StoreBuy_PlacesEntityOnGridAndTakesItsPrice()
         {
-            GameStart.Boot();
+            Grid grid = LoadedGrid();
             EntityStatic flower = Server.getStaticData().getItemByID(FlowerBed);
-            // The store entry shows the price of its buy command.
-            GameEntityBuy shown = BladeEntryGameEntity.GenerateCommand(flower, Core);
-            Assert.Equal(50, Server.commandCost(shown)[0].getCount());
             long coins = Count(CoinsId);
             long xp = Count(XpId);
+            grid.StartCoroutine(grid.CreateEntityAtAsync(flower, grid.GridChunk(0), 0, 0, true, true, x =>
+            {
+                x.StartMoving();
+                grid.ObjectPlacementSubmission += grid.PurchaseNewEntity;
+            }));
+            GameStart.Frames(3);
+            Assert.NotNull(grid.MovingEntity);
 
-            GameEntityBuy cmd = StoreBuy(FlowerBed, 0, 0);
-            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Server.commandValidate(cmd));
-            WorldEntity placed = Server.specialExecute_v2(cmd);
-            GameStart.Frames(2);
+            new ContextbarFunctions().ConfirmMove(UIManager.Instance.hud.contextbar_);
+            GameStart.Frames(3);
 
             Assert.Equal(coins - 50, Count(CoinsId));
             Assert.Equal(xp + 5, Count(XpId));
-            Assert.Same(placed, Player.findGridItem(Core, 0, 0, 0));
+            WorldEntity placed = Player.findGridItem(Core, 0, 0, 0);
             Assert.Equal(FlowerBed, placed.getEntityDatabaseID());
+            Assert.Equal(FlowerBed, grid.IslandEntityMap[placed.getInstanceId()].EntityStatic.getDatabaseID());
+            Assert.Null(grid.MovingEntity);
+        }
+
+        static Grid LoadedGrid()
+        {
+            GameStart.Boot();
+            Assert.True(Engine.RunUntil(() => MainGameHost.IslandLoaded, 600), "the island's entities did not load");
+            return Object.FindObjectOfType<Grid>();
         }
 
         [Theory]
@@ -174,25 +191,30 @@ namespace GameTests
             Assert.Equal("ERROR_" + expected, TopNotification());
         }
 
+        /// <summary>
+        /// Tapping a structure selects it (Grid.AttemptSelectEntity); the context bar's sell
+        /// (ContextbarFunctions.DisplaySellConfirmation -> UIGameEntity.SellEntity) asks, and the
+        /// confirmation sells it (Grid.SellGameEntity).
+        /// </summary>
         [Fact]
         public void Sell_RemovesEntityAndPaysHalfItsPrice()
         {
-            GameStart.Boot();
-            WorldEntity workshop = OnIsland(Workshop);
+            Grid grid = LoadedGrid();
+            UIGameEntity workshop = grid.IslandEntityMap.Values.Single(e => e.EntityStatic.getDatabaseID() == Workshop);
+            int instanceId = workshop.InstanceId;
             long coins = Count(CoinsId);
+            long paid = Server.commandReward(Prepared(Server.sellItem(workshop.InstanceItem))).Single(r => r.getDatabaseID() == CoinsId).getCount();
 
-            // Grid.SellGameEntity
-            GameEntitySell cmd = Prepared(Server.sellItem(workshop));
-            Assert.True(Server.isValidCommand(cmd, true));
-            IList<InventoryEntity> reward = Server.commandReward(cmd);
-            long paid = reward.Single(r => r.getDatabaseID() == CoinsId).getCount();
-            Server.commandExecute(cmd);
-            GameStart.Frames(2);
+            Assert.True(grid.AttemptSelectEntity(workshop));
+            new ContextbarFunctions().DisplaySellConfirmation();
+            UIManager.Instance.TopMenu().GetComponent<ConfirmationScript>().Confirm();
+            GameStart.Frames(3);
 
             Assert.True(paid > 0);
             Assert.Equal(coins + paid, Count(CoinsId));
-            Assert.Null(Server.findItemInstance(workshop.getInstanceId()));
-            Assert.DoesNotContain(Server.getIslandItems(Core), e => e.getEntityDatabaseID() == Workshop);
+            Assert.Null(Server.findItemInstance(instanceId));
+            Assert.False(grid.IslandEntityMap.ContainsKey(instanceId));
+            Assert.True(workshop == null);
         }
 
         [Fact]

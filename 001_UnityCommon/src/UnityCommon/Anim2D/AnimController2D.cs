@@ -242,6 +242,9 @@ namespace UnityCommon.Anim2D
         /// </summary>
         public Vector3 GetNodePosition(int nodeid, float zOffset = 0f)
         {
+            // A node FindNodeIDByName did not find (-1) sits at the origin; callers pass it unchecked.
+            if (nodeid < 0 || nodeid >= nodeStates.Length)
+                return new Vector3(0f, 0f, zOffset);
             float[] values = nodeStates[nodeid].currentKeyFrameValue;
             float x = values[0] * 0.02f - (bakedBaseline ? Baseline.x : 0f);
             float y = values[1] * 0.02f - (bakedBaseline ? Baseline.y : 0f);
