@@ -134,7 +134,8 @@ namespace UnityEngine
         }
 
         // The scene's main camera: the live camera on the object named "Main Camera", else the
-        // first live camera made (the stand-in engine keeps no tags).
+        // newest live camera (the stand-in engine keeps no tags; a scene's UI camera comes first,
+        // and the world camera that the game makes for its level comes after it).
         public static Camera main
         {
             get
@@ -143,7 +144,7 @@ namespace UnityEngine
                 foreach (Camera c in live)
                     if (c.gameObject.name == "Main Camera")
                         return c;
-                return live.Length > 0 ? live[0] : null;
+                return live.Length > 0 ? live[live.Length - 1] : null;
             }
         }
 
