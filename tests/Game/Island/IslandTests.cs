@@ -81,25 +81,43 @@ namespace GameTests
         // ---- 3: buy from the store and place ----
 
         /// <summary>
-        /// The store's buy (BladeInfoScreenScript.BuyItem, or a drag from BladeMenuScript) creates
-        /// the entity moving on the grid and hooks Grid.PurchaseNewEntity; the context bar's confirm
-        /// (ContextbarFunctions.ConfirmMove) buys it where it stands. The store menu itself needs the
-        /// scene's main camera with its CameraScroller, which Camera.main does not give yet.
+        /// The context bar's store button (ContextbarFunctions.ShowStore) opens the store; the
+        /// decoration tab and a tap on an entry show its info screen, whose buy
+        /// (BladeInfoScreenScript.BuyItem) creates the entity moving on the grid; the context bar's
+        /// confirm (ContextbarFunctions.ConfirmMove) buys it where it stands. BuyItem finds its
+        /// cell by a ray from the island camera through the screen's centre; the island prefab
+        /// that sets the camera above the grid is an asset (the placeholder island is itself the
+        /// camera, the grid lying in its view plane), so the test runs BuyItem's placement on
+        /// cell (0, 0) of chunk 0.
         /// </summary>
         [Fact]
         public void StoreBuy_PlacesEntityOnGridAndTakesItsPrice()
         {
             Grid grid = LoadedGrid();
-            EntityStatic flower = Server.getStaticData().getItemByID(FlowerBed);
             long coins = Count(CoinsId);
             long xp = Count(XpId);
-            grid.StartCoroutine(grid.CreateEntityAtAsync(flower, grid.GridChunk(0), 0, 0, true, true, x =>
+            new ContextbarFunctions().ShowStore();
+            GameStart.Frames(3);
+            BladeMenuScript store = UIManager.Instance.TopMenu().GetComponent<BladeMenuScript>();
+            store.CategoryTab_CategorySelected(EntityType.DECORATION);
+            GameStart.Frames(3);
+            store.table.GetComponentsInChildren<BladeEntryGameEntity>()
+                .Single(e => e.EntityStatic.getDatabaseID() == FlowerBed).objectSprite.SendMessage("OnClick");
+            BladeInfoScreenScript info = store.bladeInfoScreen;
+            Assert.True(info.gameObject.activeSelf);
+            Assert.Equal(FlowerBed, info.selectedEntityStatic.getDatabaseID());
+
+            info.StartCoroutine(grid.CreateEntityAtAsync(info.selectedEntityStatic, grid.GridChunk(0), 0, 0, true, true, x =>
             {
+                UIManager.Instance.hud.contextbar_.Enable();
+                UIManager.Instance.PopMenu();
                 x.StartMoving();
                 grid.ObjectPlacementSubmission += grid.PurchaseNewEntity;
+                x.Show();
             }));
             GameStart.Frames(3);
             Assert.NotNull(grid.MovingEntity);
+            Assert.Null(UIManager.Instance.TopMenu());
 
             new ContextbarFunctions().ConfirmMove(UIManager.Instance.hud.contextbar_);
             GameStart.Frames(3);
@@ -158,23 +176,32 @@ namespace GameTests
 
         // ---- 4: move, flip, sell, store, restore, remove obstacles ----
 
+        /// <summary>
+        /// A tap selects the monster (Grid.AttemptSelectEntity); the context bar's move
+        /// (ContextbarFunctions.MoveObject) lifts it, the drag sets its spot, flip
+        /// (FlipMovingObject) turns it and confirm (ConfirmMove) moves it (Grid.MoveGameEntity).
+        /// </summary>
         [Fact]
         public void Move_FlipsAndMovesEntityOnGrid()
         {
-            GameStart.Boot();
+            Grid grid = LoadedGrid();
             WorldEntity monster = OnIsland(Mossback);
             int oldX = monster.getX();
             int oldY = monster.getY();
+            Assert.True(grid.AttemptSelectEntity(grid.IslandEntityMap[monster.getInstanceId()]));
+            ContextbarFunctions bar = new ContextbarFunctions();
 
-            // Grid.MoveGameEntity
-            GameEntityMove cmd = Prepared(Server.entityMove(monster, Core, 0, 0, 0, true));
-            Assert.True(Server.isValidCommand(cmd, true));
-            Server.commandExecute(cmd);
+            bar.MoveObject();
+            Assert.NotNull(grid.MovingEntity);
+            grid.MovingEntity.transform.localPosition = new Vector3(0f, grid.MovingEntity.transform.localPosition.y, 0f);
+            bar.FlipMovingObject();
+            bar.ConfirmMove(UIManager.Instance.hud.contextbar_);
             GameStart.Frames(2);
 
             Assert.Same(monster, Player.findGridItem(Core, 0, 0, 0));
             Assert.True(monster.getFlip());
             Assert.Null(Player.findGridItem(Core, 0, oldX, oldY));
+            Assert.Null(grid.MovingEntity);
         }
 
         [Theory]
