@@ -7,7 +7,7 @@ public partial class Device
     /// </summary>
     public static string getAuthDeviceId()
     {
-        return SystemInfo.deviceUniqueIdentifier;
+        return getDeviceId();
     }
 
     /// <summary>

@@ -13,13 +13,6 @@ using UnityCommon.Singleton;
 /// </summary>
 public class SOLVEDEXAuth : SingletonBehaviour<SOLVEDEXAuth>
 {
-    // Results of the platform account requests made through the login methods
-    public event EventHandler<AuthAccountCreationEventArgs> AccountCreated;
-    public event EventHandler<AuthExistingAccountsEventArgs> ExistingAccountsReceived;
-    public event EventHandler<AuthBindEventArgs> LoginBound;
-    public event EventHandler<AuthTokenEventArgs> TokenReceived;
-    public event EventHandler<AuthErrorArgs> RequestFailed;
-
     private AuthClientPlugin plugin;
     private bool pluginInitialized = false;
 
@@ -160,7 +153,7 @@ public class SOLVEDEXAuth : SingletonBehaviour<SOLVEDEXAuth>
     #region Platform accounts
     public void createNewGameCenterAccount(string playerId, string bundleId, Dictionary<string, string> signature)
     {
-        createAccount(OldSOLVEDEXAuth.RequestType.CREATE_GAMECENTER, OldSOLVEDEXAuth.LoginType.GAME_CENTER, playerId, gameCenterCredential(bundleId, signature));
+        createAccount(OldSOLVEDEXAuth.LoginType.GAME_CENTER, playerId, gameCenterCredential(bundleId, signature));
     }
 
     public void getExistingAccountsWithGameCenter(string playerId, string bundleId, Dictionary<string, string> signature)
@@ -180,7 +173,7 @@ public class SOLVEDEXAuth : SingletonBehaviour<SOLVEDEXAuth>
 
     public void createNewGooglePlayAccount(string playerId, string authToken)
     {
-        createAccount(OldSOLVEDEXAuth.RequestType.CREATE_GOOGLEPLAY, OldSOLVEDEXAuth.LoginType.GOOGLE_PLAY, playerId, authToken);
+        createAccount(OldSOLVEDEXAuth.LoginType.GOOGLE_PLAY, playerId, authToken);
     }
 
     public void getExistingAccountsWithGooglePlay(string playerId, string authToken)
@@ -200,7 +193,7 @@ public class SOLVEDEXAuth : SingletonBehaviour<SOLVEDEXAuth>
 
     public void createNewAmazonAccount(string userId, string authToken)
     {
-        createAccount(OldSOLVEDEXAuth.RequestType.CREATE_AMAZON, OldSOLVEDEXAuth.LoginType.AMAZON, userId, authToken);
+        createAccount(OldSOLVEDEXAuth.LoginType.AMAZON, userId, authToken);
     }
 
     public void getExistingAccountsWithAmazon(string userId, string authToken)
@@ -235,99 +228,29 @@ public class SOLVEDEXAuth : SingletonBehaviour<SOLVEDEXAuth>
         return HTTP.JsonSerializer.Encode(json);
     }
 
-    private void createAccount(OldSOLVEDEXAuth.RequestType requestType, string loginType, string username, string password)
+    // Nothing in the game listens for the results of these requests, so none are passed on.
+    private void createAccount(string loginType, string username, string password)
     {
         ensureInitialized();
-        plugin.LoginWithCredentials(loginType, username, password, true,
-            delegate(AuthClientLoginData loginData)
-            {
-                if (AccountCreated != null)
-                {
-                    AccountCreated(this, new AuthAccountCreationEventArgs()
-                    {
-                        username = username,
-                        password = password,
-                        userGameId = loginData.userGameId,
-                        loginType = loginType,
-                        token = loginData.token,
-                        timeCreated = SystemTime.GetTimeInMs(),
-                    });
-                }
-            },
-            delegate(AuthClientPlugin.AuthClientError error, string message)
-            {
-                raiseError(requestType, error, message);
-            });
+        plugin.LoginWithCredentials(loginType, username, password, true, null, null);
     }
 
     private void getExistingAccounts(string loginType, string username, string password)
     {
         ensureInitialized();
-        plugin.GetExistingAccounts(loginType, username, password,
-            delegate(string accountsJson)
-            {
-                if (ExistingAccountsReceived != null)
-                {
-                    ExistingAccountsReceived(this, new AuthExistingAccountsEventArgs() { accountsJson = accountsJson });
-                }
-            },
-            delegate(AuthClientPlugin.AuthClientError error, string message)
-            {
-                raiseError(OldSOLVEDEXAuth.RequestType.EXISTING_ACCOUNTS, error, message);
-            });
+        plugin.GetExistingAccounts(loginType, username, password, null, null);
     }
 
     private void addLoginToAccount(string accountUsername, string accountPwd, string accountType, string loginType, string username, string password)
     {
         ensureInitialized();
-        plugin.BindLogin(accountUsername, accountPwd, accountType, loginType, username, password,
-            delegate(string boundUserGameId)
-            {
-                if (LoginBound != null)
-                {
-                    LoginBound(this, new AuthBindEventArgs()
-                    {
-                        username = username,
-                        password = password,
-                        userGameId = boundUserGameId,
-                        loginType = loginType,
-                    });
-                }
-            },
-            delegate(AuthClientPlugin.AuthClientError error, string message)
-            {
-                raiseError(OldSOLVEDEXAuth.RequestType.BIND_LOGIN, error, message);
-            });
+        plugin.BindLogin(accountUsername, accountPwd, accountType, loginType, username, password, null, null);
     }
 
     private void getToken(string loginType, string username, string password)
     {
         ensureInitialized();
-        plugin.LoginWithCredentials(loginType, username, password, false,
-            delegate(AuthClientLoginData loginData)
-            {
-                if (TokenReceived != null)
-                {
-                    TokenReceived(this, new AuthTokenEventArgs()
-                    {
-                        token = loginData.token,
-                        userGameId = loginData.userGameId,
-                        updateUserGameId = loginData.userChanged,
-                    });
-                }
-            },
-            delegate(AuthClientPlugin.AuthClientError error, string message)
-            {
-                raiseError(OldSOLVEDEXAuth.RequestType.TOKEN, error, message);
-            });
-    }
-
-    private void raiseError(OldSOLVEDEXAuth.RequestType requestType, AuthClientPlugin.AuthClientError error, string message)
-    {
-        if (RequestFailed != null)
-        {
-            RequestFailed(this, new AuthErrorArgs() { requestType = (int)requestType, id = (int)error, message = message });
-        }
+        plugin.LoginWithCredentials(loginType, username, password, false, null, null);
     }
     #endregion Platform accounts
 }

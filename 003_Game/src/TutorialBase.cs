@@ -43,8 +43,6 @@ public class TutorialBase : MonoBehaviour
     private GameObject hudNotificationPrefab;
     private Grid grid;
 
-    private Vector3 actionDestination;
-
     // Pointers at island objects, kept over their object as the camera moves.
     private Dictionary<GameObject, UIGameEntity> entityNotifications = new Dictionary<GameObject, UIGameEntity>();
     private Dictionary<GameObject, Vector2> entityNotificationOffsets = new Dictionary<GameObject, Vector2>();
@@ -287,8 +285,8 @@ public class TutorialBase : MonoBehaviour
     #region Demonstration
 
     /// <summary>
-    /// Shows the drag hint under root, starting at source (a world position) and heading for
-    /// destination. A shown hint is replaced.
+    /// Shows the drag hint under root, starting at source (a world position). A shown hint is
+    /// replaced only when replace is set.
     /// </summary>
     protected void ActivateDemonstration(GameObject root, Vector3 source, Vector3 destination, bool replace)
     {
@@ -303,7 +301,6 @@ public class TutorialBase : MonoBehaviour
 
         action = NGUITools.AddChild(root, actionPrefab);
         action.transform.position = source;
-        actionDestination = destination;
     }
 
     protected void UpdateDemonstrationSource(Vector3 source)

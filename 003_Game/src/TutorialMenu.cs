@@ -3,10 +3,9 @@ using UnityEngine;
 using UnityCommon.Singleton;
 
 /// <summary>
-/// The tutorial's screen, shared by all steps of a set: a banner whose text types itself out and
-/// that closes with its next button, and a popup that closes with its OK button. Each window
-/// reports when its open or close tween has finished; the banner also reports when its text is
-/// fully shown.
+/// The tutorial's screen, shared by all steps of a set: a banner whose text types itself out, and
+/// a popup. Each window reports when its tween has finished; the banner also reports when its
+/// text is fully shown.
 /// </summary>
 public class TutorialMenu : MonoBehaviour
 {
@@ -35,7 +34,6 @@ public class TutorialMenu : MonoBehaviour
 
     private Game.TutorialStatic data;
     private bool bannerOpen;
-    private bool popupOpen;
     private Coroutine typing;
 
     public void Init(Game.TutorialStatic data)
@@ -68,34 +66,11 @@ public class TutorialMenu : MonoBehaviour
         PlayTween(bannerTween, false, BannerTween_Finished);
     }
 
-    /// <summary>
-    /// Next button of the banner.
-    /// </summary>
-    public void BannerNextPressed()
-    {
-        CloseBannerWindow();
-    }
-
     public void OpenPopupWindow()
     {
-        popupOpen = true;
         popupLabel.text = Localize(data != null ? data.Popup : null);
         popupWindow.SetActive(true);
         PlayTween(popupTween, true, PopupTween_Finished);
-    }
-
-    public void ClosePopupWindow()
-    {
-        popupOpen = false;
-        PlayTween(popupTween, false, PopupTween_Finished);
-    }
-
-    /// <summary>
-    /// OK button of the popup.
-    /// </summary>
-    public void PopupOkPressed()
-    {
-        ClosePopupWindow();
     }
 
     private void BannerTween_Finished()
@@ -118,14 +93,9 @@ public class TutorialMenu : MonoBehaviour
 
     private void PopupTween_Finished()
     {
-        if (!popupOpen)
-        {
-            popupWindow.SetActive(false);
-        }
-
         if (PopupTweenComplete != null)
         {
-            PopupTweenComplete(popupOpen);
+            PopupTweenComplete(true);
         }
     }
 

@@ -1,5 +1,5 @@
 // Stands in for the AdvancedInspector editor package's attributes. They only describe how the
-// Unity inspector draws a class or member, so here they just keep the values they are given.
+// Unity inspector draws a class or member, so here they keep only the values the project sets by name.
 using System;
 
 namespace AdvancedInspector
@@ -9,7 +9,6 @@ namespace AdvancedInspector
     /// </summary>
     public class AdvancedInspectorAttribute : Attribute
     {
-        public bool InspectDefaultItems { get; set; }
         public bool ShowScript { get; set; }
 
         public AdvancedInspectorAttribute()
@@ -17,15 +16,12 @@ namespace AdvancedInspector
             ShowScript = true;
         }
 
-        public AdvancedInspectorAttribute(bool inspectDefaultItems)
+        public AdvancedInspectorAttribute(bool inspectDefaultItems) : this()
         {
-            InspectDefaultItems = inspectDefaultItems;
-            ShowScript = true;
         }
 
         public AdvancedInspectorAttribute(bool inspectDefaultItems, bool showScript)
         {
-            InspectDefaultItems = inspectDefaultItems;
             ShowScript = showScript;
         }
     }
@@ -62,7 +58,6 @@ namespace AdvancedInspector
     public class DescriptorAttribute : Attribute
     {
         public string Name { get; set; }
-        public string Description { get; set; }
 
         public DescriptorAttribute()
         {
@@ -76,7 +71,6 @@ namespace AdvancedInspector
         public DescriptorAttribute(string name, string description)
         {
             Name = name;
-            Description = description;
         }
     }
 
@@ -112,11 +106,8 @@ namespace AdvancedInspector
     /// </summary>
     public class FieldEditorAttribute : Attribute
     {
-        public string Type { get; set; }
-
         public FieldEditorAttribute(string type)
         {
-            Type = type;
         }
     }
 
@@ -132,11 +123,8 @@ namespace AdvancedInspector
     /// </summary>
     public class TitleAttribute : Attribute
     {
-        public string Title { get; set; }
-
         public TitleAttribute(string title)
         {
-            Title = title;
         }
     }
 

@@ -28,7 +28,6 @@ public class AuthClientPlugin
     const string LOGGED_OUT_KEY = "loggedOut";
 
     string lastUserGameId;
-    UserGameData userGameData;
 
     /// <summary>
     /// Accounts of the older sign-in code (legacyData, in the auth client format) are taken over
@@ -147,12 +146,11 @@ public class AuthClientPlugin
     }
 
     /// <summary>
-    /// Keeps the game's data (version, display name, level) for the account; there is no service
-    /// to publish it to.
+    /// The game's data (version, display name, level) for the account: there is no service to
+    /// publish it to.
     /// </summary>
     public void SetUserGameData(UserGameData data)
     {
-        userGameData = data;
     }
 
     static string accountPath

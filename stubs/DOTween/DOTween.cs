@@ -25,11 +25,6 @@ namespace DG.Tweening
             return Start(new ValueTweener<long>(getter, setter, s => endValue, (a, b, t) => a + (long)Math.Round((b - a) * (double)t)), duration, null);
         }
 
-        public static Tweener To(DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 endValue, float duration)
-        {
-            return Start(new ValueTweener<Vector3>(getter, setter, s => endValue, (a, b, t) => a + (b - a) * t), duration, null);
-        }
-
         /// <summary>
         /// A virtual tween: calls setter with values from startValue to endValue.
         /// </summary>

@@ -7,17 +7,9 @@ using UnityEngine;
 
 public class UITweener : MonoBehaviour
 {
-    public enum Style
-    {
-        Once,
-        Loop,
-        PingPong,
-    }
-
     // The tween whose onFinished is running.
     public static UITweener current;
 
-    public Style style = Style.Once;
     public float delay;
     public float duration = 1f;
     public List<EventDelegate> onFinished = new List<EventDelegate>();
@@ -52,11 +44,6 @@ public class UITweener : MonoBehaviour
     }
 
     public void AddOnFinished(EventDelegate del)
-    {
-        EventDelegate.Add(onFinished, del);
-    }
-
-    public void AddOnFinished(EventDelegate.Callback del)
     {
         EventDelegate.Add(onFinished, del);
     }
@@ -99,25 +86,7 @@ public class UITweener : MonoBehaviour
         }
         mFactor += duration > 0f ? mDirection * delta / duration : mDirection;
         bool finished = false;
-        if (style == Style.Loop)
-        {
-            mFactor -= Mathf.Floor(mFactor);
-        }
-        else if (style == Style.PingPong)
-        {
-            if (mFactor > 1f)
-            {
-                mFactor = 2f - mFactor;
-                mDirection = -1;
-            }
-            else if (mFactor < 0f)
-            {
-                mFactor = -mFactor;
-                mDirection = 1;
-            }
-            mFactor = Mathf.Clamp01(mFactor);
-        }
-        else if ((mDirection > 0 && mFactor >= 1f) || (mDirection < 0 && mFactor <= 0f))
+        if ((mDirection > 0 && mFactor >= 1f) || (mDirection < 0 && mFactor <= 0f))
         {
             mFactor = Mathf.Clamp01(mFactor);
             finished = true;

@@ -9,26 +9,17 @@ public class UIButtonColor : MonoBehaviour
     public enum State
     {
         Normal,
-        Hover,
-        Pressed,
         Disabled,
     }
 
-    protected State mState = State.Normal;
-
-    public State state { get { return mState; } set { SetState(value, false); } }
-
-    // Nothing is drawn headless, so the state change needs no colour transition.
-    public virtual void SetState(State state, bool instant)
+    // Nothing is drawn headless, so the state change shows nothing.
+    public void SetState(State state, bool instant)
     {
-        mState = state;
     }
 }
 
 public class UIButton : UIButtonColor
 {
-    public List<EventDelegate> onClick = new List<EventDelegate>();
-
     bool mIsEnabled = true;
 
     public AlphaSprite normalSprite2D { get; set; }
@@ -46,12 +37,6 @@ public class UIButton : UIButtonColor
 
 public class UIToggle : MonoBehaviour
 {
-    static readonly List<UIToggle> list = new List<UIToggle>();
-
-    public static UIToggle current;
-
-    // Toggles sharing a non-zero group are exclusive: turning one on turns the others off.
-    public int group;
     public bool startsActive;
     public List<EventDelegate> onChange = new List<EventDelegate>();
 
@@ -68,21 +53,11 @@ public class UIToggle : MonoBehaviour
             {
                 startsActive = value;
             }
-            else if (group == 0 || value)
+            else
             {
                 Set(value);
             }
         }
-    }
-
-    void OnEnable()
-    {
-        list.Add(this);
-    }
-
-    void OnDisable()
-    {
-        list.Remove(this);
     }
 
     void Start()
@@ -100,28 +75,13 @@ public class UIToggle : MonoBehaviour
         {
             return;
         }
-        if (state && group != 0)
-        {
-            foreach (UIToggle other in list.ToArray())
-            {
-                if (other != this && other.group == group && other.mIsActive)
-                {
-                    other.Set(false);
-                }
-            }
-        }
         mIsActive = state;
-        UIToggle previous = current;
-        current = this;
         EventDelegate.Execute(onChange);
-        current = previous;
     }
 }
 
 public class UIInput : MonoBehaviour
 {
-    public static UIInput current;
-
     public UILabel label;
     // The longest value kept; 0 for no limit.
     public int characterLimit;
@@ -157,10 +117,7 @@ public class UIInput : MonoBehaviour
             }
             mValue = v;
             UpdateLabel();
-            UIInput previous = current;
-            current = this;
             EventDelegate.Execute(onChange);
-            current = previous;
         }
     }
 
@@ -180,8 +137,6 @@ public class UIInput : MonoBehaviour
 
 public class UIProgressBar : MonoBehaviour
 {
-    public static UIProgressBar current;
-
     public UIWidget foregroundWidget;
     public UIWidget backgroundWidget;
     // With 2 or more steps the value snaps to one of them (0, 1/(n-1), ... 1).
@@ -205,10 +160,7 @@ public class UIProgressBar : MonoBehaviour
                 return;
             }
             ForceUpdate();
-            UIProgressBar previous = current;
-            current = this;
             EventDelegate.Execute(onChange);
-            current = previous;
         }
     }
 

@@ -8,9 +8,6 @@ public class UIGrid : MonoBehaviour
     public enum Sorting
     {
         None,
-        Alphabetic,
-        Horizontal,
-        Vertical,
         Custom,
     }
 
@@ -22,7 +19,6 @@ public class UIGrid : MonoBehaviour
     public int maxPerLine;
     public Sorting sorting = Sorting.None;
     public bool animateSmoothly;
-    public bool repositionNow;
     public System.Comparison<Transform> onCustomSort;
     public OnReposition onReposition;
 
@@ -34,19 +30,7 @@ public class UIGrid : MonoBehaviour
         {
             list.Add(transform.GetChild(i));
         }
-        if (sorting == Sorting.Alphabetic)
-        {
-            list.Sort((a, b) => string.CompareOrdinal(a.name, b.name));
-        }
-        else if (sorting == Sorting.Horizontal)
-        {
-            list.Sort((a, b) => a.localPosition.x.CompareTo(b.localPosition.x));
-        }
-        else if (sorting == Sorting.Vertical)
-        {
-            list.Sort((a, b) => b.localPosition.y.CompareTo(a.localPosition.y));
-        }
-        else if (onCustomSort != null)
+        if (onCustomSort != null)
         {
             list.Sort(onCustomSort);
         }
@@ -88,7 +72,6 @@ public class UIGrid : MonoBehaviour
     // Row by row, left to right and downwards: cell (x, y) sits at (x * cellWidth, -y * cellHeight).
     void Arrange(List<Transform> list)
     {
-        repositionNow = false;
         int x = 0;
         int y = 0;
         foreach (Transform t in list)
@@ -110,14 +93,6 @@ public class UIGrid : MonoBehaviour
     protected virtual void Start()
     {
         Reposition();
-    }
-
-    protected virtual void Update()
-    {
-        if (repositionNow)
-        {
-            Reposition();
-        }
     }
 }
 

@@ -7,7 +7,6 @@ public class UILabel : UIWidget
     public enum Effect
     {
         None,
-        Shadow,
         Outline,
         Outline8,
     }
@@ -15,8 +14,6 @@ public class UILabel : UIWidget
     public enum Overflow
     {
         ShrinkContent,
-        ClampContent,
-        ResizeHeight,
         ResizeFreely,
     }
 
@@ -40,9 +37,6 @@ public static class NGUIText
     public enum Alignment
     {
         Automatic,
-        Left,
         Center,
-        Right,
-        Justified,
     }
 }

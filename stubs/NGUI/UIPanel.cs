@@ -57,8 +57,6 @@ public class UICamera : MonoBehaviour
 {
     internal static readonly List<UICamera> list = new List<UICamera>();
 
-    static Camera mCurrentCamera;
-
     public bool useMouse = true;
     public bool useTouch = true;
 
@@ -79,11 +77,10 @@ public class UICamera : MonoBehaviour
         }
     }
 
-    // The camera of the event being handled; with no event running, the main UI camera.
+    // The camera of the event being handled; no event runs headless, so the main UI camera.
     public static Camera currentCamera
     {
-        get { return mCurrentCamera != null ? mCurrentCamera : mainCamera; }
-        set { mCurrentCamera = value; }
+        get { return mainCamera; }
     }
 
     // True when a ray from the screen point through a UI camera hits a collider that camera sees.

@@ -5,17 +5,8 @@ using UnityEngine;
 
 public class UIScrollView : MonoBehaviour
 {
-    public enum Movement
-    {
-        Horizontal,
-        Vertical,
-        Unrestricted,
-        Custom,
-    }
-
     public delegate void OnDragNotification();
 
-    public Movement movement = Movement.Horizontal;
     public bool restrictWithinPanel = true;
     public float momentumAmount = 35f;
     public UIWidget.Pivot contentPivot = UIWidget.Pivot.TopLeft;
@@ -27,9 +18,8 @@ public class UIScrollView : MonoBehaviour
 
     public UIPanel panel { get { return GetComponent<UIPanel>(); } }
 
-    public bool shouldMoveVertically { get { return movement == Movement.Vertical || movement == Movement.Unrestricted; } }
-
-    internal bool shouldMoveHorizontally { get { return movement == Movement.Horizontal || movement == Movement.Unrestricted; } }
+    // Nothing sets a movement, so the view keeps NGUI's default: horizontal only.
+    public bool shouldMoveVertically { get { return false; } }
 
     // The point of the content (in this object's parent space) that sits at the view's centre.
     internal Vector3 viewCenter
@@ -147,14 +137,7 @@ public class UICenterOnChild : MonoBehaviour
         if (sv != null)
         {
             Vector3 offset = sv.transform.InverseTransformPoint(target.position) - sv.viewCenter;
-            if (!sv.shouldMoveHorizontally)
-            {
-                offset.x = 0f;
-            }
-            if (!sv.shouldMoveVertically)
-            {
-                offset.y = 0f;
-            }
+            offset.y = 0f;
             offset.z = 0f;
             sv.MoveRelative(-offset);
         }

@@ -37,12 +37,6 @@ namespace Prime31.TransitionKit
         /// </summary>
         public bool waitingForDelegate;
 
-        /// <summary>
-        /// The grabbed screen drawn under the transition; nothing is rendered here, so it is one
-        /// opaque pixel until made transparent.
-        /// </summary>
-        Texture2D screenTexture;
-
         public static TransitionKit instance
         {
             get
@@ -63,8 +57,6 @@ namespace Prime31.TransitionKit
         {
             transitionKitCamera.enabled = true;
             material = new Material(transitionKitDelegate.shaderForTransition());
-            screenTexture = new Texture2D(1, 1);
-            screenTexture.SetPixel(0, 0, Color.white);
             StartCoroutine(runTransition(transitionKitDelegate));
         }
 
@@ -76,7 +68,6 @@ namespace Prime31.TransitionKit
 
             transitionKitCamera.enabled = false;
             material = null;
-            screenTexture = null;
             if (onTransitionComplete != null)
             {
                 onTransitionComplete();
@@ -84,11 +75,11 @@ namespace Prime31.TransitionKit
         }
 
         /// <summary>
-        /// Clears the grabbed screen, so only the material's color shows.
+        /// Would clear the grabbed screen so only the material's color shows; nothing is rendered
+        /// here, so no screen is grabbed.
         /// </summary>
         public void makeTextureTransparent()
         {
-            screenTexture.SetPixel(0, 0, Color.clear);
         }
 
         /// <summary>

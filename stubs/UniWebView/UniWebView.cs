@@ -9,10 +9,6 @@ using UnityEngine;
 public enum UniWebViewTransitionEdge
 {
     None,
-    Top,
-    Left,
-    Bottom,
-    Right,
 }
 
 public class UniWebViewMessage

@@ -10,8 +10,6 @@ namespace Unibill
     public enum UnibillState
     {
         SUCCESS,
-        SUCCESS_WITH_ERRORS,
-        CRITICAL_ERROR,
     }
 
     public enum PurchaseFailureReason

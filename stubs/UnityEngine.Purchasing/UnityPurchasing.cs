@@ -9,102 +9,56 @@ using StubSupport;
 
 namespace UnityEngine.Purchasing
 {
+    // With no store, no product, purchase or catalogue item is ever made: the types below only
+    // carry the members the project reads.
     public enum ProductType
     {
-        Consumable,
-        NonConsumable,
-        Subscription,
     }
 
     public enum InitializationFailureReason
     {
         PurchasingUnavailable,
-        NoProductsAvailable,
-        AppNotKnown,
     }
 
     public enum PurchaseFailureReason
     {
-        PurchasingUnavailable,
-        ExistingPurchasePending,
-        ProductUnavailable,
-        SignatureInvalid,
-        UserCancelled,
-        PaymentDeclined,
-        DuplicateTransaction,
-        Unknown,
     }
 
     public enum PurchaseProcessingResult
     {
-        Complete,
         Pending,
     }
 
     public class ProductDefinition
     {
-        public ProductDefinition(string id, ProductType type)
-        {
-            this.id = id;
-            this.type = type;
-        }
-
-        public string id { get; private set; }
-        public ProductType type { get; private set; }
+        public string id { get; }
     }
 
     public class ProductMetadata
     {
-        public ProductMetadata(string localizedPriceString)
-        {
-            this.localizedPriceString = localizedPriceString;
-        }
-
-        public string localizedPriceString { get; private set; }
+        public string localizedPriceString { get; }
     }
 
     public class Product
     {
-        public Product(ProductDefinition definition, ProductMetadata metadata, string receipt)
-        {
-            this.definition = definition;
-            this.metadata = metadata;
-            this.receipt = receipt;
-        }
-
-        public ProductDefinition definition { get; private set; }
-        public ProductMetadata metadata { get; private set; }
-        public string receipt { get; private set; }
+        public ProductDefinition definition { get; }
+        public ProductMetadata metadata { get; }
+        public string receipt { get; }
     }
 
     public class ProductCollection
     {
-        readonly Product[] products;
-
-        public ProductCollection(Product[] products)
-        {
-            this.products = products;
-        }
-
-        public Product[] all
-        {
-            get { return products; }
-        }
+        public Product[] all { get; }
 
         public Product WithID(string id)
         {
-            return Array.Find(products, p => p.definition.id == id);
+            return Array.Find(all, p => p.definition.id == id);
         }
     }
 
     public class PurchaseEventArgs
     {
-        public PurchaseEventArgs(Product purchasedProduct)
-        {
-            this.purchasedProduct = purchasedProduct;
-        }
-
-        public Product purchasedProduct { get; private set; }
+        public Product purchasedProduct { get; }
     }
 
     public interface IExtensionProvider
@@ -142,8 +96,6 @@ namespace UnityEngine.Purchasing
 
     public class ConfigurationBuilder
     {
-        readonly List<ProductDefinition> products = new List<ProductDefinition>();
-
         ConfigurationBuilder()
         {
         }
@@ -153,9 +105,9 @@ namespace UnityEngine.Purchasing
             return new ConfigurationBuilder();
         }
 
+        // No store reads the products.
         public ConfigurationBuilder AddProduct(string id, ProductType type)
         {
-            products.Add(new ProductDefinition(id, type));
             return this;
         }
     }
@@ -178,7 +130,6 @@ namespace UnityEngine.Purchasing
     public class LocalizedProductDescription
     {
         public string Title;
-        public string Description;
     }
 
     public class ProductCatalogPayout
@@ -191,23 +142,13 @@ namespace UnityEngine.Purchasing
     {
         public string id;
         public ProductType type;
-        public LocalizedProductDescription defaultDescription = new LocalizedProductDescription();
-        readonly List<ProductCatalogPayout> payouts = new List<ProductCatalogPayout>();
-
-        public IList<ProductCatalogPayout> Payouts
-        {
-            get { return payouts; }
-        }
+        public LocalizedProductDescription defaultDescription;
+        public IList<ProductCatalogPayout> Payouts { get; }
     }
 
     public class ProductCatalog
     {
-        readonly List<ProductCatalogItem> products = new List<ProductCatalogItem>();
-
-        public ICollection<ProductCatalogItem> allProducts
-        {
-            get { return products; }
-        }
+        public ICollection<ProductCatalogItem> allProducts { get; } = new List<ProductCatalogItem>();
 
         /// <summary>
         /// The project holds no catalogue file: the default catalogue is empty.

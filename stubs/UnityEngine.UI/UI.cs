@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
 
     public class UnityEvent<T0>
@@ -24,14 +23,10 @@ namespace UnityEngine.Events
 
 namespace UnityEngine.EventSystems
 {
-    // Base of the UI components; the engine calls these like any component's messages.
+    // Base of the UI components; the engine calls Start like any component's message.
     public abstract class UIBehaviour : MonoBehaviour
     {
-        protected virtual void Awake() { }
-        protected virtual void OnEnable() { }
         protected virtual void Start() { }
-        protected virtual void OnDisable() { }
-        protected virtual void OnDestroy() { }
         protected virtual void OnCanvasHierarchyChanged() { }
     }
 }
@@ -43,23 +38,16 @@ namespace UnityEngine.UI
 
     public abstract class Graphic : UIBehaviour
     {
-        private float alpha = 1f;
-
         public Color color { get; set; } = Color.white;
         public virtual Material material { get; set; }
 
-        // Fades are applied at once; nothing is drawn to show the steps.
+        // Nothing is drawn, so there is nothing to fade.
         public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
         {
-            this.alpha = alpha;
         }
     }
 
-    public abstract class MaskableGraphic : Graphic
-    {
-    }
-
-    public class Image : MaskableGraphic
+    public class Image : Graphic
     {
         private float fill = 1f;
 
@@ -67,34 +55,21 @@ namespace UnityEngine.UI
         public float fillAmount { get { return fill; } set { fill = Mathf.Clamp01(value); } }
     }
 
-    public class Text : MaskableGraphic
+    public class Text : Graphic
     {
         public string text { get; set; } = string.Empty;
         public Font font { get; set; }
     }
 
+    // The project only copies colour blocks around; nothing reads their colours.
     [System.Serializable]
     public struct ColorBlock
     {
-        public Color normalColor;
-        public Color highlightedColor;
-        public Color pressedColor;
-        public Color disabledColor;
-        public float colorMultiplier;
-        public float fadeDuration;
     }
 
     public class Selectable : UIBehaviour
     {
-        public ColorBlock colors { get; set; } = new ColorBlock
-        {
-            normalColor = Color.white,
-            highlightedColor = new Color(0.9607843f, 0.9607843f, 0.9607843f, 1f),
-            pressedColor = new Color(0.78431374f, 0.78431374f, 0.78431374f, 1f),
-            disabledColor = new Color(0.78431374f, 0.78431374f, 0.78431374f, 0.5019608f),
-            colorMultiplier = 1f,
-            fadeDuration = 0.1f
-        };
+        public ColorBlock colors { get; set; }
     }
 
     public class InputField : Selectable
@@ -131,8 +106,6 @@ namespace UnityEngine.UI
             public Sprite image { get; set; }
         }
 
-        private List<OptionData> optionList = new List<OptionData>();
-
-        public List<OptionData> options { get { return optionList; } set { optionList = value ?? new List<OptionData>(); } }
+        public List<OptionData> options { get; set; } = new List<OptionData>();
     }
 }

@@ -20,13 +20,7 @@ namespace UnityEngine
     public struct jvalue
     {
         public bool z;
-        public sbyte b;
-        public char c;
-        public short s;
         public int i;
-        public long j;
-        public float f;
-        public double d;
         public IntPtr l;
     }
 
@@ -152,9 +146,7 @@ namespace UnityEngine
             {
                 Type t = ps[i].ParameterType;
                 jvalue v = args[i];
-                values[i] = t == typeof(bool) ? v.z : t == typeof(int) ? v.i : t == typeof(long) ? v.j : t == typeof(float) ? v.f
-                    : t == typeof(double) ? v.d : t == typeof(short) ? v.s : t == typeof(char) ? v.c : t == typeof(sbyte) ? (object)v.b
-                    : Unwrap(Deref(v.l));
+                values[i] = t == typeof(bool) ? v.z : t == typeof(int) ? (object)v.i : Unwrap(Deref(v.l));
             }
             return values;
         }
@@ -184,13 +176,6 @@ namespace UnityEngine
             return t;
         }
 
-        public AndroidJavaObject(string className, params object[] args)
-        {
-            type = Resolve(className);
-            instance = Activator.CreateInstance(type, args.Select(JavaBridge.Unwrap).ToArray());
-        }
-
-        public void Call(string methodName, params object[] args) { JavaBridge.Call(type, instance, methodName, args); }
         public T Call<T>(string methodName, params object[] args) { return JavaBridge.As<T>(JavaBridge.Call(type, instance, methodName, args)); }
         public void CallStatic(string methodName, params object[] args) { JavaBridge.Call(type, null, methodName, args); }
         public T CallStatic<T>(string methodName, params object[] args) { return JavaBridge.As<T>(JavaBridge.Call(type, null, methodName, args)); }
@@ -280,12 +265,11 @@ namespace android.content.pm
 {
     public class PackageManager
     {
-        public PackageInfo getPackageInfo(string packageName, int flags) { return new PackageInfo { packageName = packageName }; }
+        public PackageInfo getPackageInfo(string packageName, int flags) { return new PackageInfo(); }
     }
 
     public class PackageInfo
     {
-        public string packageName;
         public string versionName = "1.0";
         public int versionCode = 1;
     }

@@ -75,7 +75,6 @@ namespace UnityEngine
 
         public void Play() { Play(true); }
         public void Play(bool withChildren) { SetPlaying(true, withChildren); }
-        public void Stop() { Stop(true); }
         public void Stop(bool withChildren) { SetPlaying(false, withChildren); }
         public bool IsAlive(bool withChildren) { return playing; }
 

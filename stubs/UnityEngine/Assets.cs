@@ -14,12 +14,11 @@ namespace UnityEngine
         public Vector2 texelSize { get { return new Vector2(width > 0 ? 1f / width : 0f, height > 0 ? 1f / height : 0f); } }
     }
 
-    // Holds its pixels in memory; LoadImage keeps the encoded bytes and reads the size from the PNG/JPEG header.
+    // Holds its pixels in memory; LoadImage reads the size from the PNG/JPEG header.
     public class Texture2D : Texture
     {
         private static Texture2D white;
         private Color32[] pixels;
-        private byte[] encoded;
 
         // A blank texture asset.
         private Texture2D() : this(0, 0) { }
@@ -57,26 +56,16 @@ namespace UnityEngine
             return pixels[y * width + x];
         }
 
-        public void SetPixel(int x, int y, Color color)
-        {
-            if (x >= 0 && x < width && y >= 0 && y < height)
-                pixels[y * width + x] = color;
-        }
-
-        // Copies pixels from the active render target (the screen has no pixels: they read as clear).
+        // Copies pixels from the active render target; nothing renders into any target (the screen
+        // included), so they read as clear.
         public void ReadPixels(Rect source, int destX, int destY)
         {
-            RenderTexture rt = RenderTexture.active;
             for (int y = 0; y < (int)source.height; y++)
             {
                 for (int x = 0; x < (int)source.width; x++)
                 {
-                    int sx = (int)source.x + x, sy = (int)source.y + y;
-                    Color32 c = new Color32();
-                    if (rt != null && sx >= 0 && sx < rt.width && sy >= 0 && sy < rt.height)
-                        c = rt.pixels[sy * rt.width + sx];
                     if (destX + x < width && destY + y < height)
-                        pixels[(destY + y) * width + destX + x] = c;
+                        pixels[(destY + y) * width + destX + x] = new Color32();
                 }
             }
         }
@@ -86,7 +75,6 @@ namespace UnityEngine
             int w, h;
             if (data == null || !ReadImageSize(data, out w, out h))
                 return false;
-            encoded = data;
             Resize(w, h);
             return true;
         }
@@ -123,16 +111,13 @@ namespace UnityEngine
         }
     }
 
-    // A render target; nothing renders into it, so it keeps its cleared pixels.
+    // A render target; nothing renders into it, so it holds no pixels.
     public class RenderTexture : Texture
     {
-        internal readonly Color32[] pixels;
-
         public RenderTexture(int width, int height, int depth)
         {
             this.width = width;
             this.height = height;
-            pixels = new Color32[Math.Max(0, width * height)];
         }
 
         public static RenderTexture active { get; set; }

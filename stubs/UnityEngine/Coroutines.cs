@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's coroutines: YieldInstruction, Coroutine, WaitForSeconds,
+// Stand-in for the Unity engine's coroutines: Coroutine, WaitForSeconds,
 // WaitForEndOfFrame, CustomYieldInstruction and AsyncOperation, and the scheduler that the frame
 // loop (Engine.cs) drives. A coroutine runs to its first yield at once; `yield return null` (or
 // any other object) resumes it on the next frame after Update; a nested IEnumerator runs as a
@@ -9,11 +9,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class YieldInstruction
-    {
-    }
-
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal MonoBehaviour owner;
         internal IEnumerator routine;
@@ -29,7 +25,7 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal float seconds;
 
@@ -39,7 +35,7 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction
+    public sealed class WaitForEndOfFrame
     {
     }
 
@@ -48,7 +44,7 @@ namespace UnityEngine
         public abstract bool keepWaiting { get; }
     }
 
-    public class AsyncOperation : YieldInstruction
+    public class AsyncOperation
     {
         internal bool done;
 

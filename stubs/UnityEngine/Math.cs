@@ -294,18 +294,6 @@ namespace UnityEngine
 
         public static Matrix4x4 identity { get { return new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f }; } }
 
-        public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
-        {
-            Vector3 ax = q * new Vector3(s.x, 0f, 0f), ay = q * new Vector3(0f, s.y, 0f), az = q * new Vector3(0f, 0f, s.z);
-            return new Matrix4x4
-            {
-                m00 = ax.x, m01 = ay.x, m02 = az.x, m03 = pos.x,
-                m10 = ax.y, m11 = ay.y, m12 = az.y, m13 = pos.y,
-                m20 = ax.z, m21 = ay.z, m22 = az.z, m23 = pos.z,
-                m33 = 1f
-            };
-        }
-
         public Vector3 MultiplyPoint3x4(Vector3 p)
         {
             return new Vector3(

@@ -159,7 +159,7 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public const int DefaultRaycastLayers = ~4;
+        const int DefaultRaycastLayers = ~4;
 
         public static RaycastHit[] RaycastAll(Ray ray)
         {

@@ -19,7 +19,7 @@ namespace UnityEngine
 {
     public static class Placeholder
     {
-        public const int MaxDepth = 3;
+        const int MaxDepth = 3;
 
         // A blank placeholder object in the scene, for the objects a scene asset would hold.
         public static GameObject CreateGameObject(string name)

@@ -106,10 +106,7 @@ namespace UnityEngine
         }
 
         public float fieldOfView { get; set; } = 60f;
-        public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 5f;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
+        private const float nearClipPlane = 0.3f;
         public float depth { get; set; }
         public int cullingMask { get; set; } = -1;
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
@@ -158,10 +155,10 @@ namespace UnityEngine
             return transform.position + transform.rotation * local;
         }
 
-        // Half extents of the view at distance 1 (perspective) or absolute (orthographic).
+        // Half extents of the (perspective) view at distance 1.
         private Vector2 HalfExtents()
         {
-            float h = orthographic ? orthographicSize : Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+            float h = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
             return new Vector2(h * aspect, h);
         }
 
@@ -169,7 +166,7 @@ namespace UnityEngine
         {
             Vector3 p = ToLocal(position);
             Vector2 half = HalfExtents();
-            float d = orthographic ? 1f : p.z;
+            float d = p.z;
             if (d == 0f)
                 d = 1e-6f;
             return new Vector3(0.5f + p.x / (d * half.x) * 0.5f, 0.5f + p.y / (d * half.y) * 0.5f, p.z);
@@ -178,7 +175,7 @@ namespace UnityEngine
         public Vector3 ViewportToWorldPoint(Vector3 position)
         {
             Vector2 half = HalfExtents();
-            float d = orthographic ? 1f : position.z;
+            float d = position.z;
             return ToWorld(new Vector3((position.x - 0.5f) * 2f * half.x * d, (position.y - 0.5f) * 2f * half.y * d, position.z));
         }
 
@@ -206,8 +203,6 @@ namespace UnityEngine
         public Ray ViewportPointToRay(Vector3 position)
         {
             Vector3 near = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
-            if (orthographic)
-                return new Ray(near, transform.rotation * Vector3.forward);
             return new Ray(near, near - transform.position);
         }
 

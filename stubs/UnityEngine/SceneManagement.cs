@@ -4,17 +4,12 @@ namespace UnityEngine.SceneManagement
 {
     public struct Scene
     {
-        readonly string sceneName;
-
         internal Scene(string name)
         {
-            sceneName = name;
+            this.name = name;
         }
 
-        public string name
-        {
-            get { return sceneName; }
-        }
+        public string name { get; }
     }
 
     public static class SceneManager

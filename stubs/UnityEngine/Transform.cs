@@ -44,7 +44,7 @@ namespace UnityEngine
         public Quaternion rotation
         {
             get { return (object)parentTransform == null ? localRotationValue : parentTransform.rotation * localRotationValue; }
-            set { localRotationValue = (object)parentTransform == null ? value : Inverse(parentTransform.rotation) * value; }
+            set { localRotationValue = (object)parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value; }
         }
 
         public Vector3 eulerAngles
@@ -140,14 +140,6 @@ namespace UnityEngine
             return (object)parentTransform == null ? s : Vector3.Scale(parentTransform.LossyScale(), s);
         }
 
-        static Quaternion Inverse(Quaternion q)
-        {
-            float n = q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w;
-            if (n <= 0f)
-                return Quaternion.identity;
-            return new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n);
-        }
-
         static float Div(float a, float b)
         {
             return b == 0f ? 0f : a / b;
@@ -167,7 +159,7 @@ namespace UnityEngine
         public Vector3 InverseTransformPoint(Vector3 point)
         {
             Vector3 p = (object)parentTransform == null ? point : parentTransform.InverseTransformPoint(point);
-            Vector3 v = Inverse(localRotationValue) * (p - localPositionValue);
+            Vector3 v = Quaternion.Inverse(localRotationValue) * (p - localPositionValue);
             return new Vector3(Div(v.x, localScaleValue.x), Div(v.y, localScaleValue.y), Div(v.z, localScaleValue.z));
         }
 

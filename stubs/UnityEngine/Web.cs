@@ -20,8 +20,6 @@ namespace UnityEngine
             body.Append(WWW.EscapeURL(fieldName)).Append('=').Append(WWW.EscapeURL(value ?? string.Empty));
         }
 
-        public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
-
         public Dictionary<string, string> headers
         {
             get { return new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } }; }
