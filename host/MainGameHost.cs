@@ -1,7 +1,7 @@
 // The start: does the engine's part for the MainGame scene. It maps the engine's folders under a run
 // folder, ships the static catalogue into the streaming assets folder, the local DLC bundles
 // and the Resources assets into the data folder, creates the scene's objects
-// (GameStartLoadScreen, GameServerSingleton, GameStateStartUp, UIManager) and runs the frame loop
+// (described in data/Scenes/MainGame.json) and runs the frame loop
 // until the game reports its load complete and the island is loaded.
 using System;
 using System.IO;
@@ -43,7 +43,9 @@ public static class MainGameHost
         GameStartLoadScreen.onGameStartLoadComplete += OnLoadComplete;
         GameStartLoadScreen.onIslandLoadComplete -= OnIslandLoaded;
         GameStartLoadScreen.onIslandLoadComplete += OnIslandLoaded;
-        Engine.RegisterScene(SceneName, CreateSceneObjects);
+        // The scene's objects and their inspector values (GameStartLoadScreen, GameServerSingleton,
+        // GameStateStartUp, UIManager with the HUD, the NGUI root with its UI camera).
+        Engine.RegisterScene(SceneName, Path.Combine(AppContext.BaseDirectory, "data", "Scenes", SceneName + ".json"));
     }
 
     static void OnLoadComplete()
@@ -54,30 +56,6 @@ public static class MainGameHost
     static void OnIslandLoaded()
     {
         IslandLoaded = true;
-    }
-
-    /// <summary>
-    /// The scene's objects, as the MainGame scene holds them; their inspector-set references are
-    /// blank placeholders.
-    /// </summary>
-    static void CreateSceneObjects()
-    {
-        Placeholder.CreateGameObject("QUANEROLocalizationGlobal").AddComponent<Localization.QUANEROLocalizationGlobal>();
-        // The NGUI root with its UI camera, as the scene holds them.
-        GameObject uiRoot = Placeholder.CreateGameObject("UI Root");
-        uiRoot.AddComponent<UIRoot>();
-        GameObject uiCamera = new GameObject("Camera");
-        uiCamera.transform.parent = uiRoot.transform;
-        uiCamera.AddComponent<Camera>();
-        uiCamera.AddComponent<UICamera>();
-        UIManager ui = Placeholder.CreateGameObject("UIManager").AddComponent<UIManager>();
-        // The scene's HUD prefab reference: the blank asset "hud" (listed in data/DLC/master.unity3d).
-        ui.hudPrefab.guid = "hud";
-        Placeholder.CreateGameObject("GameServerSingleton").AddComponent(Type.GetType("GameServerSingleton, Game"));
-        Placeholder.CreateGameObject("GameStateStartUp").AddComponent<GameStateStartUp>();
-        GameStartLoadScreen screen = Placeholder.CreateGameObject("GameStartLoadScreen").AddComponent<GameStartLoadScreen>();
-        // The scene's reference to the AllData asset: the blank asset "AllData".
-        screen.allDataRef.guid = "AllData";
     }
 
     /// <summary>

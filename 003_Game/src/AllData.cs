@@ -113,6 +113,18 @@ public class AllData : SingletonScriptableObjectWithPath<AllData>, IScriptablePa
     public DataList<PortraitStatic> Portraits = new DataList<PortraitStatic>();
 
     /// <summary>
+    /// The in-world prefab of a structure or decoration (set in the inspector), by database id.
+    /// </summary>
+    [Serializable]
+    public class EntityPrefab
+    {
+        public int databaseId;
+        public PrefabRef prefab;
+    }
+
+    public List<EntityPrefab> EntityPrefabs = new List<EntityPrefab>();
+
+    /// <summary>
     /// Loads the AllData asset (or makes an empty one when no asset is referenced), fills its
     /// catalogue from the static data file, makes it the instance and tells the server state that
     /// the static data is ready.
@@ -222,6 +234,20 @@ public class AllData : SingletonScriptableObjectWithPath<AllData>, IScriptablePa
                 grid.name = "Island " + islands[i].getDatabaseID() + " Grid " + grid.gridId;
             }
             Islands.Items.Add(container);
+        }
+
+        // The catalogue's structures and decorations get their in-world prefabs from the asset.
+        foreach (EntityPrefab entry in EntityPrefabs)
+        {
+            EntityStatic entity = Entities.FindByDatabaseID(entry.databaseId);
+            if (entity is StructureStatic)
+            {
+                ((StructureStatic)entity).InstancePrefab = entry.prefab;
+            }
+            else if (entity is DecorationStatic)
+            {
+                ((DecorationStatic)entity).InstancePrefab = entry.prefab;
+            }
         }
 
         Monsters.Items = new List<MonsterDataContainer>();

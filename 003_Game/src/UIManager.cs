@@ -234,7 +234,8 @@ public class UIManager : SingletonBehaviour<UIManager>
     }
 
     /// <summary>
-    /// Scene-set and preloaded menus first; any other menu prefab is loaded by its name.
+    /// Scene-set and preloaded menus first; any other menu prefab is loaded by its name, from the
+    /// DLC bundle that lists it under that name, else from Resources.
     /// </summary>
     private GameObject FindMenuPrefab(string menuName)
     {
@@ -246,7 +247,7 @@ public class UIManager : SingletonBehaviour<UIManager>
         GameObject prefab;
         if (!menuLookup.TryGetValue(menuName, out prefab) || prefab == null)
         {
-            prefab = Resources.Load<GameObject>(menuName);
+            prefab = LoadMenuFromDLC(menuName) ?? Resources.Load<GameObject>(menuName);
             if (prefab != null)
             {
                 menuLookup[menuName] = prefab;
@@ -254,6 +255,19 @@ public class UIManager : SingletonBehaviour<UIManager>
         }
 
         return prefab;
+    }
+
+    private static GameObject LoadMenuFromDLC(string menuName)
+    {
+        DLC.GlobalLookupData data = DLC.GlobalLookupManager.Instance.globalData;
+        DLC.GlobalLookupData.GUID entry = data != null ? data.GetPath(menuName) : null;
+        if (entry == null)
+        {
+            return null;
+        }
+
+        string bundle = data.bundleInfo[entry.bundleIndex].realtiveUrlPath;
+        return DLC.GlobalLookupManager.Instance.LoadBundleSync(bundle) ? DLC.GlobalLookupManager.Instance.GetAssetFromBundle(bundle, entry.path) as GameObject : null;
     }
 
     private GameObject CreateMenu(string menuName, GameObject parent)

@@ -273,15 +273,21 @@ namespace UnityEngine
     }
 
     // A bundle file, as the stand-in engine reads it: a JSON object from asset name to the
-    // serialized fields of that asset. Its assets come back as blank placeholders of the asked
-    // type with those fields set; for a prefab (GameObject), the fields are given per component,
-    // under the component's type name, and "children" maps each child object's name to its
-    // components in the same form (a child holds just the components listed). A string given for
-    // a ScriptableObject reference names the asset referred to: the live ScriptableObject of the
-    // field's type with that name. A name the bundle does not hold goes to Resources.
+    // serialized fields of that asset. A prefab (GameObject) is described: it holds just the
+    // components listed (fields given under the component's type name), "children" maps each child
+    // object's name to its content in the same form, "tag" sets the object's tag, "layer" its layer (by
+    // name) and "active" its active flag; it holds no component it is not given, and a field that refers to an engine or
+    // package asset or widget (a sprite, a sound, a label) that it does not name gets a blank one
+    // (Placeholder.FillDescribed: fields given as objects fill it), while a field of the project's
+    // own types stays unset. A string
+    // given for an object reference names: a ScriptableObject, the live one of the field's type with
+    // that name; else an object in the prefab by its path from the component's object or else from
+    // the prefab's root ("." the root); else another asset of this bundle (loaded once). A name the bundle does not hold goes to
+    // Resources (a ScriptableObject there is made blank, with the values its file gives).
     public class AssetBundle : Object
     {
         private readonly Newtonsoft.Json.Linq.JObject assets;
+        private readonly Dictionary<string, Object> loadedAssets = new Dictionary<string, Object>();
 
         internal AssetBundle(string name, byte[] data)
         {
@@ -303,58 +309,154 @@ namespace UnityEngine
         {
             if (assets[name] == null)
                 return Resources.Load(name, type);
-            Object asset = Placeholder.CreateAsset(type, name);
-            GameObject prefab = asset is Component ? ((Component)asset).gameObject : asset as GameObject;
-            if ((object)prefab != null)
-                SetComponents(prefab, (Newtonsoft.Json.Linq.JObject)assets[name]);
-            else if (asset != null)
-                SetFields(asset, (Newtonsoft.Json.Linq.JObject)assets[name]);
+            bool prefab = type == typeof(GameObject) || type == typeof(Object) || typeof(Component).IsAssignableFrom(type);
+            string key = (prefab ? "prefab" : type.FullName) + ":" + name;
+            Object asset;
+            if (loadedAssets.TryGetValue(key, out asset) && asset != null)
+                return prefab && typeof(Component).IsAssignableFrom(type) ? ((GameObject)asset).GetComponent(type) : asset;
+            Newtonsoft.Json.Linq.JObject description = (Newtonsoft.Json.Linq.JObject)assets[name];
+            if (prefab)
+            {
+                GameObject go = new GameObject(name);
+                go.asset = true;
+                Engine.RefreshActive(go);
+                loadedAssets[key] = go;
+                List<KeyValuePair<Component, Newtonsoft.Json.Linq.JObject>> fields = new List<KeyValuePair<Component, Newtonsoft.Json.Linq.JObject>>();
+                Build(go, description, fields);
+                foreach (KeyValuePair<Component, Newtonsoft.Json.Linq.JObject> pair in fields)
+                {
+                    SetFields(pair.Key, pair.Value, go);
+                    Placeholder.FillDescribed(pair.Key, 0);
+                }
+                return typeof(Component).IsAssignableFrom(type) ? go.GetComponent(type) : go;
+            }
+            asset = Placeholder.CreateAsset(type, name);
+            loadedAssets[key] = asset;
+            if (asset != null)
+                SetFields(asset, description, null);
             return asset;
         }
 
-        static void SetComponents(GameObject go, Newtonsoft.Json.Linq.JObject components)
+        // Makes the described objects and components first, so that fields can refer to any of them.
+        static void Build(GameObject go, Newtonsoft.Json.Linq.JObject description, List<KeyValuePair<Component, Newtonsoft.Json.Linq.JObject>> fields)
         {
-            foreach (var component in components)
+            foreach (var entry in description)
             {
-                if (component.Key != "children")
+                if (entry.Key == "tag")
+                    go.tagValue = (string)entry.Value;
+                else if (entry.Key == "layer")
+                    go.layer = LayerMask.NameToLayer((string)entry.Value);
+                else if (entry.Key == "active")
+                    go.activeSelfValue = (bool)entry.Value;
+                else if (entry.Key == "children")
                 {
-                    Type type = ComponentType(component.Key);
-                    SetFields(go.GetComponent(type) ?? go.AddComponent(type), (Newtonsoft.Json.Linq.JObject)component.Value);
-                    continue;
+                    foreach (var child in (Newtonsoft.Json.Linq.JObject)entry.Value)
+                    {
+                        GameObject childObject = new GameObject(child.Key);
+                        childObject.transform.SetParent(go.transform, false);
+                        Build(childObject, (Newtonsoft.Json.Linq.JObject)child.Value, fields);
+                    }
                 }
-                foreach (var child in (Newtonsoft.Json.Linq.JObject)component.Value)
+                else
                 {
-                    GameObject childObject = new GameObject(child.Key);
-                    childObject.transform.SetParent(go.transform, false);
-                    SetComponents(childObject, (Newtonsoft.Json.Linq.JObject)child.Value);
+                    Type type = ComponentType(entry.Key);
+                    Component c = go.GetComponent(type) ?? go.AddComponent(type);
+                    fields.Add(new KeyValuePair<Component, Newtonsoft.Json.Linq.JObject>(c, (Newtonsoft.Json.Linq.JObject)entry.Value));
                 }
             }
         }
 
-        static void SetFields(object target, Newtonsoft.Json.Linq.JObject fields)
+        void SetFields(object target, Newtonsoft.Json.Linq.JObject fields, GameObject root)
         {
-            fields = (Newtonsoft.Json.Linq.JObject)fields.DeepClone();
-            foreach (System.Reflection.FieldInfo f in Object.SerializedFields(target.GetType()))
+            Newtonsoft.Json.JsonSerializerSettings settings = new Newtonsoft.Json.JsonSerializerSettings();
+            settings.Converters.Add(new ReferenceConverter(this, root, target as Component));
+            Newtonsoft.Json.JsonConvert.PopulateObject(fields.ToString(), target, settings);
+        }
+
+        // Reads object references as the bundle gives them (see above); an object given for a
+        // reference fills the object the field already holds.
+        class ReferenceConverter : Newtonsoft.Json.JsonConverter
+        {
+            readonly AssetBundle bundle;
+            readonly GameObject root;
+            readonly Component owner;
+
+            public ReferenceConverter(AssetBundle bundle, GameObject root, Component owner)
             {
-                Newtonsoft.Json.Linq.JToken value = fields[f.Name];
-                if (value != null && value.Type == Newtonsoft.Json.Linq.JTokenType.String && typeof(ScriptableObject).IsAssignableFrom(f.FieldType))
-                {
-                    ScriptableObject referred = Engine.FindScriptable(f.FieldType, (string)value);
-                    if ((object)referred == null)
-                        Debug.LogError("Bundle data refers to " + f.FieldType.Name + " '" + value + "', which is not loaded");
-                    f.SetValue(target, referred);
-                    fields.Remove(f.Name);
-                }
+                this.bundle = bundle;
+                this.root = root;
+                this.owner = owner;
             }
-            Newtonsoft.Json.JsonConvert.PopulateObject(fields.ToString(), target);
+
+            public override bool CanConvert(Type objectType)
+            {
+                return typeof(Object).IsAssignableFrom(objectType);
+            }
+
+            public override bool CanWrite { get { return false; } }
+
+            public override void WriteJson(Newtonsoft.Json.JsonWriter writer, object value, Newtonsoft.Json.JsonSerializer serializer)
+            {
+                throw new NotSupportedException();
+            }
+
+            public override object ReadJson(Newtonsoft.Json.JsonReader reader, Type objectType, object existingValue, Newtonsoft.Json.JsonSerializer serializer)
+            {
+                if (reader.TokenType == Newtonsoft.Json.JsonToken.Null)
+                    return null;
+                if (reader.TokenType == Newtonsoft.Json.JsonToken.StartObject)
+                {
+                    if (existingValue == null)
+                        existingValue = Placeholder.Blank(owner, objectType, reader.Path, 0);
+                    if (existingValue == null)
+                        throw new Newtonsoft.Json.JsonSerializationException("Bundle " + bundle.name + " gives fields for an unset " + objectType.Name);
+                    serializer.Populate(reader, existingValue);
+                    return existingValue;
+                }
+                string name = (string)reader.Value;
+                Object found = Resolve(name, objectType);
+                if ((object)found == null)
+                    Debug.LogError("Bundle " + bundle.name + " refers to " + objectType.Name + " '" + name + "', which it does not hold");
+                return found;
+            }
+
+            Object Resolve(string name, Type type)
+            {
+                if (typeof(ScriptableObject).IsAssignableFrom(type))
+                    return Engine.FindScriptable(type, name) ?? bundle.LoadAsset(name, type);
+                Transform t = (object)owner == null ? null : FindPath(owner.transform, name);
+                if ((object)t == null && (object)root != null)
+                    t = FindPath(root.transform, name);
+                if ((object)t != null)
+                    return type == typeof(GameObject) ? t.gameObject : t.gameObject.GetComponent(type);
+                return bundle.Contains(name) ? bundle.LoadAsset(name, type) : null;
+            }
+
+            static Transform FindPath(Transform t, string path)
+            {
+                if (path == ".")
+                    return t;
+                foreach (string part in path.Split('/'))
+                {
+                    Transform next = null;
+                    for (int i = 0; i < t.childCount && (object)next == null; i++)
+                        if (t.GetChild(i).gameObject.objectName == part)
+                            next = t.GetChild(i);
+                    if ((object)next == null)
+                        return null;
+                    t = next;
+                }
+                return t;
+            }
         }
         public T LoadAsset<T>(string name) where T : Object { return LoadAsset(name, typeof(T)) as T; }
 
+        // A type by its full name; the engine's own types may drop "UnityEngine.".
         static Type ComponentType(string name)
         {
             foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
-                Type t = assembly.GetType(name);
+                Type t = assembly.GetType(name) ?? assembly.GetType("UnityEngine." + name);
                 if (t != null && typeof(Component).IsAssignableFrom(t))
                     return t;
             }

@@ -84,6 +84,18 @@ namespace UnityEngine
             scenes[name] = setup;
         }
 
+        // A scene described in a file in the bundle form (AssetBundle): each object at its top level
+        // is made in the scene, in the file's order, with its described components and values.
+        public static void RegisterScene(string name, string sceneFile)
+        {
+            RegisterScene(name, delegate
+            {
+                AssetBundle scene = new AssetBundle(name, System.IO.File.ReadAllBytes(sceneFile));
+                foreach (string objectName in scene.GetAllAssetNames())
+                    Object.Instantiate(scene.LoadAsset<GameObject>(objectName)).objectName = objectName;
+            });
+        }
+
         // Loads a scene now: the scene objects (not DontDestroyOnLoad, not HideFlags.DontSave)
         // are destroyed and the scene's setup runs. A scene without setup loads empty.
         public static void LoadScene(string name)

@@ -27,6 +27,8 @@ namespace UnityEngine
         // The frame in which this object was made as a clone of a placeholder asset, else -1.
         internal int instantiatedFrame = -1;
         internal string sceneName;
+        // The tag a described object is given (Camera.main is the camera tagged "MainCamera").
+        internal string tagValue = "Untagged";
 
         public GameObject() : this("New Game Object")
         {
@@ -261,6 +263,7 @@ namespace UnityEngine
                 child.gameObject.CollectInChildren(result, includeInactive);
         }
 
+        // Agrees with GetComponent: a blank placeholder that finds none up its parents adds one.
         public T GetComponentInParent<T>()
         {
             for (Transform t = transformValue; (object)t != null; t = t.parentTransform)
@@ -271,7 +274,7 @@ namespace UnityEngine
                 if ((object)c != null)
                     return (T)(object)c;
             }
-            return default(T);
+            return IsPlaceholder && CanAdd(typeof(T)) ? (T)(object)AddComponent(typeof(T)) : default(T);
         }
 
         // ---- messages ----

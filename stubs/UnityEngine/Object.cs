@@ -234,6 +234,7 @@ namespace UnityEngine
         static void CloneInto(GameObject source, GameObject copy, Dictionary<Object, Object> map)
         {
             copy.layer = source.layer;
+            copy.tagValue = source.tagValue;
             copy.placeholderDepth = source.placeholderDepth;
             map[source] = copy;
             foreach (Component c in source.components)

@@ -5,7 +5,10 @@
 // among its serialized fields (public or [SerializeField]), and null lists and arrays become
 // empty. Placeholders made for fields sit one level deeper; from MaxDepth on, no more are made.
 // A field of the type of a behaviour whose message is running when the placeholder is made stays
-// null: such a prefab refers back to that scene object, which only its code can set.
+// null: such a prefab refers back to that scene object, which only its code can set. A field of the
+// project's own types (a menu's target, a Grid, an entity) is never filled: only a description or
+// the code gives one. A described prefab (a bundle asset, see AssetBundle) adds nothing it is asked
+// for; its components get blanks only for engine and package references (FillDescribed).
 // Instantiating a placeholder asset gives a placeholder instance; while the frame in which it was
 // made lasts, FindObjectOfType<T>() that finds no live T asks the newest such instance that stands
 // at the scene root for T, and GameObject.Find(name) that finds nothing gets a blank child of that
@@ -85,11 +88,55 @@ namespace UnityEngine
 
         static bool CanAdd(Type type)
         {
-            return !type.IsAbstract && !type.ContainsGenericParameters;
+            return !type.IsAbstract && !type.ContainsGenericParameters && !IsOwnType(type);
         }
 
-        // A prefab that a running behaviour of the field's type makes refers back to that behaviour
-        // through code (a prefab cannot refer to scene objects), so the field is left to it.
+        // The project's own types, which only a description or the code gives: those outside the
+        // stand-ins' assembly.
+        static bool IsOwnType(Type type)
+        {
+            return type.Assembly != typeof(Placeholder).Assembly;
+        }
+
+        // A component of a described prefab: each unset reference to an engine or package object
+        // (a sprite, a sound, a label and its object) gets a blank one that adds nothing it is asked
+        // for, down to MaxDepth levels; references to the project's own types stay unset.
+        internal static void FillDescribed(Object target, int depth)
+        {
+            foreach (FieldInfo f in Object.SerializedFields(target.GetType()))
+            {
+                if (depth < MaxDepth && f.GetValue(target) == null)
+                {
+                    Object value = Blank(target as Component, f.FieldType, f.Name, depth);
+                    if ((object)value != null)
+                        f.SetValue(target, value);
+                }
+            }
+        }
+
+        // A blank engine or package object for a reference of the given type on owner (a GameObject
+        // or component on a new child of owner's), or null for the project's own types.
+        internal static Object Blank(Component owner, Type t, string name, int depth)
+        {
+            if (!CanAdd(t))
+                return null;
+            if (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t))
+            {
+                if ((object)owner == null)
+                    return null;
+                GameObject go = new GameObject(name);
+                go.transform.SetParent(owner.transform, false);
+                if (t == typeof(GameObject))
+                    return go;
+                Component c = go.GetComponent(t) ?? go.AddComponent(t);
+                FillDescribed(c, depth + 1);
+                return c;
+            }
+            if (typeof(ScriptableObject).IsAssignableFrom(t))
+                return NewScriptable(t, name, MaxDepth);
+            return typeof(Object).IsAssignableFrom(t) ? CreateAsset(t, name) : null;
+        }
+
         static bool SetByRunningCode(Type t)
         {
             foreach (object o in Engine.running)

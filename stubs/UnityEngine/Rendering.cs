@@ -130,18 +130,15 @@ namespace UnityEngine
             }
         }
 
-        // The scene's main camera: the live camera on the object named "Main Camera", else the
-        // newest live camera (the stand-in engine keeps no tags; a scene's UI camera comes first,
-        // and the world camera that the game makes for its level comes after it).
+        // The first live camera tagged "MainCamera", else null.
         public static Camera main
         {
             get
             {
-                Camera[] live = allCameras;
-                foreach (Camera c in live)
-                    if (c.gameObject.name == "Main Camera")
+                foreach (Camera c in allCameras)
+                    if (c.gameObject.tagValue == "MainCamera")
                         return c;
-                return live.Length > 0 ? live[live.Length - 1] : null;
+                return null;
             }
         }
 
