@@ -81,7 +81,8 @@ public class FriendsList : MonoBehaviour
         state.applyOffer(command, bestOffer);
         ServerCommand.ValidationCode validation = state.commandValidate(command);
 
-        if (validation == ServerCommand.ValidationCode.SUCCESS)
+        // Offline the list arrives as a response (ResponseGetFriends), which validates as IS_RESPONSE.
+        if (validation == ServerCommand.ValidationCode.SUCCESS || validation == ServerCommand.ValidationCode.IS_RESPONSE)
         {
             loadingSpinner.SetActive(true);
             emptyLabel.text = SOLVEDEXLocalization.Instance.getString("LABEL_FRIENDS_EMPTY");

@@ -18,6 +18,8 @@ public class SubmitReferralMenuScript : MenuScript
 
 		// Subscribed on every Init, so calling Init twice on one instance runs the handler twice.
 		referralContent.OnCodeSubmitted += referralContent_OnCodeSubmitted;
+		EventDelegate.Add(referralContent.input.onChange, referralContent.UpdateReferralValidity);
+		referralContent.UpdateReferralValidity();
     }
 
     public override void Pop()
@@ -38,6 +40,8 @@ public class SubmitReferralMenuScript : MenuScript
 		blocker.enabled = true;
 
         UIManager.Instance.hud.contextbar_.Hide();
+
+		validationContent.GetComponent<ReferralValidationContentScript>().ValidateCode(code);
     }
 
     /// <summary>

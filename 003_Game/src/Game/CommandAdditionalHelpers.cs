@@ -52,9 +52,27 @@ namespace Game{
      }
  }
 
+ class ClientResponseRedemptionCodeCheck: ResponseRedemptionCodeCheck{
+
+     public ClientResponseRedemptionCodeCheck(){
+     }
+
+     public override void internalProcess(PlayerState player, MetricsData additionalMetricsData){
+         base.internalProcess(player, additionalMetricsData);
+
+         // The referral validation screen waits for this answer; no rewards means an unknown code.
+         if(GameServerStateBase.isForFrontEnd){
+             GameServerState.Instance.triggerCodeEntryResponseReceived(rewardItems);
+         }
+     }
+ }
+
  class ClientResponseGetFriends: ResponseGetFriends{
 
      public ClientResponseGetFriends(){
+     }
+
+     public ClientResponseGetFriends(System.Collections.Generic.SortedDictionary<string, Friend> friends, ServerTime when) : base(friends, when){
      }
 
      public override void internalProcess(PlayerState player, MetricsData additionalMetricsData){

@@ -317,7 +317,7 @@ namespace Game
         public delegate void StarChartBoardUpdatedDelegate();
         public event StarChartBoardUpdatedDelegate StarChartBoardUpdated;
 
-        public delegate void CodeEntryResponseReceivedDelegate();
+        public delegate void CodeEntryResponseReceivedDelegate(List<InventoryEntity> rewards);
         public event CodeEntryResponseReceivedDelegate CodeEntryResponseReceived;
 
         public delegate void CommandExecutedDelegate(ServerCommand command);
@@ -350,11 +350,11 @@ namespace Game
             }
         }
 
-        public void triggerCodeEntryResponseReceived()
+        public void triggerCodeEntryResponseReceived(List<InventoryEntity> rewards)
         {
             if (CodeEntryResponseReceived != null)
             {
-                CodeEntryResponseReceived();
+                CodeEntryResponseReceived(rewards);
             }
         }
 
@@ -2590,7 +2590,11 @@ namespace Game
         {
             if (disableServer)
             {
-                return new ClientResponseBonusNewBoard(getTime(), new SpinnerBoardProgress(new RNG(), databaseId != 0 ? databaseId : SpinnerBoardStaticBase.GetAssociatedFreeBoard(getTime())));
+                SpinnerBoardProgress board = new SpinnerBoardProgress(new RNG(), databaseId != 0 ? databaseId : SpinnerBoardStaticBase.GetAssociatedFreeBoard(getTime()));
+                // The board lasts until the end of its active time window.
+                EventTimer window = board.getStaticData().getBoardTimer(getTime());
+                board.setBoardExpiry(window != null ? window.endTime() : ServerTime.InvalidTime());
+                return new ClientResponseBonusNewBoard(getTime(), board);
             }
             return new GameBonusNewBoard(getTime(), databaseId);
         }
@@ -2792,7 +2796,7 @@ namespace Game
             if (disableServer)
             {
                 SortedDictionary<string, Friend> friends = new SortedDictionary<string, Friend> { { getActivePlayer().getUserId(), Friend.makeFake(getActivePlayer()) } };
-                ResponseGetFriends retVal = new ResponseGetFriends(friends, getTime());
+                ResponseGetFriends retVal = new ClientResponseGetFriends(friends, getTime());
                 return retVal;
             }
 

@@ -72,6 +72,23 @@ namespace GameTests
         }
 
         /// <summary>
+        /// The new board lasts until the end of its active time window, so the chart's menu
+        /// counts down to it and offers no buyout by itself.
+        /// </summary>
+        [Fact]
+        public void TheNewBoardRunsUntilItsWindowEndsWithoutABuyout()
+        {
+            StartOnTheStarChart();
+            GameStart.Frames(10);
+
+            SpinnerBoardProgress board = Player.getActiveBoardProgress();
+            Assert.Equal(board.getStaticData().getBoardTimer(Server.getTime()).endTime(), board.getBoardExpiry());
+            Assert.True(board.getBoardExpiry().isAfter(Server.getTime()));
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<ZodiacStarChartMenuScript>());
+            Assert.Null(UnityEngine.Object.FindObjectOfType<ZodiacBoardBuyoutConfirmation>());
+        }
+
+        /// <summary>
         /// The daily spin comes once a day; a paid spin spends a Star Spin and is refused without
         /// one; a prize already collected is not paid twice; a board the player does not hold
         /// takes no spin.

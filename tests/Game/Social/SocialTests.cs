@@ -311,6 +311,21 @@ namespace GameTests
         }
 
         [Fact]
+        public void FriendsMenu_OfflineListsThePlayerWithoutError()
+        {
+            GameStart.Boot();
+            FriendsMenuScript menu = Social.Menu<FriendsMenuScript>("menu_friends");
+            menu.Init();
+            GameStart.Frames(2);
+
+            FriendsList list = Social.Child<FriendsList>(menu);
+            Assert.NotEqual("ERROR_LOADING_FRIENDS", list.emptyLabel.text);
+            Assert.False(list.emptyLabel.gameObject.activeSelf);
+            Assert.False(list.loadingSpinner.activeSelf);
+            Assert.Equal(1, list.grid.transform.childCount);
+        }
+
+        [Fact]
         public void AddFriend_EmptyCodeShowsError()
         {
             GameStart.Boot();
