@@ -236,6 +236,12 @@ public class AllData : SingletonScriptableObjectWithPath<AllData>, IScriptablePa
             Islands.Items.Add(container);
         }
 
+        // Each entity is an asset named as the catalogue names it, so assets can refer to it.
+        foreach (EntityStatic entity in Entities.Items)
+        {
+            entity.name = entity.entityName;
+        }
+
         // The catalogue's structures and decorations get their in-world prefabs from the asset.
         foreach (EntityPrefab entry in EntityPrefabs)
         {

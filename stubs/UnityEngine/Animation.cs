@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine API: the animator (parameters and the current state, no animation
-// curves) and particle systems (play state and settings, no particles).
+// Stand-in for the Unity engine API: the animator (parameters, the current state and the animation
+// events a description gives, no animation curves) and particle systems (play state and settings, no particles).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -26,10 +26,15 @@ namespace UnityEngine
         private float stateStart;
         private bool playback = true;
 
+        // What the controller's clips do, as a described prefab gives it: the animation event (a
+        // message to this object) that the state a trigger or Play starts sends, a frame later.
+        [Newtonsoft.Json.JsonProperty]
+        private Dictionary<string, string> events = new Dictionary<string, string>();
+
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public bool isInitialized { get { return runtimeAnimatorController != null; } }
 
-        public void SetTrigger(string name) { parameters[name] = true; }
+        public void SetTrigger(string name) { parameters[name] = true; SendEvent(name); }
         public void ResetTrigger(string name) { parameters[name] = false; }
         public void SetBool(string name, bool value) { parameters[name] = value; }
         public bool GetBool(string name) { object v; return parameters.TryGetValue(name, out v) && v is bool && (bool)v; }
@@ -41,6 +46,14 @@ namespace UnityEngine
             this.stateName = stateName;
             stateStart = Time.time;
             playback = true;
+            SendEvent(stateName);
+        }
+
+        private void SendEvent(string started)
+        {
+            string message;
+            if (events.TryGetValue(started, out message))
+                Engine.Schedule(delegate { if (this != null) gameObject.SendMessage(message, SendMessageOptions.DontRequireReceiver); });
         }
 
         public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration)

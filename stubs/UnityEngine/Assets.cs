@@ -279,7 +279,8 @@ namespace UnityEngine
     // name) and "active" its active flag; it holds no component it is not given, and a field that refers to an engine or
     // package asset or widget (a sprite, a sound, a label) that it does not name gets a blank one
     // (Placeholder.FillDescribed: fields given as objects fill it), while a field of the project's
-    // own types stays unset. A string
+    // own types stays unset. Private [SerializeField] fields are given as public ones are; a name
+    // for another asset that this bundle does not hold loads it from Resources (a text file). A string
     // given for an object reference names: a ScriptableObject, the live one of the field's type with
     // that name; else an object in the prefab by its path from the component's object or else from
     // the prefab's root ("." the root); else another asset of this bundle (loaded once). A name the bundle does not hold goes to
@@ -370,7 +371,39 @@ namespace UnityEngine
         {
             Newtonsoft.Json.JsonSerializerSettings settings = new Newtonsoft.Json.JsonSerializerSettings();
             settings.Converters.Add(new ReferenceConverter(this, root, target as Component));
+            settings.ContractResolver = SerializedFieldsResolver.Instance;
             Newtonsoft.Json.JsonConvert.PopulateObject(fields.ToString(), target, settings);
+        }
+
+        // Private [SerializeField] fields are given as the public ones are.
+        class SerializedFieldsResolver : Newtonsoft.Json.Serialization.DefaultContractResolver
+        {
+            internal static readonly SerializedFieldsResolver Instance = new SerializedFieldsResolver();
+
+            protected override IList<Newtonsoft.Json.Serialization.JsonProperty> CreateProperties(Type type, Newtonsoft.Json.MemberSerialization memberSerialization)
+            {
+                IList<Newtonsoft.Json.Serialization.JsonProperty> properties = base.CreateProperties(type, memberSerialization);
+                for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
+                {
+                    foreach (System.Reflection.FieldInfo f in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+                    {
+                        if (!f.IsDefined(typeof(SerializeField), true) || HasProperty(properties, f.Name))
+                            continue;
+                        Newtonsoft.Json.Serialization.JsonProperty property = CreateProperty(f, memberSerialization);
+                        property.Readable = property.Writable = true;
+                        properties.Add(property);
+                    }
+                }
+                return properties;
+            }
+
+            static bool HasProperty(IList<Newtonsoft.Json.Serialization.JsonProperty> properties, string name)
+            {
+                foreach (Newtonsoft.Json.Serialization.JsonProperty p in properties)
+                    if (p.PropertyName == name)
+                        return true;
+                return false;
+            }
         }
 
         // Reads object references as the bundle gives them (see above); an object given for a
@@ -429,7 +462,9 @@ namespace UnityEngine
                     t = FindPath(root.transform, name);
                 if ((object)t != null)
                     return type == typeof(GameObject) ? t.gameObject : t.gameObject.GetComponent(type);
-                return bundle.Contains(name) ? bundle.LoadAsset(name, type) : null;
+                if (bundle.Contains(name) || !(type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)))
+                    return bundle.LoadAsset(name, type);
+                return null;
             }
 
             static Transform FindPath(Transform t, string path)
