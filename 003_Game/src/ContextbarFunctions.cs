@@ -467,7 +467,8 @@ public class ContextbarFunctions
 
 	public void ViewTopIslands()
 	{
-		TopIslandsMenuScript TopIslandsMenu = UIManager.Instance.TopMenu().GetComponent<TopIslandsMenuScript>();
+		GameObject top = UIManager.Instance.TopMenu();
+		TopIslandsMenuScript TopIslandsMenu = top != null ? top.GetComponent<TopIslandsMenuScript>() : null;
 		// If the top islands menu is already on top, nothing happens, so repeated taps do not
 		// stack it.
 		if (TopIslandsMenu == null)

@@ -303,7 +303,9 @@ public class UIManager : SingletonBehaviour<UIManager>
     }
 
     /// <summary>
-    /// Makes the named menu now, inactive, and opens it once no other menu is open.
+    /// Makes the named menu now and inits it, as its callers leave that to the queue (and a caller
+    /// may init it further, e.g. the level-up menu with its level); it waits inactive and opens
+    /// once no other menu is open.
     /// </summary>
     public GameObject QueueMenu(string menuName, GameObject parent = null)
     {
@@ -313,6 +315,11 @@ public class UIManager : SingletonBehaviour<UIManager>
             return null;
         }
 
+        MenuScript[] scripts = menu.GetComponents<MenuScript>();
+        for (int i = 0; i < scripts.Length; i++)
+        {
+            scripts[i].Init();
+        }
         menu.SetActive(false);
         queuedMenus.Add(menu);
         queuedNames.Add(menuName);

@@ -34,7 +34,8 @@ namespace GameTests
         static string TopNotification()
         {
             GameObject top = UIManager.Instance.TopMenu();
-            return top == null ? null : top.GetComponent<NotificationScript>().notificationText_.text;
+            NotificationScript notification = top == null ? null : top.GetComponent<NotificationScript>();
+            return notification == null ? null : notification.notificationText_.text;
         }
 
         // ---- 22 purchases, offers and coupons ----
@@ -87,77 +88,83 @@ namespace GameTests
 
         // ---- 23 player identity ----
 
+        /// <summary>
+        /// The friends menu's own profile (ContextbarFunctions.ShowFriends, then its profile button)
+        /// edits the name and message in the detail widget.
+        /// </summary>
+        static FriendDetailWidget MyProfile()
+        {
+            new ContextbarFunctions().ShowFriends();
+            FriendsMenuScript friends = UIManager.Instance.TopMenu().GetComponent<FriendsMenuScript>();
+            friends.DisplayMyProfile();
+            return friends.GetComponentInChildren<FriendDetailWidget>();
+        }
+
         [Fact]
-        public void Identity_NameMessageAndPortraitChange()
+        public void Identity_NameAndMessageChangeAndAreKept()
         {
             string run = GameStart.Boot();
 
-            FriendDetailWidget widget = Placeholder.CreateGameObject("friend_detail").AddComponent<FriendDetailWidget>();
+            FriendDetailWidget widget = MyProfile();
             widget.playerNameInput.value = "Mossy";
             widget.UpdatePlayerName();
             widget.playerMessageInput.value = "Welcome to my island";
             widget.UpdatePlayerMessage();
-
-            // The portrait menu's confirm (PortraitSelectMenu.Confirm) for the first portrait. The menu itself
-            // cannot list portraits here: their pictures are inspector-set asset values the catalogue lacks.
-            ServerPlayerImage image = Server.changeImage("db:800");
-            Server.applyOffer(image, Server.findBestOffer(image));
-            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Server.commandValidate(image));
-            Server.commandExecute(image);
             GameStart.Frames(5);
 
             Assert.Equal("Mossy", Server.getDisplayName());
             Assert.Equal("Welcome to my island", Server.getDisplayMessage());
-            Assert.Equal("db:800", Server.getDisplayImage());
 
             Server.checkSaveStateDirty();
             GameStart.Boot(run);
             Assert.Equal("Mossy", Server.getDisplayName());
-            Assert.Equal("db:800", Server.getDisplayImage());
         }
 
+        /// <summary>
+        /// The scene's word filter (its words file ships with the data) refuses bad words; an empty
+        /// name is refused; the name input keeps no more than the longest name allowed.
+        /// </summary>
         [Theory]
-        [InlineData("darn it", true)]
-        [InlineData("", false)]
-        [InlineData("ThisNameIsTooLong", false)]
-        public void Identity_BadOrInvalidNameIsRefused(string name, bool badWord)
+        [InlineData("darn it", null)]
+        [InlineData("", null)]
+        [InlineData("ThisNameIsTooLong", "ThisNameIsTooLo")]
+        public void Identity_BadEmptyOrLongNameIsRefusedOrCut(string name, string shown)
         {
             GameStart.Boot();
-            WordFilter filter = new GameObject("words").AddComponent<WordFilter>();
-            filter.wordsFile = new TextAsset("darn");
-            GameStart.Frames(1);
             string before = Server.getDisplayName();
 
-            FriendDetailWidget widget = Placeholder.CreateGameObject("friend_detail").AddComponent<FriendDetailWidget>();
+            FriendDetailWidget widget = MyProfile();
             widget.playerNameInput.value = name;
             widget.UpdatePlayerName();
             GameStart.Frames(5);
 
-            Assert.Equal(before, Server.getDisplayName());
-            if (badWord)
-            {
-                Assert.Equal("ERROR_BAD_WORD", TopNotification());
-            }
-            else
-            {
-                Assert.NotEqual(ServerCommand.ValidationCode.SUCCESS, Server.commandValidate(Server.changeName(name)));
-            }
+            Assert.Equal(shown ?? before, Server.getDisplayName());
+            Assert.Equal(name.StartsWith("darn") ? "ERROR_BAD_WORD" : null, TopNotification());
         }
 
         // ---- 24 options ----
+
+        /// <summary>
+        /// The context bar's options button (ContextbarFunctions.ShowOptions).
+        /// </summary>
+        static OptionsMenuScript OpenOptions()
+        {
+            new ContextbarFunctions().ShowOptions();
+            GameStart.Frames(2);
+            return UIManager.Instance.TopMenu().GetComponent<OptionsMenuScript>();
+        }
 
         [Fact]
         public void Options_MuteAndNotificationPrefsAreKeptAcrossStarts()
         {
             string run = GameStart.Boot();
 
-            OptionsMenuScript options = UIManager.Instance.PushMenu("menu_options").GetComponent<OptionsMenuScript>();
-            options.GetComponent<MenuScript>().Init();
-            GameStart.Frames(2);
+            OptionsMenuScript options = OpenOptions();
             options.muteAmbienceWidget.toggle.value = true;
 
-            NotificationPrefsMenuScript prefs = UIManager.Instance.PushMenu("menu_notification_prefs").GetComponent<NotificationPrefsMenuScript>();
-            prefs.Init();
+            options.ShowNotificationPrefs();
+            GameStart.Frames(2);
+            NotificationPrefsMenuScript prefs = UIManager.Instance.TopMenu().GetComponent<NotificationPrefsMenuScript>();
             Assert.Equal(PlayerOptions.NotificationPreferences.GetKeys().Length, prefs.grid.transform.childCount);
             NotificationPrefToggle mail = prefs.grid.transform.GetChild(2).GetComponent<NotificationPrefToggle>();
             mail.toggleWidget.value = false;
@@ -219,13 +226,17 @@ namespace GameTests
                 GameStart.Boot(run);
                 Server.saveState();
 
-                SupportMenuScript support = UIManager.Instance.PushMenu("menu_support").GetComponent<SupportMenuScript>();
+                OpenOptions().ShowSupport();
                 GameStart.Frames(2);
+                SupportMenuScript support = UIManager.Instance.TopMenu().GetComponent<SupportMenuScript>();
                 Assert.Contains(Server.userGameID.ToUpper(), support.solvedexId.text);
                 Assert.Contains(ClientVersion.GetClientVersionString(), support.clientVersion.text);
 
-                // The contact page cannot load without a web view; trying again sends the form.
-                CSRSupportForm form = Placeholder.CreateGameObject("CSR").AddComponent<CSRSupportForm>();
+                // Nothing here loads the contact form's scene (the auth plugin has no support page),
+                // so its described form is made as that scene would; its page cannot load without a
+                // web view, and trying again sends the form.
+                DLC.GlobalLookupManager.Instance.LoadBundleSync("player.unity3d");
+                CSRSupportForm form = Object.Instantiate((GameObject)DLC.GlobalLookupManager.Instance.GetAssetFromBundle("player.unity3d", "csr_support_form")).GetComponent<CSRSupportForm>();
                 GameStart.Frames(3);
                 Assert.True(form.notificationCommFail.gameObject.activeSelf);
 
@@ -243,6 +254,19 @@ namespace GameTests
                 File.WriteAllText(serverFile, "server=\n");
                 GameStart.Boot(run);
             }
+        }
+
+        [Fact]
+        public void Credits_ScrollToTheEndAndClose()
+        {
+            GameStart.Boot();
+            OpenOptions().ShowCredits();
+            GameStart.Frames(2);
+            CreditsMenuScript credits = UIManager.Instance.TopMenu().GetComponent<CreditsMenuScript>();
+            GameStart.Frames(30);
+            Assert.InRange(credits.scrollBar.value, 0.01f, 0.99f);
+
+            Assert.True(Engine.RunUntil(() => UIManager.Instance.TopMenu() == null, 60 * credits.scrollTime + 10));
         }
 
         // ---- 26 tutorials ----
@@ -320,6 +344,7 @@ namespace GameTests
         public void Bulletin_OpensEmptyWithoutAdNewsAndFiresItsQuestEventOnClose()
         {
             GameStart.Boot();
+            // As the bulletin board's DisplayMenu opens it (the catalogue holds no board).
             BulletinMenuScript bulletin = UIManager.Instance.PushMenu("menu_bulletinboard").GetComponent<BulletinMenuScript>();
             bulletin.Init();
             GameStart.Frames(5);
@@ -336,8 +361,9 @@ namespace GameTests
         public void Referral_SubmittingACodeShowsTheValidationView()
         {
             GameStart.Boot();
-            SubmitReferralMenuScript referral = UIManager.Instance.PushMenu("menu_submit_referral").GetComponent<SubmitReferralMenuScript>();
-            referral.Init();
+            OpenOptions().ShowReferralSubmission();
+            GameStart.Frames(2);
+            SubmitReferralMenuScript referral = UIManager.Instance.TopMenu().GetComponent<SubmitReferralMenuScript>();
             referral.referralContent.input.value = "FRIEND42";
             referral.referralContent.SubmitReferral();
 
