@@ -323,6 +323,12 @@ namespace GameTests
             GameStart.Frames(10);
 
             Assert.Equal("2 10 250", Server.getActivePlayer().getLevel() + " " + Count(GameServerStateBase.XPID()) + " " + Server.xpToLevel());
+
+            // The HUD's level bar steps its label up and queues the level-up menu, which opens with
+            // the new level (its Done waits for the exit animation, which the stand-in engine does not play).
+            Assert.True(Engine.RunUntil(() => UIManager.Instance.FindActiveMenuOfType<LevelUpMenuScript>() != null, 20000), "no level-up menu");
+            Assert.Equal("2", UIManager.Instance.hud.levelLabel.text);
+            Assert.Equal("2", UIManager.Instance.FindActiveMenuOfType<LevelUpMenuScript>().levelLabel.text);
         }
 
         [Theory]

@@ -42,7 +42,13 @@ namespace GameTests
             try
             {
                 GameStart.Boot(run);
-                LoadPresetPopup popup = UIManager.Instance.PushMenu("menu_load_preset").GetComponent<LoadPresetPopup>();
+                // The options' cheat root, and its button's push of the preset popup (ContextbarFunctions.PushMenu).
+                new ContextbarFunctions().ShowOptions();
+                OptionsMenuScript options = UIManager.Instance.TopMenu().GetComponent<OptionsMenuScript>();
+                options.ShowCheats();
+                Assert.True(options.cheatRoot.activeSelf);
+                new ContextbarFunctions().PushMenu("menu_load_preset");
+                LoadPresetPopup popup = UIManager.Instance.TopMenu().GetComponent<LoadPresetPopup>();
                 popup.presetNameInput.value = "starter_island";
                 popup.LoadPreset();
 

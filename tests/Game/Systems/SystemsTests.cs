@@ -30,9 +30,12 @@ namespace GameTests
             GameServerState.Instance.setQUANERO(ServerText(
                 "{\"timestamp\":7,\"en\":{\"DEFAULT_PLAYER_NAME\":\"Islander\",\"LABEL_RETRY\":\"Retry\"},\"de\":{\"DEFAULT_PLAYER_NAME\":\"Inselbewohner\"}}"));
 
-            LoadingIslandMenu menu = UIManager.Instance.PushMenu("menu_loading_island", null).GetComponent<LoadingIslandMenu>();
-            menu.Init(string.Empty);
-            Assert.Equal("Islander", menu.friendName.text);
+            // The support screen (options, then support) shows the default name for a player without one.
+            new ContextbarFunctions().ShowOptions();
+            GameStart.Frames(2);
+            UIManager.Instance.TopMenu().GetComponent<OptionsMenuScript>().ShowSupport();
+            GameStart.Frames(2);
+            Assert.EndsWith(" Islander", UIManager.Instance.TopMenu().GetComponent<SupportMenuScript>().displayName.text);
 
             GameObject button = new GameObject("retry");
             Text text = button.AddComponent<Text>();
@@ -62,7 +65,7 @@ namespace GameTests
             GameServerState.Instance.setQUANERO(ServerText("{\"timestamp\":1,\"en\":{\"LABEL_RETRY\":\"Retry\",\"LABEL_OLD_ONLY\":\"Old\"}}"));
             GameServerState.Instance.setQUANERO(ServerText("{\"timestamp\":2,\"en\":{\"LABEL_RETRY\":\"Again\"}}"));
 
-            AlreadyLoggedInPopupScript popup = UIManager.Instance.PushMenu("menu_popup_already_logged_in", null).GetComponent<AlreadyLoggedInPopupScript>();
+            AlreadyLoggedInPopupScript popup = UIManager.Instance.PushMenu("menu_popup_already_logged", UIManager.Instance.frontPopupRoot).GetComponent<AlreadyLoggedInPopupScript>();
             popup.Init();
             Assert.Equal("Again", popup.retryLabel.text);
             Assert.Equal(shown, SOLVEDEXLocalization.Instance.getString(key));
@@ -133,7 +136,8 @@ namespace GameTests
             UIManager.Instance.PopSpecificMenu(info.gameObject);
             GameStart.Frames(3);
 
-            OptionsMenuScript options = UIManager.Instance.PushMenu("menu_options", null).GetComponent<OptionsMenuScript>();
+            new ContextbarFunctions().ShowOptions();
+            OptionsMenuScript options = UIManager.Instance.TopMenu().GetComponent<OptionsMenuScript>();
             options.Logout();
             UIManager.Instance.TopMenu().GetComponent<ConfirmationScript>().Confirm();
             GameStart.Frames(3);
@@ -169,7 +173,8 @@ namespace GameTests
             bool cancelled = false;
             SOLVEDEXAuth.Instance.Plugin.OnLoginCancelled += delegate { cancelled = true; };
 
-            OptionsMenuScript options = UIManager.Instance.PushMenu("menu_options", null).GetComponent<OptionsMenuScript>();
+            new ContextbarFunctions().ShowOptions();
+            OptionsMenuScript options = UIManager.Instance.TopMenu().GetComponent<OptionsMenuScript>();
             if (button == "showAuth")
             {
                 options.showAuth();
