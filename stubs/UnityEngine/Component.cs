@@ -83,5 +83,10 @@ namespace UnityEngine
         {
             go.Send(methodName, null, false, options);
         }
+
+        public void SendMessage(string methodName, object value)
+        {
+            go.Send(methodName, value, true, SendMessageOptions.RequireReceiver);
+        }
     }
 }

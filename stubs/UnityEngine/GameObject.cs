@@ -289,6 +289,11 @@ namespace UnityEngine
             Send(methodName, null, false, options);
         }
 
+        public void SendMessage(string methodName, object value)
+        {
+            Send(methodName, value, true, SendMessageOptions.RequireReceiver);
+        }
+
         internal void Send(string methodName, object value, bool hasValue, SendMessageOptions options)
         {
             bool received = false;
