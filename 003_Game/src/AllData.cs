@@ -113,7 +113,7 @@ public class AllData : SingletonScriptableObjectWithPath<AllData>, IScriptablePa
     public DataList<PortraitStatic> Portraits = new DataList<PortraitStatic>();
 
     /// <summary>
-    /// The in-world prefab of a structure or decoration (set in the inspector), by database id.
+    /// The in-world prefab of a structure or decoration, or a star-chart board's (set in the inspector), by database id.
     /// </summary>
     [Serializable]
     public class EntityPrefab
@@ -236,7 +236,7 @@ public class AllData : SingletonScriptableObjectWithPath<AllData>, IScriptablePa
             Islands.Items.Add(container);
         }
 
-        // The catalogue's structures and decorations get their in-world prefabs from the asset.
+        // The catalogue's structures, decorations and star-chart boards get their prefabs from the asset.
         foreach (EntityPrefab entry in EntityPrefabs)
         {
             EntityStatic entity = Entities.FindByDatabaseID(entry.databaseId);
@@ -247,6 +247,10 @@ public class AllData : SingletonScriptableObjectWithPath<AllData>, IScriptablePa
             else if (entity is DecorationStatic)
             {
                 ((DecorationStatic)entity).InstancePrefab = entry.prefab;
+            }
+            else if (entity is SpinnerBoardStatic)
+            {
+                ((SpinnerBoardStatic)entity).InstancePrefab = entry.prefab;
             }
         }
 

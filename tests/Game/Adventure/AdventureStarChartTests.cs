@@ -9,9 +9,8 @@ namespace GameTests
     /// <summary>
     /// Job 18: star charts. A player who finished the tutorial and has a daily spin starts on the
     /// star chart; ZodiacMiniGame asks for a board there (bonusNewBoard, answered offline by the
-    /// game itself). The spin and the collect are the calls ZodiacStarChartMenuScript.RollDice and
-    /// ZodiacMiniGame.CollectBoardReward make: RollDice hands the loot to the dice roller, whose
-    /// die endpoints and roll animations are set in the menu prefab, which the project does not hold.
+    /// game itself), shows it and opens the star chart menu, whose roll button spins and hands the
+    /// loot to the dice roller; the dice that land on steps walk the chart.
     /// </summary>
     [Collection("Engine")]
     public class AdventureStarChartTests
@@ -47,7 +46,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void TheDailySpinWalksTheChartAndAReachedPrizeIsCollected()
+        public void TheDailySpinRollsTheDiceAndWalksTheChart()
         {
             ZodiacMiniGame chart = StartOnTheStarChart();
             SpinnerBoardProgress board = Player.getActiveBoardProgress();
@@ -55,20 +54,35 @@ namespace GameTests
             Assert.Equal(700, board.getStaticData().getDatabaseID());
             Assert.Equal(0, board.getPosition());
             Assert.True(Server.hasDailySpin());
+            ZodiacStarChart starChart = chart.zodiacStarChart;
+            Assert.Equal(starChart.steps[0].position, starChart.token.position);
 
-            GameBonusSpin spin = Server.bonusSpin(700, 0);
-            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Validate(spin));
-            long steps = Server.commandReward(spin).Where(r => r.getDatabaseID() == GameServerState.SpinnerStepID()).Sum(r => r.getCount());
-            Server.commandExecute(spin);
-            Assert.True(steps >= 3);
-            Assert.Equal(System.Math.Min(steps, 11), board.getPosition());
+            // The menu's roll button.
+            ZodiacStarChartMenuScript menu = UIManager.Instance.FindActiveMenuOfType<ZodiacStarChartMenuScript>();
+            menu.RollDice();
+            GameStart.Frames(1);
             Assert.False(Server.hasDailySpin());
+            int position = board.getPosition();
+            Assert.True(position >= 3);
+            ZodiacDie[] dice = menu.diceRoller.GetComponentsInChildren<ZodiacDie>();
+            Assert.NotEmpty(dice);
 
-            // The third square (slot 2; prize locations count from 1) holds 200 coins.
-            long coins = Player.getInventory().count(GameServerStateBase.CoinsID());
-            Execute(Server.bonusCollect(700, 2, 1, 0, 16, 16, false));
-            Assert.Equal(coins + 200, Player.getInventory().count(GameServerStateBase.CoinsID()));
-            Assert.Equal(2, board.getLastCollected());
+            // The dice's roll and collect animations call these when they land and open.
+            foreach (ZodiacDie die in dice)
+            {
+                die.DieRollComplete();
+            }
+            GameStart.Frames(30);
+            foreach (ZodiacDie die in dice)
+            {
+                die.ContinueCollectAnim();
+            }
+            GameStart.Frames(5);
+            Assert.Equal(starChart.steps[position].position, starChart.token.position);
+
+            // The token passed the prize on the third square: the player goes to the star island to place it.
+            GameStart.Frames(120);
+            Assert.Equal(Server.getStaticData().getPlayerStaticState().getZodiacIsland().getDatabaseID(), GameStateManager.Instance.GetCurrentIsland().getDatabaseID());
         }
 
         /// <summary>
