@@ -48,7 +48,8 @@ namespace GameTests
 
         static GoalMenuScript OpenGoalMenu()
         {
-            QuestMenuManager manager = UIManager.Instance.hud.GetComponent<QuestMenuManager>();
+            // The HUD's goals button.
+            QuestMenuManager manager = UIManager.Instance.hud.goalsButton.GetComponent<QuestMenuManager>();
             GameStart.Frames(1);
             manager.ToggleMenu();
             GameStart.Frames(5);
