@@ -1,4 +1,3 @@
-using System.Linq;
 using Game;
 using Game.Shared;
 using Game.Shared.Command;
