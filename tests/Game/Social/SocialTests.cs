@@ -16,6 +16,7 @@ namespace GameTests
     static class Social
     {
         public const int Plank = 20;
+        public const int MarketStall = 304;
 
         public static PlayerState Player
         {
@@ -68,18 +69,68 @@ namespace GameTests
         }
 
         /// <summary>
-        /// Lists count Planks in slot through the sell screen at the given price.
+        /// Boots and waits for the home island's objects; the loaded grid.
         /// </summary>
-        public static SellItemProcessManager Sell(int slot, int count, int price)
+        public static Grid LoadedGrid()
         {
-            SellItemProcessManager sell = Placeholder.CreateGameObject("sell_process").AddComponent<SellItemProcessManager>();
-            sell.Init(slot);
-            sell.itemDisplay.SetEntityStatic(GameServerState.Instance.getStaticData().getItemByID(Plank));
-            sell.itemDisplay.SetQuantity(count);
-            sell.itemDisplay.SetCost(new InventoryEntity(GameServerStateBase.CoinsID(), price));
+            GameStart.Boot();
+            Assert.True(Engine.RunUntil(() => MainGameHost.IslandLoaded, 600), "the island's entities did not load");
+            return Object.FindObjectOfType<Grid>();
+        }
+
+        /// <summary>
+        /// Taps the home island's object of this catalogue entry.
+        /// </summary>
+        public static UIGameEntity Tap(Grid grid, int databaseId)
+        {
+            WorldEntity item = GameServerState.Instance.getIslandItems(1).First(e => e.getEntityDatabaseID() == databaseId);
+            UIGameEntity entity = grid.IslandEntityMap[item.getInstanceId()];
+            Assert.True(grid.AttemptSelectEntity(entity));
+            return entity;
+        }
+
+        /// <summary>
+        /// The market stall's sell button (MarketSelectionMenu.SellButtonPressed): the player's own
+        /// market.
+        /// </summary>
+        public static MarketMenuUser OwnMarket()
+        {
+            Tap(LoadedGrid(), MarketStall);
+            Top<MarketSelectionMenu>().SellButtonPressed();
+            GameStart.Frames(2);
+            return Top<MarketMenuUser>();
+        }
+
+        /// <summary>
+        /// The touch's release on a UI element (the engine's SendMessage("OnPress", false); the
+        /// stand-in engine's SendMessage takes no value).
+        /// </summary>
+        public static void Release(Component element)
+        {
+            element.GetType().GetMethod("OnPress", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)
+                .Invoke(element, new object[] { false });
+        }
+
+        /// <summary>
+        /// Lists count Planks in slot through the sell screen at the lowest price: taps the empty
+        /// slot, drops the Plank from the item strip onto the sell spot, sets the count and
+        /// presses finish.
+        /// </summary>
+        public static void Sell(MarketMenuUser market, int slot, int count, float price = 0f)
+        {
+            market.GetComponentsInChildren<MarketEntryUser>(true).First(e => e.name == "market_entry_00" + slot).SendMessage("OnClick");
+            GameStart.Frames(30);
+            SellItemProcessManager sell = market.GetComponentsInChildren<SellItemProcessManager>(true).Single();
+            DraggableUIElement plank = sell.itemSelector.GetComponentsInChildren<VaultEntryScript>(true)
+                .First(e => e.EntityData != null && e.EntityData.getDatabaseID() == Plank).DraggableUIElement;
+            plank.transform.position = sell.itemDisplay.itemDropWidget.transform.position;
+            Release(plank);
+            sell.itemQuantity.slider.value = (count - 1f) / (sell.itemQuantity.slider.numberOfSteps - 1f);
+            sell.itemQuantity.SliderValueChanged();
+            sell.costQuantity.slider.value = price;
+            sell.costQuantity.SliderValueChanged();
             sell.FinishProcess();
             GameStart.Frames(2);
-            return sell;
         }
     }
 
@@ -91,20 +142,28 @@ namespace GameTests
     [Collection("Engine")]
     public class SocialMarketTests
     {
+        /// <summary>
+        /// Tapping the market stall opens the market's menu; its sell button shows the player's
+        /// own market (three open slots, three locked), and listing Planks in an empty slot
+        /// takes them from the inventory into the market.
+        /// </summary>
         [Fact]
-        public void SellScreen_ListsPlanksInOwnMarket()
+        public void MarketStall_SellButtonListsPlanksInOwnMarket()
         {
-            GameStart.Boot();
+            MarketMenuUser market = Social.OwnMarket();
+            Assert.Equal(3, market.GetComponentsInChildren<MarketEntryUser>(true).Count(e => e.transform.parent.name == "Grid"));
+            Assert.Equal(3, market.GetComponentsInChildren<MarketEntryLocked>(true).Count(e => e.transform.parent.name == "Grid"));
+            Assert.False(market.loadingSpinner.activeSelf);
             Social.GivePlanks(3);
-            int price = GameMarketSell.minPrice(Social.Plank, 2);
 
-            Social.Sell(0, 2, price);
+            Social.Sell(market, 0, 2);
 
             MarketListing listing = Social.Player.getMarket().listings[0];
             Assert.Equal(Social.Plank, listing.itemId);
             Assert.Equal(2, listing.count);
-            Assert.Equal(price, listing.price);
+            Assert.Equal(GameMarketSell.minPrice(Social.Plank, 2), listing.price);
             Assert.Equal(1, Social.Count(Social.Plank));
+            Assert.Same(market.gameObject, UIManager.Instance.TopMenu());
         }
 
         [Theory]
@@ -116,7 +175,7 @@ namespace GameTests
         {
             GameStart.Boot();
             Social.GivePlanks(3);
-            Social.Sell(1, 1, GameMarketSell.minPrice(Social.Plank, 1));
+            GameServerState.Instance.commandExecute(GameServerState.Instance.marketSell(1, new InventoryEntity(Social.Plank, 1), new InventoryEntity(GameServerStateBase.CoinsID(), GameMarketSell.minPrice(Social.Plank, 1)), -1));
             int price = priceFactor == 0 ? GameMarketSell.minPrice(Social.Plank, count) - 1 : GameMarketSell.minPrice(Social.Plank, count);
 
             GameMarketSell command = GameServerState.Instance.marketSell(slot, new InventoryEntity(Social.Plank, count), new InventoryEntity(GameServerStateBase.CoinsID(), price), -1);
@@ -125,32 +184,10 @@ namespace GameTests
         }
 
         [Fact]
-        public void MarketScreen_ShowsOwnMarketOffline()
-        {
-            GameStart.Boot();
-
-            MarketMenuUser menu = Social.Menu<MarketMenuUser>("menu_market_user");
-            menu.Init();
-            menu.FetchMarket(GameServerState.Instance.getActiveUserId());
-            GameStart.Frames(2);
-
-            Assert.Equal("tempName", GameServerState.Instance.getLastViewedMarket().owner.playerName);
-            MarketEntriesListUser list = Social.Child<MarketEntriesListUser>(menu);
-            Assert.Equal(3, list.grid.GetComponentsInChildren<MarketEntryUser>(true).Length);
-            Assert.Equal(3, list.grid.GetComponentsInChildren<MarketEntryLocked>(true).Length);
-            Assert.False(menu.loadingSpinner.activeSelf);
-        }
-
-        [Fact]
         public void LockedSlot_UnlocksForDiamonds()
         {
-            GameStart.Boot();
-            MarketMenuUser menu = Social.Menu<MarketMenuUser>("menu_market_user");
-            menu.Init();
-            menu.FetchMarket(GameServerState.Instance.getActiveUserId());
-            GameStart.Frames(2);
-            MarketEntryLocked next = Social.Child<MarketEntriesListUser>(menu).grid.GetComponentsInChildren<MarketEntryLocked>(true)
-                .First(e => e.buyButton.gameObject.activeSelf);
+            MarketMenuUser market = Social.OwnMarket();
+            MarketEntryLocked next = market.GetComponentsInChildren<MarketEntryLocked>(true).First(e => e.buyButton.gameObject.activeSelf);
 
             next.Purchase();
             Social.Top<ConfirmationScript>().Confirm();
@@ -179,61 +216,84 @@ namespace GameTests
             Assert.Equal(expected, GameServerState.Instance.commandValidate(GameServerState.Instance.marketUnlockSlot()));
         }
 
+        /// <summary>
+        /// Taps the listed slot of the own market: its modify screen.
+        /// </summary>
+        static ModifyListingManager Modify(MarketMenuUser market)
+        {
+            market.GetComponentsInChildren<MarketEntryUser>(true).First(e => e.name == "market_entry_000").SendMessage("OnClick");
+            GameStart.Frames(30);
+            return market.GetComponentsInChildren<ModifyListingManager>(true).Single();
+        }
+
+        /// <summary>
+        /// Moves the modify screen's price slider to the price.
+        /// </summary>
+        static void SlidePrice(ModifyListingManager modify, int price)
+        {
+            BoundItemQuantitySlider slider = modify.quantitySlider;
+            slider.slider.value = (price - slider.MinBound + 0.5f) / (slider.MaxBound - slider.MinBound);
+            modify.slider_QuantityChanged();
+        }
+
         [Fact]
         public void ModifyScreen_LowersPriceOnceThenWaitsForTimer_AndTrashEmptiesSlot()
         {
-            GameStart.Boot();
+            MarketMenuUser market = Social.OwnMarket();
             Social.GivePlanks(2);
             int max = GameMarketSell.maxPrice(Social.Plank, 2);
-            Social.Sell(0, 2, max);
-            PlayerMarket market = Social.Player.getMarket();
-            ModifyListingManager modify = Placeholder.CreateGameObject("modify_listing").AddComponent<ModifyListingManager>();
-            modify.Init(market.owner, market.listings[0], market.lastModified);
+            Social.Sell(market, 0, 2, 1f);
+            Assert.Equal(max, Social.Player.getMarket().listings[0].price);
 
-            modify.itemDisplay.SetCost(new InventoryEntity(GameServerStateBase.CoinsID(), max - 1));
+            ModifyListingManager modify = Modify(market);
+            SlidePrice(modify, max - 1);
             modify.SubmitListingModification();
-            Assert.Equal(max - 1, market.listings[0].price);
+            GameStart.Frames(2);
+            Assert.Equal(max - 1, Social.Player.getMarket().listings[0].price);
 
-            modify.itemDisplay.SetCost(new InventoryEntity(GameServerStateBase.CoinsID(), max - 2));
+            modify = Modify(market);
+            SlidePrice(modify, max - 2);
             modify.SubmitListingModification();
-            Assert.Equal(max - 1, market.listings[0].price);
+            Assert.Equal(max - 1, Social.Player.getMarket().listings[0].price);
             Assert.Contains("MODIFY_TIMER_DELAY", Social.Notification());
 
             modify.ConfirmTrashSlot();
             Social.Top<ConfirmationScript>().Confirm();
             GameStart.Frames(2);
-            Assert.False(market.listings.ContainsKey(0));
+            Assert.False(Social.Player.getMarket().listings.ContainsKey(0));
             Assert.Equal(0, Social.Count(Social.Plank));
         }
 
         [Fact]
         public void Delist_IsOnlySentOffline()
         {
-            GameStart.Boot();
+            MarketMenuUser market = Social.OwnMarket();
             Social.GivePlanks(2);
-            Social.Sell(0, 2, GameMarketSell.minPrice(Social.Plank, 2));
-            PlayerMarket market = Social.Player.getMarket();
-            ModifyListingManager modify = Placeholder.CreateGameObject("modify_listing").AddComponent<ModifyListingManager>();
-            modify.Init(market.owner, market.listings[0], market.lastModified);
+            Social.Sell(market, 0, 2);
+            ModifyListingManager modify = Modify(market);
             List<int> sent = Social.RecordCommands();
 
             modify.DelistItem();
 
             // The listing and the Planks come back only with the server's delist answer.
             Assert.Contains(GameMarketDelist.commandCode, sent);
-            Assert.True(market.listings.ContainsKey(0));
+            Assert.True(Social.Player.getMarket().listings.ContainsKey(0));
             Assert.Equal(0, Social.Count(Social.Plank));
         }
 
+        /// <summary>
+        /// The market menu's buy button opens the newspaper; offline the paper holds only the
+        /// player's own ads, so no page is shown.
+        /// </summary>
         [Fact]
         public void Newspaper_OfflinePaperHoldsOnlyOwnAds()
         {
-            GameStart.Boot();
+            Social.Tap(Social.LoadedGrid(), Social.MarketStall);
 
-            NewspaperMenuScript paper = Social.Menu<NewspaperMenuScript>("menu_market_newspaper");
-            paper.Init();
+            Social.Top<MarketSelectionMenu>().BuyButtonPressed();
             GameStart.Frames(5);
 
+            NewspaperMenuScript paper = Social.Top<NewspaperMenuScript>();
             Assert.Equal(25, GameServerState.Instance.getLastViewedPaper().ads.Count);
             Assert.True(Social.Player.latestPaper.isValid());
             Assert.True(paper.newspaperUnavailableMessage.gameObject.activeSelf);
