@@ -17,6 +17,8 @@ namespace GameTests
     {
         public const int Plank = 20;
         public const int MarketStall = 304;
+        public const int Mailbox = 310;
+        public const int Dock = 313;
 
         public static PlayerState Player
         {
@@ -75,6 +77,26 @@ namespace GameTests
         {
             GameStart.Boot();
             Assert.True(Engine.RunUntil(() => MainGameHost.IslandLoaded, 600), "the island's entities did not load");
+            return Object.FindObjectOfType<Grid>();
+        }
+
+        /// <summary>
+        /// Level 3 and an airship dock built on the home island, as after buying it in the
+        /// store; the island shown again with it.
+        /// </summary>
+        public static Grid AirshipDock()
+        {
+            LoadedGrid();
+            Player.addItem(PlayerStateBase.InventoryType.Default, GameServerStateBase.XPID(), 500);
+            GameServerState.Instance.checkPlayerLevel();
+            GameServerState.Instance.checkPlayerLevel();
+            Assert.Equal(3, Player.getLevel());
+            GameEntityBuy buy = GameServerState.Instance.entityBuy_v2(Dock, 1, 0, 16, 16, false);
+            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, GameServerState.Instance.commandValidate(buy));
+            WorldEntity dock = GameServerState.Instance.specialExecute_v2(buy);
+            GameStateManager.Instance.LoadIsland(1);
+            Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<Grid>() != null && Object.FindObjectOfType<Grid>().GridEntitiesLoaded
+                && Object.FindObjectOfType<Grid>().IslandEntityMap.ContainsKey(dock.getInstanceId()), 600), "the dock did not load");
             return Object.FindObjectOfType<Grid>();
         }
 
@@ -318,16 +340,44 @@ namespace GameTests
             return mail;
         }
 
+        /// <summary>
+        /// Tapping the mailbox opens its menu, which asks the game server for the mail; offline
+        /// it closes at once and gives the context bar back.
+        /// </summary>
+        [Fact]
+        public void Mailbox_TapOpensMenuThatClosesOffline()
+        {
+            Grid grid = Social.LoadedGrid();
+            List<string> opened = new List<string>();
+            UIManager.Instance.MenuPushed += opened.Add;
+
+            Social.Tap(grid, Social.Mailbox);
+            GameStart.Frames(2);
+
+            Assert.Equal(new[] { "menu_mailbox" }, opened);
+            Assert.Null(Social.Top<MailboxMenuScript>());
+            Assert.False(UIManager.Instance.hud.contextbar_.IsDisabled());
+        }
+
+        /// <summary>
+        /// Mail in the saved state, as the mailbox lists it once the server answers: the entry's
+        /// attachment button shows the mail's gifts, and tapping one puts it into the inventory.
+        /// </summary>
         [Fact]
         public void MailContents_CollectsAttachmentIntoInventory()
         {
             GameStart.Boot();
             MailSystem.Mail mail = SavedMail(Social.Plank, 3);
-            MailContentsScript contents = Placeholder.CreateGameObject("mail_contents").AddComponent<MailContentsScript>();
-            contents.DisplayMessage(mail);
+            MailboxMenuScript mailbox = Social.Menu<MailboxMenuScript>("menu_mailbox");
+            GameStart.Frames(1);
+            mailbox.StartCoroutine(mailbox.mailList.DisplayMailList(null, Social.Player.mailbox));
             GameStart.Frames(2);
-            Assert.False(contents.trashButton.isEnabled);
 
+            mailbox.mailList.grid.GetComponentsInChildren<MailEntryScript>(true).Single().OnButtonClick(true);
+            GameStart.Frames(2);
+            MailContentsScript contents = mailbox.mailContents;
+            Assert.True(contents.gameObject.activeSelf);
+            Assert.False(contents.trashButton.isEnabled);
             Social.Child<MailBoxAttachmentEntry>(contents.attachmentGrid).SendMessage("OnClick");
 
             Assert.Equal(3, Social.Count(Social.Plank));
@@ -352,12 +402,26 @@ namespace GameTests
     [Collection("Engine")]
     public class SocialFriendsTests
     {
-        [Fact]
-        public void AddFriend_SendsCodeAndWaitsForServer()
+        /// <summary>
+        /// The HUD's friends button (ContextbarFunctions.ShowFriends) opens the friends menu; its
+        /// add button (ShowAddFriend) opens the add-friend popup.
+        /// </summary>
+        static AddFriendPopup OpenAddFriend()
         {
-            GameStart.Boot();
-            AddFriendPopup popup = Social.Menu<AddFriendPopup>("menu_popup_addfriend");
-            popup.Init();
+            Social.LoadedGrid();
+            ContextbarFunctions bar = new ContextbarFunctions();
+            bar.ShowFriends();
+            bar.ShowAddFriend();
+            return Social.Top<AddFriendPopup>();
+        }
+
+        [Fact]
+        public void FriendsMenu_AddFriendSendsCodeAndWaitsForServer()
+        {
+            AddFriendPopup popup = OpenAddFriend();
+            FriendsMenuScript friends = UIManager.Instance.GetComponentsInChildren<FriendsMenuScript>(true).Single();
+            Assert.NotNull(friends.listAnimationRoot.GetComponentInChildren<FriendsList>(true));
+            Assert.Contains(Social.Player.getFriendCode(), popup.myFriendCodeLabel.text);
             popup.friendCodeInput.label.text = "abc123";
             List<int> sent = Social.RecordCommands();
 
@@ -373,9 +437,7 @@ namespace GameTests
         [Fact]
         public void AddFriend_EmptyCodeShowsError()
         {
-            GameStart.Boot();
-            AddFriendPopup popup = Social.Menu<AddFriendPopup>("menu_popup_addfriend");
-            popup.Init();
+            AddFriendPopup popup = OpenAddFriend();
             popup.friendCodeInput.label.text = "";
 
             popup.SubmitFriendCode();
@@ -393,19 +455,17 @@ namespace GameTests
         }
 
         [Fact]
-        public void RateIsland_VotesOncePerIsland()
+        public void IslandVote_CountsOncePerIsland()
         {
             GameStart.Boot();
-            RateIslandAttachment rate = Placeholder.CreateGameObject("rate_island").AddComponent<RateIslandAttachment>();
-            rate.Init(UIManager.Instance.hud.contextbar_, Placeholder.CreateGameObject("rate_button").AddComponent<ContextBarButtonScript>());
-            List<int> sent = Social.RecordCommands();
-
-            rate.Like();
-            rate.Dislike();
-
-            Assert.Single(sent, GameIslandVote.commandCode);
+            string user = GameServerState.Instance.getPlayerUserID();
             int island = GameStateManager.Instance.GetCurrentIsland().getDatabaseID();
-            Assert.False(Social.Player.getVoterBox().canVote(GameServerState.Instance.getPlayerUserID(), island));
+            GameIslandVote like = GameServerState.Instance.voteForIsland(user, island, true);
+            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, GameServerState.Instance.commandValidate(like));
+            GameServerState.Instance.commandExecute(like);
+
+            Assert.NotEqual(ServerCommand.ValidationCode.SUCCESS, GameServerState.Instance.commandValidate(GameServerState.Instance.voteForIsland(user, island, false)));
+            Assert.False(Social.Player.getVoterBox().canVote(user, island));
         }
     }
 
@@ -415,18 +475,46 @@ namespace GameTests
     [Collection("Engine")]
     public class SocialLeaderboardTests
     {
+        /// <summary>
+        /// The top islands button (ContextbarFunctions.ViewTopIslands, here from the friends
+        /// menu) opens the top islands menu, which asks the server; offline its list stays empty.
+        /// </summary>
         [Fact]
         public void TopIslands_RequestGoesOutAndListStaysEmptyOffline()
         {
-            GameStart.Boot();
-            TopIslandsMenuScript menu = Social.Menu<TopIslandsMenuScript>("menu_topislands");
+            Social.LoadedGrid();
+            ContextbarFunctions bar = new ContextbarFunctions();
+            bar.ShowFriends();
             List<int> sent = Social.RecordCommands();
 
-            menu.RequestLeaderboards();
+            bar.ViewTopIslands();
             GameStart.Frames(5);
 
+            TopIslandsMenuScript menu = Social.Top<TopIslandsMenuScript>();
             Assert.Contains(GameIslandLeaderboardView.commandCode, sent);
             Assert.Equal(0, menu.grid.transform.childCount);
+        }
+
+        /// <summary>
+        /// Tapping the airship dock opens its menu; the dock's leaderboards button
+        /// (ContextbarFunctions.ShowLeaderboards) swaps it for the leaderboards, which ask the
+        /// server and wait for its answer.
+        /// </summary>
+        [Fact]
+        public void AirshipDock_LeaderboardsButtonRequestsBoards()
+        {
+            Grid grid = Social.AirshipDock();
+            Social.Tap(grid, Social.Dock);
+            Assert.NotNull(Social.Top<SkyboatMenuScript>());
+            List<int> sent = Social.RecordCommands();
+
+            new ContextbarFunctions().ShowLeaderboards();
+            GameStart.Frames(5);
+
+            LeaderboardMenuScript boards = Social.Top<LeaderboardMenuScript>();
+            Assert.Contains(GameLeaderboardView.commandCode, sent);
+            Assert.True(boards.leftSpinner.activeSelf);
+            Assert.Equal(0, boards.topShipperGrid.transform.childCount);
         }
 
         [Fact]
@@ -435,6 +523,33 @@ namespace GameTests
             GameStart.Boot();
 
             Assert.Equal(ServerCommand.ValidationCode.INSUFFICIENT_LEVEL, GameServerState.Instance.commandValidate(GameServerState.Instance.viewLeaderboards()));
+        }
+    }
+
+    /// <summary>
+    /// Job 15: the airship dock. Its orders arrive with the dock's docking timer; friends' help
+    /// is answered by the game server only.
+    /// </summary>
+    [Collection("Engine")]
+    public class SocialAirshipTests
+    {
+        /// <summary>
+        /// Tapping a newly built dock opens the airship menu with no order yet: the dock has no
+        /// ship on its way, so neither the order list nor the awaiting or receiving panels show.
+        /// </summary>
+        [Fact]
+        public void AirshipDock_TapOpensAirshipMenu()
+        {
+            Grid grid = Social.AirshipDock();
+
+            UIGameEntity dock = Social.Tap(grid, Social.Dock);
+
+            SkyboatMenuScript menu = Social.Top<SkyboatMenuScript>();
+            Assert.Same(dock, menu.target);
+            Assert.Same(menu.gameObject, dock.ActiveMenu);
+            Assert.False(menu.awaitingOrder.content.activeSelf);
+            Assert.False(menu.receivingOrder.content.gameObject.activeSelf);
+            Assert.Equal(0, menu.orderList.grid.transform.childCount);
         }
     }
 }
