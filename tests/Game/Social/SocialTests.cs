@@ -16,6 +16,9 @@ namespace GameTests
     static class Social
     {
         public const int Plank = 20;
+        public const int MarketStall = 304;
+        public const int Mailbox = 310;
+        public const int Dock = 313;
 
         public static PlayerState Player
         {
@@ -68,18 +71,88 @@ namespace GameTests
         }
 
         /// <summary>
-        /// Lists count Planks in slot through the sell screen at the given price.
+        /// Boots and waits for the home island's objects; the loaded grid.
         /// </summary>
-        public static SellItemProcessManager Sell(int slot, int count, int price)
+        public static Grid LoadedGrid()
         {
-            SellItemProcessManager sell = Placeholder.CreateGameObject("sell_process").AddComponent<SellItemProcessManager>();
-            sell.Init(slot);
-            sell.itemDisplay.SetEntityStatic(GameServerState.Instance.getStaticData().getItemByID(Plank));
-            sell.itemDisplay.SetQuantity(count);
-            sell.itemDisplay.SetCost(new InventoryEntity(GameServerStateBase.CoinsID(), price));
+            GameStart.Boot();
+            Assert.True(Engine.RunUntil(() => MainGameHost.IslandLoaded, 600), "the island's entities did not load");
+            return Object.FindObjectOfType<Grid>();
+        }
+
+        /// <summary>
+        /// Level 3 and an airship dock built on the home island, as after buying it in the
+        /// store; the island shown again with it.
+        /// </summary>
+        public static Grid AirshipDock()
+        {
+            LoadedGrid();
+            Player.addItem(PlayerStateBase.InventoryType.Default, GameServerStateBase.XPID(), 500);
+            GameServerState.Instance.checkPlayerLevel();
+            GameServerState.Instance.checkPlayerLevel();
+            Assert.Equal(3, Player.getLevel());
+            GameEntityBuy buy = GameServerState.Instance.entityBuy_v2(Dock, 1, 0, 16, 16, false);
+            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, GameServerState.Instance.commandValidate(buy));
+            WorldEntity dock = GameServerState.Instance.specialExecute_v2(buy);
+            GameStateManager.Instance.LoadIsland(1);
+            Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<Grid>() != null && Object.FindObjectOfType<Grid>().GridEntitiesLoaded
+                && Object.FindObjectOfType<Grid>().IslandEntityMap.ContainsKey(dock.getInstanceId()), 600), "the dock did not load");
+            return Object.FindObjectOfType<Grid>();
+        }
+
+        /// <summary>
+        /// Taps the home island's object of this catalogue entry.
+        /// </summary>
+        public static UIGameEntity Tap(Grid grid, int databaseId)
+        {
+            WorldEntity item = GameServerState.Instance.getIslandItems(1).First(e => e.getEntityDatabaseID() == databaseId);
+            UIGameEntity entity = grid.IslandEntityMap[item.getInstanceId()];
+            Assert.True(grid.AttemptSelectEntity(entity));
+            return entity;
+        }
+
+        /// <summary>
+        /// The market stall's sell button (MarketSelectionMenu.SellButtonPressed): the player's own
+        /// market.
+        /// </summary>
+        public static MarketMenuUser OwnMarket()
+        {
+            Tap(LoadedGrid(), MarketStall);
+            Top<MarketSelectionMenu>().SellButtonPressed();
+            GameStart.Frames(2);
+            return Top<MarketMenuUser>();
+        }
+
+        /// <summary>
+        /// The touch's release on a UI element (the engine's SendMessage("OnPress", false); the
+        /// stand-in engine's SendMessage takes no value).
+        /// </summary>
+        public static void Release(Component element)
+        {
+            element.GetType().GetMethod("OnPress", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)
+                .Invoke(element, new object[] { false });
+        }
+
+        /// <summary>
+        /// Lists count Planks in slot through the sell screen at the lowest price: taps the empty
+        /// slot, drops the Plank from the item strip onto the sell spot, sets the count and
+        /// presses finish.
+        /// </summary>
+        public static void Sell(MarketMenuUser market, int slot, int count, float price = 0f)
+        {
+            market.GetComponentsInChildren<MarketEntryUser>(true).First(e => e.name == "market_entry_00" + slot).SendMessage("OnClick");
+            GameStart.Frames(30);
+            SellItemProcessManager sell = market.GetComponentsInChildren<SellItemProcessManager>(true).Single();
+            DraggableUIElement plank = sell.itemSelector.GetComponentsInChildren<VaultEntryScript>(true)
+                .First(e => e.EntityData != null && e.EntityData.getDatabaseID() == Plank).DraggableUIElement;
+            plank.transform.position = sell.itemDisplay.itemDropWidget.transform.position;
+            Release(plank);
+            sell.itemQuantity.slider.value = (count - 1f) / (sell.itemQuantity.slider.numberOfSteps - 1f);
+            sell.itemQuantity.SliderValueChanged();
+            sell.costQuantity.slider.value = price;
+            sell.costQuantity.SliderValueChanged();
             sell.FinishProcess();
             GameStart.Frames(2);
-            return sell;
         }
     }
 
@@ -91,20 +164,28 @@ namespace GameTests
     [Collection("Engine")]
     public class SocialMarketTests
     {
+        /// <summary>
+        /// Tapping the market stall opens the market's menu; its sell button shows the player's
+        /// own market (three open slots, three locked), and listing Planks in an empty slot
+        /// takes them from the inventory into the market.
+        /// </summary>
         [Fact]
-        public void SellScreen_ListsPlanksInOwnMarket()
+        public void MarketStall_SellButtonListsPlanksInOwnMarket()
         {
-            GameStart.Boot();
+            MarketMenuUser market = Social.OwnMarket();
+            Assert.Equal(3, market.GetComponentsInChildren<MarketEntryUser>(true).Count(e => e.transform.parent.name == "Grid"));
+            Assert.Equal(3, market.GetComponentsInChildren<MarketEntryLocked>(true).Count(e => e.transform.parent.name == "Grid"));
+            Assert.False(market.loadingSpinner.activeSelf);
             Social.GivePlanks(3);
-            int price = GameMarketSell.minPrice(Social.Plank, 2);
 
-            Social.Sell(0, 2, price);
+            Social.Sell(market, 0, 2);
 
             MarketListing listing = Social.Player.getMarket().listings[0];
             Assert.Equal(Social.Plank, listing.itemId);
             Assert.Equal(2, listing.count);
-            Assert.Equal(price, listing.price);
+            Assert.Equal(GameMarketSell.minPrice(Social.Plank, 2), listing.price);
             Assert.Equal(1, Social.Count(Social.Plank));
+            Assert.Same(market.gameObject, UIManager.Instance.TopMenu());
         }
 
         [Theory]
@@ -116,7 +197,7 @@ namespace GameTests
         {
             GameStart.Boot();
             Social.GivePlanks(3);
-            Social.Sell(1, 1, GameMarketSell.minPrice(Social.Plank, 1));
+            GameServerState.Instance.commandExecute(GameServerState.Instance.marketSell(1, new InventoryEntity(Social.Plank, 1), new InventoryEntity(GameServerStateBase.CoinsID(), GameMarketSell.minPrice(Social.Plank, 1)), -1));
             int price = priceFactor == 0 ? GameMarketSell.minPrice(Social.Plank, count) - 1 : GameMarketSell.minPrice(Social.Plank, count);
 
             GameMarketSell command = GameServerState.Instance.marketSell(slot, new InventoryEntity(Social.Plank, count), new InventoryEntity(GameServerStateBase.CoinsID(), price), -1);
@@ -125,32 +206,10 @@ namespace GameTests
         }
 
         [Fact]
-        public void MarketScreen_ShowsOwnMarketOffline()
-        {
-            GameStart.Boot();
-
-            MarketMenuUser menu = Social.Menu<MarketMenuUser>("menu_market_user");
-            menu.Init();
-            menu.FetchMarket(GameServerState.Instance.getActiveUserId());
-            GameStart.Frames(2);
-
-            Assert.Equal("tempName", GameServerState.Instance.getLastViewedMarket().owner.playerName);
-            MarketEntriesListUser list = Social.Child<MarketEntriesListUser>(menu);
-            Assert.Equal(3, list.grid.GetComponentsInChildren<MarketEntryUser>(true).Length);
-            Assert.Equal(3, list.grid.GetComponentsInChildren<MarketEntryLocked>(true).Length);
-            Assert.False(menu.loadingSpinner.activeSelf);
-        }
-
-        [Fact]
         public void LockedSlot_UnlocksForDiamonds()
         {
-            GameStart.Boot();
-            MarketMenuUser menu = Social.Menu<MarketMenuUser>("menu_market_user");
-            menu.Init();
-            menu.FetchMarket(GameServerState.Instance.getActiveUserId());
-            GameStart.Frames(2);
-            MarketEntryLocked next = Social.Child<MarketEntriesListUser>(menu).grid.GetComponentsInChildren<MarketEntryLocked>(true)
-                .First(e => e.buyButton.gameObject.activeSelf);
+            MarketMenuUser market = Social.OwnMarket();
+            MarketEntryLocked next = market.GetComponentsInChildren<MarketEntryLocked>(true).First(e => e.buyButton.gameObject.activeSelf);
 
             next.Purchase();
             Social.Top<ConfirmationScript>().Confirm();
@@ -179,61 +238,84 @@ namespace GameTests
             Assert.Equal(expected, GameServerState.Instance.commandValidate(GameServerState.Instance.marketUnlockSlot()));
         }
 
+        /// <summary>
+        /// Taps the listed slot of the own market: its modify screen.
+        /// </summary>
+        static ModifyListingManager Modify(MarketMenuUser market)
+        {
+            market.GetComponentsInChildren<MarketEntryUser>(true).First(e => e.name == "market_entry_000").SendMessage("OnClick");
+            GameStart.Frames(30);
+            return market.GetComponentsInChildren<ModifyListingManager>(true).Single();
+        }
+
+        /// <summary>
+        /// Moves the modify screen's price slider to the price.
+        /// </summary>
+        static void SlidePrice(ModifyListingManager modify, int price)
+        {
+            BoundItemQuantitySlider slider = modify.quantitySlider;
+            slider.slider.value = (price - slider.MinBound + 0.5f) / (slider.MaxBound - slider.MinBound);
+            modify.slider_QuantityChanged();
+        }
+
         [Fact]
         public void ModifyScreen_LowersPriceOnceThenWaitsForTimer_AndTrashEmptiesSlot()
         {
-            GameStart.Boot();
+            MarketMenuUser market = Social.OwnMarket();
             Social.GivePlanks(2);
             int max = GameMarketSell.maxPrice(Social.Plank, 2);
-            Social.Sell(0, 2, max);
-            PlayerMarket market = Social.Player.getMarket();
-            ModifyListingManager modify = Placeholder.CreateGameObject("modify_listing").AddComponent<ModifyListingManager>();
-            modify.Init(market.owner, market.listings[0], market.lastModified);
+            Social.Sell(market, 0, 2, 1f);
+            Assert.Equal(max, Social.Player.getMarket().listings[0].price);
 
-            modify.itemDisplay.SetCost(new InventoryEntity(GameServerStateBase.CoinsID(), max - 1));
+            ModifyListingManager modify = Modify(market);
+            SlidePrice(modify, max - 1);
             modify.SubmitListingModification();
-            Assert.Equal(max - 1, market.listings[0].price);
+            GameStart.Frames(2);
+            Assert.Equal(max - 1, Social.Player.getMarket().listings[0].price);
 
-            modify.itemDisplay.SetCost(new InventoryEntity(GameServerStateBase.CoinsID(), max - 2));
+            modify = Modify(market);
+            SlidePrice(modify, max - 2);
             modify.SubmitListingModification();
-            Assert.Equal(max - 1, market.listings[0].price);
+            Assert.Equal(max - 1, Social.Player.getMarket().listings[0].price);
             Assert.Contains("MODIFY_TIMER_DELAY", Social.Notification());
 
             modify.ConfirmTrashSlot();
             Social.Top<ConfirmationScript>().Confirm();
             GameStart.Frames(2);
-            Assert.False(market.listings.ContainsKey(0));
+            Assert.False(Social.Player.getMarket().listings.ContainsKey(0));
             Assert.Equal(0, Social.Count(Social.Plank));
         }
 
         [Fact]
         public void Delist_IsOnlySentOffline()
         {
-            GameStart.Boot();
+            MarketMenuUser market = Social.OwnMarket();
             Social.GivePlanks(2);
-            Social.Sell(0, 2, GameMarketSell.minPrice(Social.Plank, 2));
-            PlayerMarket market = Social.Player.getMarket();
-            ModifyListingManager modify = Placeholder.CreateGameObject("modify_listing").AddComponent<ModifyListingManager>();
-            modify.Init(market.owner, market.listings[0], market.lastModified);
+            Social.Sell(market, 0, 2);
+            ModifyListingManager modify = Modify(market);
             List<int> sent = Social.RecordCommands();
 
             modify.DelistItem();
 
             // The listing and the Planks come back only with the server's delist answer.
             Assert.Contains(GameMarketDelist.commandCode, sent);
-            Assert.True(market.listings.ContainsKey(0));
+            Assert.True(Social.Player.getMarket().listings.ContainsKey(0));
             Assert.Equal(0, Social.Count(Social.Plank));
         }
 
+        /// <summary>
+        /// The market menu's buy button opens the newspaper; offline the paper holds only the
+        /// player's own ads, so no page is shown.
+        /// </summary>
         [Fact]
         public void Newspaper_OfflinePaperHoldsOnlyOwnAds()
         {
-            GameStart.Boot();
+            Social.Tap(Social.LoadedGrid(), Social.MarketStall);
 
-            NewspaperMenuScript paper = Social.Menu<NewspaperMenuScript>("menu_market_newspaper");
-            paper.Init();
+            Social.Top<MarketSelectionMenu>().BuyButtonPressed();
             GameStart.Frames(5);
 
+            NewspaperMenuScript paper = Social.Top<NewspaperMenuScript>();
             Assert.Equal(25, GameServerState.Instance.getLastViewedPaper().ads.Count);
             Assert.True(Social.Player.latestPaper.isValid());
             Assert.True(paper.newspaperUnavailableMessage.gameObject.activeSelf);
@@ -258,16 +340,44 @@ namespace GameTests
             return mail;
         }
 
+        /// <summary>
+        /// Tapping the mailbox opens its menu, which asks the game server for the mail; offline
+        /// it closes at once and gives the context bar back.
+        /// </summary>
+        [Fact]
+        public void Mailbox_TapOpensMenuThatClosesOffline()
+        {
+            Grid grid = Social.LoadedGrid();
+            List<string> opened = new List<string>();
+            UIManager.Instance.MenuPushed += opened.Add;
+
+            Social.Tap(grid, Social.Mailbox);
+            GameStart.Frames(2);
+
+            Assert.Equal(new[] { "menu_mailbox" }, opened);
+            Assert.Null(Social.Top<MailboxMenuScript>());
+            Assert.False(UIManager.Instance.hud.contextbar_.IsDisabled());
+        }
+
+        /// <summary>
+        /// Mail in the saved state, as the mailbox lists it once the server answers: the entry's
+        /// attachment button shows the mail's gifts, and tapping one puts it into the inventory.
+        /// </summary>
         [Fact]
         public void MailContents_CollectsAttachmentIntoInventory()
         {
             GameStart.Boot();
             MailSystem.Mail mail = SavedMail(Social.Plank, 3);
-            MailContentsScript contents = Placeholder.CreateGameObject("mail_contents").AddComponent<MailContentsScript>();
-            contents.DisplayMessage(mail);
+            MailboxMenuScript mailbox = Social.Menu<MailboxMenuScript>("menu_mailbox");
+            GameStart.Frames(1);
+            mailbox.StartCoroutine(mailbox.mailList.DisplayMailList(null, Social.Player.mailbox));
             GameStart.Frames(2);
-            Assert.False(contents.trashButton.isEnabled);
 
+            mailbox.mailList.grid.GetComponentsInChildren<MailEntryScript>(true).Single().OnButtonClick(true);
+            GameStart.Frames(2);
+            MailContentsScript contents = mailbox.mailContents;
+            Assert.True(contents.gameObject.activeSelf);
+            Assert.False(contents.trashButton.isEnabled);
             Social.Child<MailBoxAttachmentEntry>(contents.attachmentGrid).SendMessage("OnClick");
 
             Assert.Equal(3, Social.Count(Social.Plank));
@@ -292,14 +402,29 @@ namespace GameTests
     [Collection("Engine")]
     public class SocialFriendsTests
     {
-        [Fact]
-        public void AddFriend_SendsCodeAndWaitsForServer()
+        /// <summary>
+        /// The HUD's friends button (ContextbarFunctions.ShowFriends) opens the friends menu; its
+        /// add button (ShowAddFriend) opens the add-friend popup.
+        /// </summary>
+        static AddFriendPopup OpenAddFriend()
         {
-            GameStart.Boot();
-            AddFriendPopup popup = Social.Menu<AddFriendPopup>("menu_popup_addfriend");
-            popup.Init();
+            Social.LoadedGrid();
+            ContextbarFunctions bar = new ContextbarFunctions();
+            bar.ShowFriends();
+            bar.ShowAddFriend();
+            return Social.Top<AddFriendPopup>();
+        }
+
+        [Fact]
+        public void FriendsMenu_AddFriendSendsCodeAndWaitsForServer()
+        {
+            AddFriendPopup popup = OpenAddFriend();
+            FriendsMenuScript friends = UIManager.Instance.GetComponentsInChildren<FriendsMenuScript>(true).Single();
+            Assert.NotNull(friends.listAnimationRoot.GetComponentInChildren<FriendsList>(true));
+            Assert.Contains(Social.Player.getFriendCode(), popup.myFriendCodeLabel.text);
             popup.friendCodeInput.label.text = "abc123";
             List<int> sent = Social.RecordCommands();
+            int friendCount = Social.Player.getFriendList().Count;
 
             popup.SubmitFriendCode();
             GameStart.Frames(2);
@@ -307,7 +432,7 @@ namespace GameTests
             Assert.Contains(GameAddFriend.commandCode, sent);
             Assert.True(popup.loadingSpinner.activeSelf);
             Assert.False(popup.addButton.isEnabled);
-            Assert.Empty(Social.Player.getFriendList());
+            Assert.Equal(friendCount, Social.Player.getFriendList().Count);
         }
 
         [Fact]
@@ -328,9 +453,7 @@ namespace GameTests
         [Fact]
         public void AddFriend_EmptyCodeShowsError()
         {
-            GameStart.Boot();
-            AddFriendPopup popup = Social.Menu<AddFriendPopup>("menu_popup_addfriend");
-            popup.Init();
+            AddFriendPopup popup = OpenAddFriend();
             popup.friendCodeInput.label.text = "";
 
             popup.SubmitFriendCode();
@@ -348,19 +471,17 @@ namespace GameTests
         }
 
         [Fact]
-        public void RateIsland_VotesOncePerIsland()
+        public void IslandVote_CountsOncePerIsland()
         {
             GameStart.Boot();
-            RateIslandAttachment rate = Placeholder.CreateGameObject("rate_island").AddComponent<RateIslandAttachment>();
-            rate.Init(UIManager.Instance.hud.contextbar_, Placeholder.CreateGameObject("rate_button").AddComponent<ContextBarButtonScript>());
-            List<int> sent = Social.RecordCommands();
-
-            rate.Like();
-            rate.Dislike();
-
-            Assert.Single(sent, GameIslandVote.commandCode);
+            string user = GameServerState.Instance.getPlayerUserID();
             int island = GameStateManager.Instance.GetCurrentIsland().getDatabaseID();
-            Assert.False(Social.Player.getVoterBox().canVote(GameServerState.Instance.getPlayerUserID(), island));
+            GameIslandVote like = GameServerState.Instance.voteForIsland(user, island, true);
+            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, GameServerState.Instance.commandValidate(like));
+            GameServerState.Instance.commandExecute(like);
+
+            Assert.NotEqual(ServerCommand.ValidationCode.SUCCESS, GameServerState.Instance.commandValidate(GameServerState.Instance.voteForIsland(user, island, false)));
+            Assert.False(Social.Player.getVoterBox().canVote(user, island));
         }
     }
 
@@ -370,18 +491,46 @@ namespace GameTests
     [Collection("Engine")]
     public class SocialLeaderboardTests
     {
+        /// <summary>
+        /// The top islands button (ContextbarFunctions.ViewTopIslands, here from the friends
+        /// menu) opens the top islands menu, which asks the server; offline its list stays empty.
+        /// </summary>
         [Fact]
         public void TopIslands_RequestGoesOutAndListStaysEmptyOffline()
         {
-            GameStart.Boot();
-            TopIslandsMenuScript menu = Social.Menu<TopIslandsMenuScript>("menu_topislands");
+            Social.LoadedGrid();
+            ContextbarFunctions bar = new ContextbarFunctions();
+            bar.ShowFriends();
             List<int> sent = Social.RecordCommands();
 
-            menu.RequestLeaderboards();
+            bar.ViewTopIslands();
             GameStart.Frames(5);
 
+            TopIslandsMenuScript menu = Social.Top<TopIslandsMenuScript>();
             Assert.Contains(GameIslandLeaderboardView.commandCode, sent);
             Assert.Equal(0, menu.grid.transform.childCount);
+        }
+
+        /// <summary>
+        /// Tapping the airship dock opens its menu; the dock's leaderboards button
+        /// (ContextbarFunctions.ShowLeaderboards) swaps it for the leaderboards, which ask the
+        /// server and wait for its answer.
+        /// </summary>
+        [Fact]
+        public void AirshipDock_LeaderboardsButtonRequestsBoards()
+        {
+            Grid grid = Social.AirshipDock();
+            Social.Tap(grid, Social.Dock);
+            Assert.NotNull(Social.Top<SkyboatMenuScript>());
+            List<int> sent = Social.RecordCommands();
+
+            new ContextbarFunctions().ShowLeaderboards();
+            GameStart.Frames(5);
+
+            LeaderboardMenuScript boards = Social.Top<LeaderboardMenuScript>();
+            Assert.Contains(GameLeaderboardView.commandCode, sent);
+            Assert.True(boards.leftSpinner.activeSelf);
+            Assert.Equal(0, boards.topShipperGrid.transform.childCount);
         }
 
         [Fact]
@@ -390,6 +539,33 @@ namespace GameTests
             GameStart.Boot();
 
             Assert.Equal(ServerCommand.ValidationCode.INSUFFICIENT_LEVEL, GameServerState.Instance.commandValidate(GameServerState.Instance.viewLeaderboards()));
+        }
+    }
+
+    /// <summary>
+    /// Job 15: the airship dock. Its orders arrive with the dock's docking timer; friends' help
+    /// is answered by the game server only.
+    /// </summary>
+    [Collection("Engine")]
+    public class SocialAirshipTests
+    {
+        /// <summary>
+        /// Tapping a newly built dock opens the airship menu with no order yet: the dock has no
+        /// ship on its way, so neither the order list nor the awaiting or receiving panels show.
+        /// </summary>
+        [Fact]
+        public void AirshipDock_TapOpensAirshipMenu()
+        {
+            Grid grid = Social.AirshipDock();
+
+            UIGameEntity dock = Social.Tap(grid, Social.Dock);
+
+            SkyboatMenuScript menu = Social.Top<SkyboatMenuScript>();
+            Assert.Same(dock, menu.target);
+            Assert.Same(menu.gameObject, dock.ActiveMenu);
+            Assert.False(menu.awaitingOrder.content.activeSelf);
+            Assert.False(menu.receivingOrder.content.gameObject.activeSelf);
+            Assert.Equal(0, menu.orderList.grid.transform.childCount);
         }
     }
 }
