@@ -302,7 +302,7 @@ namespace GameTests
         }
 
         [Theory]
-        [InlineData(1, ServerCommand.ValidationCode.ALREADY_HAS_ISLAND)]
+        [InlineData(0, ServerCommand.ValidationCode.ALREADY_HAS_ISLAND)]
         [InlineData(5, ServerCommand.ValidationCode.INVALID_ISLAND)]
         [InlineData(200, ServerCommand.ValidationCode.INVALID_ISLAND)]
         public void Level_GridIsAddedOnlyWhenMissingAndKnown(int gridId, ServerCommand.ValidationCode expected)

@@ -37,7 +37,8 @@ namespace GameTests
             {
                 objects++;
             }
-            Assert.Equal(13, objects);
+            // Grid 0's entities; grid 1 opens at level 3.
+            Assert.Equal(12, objects);
         }
 
         [Fact]
