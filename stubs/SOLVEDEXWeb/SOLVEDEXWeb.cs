@@ -1,7 +1,10 @@
 // Stand-in for the game's Android web plugin (the Java class com.rentalia.SOLVEDEXWeb, reached
 // through the Android bridge by SOLVEDEXWeb.cs). Requests are sent over System.Net.Http: addRequest
 // keeps the method, address, body and headers under a new id, startRequest sends it in the
-// background, and the finished flag, status code, body and headers are read back by id.
+// background, and the finished flag, status code, body and headers are read back by id. The game
+// polls the finished flag once a frame and times requests out in game time; the headless frame loop
+// runs faster than the clock, so a poll of a pending request lasts up to one frame's real time. As
+// a native request, none is finished in the frame it started in.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,6 +26,8 @@ namespace com.rentalia
             public string[] headerValues;
             public readonly CancellationTokenSource cancel = new CancellationTokenSource();
             public volatile bool finished;
+            public readonly ManualResetEventSlim done = new ManualResetEventSlim();
+            public float startTime;
             public long statusCode;
             public string data;
             public Dictionary<string, string> responseHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -54,6 +59,7 @@ namespace com.rentalia
             Request request = Find(id);
             if (request != null)
             {
+                request.startTime = UnityEngine.Time.time;
                 Task.Run(() => Send(request));
             }
         }
@@ -61,7 +67,7 @@ namespace com.rentalia
         public static bool isRequestFinished(long id)
         {
             Request request = Find(id);
-            return request == null || request.finished;
+            return request == null || (UnityEngine.Time.time != request.startTime && request.done.Wait(TimeSpan.FromSeconds(UnityEngine.Engine.FrameTime)));
         }
 
         public static long getRequestStatusCode(long id)
@@ -183,6 +189,7 @@ namespace com.rentalia
                 request.data = null;
             }
             request.finished = true;
+            request.done.Set();
         }
     }
 }
