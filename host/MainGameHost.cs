@@ -46,6 +46,18 @@ public static class MainGameHost
         Engine.RegisterScene(SceneName, CreateSceneObjects);
     }
 
+    /// <summary>
+    /// Writes the per-user setting ServerSettings.serverEnabled on (the ProjectUserSettings asset
+    /// in the run folder's Resources) and server.txt in its streaming assets, pointing the game
+    /// at the game server on this machine's port; call after Setup. The run folder then plays
+    /// online on every start.
+    /// </summary>
+    public static void PlayOnline(int port)
+    {
+        File.WriteAllText(Path.Combine(Engine.ResourcesFolder, "ProjectUserSettings.json"), "{ \"boolValues\": { \"ServerSettings.serverEnabled\": true } }\n");
+        File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "server.txt"), "server=http://127.0.0.1:" + port + "/\n");
+    }
+
     static void OnLoadComplete()
     {
         LoadComplete = true;

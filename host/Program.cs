@@ -1,6 +1,8 @@
-// Starts the game headless: host RUN_FOLDER [MAX_FRAMES]. Prints the load screen's status texts,
-// then the HUD's coins, diamonds and level and the island loaded.
+// Starts the game headless: host RUN_FOLDER [MAX_FRAMES] [--online PORT]. Prints the load screen's
+// status texts, then the HUD's coins, diamonds and level and the island loaded. --online PORT makes
+// the run folder's game play online against the game server at http://127.0.0.1:PORT/.
 using System;
+using System.Collections.Generic;
 using Game;
 using UnityEngine;
 
@@ -8,9 +10,20 @@ public static class Program
 {
     public static int Main(string[] args)
     {
-        string runFolder = args.Length > 0 ? args[0] : "run";
-        int maxFrames = args.Length > 1 ? int.Parse(args[1]) : 3000;
+        List<string> positional = new List<string>(args);
+        int online = positional.IndexOf("--online");
+        string port = online >= 0 && online + 1 < positional.Count ? positional[online + 1] : null;
+        if (online >= 0)
+        {
+            positional.RemoveRange(online, port != null ? 2 : 1);
+        }
+        string runFolder = positional.Count > 0 ? positional[0] : "run";
+        int maxFrames = positional.Count > 1 ? int.Parse(positional[1]) : 3000;
         MainGameHost.Setup(runFolder);
+        if (port != null)
+        {
+            MainGameHost.PlayOnline(int.Parse(port));
+        }
         bool loaded = MainGameHost.Boot(maxFrames, delegate(string text) { Console.WriteLine("status: " + text); });
         if (!loaded)
         {

@@ -25,7 +25,7 @@ namespace GameTests
 
         public static string Boot(string runFolder = null)
         {
-            if (runFolder != null && booted)
+            if (booted)
             {
                 // Drops the game's state as the game's own reset does (ResetHelper calls OnReset),
                 // so this start reads the saves as a new start of the program does.
@@ -39,6 +39,9 @@ namespace GameTests
             runFolder = RunFolder;
             booted = true;
             MainGameHost.Setup(runFolder);
+            // A new start of the program also reads the per-user setting that makes the game play
+            // online, in GameServerState's static initializer.
+            Game.GameServerState.disableServer = !ServerSettings.serverEnabled;
             Assert.True(MainGameHost.Boot(MaxFrames, null), "the game did not finish loading");
             return runFolder;
         }

@@ -1,0 +1,247 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Threading;
+using Game;
+using Game.Shared;
+using Game.Shared.Command;
+using javax.json;
+using UnityEngine;
+using Xunit;
+
+namespace GameTests
+{
+    /// <summary>
+    /// The game online against the game server stand-in (stubs/GameServer), run as its own process
+    /// on a free loopback port with its accounts in a new folder; the run folder plays online by
+    /// the host's option (MainGameHost.PlayOnline), and goes back offline at the end.
+    /// </summary>
+    [Collection("Engine")]
+    public class OnlineTests
+    {
+        const int Core = 1;
+        const int FlowerBed = 400;
+        const int Hotel = 305;
+
+        static GameServerState Server
+        {
+            get { return GameServerState.Instance; }
+        }
+
+        [Fact]
+        public void OnlineStart_MakesThePlayerOnTheServer_WhichKeepsAStoreBuyForTheNextStart()
+        {
+            using (StandIn server = new StandIn())
+            {
+                string run = BootOnline(server);
+                GameStart.Frames(2 * Engine.FramesPerSecond);
+                HUDScript hud = UIManager.Instance.hud;
+                Assert.Equal("5,000 50 1", hud.coinsLabel.text + " " + hud.diamondLabel.text + " " + hud.levelLabel.text);
+                Assert.Equal(server.State().getJsonObject(PlayerStateBase.PLAYER_INFO_KEY).getString(PlayerInfoBase.USER_ID_KEY), Server.getActivePlayer().getUserId());
+                Assert.NotEqual(string.Empty, Server.getActivePlayer().getFriendCode());
+
+                // The store's decoration tab, the Flower Bed's entry and its buy, placed where
+                // it stands by the context bar's confirm (as IslandTests' store buy does).
+                Assert.True(Engine.RunUntil(() => MainGameHost.IslandLoaded, 600), "the island's entities did not load");
+                Grid grid = UnityEngine.Object.FindObjectOfType<Grid>();
+                new ContextbarFunctions().ShowStore();
+                GameStart.Frames(3);
+                BladeMenuScript store = UIManager.Instance.TopMenu().GetComponent<BladeMenuScript>();
+                store.CategoryTab_CategorySelected(EntityType.DECORATION);
+                GameStart.Frames(3);
+                store.table.GetComponentsInChildren<BladeEntryGameEntity>()
+                    .Single(e => e.EntityStatic.getDatabaseID() == FlowerBed).objectSprite.SendMessage("OnClick");
+                BladeInfoScreenScript info = store.bladeInfoScreen;
+                info.StartCoroutine(grid.CreateEntityAtAsync(info.selectedEntityStatic, grid.GridChunk(0), 0, 0, true, true, x =>
+                {
+                    UIManager.Instance.hud.contextbar_.Enable();
+                    UIManager.Instance.PopMenu();
+                    x.StartMoving();
+                    grid.ObjectPlacementSubmission += grid.PurchaseNewEntity;
+                    x.Show();
+                }));
+                GameStart.Frames(3);
+                new ContextbarFunctions().ConfirmMove(UIManager.Instance.hud.contextbar_);
+                GameStart.Frames(3);
+                Assert.Equal(FlowerBed, Server.getActivePlayer().findGridItem(Core, 0, 0, 0).getEntityDatabaseID());
+
+                // The next start sends the queue the buy is in; the server's state holds it.
+                GameStart.Boot(run);
+                Assert.True(RunUntil(() => server.Holds(Core, FlowerBed, 0, 0), 5), "the server's state does not hold the buy");
+                Assert.Equal(FlowerBed, Server.getActivePlayer().findGridItem(Core, 0, 0, 0).getEntityDatabaseID());
+                Assert.Equal(4950, Server.getActivePlayer().getInventory().count(GameServerStateBase.CoinsID()));
+            }
+        }
+
+        /// <summary>
+        /// The same account signs in on another device, which opens a new session: the queue this
+        /// client sends in its old one is rejected (102), and the client takes the server's state.
+        /// </summary>
+        [Fact]
+        public void QueueOutOfSequence_IsRejected_AndTheClientResyncsToTheServersState()
+        {
+            using (StandIn server = new StandIn())
+            {
+                BootOnline(server);
+                server.Login(SOLVEDEXAuth.Instance.Token);
+
+                LevelUpByBuyingAHotelAndAWhirlpool();
+                Assert.NotNull(Server.getActivePlayer().findGridItem(Core, 0, 2, 16));
+
+                Assert.True(RunUntil(() => Server.getActivePlayer().findGridItem(Core, 0, 2, 16) == null, 5), "the client kept its rejected buys");
+                Assert.Equal(1, Server.getActivePlayer().getLevel());
+                Assert.Equal(5000, Server.getActivePlayer().getInventory().count(GameServerStateBase.CoinsID()));
+                Assert.False(server.Holds(Core, Hotel, 2, 16));
+            }
+        }
+
+        /// <summary>
+        /// The send fails while the server is down: the client keeps the queue and sends it again
+        /// after its retry delay, once the server answers again.
+        /// </summary>
+        [Fact]
+        public void ServerUnreachable_TheQueueIsKeptAndSentAgainWhenItAnswers()
+        {
+            using (StandIn server = new StandIn())
+            {
+                BootOnline(server);
+                server.Stop();
+                LevelUpByBuyingAHotelAndAWhirlpool();
+                GameStart.Frames(30);
+                Assert.Equal(2, Server.getActivePlayer().getLevel());
+                Assert.True(Server.outstandingCommands() >= 2, "the client dropped its unsent buys");
+                Assert.Equal(5, Server.ConnectionStatus.timeToWait());
+
+                server.Start();
+                Assert.True(RunUntil(() => Server.ConnectionStatus.retryCount < 0, 15), "the queue was not sent again");
+                Assert.True(server.Holds(Core, Hotel, 2, 16));
+                Assert.Equal(2, Server.getActivePlayer().getLevel());
+            }
+        }
+
+        static string BootOnline(StandIn server)
+        {
+            string run = GameStart.Boot();
+            MainGameHost.PlayOnline(server.Port);
+            GameStart.Boot(run);
+            Assert.False(GameServerState.disableServer);
+            return run;
+        }
+
+        /// <summary>
+        /// A Hotel and a Whirlpool give 110 of the 100 XP level 1 needs; the level-up sends the
+        /// queue at once.
+        /// </summary>
+        static void LevelUpByBuyingAHotelAndAWhirlpool()
+        {
+            foreach (int[] buy in new[] { new[] { Hotel, 2, 16 }, new[] { 309, 16, 16 } })
+            {
+                GameEntityBuy cmd = Server.entityBuy_v2(buy[0], Core, 0, buy[1], buy[2], false);
+                Server.applyOffer(cmd, Server.findBestOffer(cmd, false));
+                Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Server.commandValidate(cmd));
+                Server.specialExecute_v2(cmd);
+            }
+        }
+
+        /// <summary>
+        /// Runs frames until cond holds or the seconds pass: the client's retries and the server's
+        /// answers take real time.
+        /// </summary>
+        static bool RunUntil(Func<bool> cond, int seconds)
+        {
+            Stopwatch clock = Stopwatch.StartNew();
+            return Engine.RunUntil(() => cond() || clock.Elapsed.TotalSeconds > seconds, int.MaxValue) && cond();
+        }
+
+        /// <summary>
+        /// The stand-in's process, on a free loopback port, with its accounts in a new folder.
+        /// </summary>
+        sealed class StandIn : IDisposable
+        {
+            public readonly int Port;
+            readonly string accounts = Path.Combine(Path.GetTempPath(), "game-server-test-" + Guid.NewGuid().ToString("N"));
+            Process process;
+
+            public StandIn()
+            {
+                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                Start();
+            }
+
+            /// <summary>
+            /// Starts the process and waits until it listens (it says so).
+            /// </summary>
+            public void Start()
+            {
+                ProcessStartInfo start = new ProcessStartInfo("dotnet") { UseShellExecute = false, RedirectStandardOutput = true };
+                start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "GameServer.dll"));
+                start.ArgumentList.Add(Port.ToString());
+                start.ArgumentList.Add(accounts);
+                ManualResetEventSlim listening = new ManualResetEventSlim();
+                process = new Process { StartInfo = start };
+                process.OutputDataReceived += (sender, line) =>
+                {
+                    if (line.Data != null && line.Data.StartsWith("game server stand-in on"))
+                    {
+                        listening.Set();
+                    }
+                };
+                process.Start();
+                process.BeginOutputReadLine();
+                Assert.True(listening.Wait(TimeSpan.FromSeconds(20)), "the game server stand-in did not start");
+            }
+
+            public void Stop()
+            {
+                if (!process.HasExited)
+                {
+                    process.Kill();
+                }
+                process.WaitForExit();
+            }
+
+            /// <summary>
+            /// The state of the one account the server holds.
+            /// </summary>
+            public JsonObject State()
+            {
+                string file = Directory.GetFiles(accounts, "*.json").Single();
+                return JsonReader.createReader(File.ReadAllText(file)).readObject().getJsonObject("state");
+            }
+
+            public bool Holds(int island, int databaseId, int x, int y)
+            {
+                WorldEntity entity = new PlayerState(Server.getClientVersion(), State()).findGridItem(island, 0, x, y);
+                return entity != null && entity.getEntityDatabaseID() == databaseId;
+            }
+
+            /// <summary>
+            /// Signs in to the token's account as another device of the player's would.
+            /// </summary>
+            public void Login(string token)
+            {
+                AuthRequest request = new AuthRequest(10, null, null, Server.getClientVersion(), Server.getStaticDataVersion(), "en");
+                using (HttpClient client = new HttpClient())
+                using (HttpRequestMessage message = new HttpRequestMessage(HttpMethod.Post, "http://127.0.0.1:" + Port + "/msm2auth"))
+                {
+                    message.Headers.Add("Bearer", token);
+                    message.Content = new FormUrlEncodedContent(new[] { new System.Collections.Generic.KeyValuePair<string, string>(GameServerStateBase.REQUEST_DATA_KEY, request.toJson().toString()) });
+                    Assert.Equal(HttpStatusCode.OK, client.Send(message).StatusCode);
+                }
+            }
+
+            public void Dispose()
+            {
+                Stop();
+                Directory.Delete(accounts, true);
+            }
+        }
+    }
+}
