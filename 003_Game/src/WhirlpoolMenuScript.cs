@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Game;
 using Game.Shared;
+using Game.Shared.Command;
 
 /// <summary>
 /// Brewing pool: lists visible generic items that can be dragged into drop points; the brew button
@@ -15,6 +16,11 @@ public class WhirlpoolMenuScript : MenuStructureScript
     /// Stagger between entry slide-in animations, in seconds.
     /// </summary>
     private const float ENTRY_RELEASE_DEALY = .10f;
+
+    /// <summary>
+    /// The menu that lists the whirlpool's recipes.
+    /// </summary>
+    private const string RECIPE_MENU = "menu_whirlpool_recipes";
 
     #endregion
 
@@ -181,8 +187,32 @@ public class WhirlpoolMenuScript : MenuStructureScript
         }
     }
 
+    /// <summary>
+    /// Brews the two items in the drop points: the pair goes into the whirlpool's queue with the
+    /// best offer, and the menu closes. A refused pair shows its notification and the menu stays.
+    /// </summary>
     public void Brew()
     {
+        EntityStatic[] items = new EntityStatic[2];
+        for (int i = 0; i < items.Length; i++)
+        {
+            // A dropped item is its entry's sprite; the entry it was dragged from knows the item.
+            DraggableUIElement dropped = dropPoints[i].transform.GetChild(0).GetComponent<DraggableUIElement>();
+            items[i] = dropped.MParent.GetComponentInParent<VaultEntryScript>().EntityStatic;
+        }
+
+        GameCraftQueueAddPair command = GameServerState.Instance.craftQueueAddPair(target.InstanceItem, items[0], items[1]);
+        GameServerState.Instance.applyOffer(command, GameServerState.Instance.findBestOffer(command, false));
+        if (GameServerState.Instance.isValidCommand(command, true))
+        {
+            GameServerState.Instance.commandExecute(command);
+            UIManager.Instance.PopMenu();
+
+            if (target.Grid.SelectedEntity == target)
+            {
+                target.Grid.DeselectEntity();
+            }
+        }
     }
 
     #endregion
@@ -191,6 +221,10 @@ public class WhirlpoolMenuScript : MenuStructureScript
     {
         if (args.button.name == "ContextButton_Recipes")
         {
+            // The recipe list opens over this menu and brews for the same whirlpool.
+            WhirlpoolRecipeList recipeList = UIManager.Instance.PushMenu(RECIPE_MENU, gameObject).GetComponent<WhirlpoolRecipeList>();
+            recipeList.target = target;
+            recipeList.Init(this, ((StructureStatic)target.EntityStatic).getRecipeBook());
         }
     }
 }

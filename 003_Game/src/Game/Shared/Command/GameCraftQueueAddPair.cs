@@ -105,7 +105,15 @@ namespace Game.Shared.Command
             }
 
             structure.craftingQueue.internalSetSpecializedData(new []{recipeId, ent1, ent2});
-            structure.craftingQueue.internalAddCustom(coins, modTime, offer.getModTime());
+            // A pair with a recipe is queued under it, which collecting reads.
+            if (recipe == null)
+            {
+                structure.craftingQueue.internalAddCustom(coins, modTime, offer.getModTime());
+            }
+            else
+            {
+                structure.craftingQueue.internalAddCustom(recipe, coins, modTime, offer.getModTime());
+            }
 
             additionalMetricsData.add("structure", structure);
             additionalMetricsData.add(RECIPE_ID_KEY, recipe);

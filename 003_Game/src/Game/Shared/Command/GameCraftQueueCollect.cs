@@ -233,9 +233,10 @@ namespace Game.Shared.Command
 				gameCraftQueueCollect.when.getLong()
 			});
 			Structure structure = (Structure)player.findItemInstance(gameCraftQueueCollect.instanceId);
-			// The recipe is read before the queue is popped by the process calls below.
+			// The recipe is read before the queue is popped by the process calls below. A whirlpool
+			// pair without a recipe has none: it gives its two items back.
 			RecipeStatic recipe = GameServerState.Instance.getStaticData().recipe(structure.craftingQueue.peek().recipeId);
-			player.addPiggybank(PlayerStateStaticBase.CommandXPEnum.CRAFT_STANDARD, recipe.getBaseTime());
+			player.addPiggybank(PlayerStateStaticBase.CommandXPEnum.CRAFT_STANDARD, recipe != null ? recipe.getBaseTime() : 0);
 			IList<InventoryEntity> foundRewards;
 			if (structure.craftingQueue.internalGetSpecializedData() != null)
 			{
@@ -248,7 +249,7 @@ namespace Game.Shared.Command
 			// Obstacle-removal rewards trigger quest events only for visible items or diamonds, so
 			// hidden helper entries such as the destroy marker are skipped.
 			bool destroyObstacle = false;
-			for (int i = 0; i < recipe.getRewards().Count; i++)
+			for (int i = 0; recipe != null && i < recipe.getRewards().Count; i++)
 			{
 				if (recipe.getRewards()[i].getDatabaseID() == GameServerState.Instance.getStaticData().getPlayerStaticState().getStructureDestroy().getDatabaseID())
 				{
