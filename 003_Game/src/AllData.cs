@@ -9,10 +9,12 @@ using javax.json;
 
 /// <summary>
 /// The static catalogue: islands, monsters and every other entity, recipes, quests, achievements,
-/// XP and loot tables, genes, portraits, the player and daily quest rules, plus the menu sounds and
-/// tutorial setup the screens use. The catalogue itself is read from the static data file, which
-/// is in the game's static-data JSON format (the format GameStaticStateBase reads and toJson
-/// writes); GameStaticState.BuildFromDataRuntime then builds the game's static state from it.
+/// XP and loot tables, genes, portraits, hidden objects, the player and daily quest rules, plus the
+/// menu sounds and tutorial setup the screens use. The catalogue itself is read from the static
+/// data file, which is in the game's static-data JSON format (the format GameStaticStateBase reads
+/// and toJson writes); beside that format, the file holds the hidden objects and the art its
+/// entries name, which the static state does not read. GameStaticState.BuildFromDataRuntime then
+/// builds the game's static state from it.
 /// </summary>
 public class AllData : SingletonScriptableObjectWithPath<AllData>, IScriptablePath
 {
@@ -20,6 +22,18 @@ public class AllData : SingletonScriptableObjectWithPath<AllData>, IScriptablePa
     /// The static data file, in the streaming assets folder.
     /// </summary>
     public const string DATA_FILE_NAME = "AllData.json";
+
+    /// <summary>
+    /// The file's section of hidden objects (the crystals), which the static state does not read.
+    /// </summary>
+    public const string HIDDEN_OBJECTS_KEY = "hiddenObjects";
+
+    // The art an entry of the file may name: an entity's icon and a portrait's image.
+    private const string ICON_KEY = "icon";
+    private const string IMAGE_KEY = "image";
+
+    // The file's sections whose entries may name their art.
+    private static readonly string[] ART_SECTIONS = { GameStaticStateBase.ITEMS_KEY, GameStaticStateBase.DECORATIONS_KEY, GameStaticStateBase.MONSTERS_KEY, GameStaticStateBase.STRUCTURES_KEY, GameStaticStateBase.PORTRAITS_KEY };
 
     /// <summary>
     /// A list of catalogue entries that can be looked up by database id.
@@ -111,6 +125,8 @@ public class AllData : SingletonScriptableObjectWithPath<AllData>, IScriptablePa
     public GeneList monsterGenes = new GeneList();
 
     public DataList<PortraitStatic> Portraits = new DataList<PortraitStatic>();
+
+    public DataList<HiddenObjectStatic> HiddenObjects = new DataList<HiddenObjectStatic>();
 
     /// <summary>
     /// Loads the AllData asset (or makes an empty one when no asset is referenced), fills its
@@ -206,6 +222,45 @@ public class AllData : SingletonScriptableObjectWithPath<AllData>, IScriptablePa
         lootTables.Items = new List<LootTableStatic>(catalogue.getLootTables());
         monsterGenes.sortOrder = new List<MonsterGene>(catalogue.monsterGeneList());
         Portraits.Items = new List<PortraitStatic>(catalogue.portraitList());
+
+        // The hidden objects are the asset's own (their prefab and animation are set in the
+        // inspector), listed in the file's order; their rules are the file's. They are entities of
+        // the catalogue like the others.
+        JsonArray hiddenObjects = json.getJsonArray(HIDDEN_OBJECTS_KEY);
+        List<HiddenObjectStatic> hiddenAssets = HiddenObjects.Items;
+        HiddenObjects.Items = new List<HiddenObjectStatic>();
+        for (int i = 0; hiddenObjects != null && i < hiddenObjects.size(); i++)
+        {
+            HiddenObjectStatic hidden = i < hiddenAssets.Count ? hiddenAssets[i] : ScriptableObject.CreateInstance<HiddenObjectStatic>();
+            hidden.fromJson(dataFormat, hiddenObjects.getJsonObject(i));
+            HiddenObjects.Items.Add(hidden);
+            Entities.Items.Add(hidden);
+        }
+
+        // Entity assets are named by their catalogue names (bundle assets refer to them by name,
+        // and the currency store finds its packs by the currency's name), and the art references
+        // set on them in the inspector are the ones the file's entries name.
+        foreach (EntityStatic entity in Entities.Items)
+        {
+            entity.name = entity.getName();
+        }
+        foreach (string section in ART_SECTIONS)
+        {
+            JsonArray entries = json.getJsonArray(section);
+            for (int i = 0; entries != null && i < entries.size(); i++)
+            {
+                JsonObject entry = entries.getJsonObject(i);
+                EntityStatic entity = Entities.FindByDatabaseID(entry.getInt("database_id"));
+                if (entry.containsKey(ICON_KEY))
+                {
+                    entity.IconRef.guid = entry.getString(ICON_KEY);
+                }
+                if (entry.containsKey(IMAGE_KEY))
+                {
+                    ((PortraitStatic)entity).Image = new TextureRef() { guid = entry.getString(IMAGE_KEY) };
+                }
+            }
+        }
 
         // Each island container's assets (level prefab, music, icons, set in the inspector) are
         // the asset's own, listed in the file's island order; the island rules are the file's.
