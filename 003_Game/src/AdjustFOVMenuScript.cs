@@ -26,13 +26,16 @@ public class AdjustFOVMenuScript : MenuScript {
 
     private void ContextBar_ContextButtonClicked(ContextBarScript.ContextButtonClickedArgs args)
     {
+        float fieldOfView = cameraScroller.GetComponent<Camera>().fieldOfView;
         if (args.button == cancelBtn)
         {
             cameraScroller.FOVTo(initialFOV);
+            fieldOfView = initialFOV;
         }
 
-        // Runs for both buttons, so cancel saves the camera's view after the restore above.
-        GameServerState.Instance.getPlayerOptions().SetFieldOfView((int)cameraScroller.GetComponent<Camera>().fieldOfView);
+        // Runs for both buttons. Cancel saves the view it started with: the camera is still
+        // tweening back to it.
+        GameServerState.Instance.getPlayerOptions().SetFieldOfView((int)fieldOfView);
         // Show subscribes on every open, so this must unsubscribe before closing.
         UIManager.Instance.hud.contextbar_.ContextButtonClicked -= ContextBar_ContextButtonClicked;
         UIManager.Instance.hud.contextbar_.QueueContext(gameObject, null, UIManager.Instance.hud.contextbar_.defaultContext);

@@ -7,7 +7,7 @@ using Game;
 /// <summary>
 /// An ordered list of tutorial steps played by TutorialLauncherScript, with the menu prefab its
 /// steps use. A set is complete once the player has collected the quest of every step that has
-/// one; it is ready to play once the player has been given those quests.
+/// one; it is ready to play once the player's state is loaded.
 /// </summary>
 public class TutorialSet : ScriptableObject
 {
@@ -19,17 +19,14 @@ public class TutorialSet : ScriptableObject
     /// </summary>
     public event Action TutorialSetDone;
 
+    /// <summary>
+    /// The launcher plays the first step whose quest the player has and has not collected, and
+    /// ends the set when there is none, so a quest the player has not been given (yet) does not
+    /// hold the set, and with it the player's input, back.
+    /// </summary>
     public bool IsReady()
     {
-        for (int i = 0; i < tutorialSteps.Count; i++)
-        {
-            QuestStatic quest = tutorialSteps[i].TutorialQuest;
-            if (quest != null && GameServerState.Instance.getQuest(quest.ID) == null)
-            {
-                return false;
-            }
-        }
-        return true;
+        return GameServerState.Instance.playerIsSet;
     }
 
     /// <summary>
