@@ -1,8 +1,8 @@
 // Stand-in for Unity IAP (Unity's in-app purchasing package, namespace UnityEngine.Purchasing):
 // billing answers unpaid. There is no store: UnityPurchasing.Initialize reports the store
 // unavailable to the listener on the next frame, so no store controller is ever handed out, no
-// purchase goes through and no receipt is made. The default product catalogue is empty (the
-// project holds no catalogue file).
+// purchase goes through and no receipt is made. The default product catalogue is the project's
+// product catalogue file, IAPProductCatalog in Resources (JSON of the catalogue's fields below).
 using System;
 using System.Collections.Generic;
 using StubSupport;
@@ -143,7 +143,7 @@ namespace UnityEngine.Purchasing
         public string id;
         public ProductType type;
         public LocalizedProductDescription defaultDescription;
-        public IList<ProductCatalogPayout> Payouts { get; }
+        public IList<ProductCatalogPayout> Payouts { get; } = new List<ProductCatalogPayout>();
     }
 
     public class ProductCatalog
@@ -151,11 +151,17 @@ namespace UnityEngine.Purchasing
         public ICollection<ProductCatalogItem> allProducts { get; } = new List<ProductCatalogItem>();
 
         /// <summary>
-        /// The project holds no catalogue file: the default catalogue is empty.
+        /// The products of the project's catalogue file; none when it has no such file.
         /// </summary>
         public static ProductCatalog LoadDefaultCatalog()
         {
-            return new ProductCatalog();
+            ProductCatalog catalog = new ProductCatalog();
+            TextAsset file = Resources.Load<TextAsset>("IAPProductCatalog");
+            if (file != null)
+            {
+                Newtonsoft.Json.JsonConvert.PopulateObject(file.text, catalog);
+            }
+            return catalog;
         }
     }
 }
