@@ -50,8 +50,9 @@ namespace GameTests
             IAPMenuScript menu = UIManager.Instance.TopMenu().GetComponent<IAPMenuScript>();
             Assert.Equal(0, menu.grid.transform.childCount);
 
-            // A pack bought from the special offer screen goes to the store, which answers unpaid.
-            PurchasableItem pack = new PurchasableItem("diamonds_small", "Small Diamond Pack", GameServerStateBase.DiamondsID(), 100);
+            // A diamond pack of the store's product list, bought from the special offer screen, goes
+            // to the store, which answers unpaid.
+            PurchasableItem pack = IAPHandler.Instance.getItems(GameServerStateBase.DiamondsID()).Single(p => p.Id == "diamonds_small");
             ClientGameMakePurchase purchase = new ClientGameMakePurchase(Server.getTime(), Server.getPlayerUserID(), pack);
             Server.applyOffer(purchase, Server.findStrongestOffer(purchase, Offer.CouponType.STORE_CASH));
             var reward = Server.commandReward(purchase);
@@ -99,7 +100,7 @@ namespace GameTests
             widget.UpdatePlayerMessage();
 
             // The portrait menu's confirm (PortraitSelectMenu.Confirm) for the first portrait. The menu itself
-            // cannot list portraits here: their pictures are inspector-set asset values the catalogue lacks.
+            // cannot list portraits here yet: the art their images name is not in the bundle's lookup data.
             ServerPlayerImage image = Server.changeImage("db:800");
             Server.applyOffer(image, Server.findBestOffer(image));
             Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Server.commandValidate(image));
