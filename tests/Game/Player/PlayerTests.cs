@@ -51,8 +51,9 @@ namespace GameTests
             IAPMenuScript menu = UIManager.Instance.TopMenu().GetComponent<IAPMenuScript>();
             Assert.Equal(0, menu.grid.transform.childCount);
 
-            // A pack bought from the special offer screen goes to the store, which answers unpaid.
-            PurchasableItem pack = new PurchasableItem("diamonds_small", "Small Diamond Pack", GameServerStateBase.DiamondsID(), 100);
+            // A diamond pack of the store's product list, bought from the special offer screen, goes
+            // to the store, which answers unpaid.
+            PurchasableItem pack = IAPHandler.Instance.getItems(GameServerStateBase.DiamondsID()).Single(p => p.Id == "diamonds_small");
             ClientGameMakePurchase purchase = new ClientGameMakePurchase(Server.getTime(), Server.getPlayerUserID(), pack);
             Server.applyOffer(purchase, Server.findStrongestOffer(purchase, Offer.CouponType.STORE_CASH));
             var reward = Server.commandReward(purchase);
