@@ -23,6 +23,63 @@ namespace GameTests
             get { return GameServerState.Instance; }
         }
 
+        /// <summary>
+        /// Starts the game and waits until the island's objects stand on the grid.
+        /// </summary>
+        public static Grid Boot()
+        {
+            GameStart.Boot();
+            Assert.True(Engine.RunUntil(() => MainGameHost.IslandLoaded, 600), "the island's entities did not load");
+            return Object.FindObjectOfType<Grid>();
+        }
+
+        /// <summary>
+        /// The in-world object of the first catalogue entity of that id on the home island.
+        /// </summary>
+        public static UIGameEntity OnGrid(int databaseId)
+        {
+            Grid grid = Object.FindObjectOfType<Grid>();
+            return grid.IslandEntityMap[(int)Game.getIslandItems(1).First(e => e.getEntityDatabaseID() == databaseId).getInstanceId()];
+        }
+
+        /// <summary>
+        /// A tap on the in-world object (Grid.AttemptSelectEntity); returns the top menu's T.
+        /// </summary>
+        public static T Tap<T>(UIGameEntity entity) where T : Component
+        {
+            Assert.True(entity.Grid.AttemptSelectEntity(entity));
+            GameStart.Frames(2);
+            GameObject top = UIManager.Instance.TopMenu();
+            return top != null ? top.GetComponent<T>() : null;
+        }
+
+        /// <summary>
+        /// The context bar's speed-up on the selected entity (ContextbarFunctions.SpeedUpEntity),
+        /// paid in the popup with diamonds; then the clock passes the end. Returns the diamonds.
+        /// </summary>
+        public static long SpeedUpSelected()
+        {
+            long diamonds = Count(Diamonds);
+            new ContextbarFunctions().SpeedUpEntity();
+            UIManager.Instance.TopMenu().GetComponent<SpeedupConfirmationScript>().UseDiamonds();
+            GameStart.Frames(2);
+            ClockPassesASecond();
+            return diamonds - Count(Diamonds);
+        }
+
+        /// <summary>
+        /// A finger drags a list entry's icon onto a drop zone and lets go: pressed, moved over
+        /// the zone, released. NGUI sends OnPress with its value; the stand-in engine's
+        /// SendMessage takes none and it has no touch input to move the icon, so both are done here.
+        /// </summary>
+        public static void DragOnto(DraggableUIElement icon, GameObject zone)
+        {
+            System.Reflection.MethodInfo press = typeof(DraggableUIElement).GetMethod("OnPress", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            press.Invoke(icon, new object[] { true });
+            icon.transform.position = zone.transform.position;
+            press.Invoke(icon, new object[] { false });
+            GameStart.Frames(2);
+        }
         public static long Count(int item)
         {
             return Game.getPlayerInventory().count(item);
@@ -184,40 +241,61 @@ namespace GameTests
     [Collection("Engine")]
     public class ProductionBreedingTests
     {
+        /// <summary>
+        /// Job 7: a tap on the nest opens the breeding menu listing the island's monsters; both
+        /// are dragged onto the nest and bred. Sped up, a tap collects the egg into the nursery;
+        /// sped up, a tap on the nursery opens the hatch menu, whose place button puts the baby
+        /// on the grid where the context bar's confirm drops it.
+        /// </summary>
         [Fact]
         public void BreedCollectEggAndHatch()
         {
-            GameStart.Boot();
-            Structure nest = Production.Find<Structure>(Production.Nest);
-            Structure nursery = Production.Find<Structure>(Production.Nursery);
-            Monster mossback = Production.Find<Monster>(Production.Mossback);
-            Monster puffwing = Production.Find<Monster>(Production.Puffwing);
+            Grid grid = Production.Boot();
+            UIGameEntity nest = Production.OnGrid(Production.Nest);
+            UIGameEntity nursery = Production.OnGrid(Production.Nursery);
 
-            // UIBreedingGround.BreedMonsters
-            Production.Execute(Production.Game.breederBreed(nest, mossback, puffwing));
-            Assert.Single(nest.craftingQueue.internalQueuedItems());
-            Assert.Equal(ServerCommand.ValidationCode.NO_ITEMS_FOUND, Production.Offer(Production.Game.breederCollect(nest, nursery)));
-            Assert.Equal(1, Production.SpeedUp(nest));
+            BreedingMenuScript breeding = Production.Tap<BreedingMenuScript>(nest);
+            BreedingEntry[] entries = breeding.grid.GetComponentsInChildren<BreedingEntry>();
+            Assert.Equal(new[] { Production.Mossback, Production.Puffwing }, entries.Select(e => e.ReferenceMonster.EntityId).OrderBy(id => id));
+            foreach (BreedingEntry entry in entries)
+            {
+                Production.DragOnto(entry.dropSprite, breeding.dropZone.gameObject);
+            }
+            breeding.BreedMonsters();
+            GameStart.Frames(2);
+            Structure nestItem = (Structure)nest.InstanceItem;
+            Assert.Single(nestItem.craftingQueue.internalQueuedItems());
+            Assert.Null(UIManager.Instance.TopMenu());
 
-            // UIBreedingGround.CollectRewards moves the egg to the nursery.
+            Assert.Equal(1, Production.SpeedUpSelected());
             long xp = Production.Count(Production.XP);
-            Production.Execute(Production.Game.breederCollect(nest, nursery));
-            Assert.Empty(nest.craftingQueue.internalQueuedItems());
-            Assert.Single(nursery.craftingQueue.internalQueuedItems());
+            grid.DeselectEntity();
+            Production.Tap<MenuScript>(nest);
+            Assert.Empty(nestItem.craftingQueue.internalQueuedItems());
+            Structure nurseryItem = (Structure)nursery.InstanceItem;
+            Assert.Single(nurseryItem.craftingQueue.internalQueuedItems());
             Assert.Equal(xp + 1, Production.Count(Production.XP));
-            int baby = Recipe(nursery.craftingQueue.peek().recipeId).getRewards()[0].getDatabaseID();
+            int baby = Recipe(nurseryItem.craftingQueue.peek().recipeId).getRewards()[0].getDatabaseID();
 
-            // UIHatchery: the hatched monster is placed where the player drops it.
-            Production.SpeedUp(nursery);
-            GameHatcherCollect hatch = Production.Game.hatcherCollect(nursery, 0, 16, 16);
-            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Production.Offer(hatch));
-            WorldEntity born = Production.Game.hatcheryExecute(hatch);
-            Assert.Equal(baby, born.getEntityDatabaseID());
-            Assert.Equal(1, born.getLevel());
+            Production.Tap<MenuScript>(nursery);
+            Production.SpeedUpSelected();
+            grid.DeselectEntity();
+            HatchMonsterMenuScript hatch = Production.Tap<HatchMonsterMenuScript>(nursery);
+            Assert.Same(nursery, hatch.target);
+            int monsters = Production.Game.getIslandItems(1).OfType<Monster>().Count();
+            hatch.HatchCompletedMonster();
+            GameStart.Frames(3);
+            // The finger drags the baby to a free cell (the stand-in engine has no touch input).
+            grid.MovingEntity.transform.localPosition = new Vector3(16, 0, 16);
+            new ContextbarFunctions().ConfirmMove(UIManager.Instance.hud.contextbar_);
+            GameStart.Frames(3);
+
+            Monster born = Production.Game.getIslandItems(1).OfType<Monster>().Single(m => m.getEntityDatabaseID() == baby);
+            Assert.Equal(monsters + 1, Production.Game.getIslandItems(1).OfType<Monster>().Count());
             Assert.Equal(16, born.getX());
-            Assert.Same(born, Production.Game.findItemInstance(born.getInstanceId()));
+            Assert.Same(born, grid.IslandEntityMap[(int)born.getInstanceId()].InstanceItem);
             Assert.NotNull(Production.Game.getOrder(born));
-            Assert.Empty(nursery.craftingQueue.internalQueuedItems());
+            Assert.Empty(nurseryItem.craftingQueue.internalQueuedItems());
         }
 
         static RecipeStatic Recipe(int id)
