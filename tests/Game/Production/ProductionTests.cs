@@ -77,6 +77,7 @@ namespace GameTests
             System.Reflection.MethodInfo press = typeof(DraggableUIElement).GetMethod("OnPress", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
             press.Invoke(icon, new object[] { true });
             icon.transform.position = zone.transform.position;
+            typeof(DraggableUIElement).GetMethod("OnDrag", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(icon, new object[] { new Vector2(0, -1) });
             press.Invoke(icon, new object[] { false });
             GameStart.Frames(2);
         }
@@ -338,35 +339,51 @@ namespace GameTests
     [Collection("Engine")]
     public class ProductionCraftingTests
     {
+        /// <summary>
+        /// Job 8: a tap on the workshop opens its menu listing the catalogue's recipes; the Plank
+        /// recipe dragged onto the next open queue slot is queued for its coins, and the Rope
+        /// behind it is cancelled from its slot's cancel popup. The menu's speed-up pays one
+        /// diamond in its popup; a tap on the workshop then collects the Plank.
+        /// </summary>
         [Fact]
-        public void QueueSpeedUpAndCollect()
+        public void QueueCancelSpeedUpAndCollect()
         {
-            GameStart.Boot();
-            Structure workshop = Production.Find<Structure>(Production.Workshop);
+            Production.Boot();
+            UIGameEntity workshop = Production.OnGrid(Production.Workshop);
+            Structure item = (Structure)workshop.InstanceItem;
             long coins = Production.Count(Production.Coins);
 
-            // ConstructorQueueScript.ElementDropped queues the recipe dropped on the workshop.
-            Production.Execute(Production.Game.craftQueueAdd(workshop, Production.Recipe(500)));
+            MenuConstructorScript menu = Production.Tap<MenuConstructorScript>(workshop);
+            BladeEntryRecipe[] recipes = menu.recipeList.grid.GetComponentsInChildren<BladeEntryRecipe>();
+            Assert.Contains(recipes, r => r.RecipeStatic.getDatabaseID() == 500);
+            QueueSlotScript[] slots = menu.queueScript.grid.GetComponentsInChildren<QueueSlotScript>(true);
+            Assert.Equal(4, slots.Length);
+            Production.DragOnto(recipes.Single(r => r.RecipeStatic.getDatabaseID() == 500).DraggableUIElement, slots[0].gameObject);
             Assert.Equal(coins - 10, Production.Count(Production.Coins));
-            Assert.Single(workshop.craftingQueue.internalQueuedItems());
-            Assert.Equal(ServerCommand.ValidationCode.NO_ITEMS_FOUND, Production.Offer(Production.Game.craftQueueCollect(workshop)));
+            Production.DragOnto(recipes.Single(r => r.RecipeStatic.getDatabaseID() == 501).DraggableUIElement, slots[1].gameObject);
+            Assert.Equal(new[] { 500, 501 }, item.craftingQueue.internalQueuedItems().Select(q => q.recipeId));
 
-            // UIGameEntity.ConfirmSpeedUp asks first; SpeedupConfirmationScript.UseDiamonds pays:
-            // 60 seconds left cost 1 diamond.
-            UIStructure ui = new GameObject("Workshop").AddComponent<UIStructure>();
-            ui.Init(workshop.getStaticData());
-            ui.InstanceItem = workshop;
+            slots[1].CancelCrafting();
+            CraftCancellationConfirmationScript cancel = UIManager.Instance.TopMenu().GetComponent<CraftCancellationConfirmationScript>();
+            Assert.Same(slots[1], cancel.QueueSlot);
+            GameStart.Frames(2);
+            cancel.Confirm();
+            GameStart.Frames(2);
+            Assert.Equal(500, item.craftingQueue.internalQueuedItems().Single().recipeId);
+            Assert.Equal(coins - 25, Production.Count(Production.Coins));
+
             long diamonds = Production.Count(Production.Diamonds);
-            ui.ConfirmSpeedUp();
+            menu.SpeedUp();
             UIManager.Instance.TopMenu().GetComponent<SpeedupConfirmationScript>().UseDiamonds();
-            GameStart.Frames(1);
+            GameStart.Frames(2);
             Assert.Equal(diamonds - 1, Production.Count(Production.Diamonds));
             Production.ClockPassesASecond();
             long xp = Production.Count(Production.XP);
-            Production.Execute(Production.Game.craftQueueCollect(workshop));
+            workshop.Grid.DeselectEntity();
+            Production.Tap<MenuScript>(workshop);
             Assert.Equal(1, Production.Count(Production.Plank));
             Assert.Equal(xp + 1, Production.Count(Production.XP));
-            Assert.Empty(workshop.craftingQueue.internalQueuedItems());
+            Assert.Empty(item.craftingQueue.internalQueuedItems());
         }
 
         [Fact]
