@@ -455,44 +455,44 @@ namespace GameTests
     public class ProductionUpgradeTests
     {
         /// <summary>
-        /// UpgradeMenuScript.UpgradeStructure: the structure's upgrade command, with the missing
-        /// materials bought for diamonds when they are short; then the upgrade is built.
+        /// Job 9: a tap on the castle opens its menu with the island's beds; the context bar's
+        /// upgrade opens the upgrade menu with the catalogue's next level, whose upgrade queues
+        /// the castle's upgrade recipe for its coins, the missing Planks bought with diamonds. Sped up and tapped, the castle reaches
+        /// level 2 with more beds, then 3, its maximum, where no upgrade is left.
         /// </summary>
-        static void Upgrade(Structure structure, UIStructure ui)
-        {
-            ServerCommand upgrade = ui.UpgradeCommand();
-            if (Production.Offer(upgrade) == ServerCommand.ValidationCode.REQUIREMENTS_NOT_MET)
-            {
-                upgrade = Production.Game.diamondBuyMissing(upgrade);
-            }
-            Production.Execute(upgrade);
-            Production.SpeedUp(structure);
-            Production.Execute(Production.Game.craftQueueCollect(structure));
-        }
-
         [Fact]
         public void CastleUpgradesAddBedsUpToItsMaximumLevel()
         {
-            GameStart.Boot();
-            Structure castle = Production.Find<Structure>(Production.Castle);
-            UICastle ui = new GameObject("Castle").AddComponent<UICastle>();
-            ui.Init(castle.getStaticData());
-            ui.InstanceItem = castle;
+            Production.Boot();
+            UIStructure castle = (UIStructure)Production.OnGrid(Production.Castle);
             int beds = Production.Game.bedCount(1);
             long coins = Production.Count(Production.Coins);
 
-            // The recipe whose upgrade count is the next level.
-            Assert.Equal(520, ui.UpgradeRecipe().getDatabaseID());
-            Upgrade(castle, ui);
-            Assert.Equal(2, castle.getLevel());
-            Assert.Equal(coins - 1000, Production.Count(Production.Coins));
+            CastleMenuScript menu = Production.Tap<CastleMenuScript>(castle);
+            Assert.Equal(Production.Game.usedBeds(1) + "/" + beds, menu.bedsStat.result.text);
+            for (int level = 2; level <= 3; level++)
+            {
+                new ContextbarFunctions().UpgradeObject();
+                UpgradeMenuScript upgrade = UIManager.Instance.TopMenu().GetComponent<UpgradeMenuScript>();
+                Assert.Equal(level.ToString(), upgrade.toLevel.text);
+                // The Planks it needs are missing: the buy-materials popup buys them with diamonds.
+                long diamonds = Production.Count(Production.Diamonds);
+                upgrade.UpgradeStructure();
+                UIManager.Instance.TopMenu().GetComponent<BuyMaterialsConfirmationScript>().Confirm();
+                GameStart.Frames(2);
+                Assert.True(Production.Count(Production.Diamonds) < diamonds);
+                Production.Tap<MenuScript>(castle);
+                Production.SpeedUpSelected();
+                castle.Grid.DeselectEntity();
+                Production.Tap<MenuScript>(castle);
+                Assert.Equal(level, castle.InstanceItem.getLevel());
+                castle.Grid.DeselectEntity();
+                Production.Tap<CastleMenuScript>(castle);
+            }
+            Assert.Equal(coins - 1000 - 2000, Production.Count(Production.Coins));
             Assert.True(Production.Game.bedCount(1) > beds);
-
-            Assert.Equal(522, ui.UpgradeRecipe().getDatabaseID());
-            Upgrade(castle, ui);
-            Assert.Equal(3, castle.getLevel());
             // At the castle's maximum level there is nothing left to upgrade (UpgradeButtonAttachment).
-            Assert.Null(ui.UpgradeCommand());
+            Assert.Null(castle.UpgradeCommand());
         }
     }
 }
