@@ -2,15 +2,15 @@ using System.Linq;
 using Game;
 using Game.Shared;
 using Game.Shared.Command;
+using UnityEngine;
 using Xunit;
 
 namespace GameTests
 {
     /// <summary>
-    /// Job 16: caves. A monster is sent exploring (the GameServerState.exploreCave call that
-    /// UICave.BeginMission makes) and the finds are collected (the craftQueueCollect call of
-    /// UICave.ForceCollectRewards). The island shows a bought cave through its structure prefab,
-    /// which the project does not hold, so the blank stand-in carries no UICave.
+    /// Job 16: caves. A tap on a bought cave opens its menu listing the island's monsters; one
+    /// dragged onto the cave shows its mission, whose begin sends it exploring. Sped up from the
+    /// context bar, a tap opens the reward menu, whose collect pays the finds.
     /// </summary>
     [Collection("Engine")]
     public class AdventureCaveTests
@@ -51,26 +51,33 @@ namespace GameTests
             Structure cave = BuyCave();
             ReachLevel2();
             Monster mossback = Owned(100);
+            // The island is shown again with the cave on it.
+            GameStateManager.Instance.LoadIsland(1);
+            Assert.True(Engine.RunUntil(() => Grid != null && Grid.GridEntitiesLoaded && Grid.IslandEntityMap.ContainsKey((int)cave.getInstanceId()), 600), "the cave did not load");
+            UICave ui = (UICave)Grid.IslandEntityMap[(int)cave.getInstanceId()];
 
-            GameExploreCave explore = Server.exploreCave(cave, mossback);
-            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Validate(explore));
-            Server.commandExecute(explore);
+            CaveMenuScript menu = Production.Tap<CaveMenuScript>(ui);
+            CaveMonsterEntry entry = menu.monsterGrid.GetComponentsInChildren<CaveMonsterEntry>().Single(e => e.ReferenceMonster.InstanceItem == mossback);
+            Production.DragOnto(entry.dropSprite, menu.dropZone.gameObject);
+            menu.missionDetails.BeginMission();
+            GameStart.Frames(2);
             CaveResults results = Server.resultsCaveCollect(cave);
             Assert.Equal(530, results.recipeStatic.getDatabaseID());
             Assert.Equal(mossback.getInstanceId(), results.worldEntity.getInstanceId());
 
-            Player.cheatTime += 61;
-            GameStart.Frames(1);
+            Production.SpeedUpSelected();
+            Grid.DeselectEntity();
             long coins = Player.getInventory().count(GameServerStateBase.CoinsID());
-            GameCraftQueueCollect collect = Server.craftQueueCollect(cave);
-            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Validate(collect));
-            var rewards = Server.commandReward(collect).ToList();
-            Server.commandExecute(collect);
+            CaveRewardMenuScript rewards = Production.Tap<CaveRewardMenuScript>(ui);
+            Assert.NotEmpty(rewards.rewardGrid.GetComponentsInChildren<CaveCollectRewardScript>());
+            rewards.CollectRewards();
+            GameStart.Frames(2);
 
-            Assert.Contains(rewards, r => r.getDatabaseID() == GameServerStateBase.CoinsID() && r.getCount() == 50);
             Assert.Equal(coins + 50, Player.getInventory().count(GameServerStateBase.CoinsID()));
             Assert.Empty(cave.craftingQueue.internalQueuedItems());
         }
+
+        static Grid Grid { get { return UnityEngine.Object.FindObjectOfType<Grid>(); } }
 
         /// <summary>
         /// Expeditions need the recipe's level (2), and the cave holds one expedition at a time;
