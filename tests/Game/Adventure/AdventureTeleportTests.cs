@@ -8,12 +8,11 @@ using Xunit;
 namespace GameTests
 {
     /// <summary>
-    /// Job 17: teleporting a monster to another island through the Teleporter. The teleporter's
-    /// menu (TeleporterMenuScript, as UITeleporter.DisplayMenu opens it) adds the picked island
-    /// and lists each monster with its teleportPrep command; the drop onto the teleporter
-    /// (HandleTeleport) executes that command, and the HUD's teleportCollect places the monster
-    /// once the trip is done. The drop needs the teleporter prefab's collider, which the blank
-    /// structure prefab lacks, so the test executes the listed command as HandleTeleport does.
+    /// Job 17: teleporting a monster to another island through the Teleporter. A tap on the
+    /// teleporter opens its menu; the picked island is added and its monsters listed, and one
+    /// dragged onto the teleporter and confirmed leaves (HandleTeleport). Once the trip is done,
+    /// the HUD's teleportCollect places it (the arrival transition prefab is not described, so
+    /// the test runs the HUD's collect command).
     /// </summary>
     [Collection("Engine")]
     public class AdventureTeleportTests
@@ -62,9 +61,8 @@ namespace GameTests
             // The island is shown again with the teleporter on it.
             GameStateManager.Instance.LoadIsland(1);
             Assert.True(Engine.RunUntil(() => Grid != null && Grid.GridEntitiesLoaded && Grid.IslandEntityMap.ContainsKey((int)teleporter.getInstanceId()), 600), "the teleporter did not load");
-            TeleporterMenuScript menu = UIManager.Instance.PushMenu("menu_teleporter", null).GetComponent<TeleporterMenuScript>();
-            menu.target = Grid.IslandEntityMap[(int)teleporter.getInstanceId()];
-            menu.Init();
+            UIGameEntity ui = Grid.IslandEntityMap[(int)teleporter.getInstanceId()];
+            TeleporterMenuScript menu = Production.Tap<TeleporterMenuScript>(ui);
 
             Assert.False(Player.hasIsland(2));
             long coins = Coins;
@@ -74,7 +72,9 @@ namespace GameTests
 
             Monster mossback = Owned(100);
             TeleportMonsterEntry entry = menu.GetComponentsInChildren<TeleportMonsterEntry>(true).Single(e => e.Monster == mossback);
-            Execute(entry.TeleportPrepCommand);
+            Production.DragOnto(entry.DraggableUIElement, ui.gameObject);
+            UIManager.Instance.TopMenu().GetComponent<ConfirmationScript>().Confirm();
+            GameStart.Frames(2);
             Assert.Equal(coins - 1200, Coins);
             Assert.Equal(3, mossback.getIslandDatabaseID());
 
