@@ -283,7 +283,7 @@ namespace GameTests
             grid.DeselectEntity();
             HatchMonsterMenuScript hatch = Production.Tap<HatchMonsterMenuScript>(nursery);
             Assert.Same(nursery, hatch.target);
-            int monsters = Production.Game.getIslandItems(1).OfType<Monster>().Count();
+            List<Monster> monsters = Production.Game.getIslandItems(1).OfType<Monster>().ToList();
             hatch.HatchCompletedMonster();
             GameStart.Frames(3);
             // The finger drags the baby to a free cell (the stand-in engine has no touch input).
@@ -291,8 +291,8 @@ namespace GameTests
             new ContextbarFunctions().ConfirmMove(UIManager.Instance.hud.contextbar_);
             GameStart.Frames(3);
 
-            Monster born = Production.Game.getIslandItems(1).OfType<Monster>().Single(m => m.getEntityDatabaseID() == baby);
-            Assert.Equal(monsters + 1, Production.Game.getIslandItems(1).OfType<Monster>().Count());
+            Monster born = Production.Game.getIslandItems(1).OfType<Monster>().Except(monsters).Single();
+            Assert.Equal(baby, born.getEntityDatabaseID());
             Assert.Equal(16, born.getX());
             Assert.Same(born, grid.IslandEntityMap[(int)born.getInstanceId()].InstanceItem);
             Assert.NotNull(Production.Game.getOrder(born));
