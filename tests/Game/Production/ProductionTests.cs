@@ -23,6 +23,64 @@ namespace GameTests
             get { return GameServerState.Instance; }
         }
 
+        /// <summary>
+        /// Starts the game and waits until the island's objects stand on the grid.
+        /// </summary>
+        public static Grid Boot()
+        {
+            GameStart.Boot();
+            Assert.True(Engine.RunUntil(() => MainGameHost.IslandLoaded, 600), "the island's entities did not load");
+            return Object.FindObjectOfType<Grid>();
+        }
+
+        /// <summary>
+        /// The in-world object of the first catalogue entity of that id on the home island.
+        /// </summary>
+        public static UIGameEntity OnGrid(int databaseId)
+        {
+            Grid grid = Object.FindObjectOfType<Grid>();
+            return grid.IslandEntityMap[(int)Game.getIslandItems(1).First(e => e.getEntityDatabaseID() == databaseId).getInstanceId()];
+        }
+
+        /// <summary>
+        /// A tap on the in-world object (Grid.AttemptSelectEntity); returns the top menu's T.
+        /// </summary>
+        public static T Tap<T>(UIGameEntity entity) where T : Component
+        {
+            Assert.True(entity.Grid.AttemptSelectEntity(entity));
+            GameStart.Frames(2);
+            GameObject top = UIManager.Instance.TopMenu();
+            return top != null ? top.GetComponent<T>() : null;
+        }
+
+        /// <summary>
+        /// The context bar's speed-up on the selected entity (ContextbarFunctions.SpeedUpEntity),
+        /// paid in the popup with diamonds; then the clock passes the end. Returns the diamonds.
+        /// </summary>
+        public static long SpeedUpSelected()
+        {
+            long diamonds = Count(Diamonds);
+            new ContextbarFunctions().SpeedUpEntity();
+            UIManager.Instance.TopMenu().GetComponent<SpeedupConfirmationScript>().UseDiamonds();
+            GameStart.Frames(2);
+            ClockPassesASecond();
+            return diamonds - Count(Diamonds);
+        }
+
+        /// <summary>
+        /// A finger drags a list entry's icon onto a drop zone and lets go: pressed, moved over
+        /// the zone, released. NGUI sends OnPress with its value; the stand-in engine's
+        /// SendMessage takes none and it has no touch input to move the icon, so both are done here.
+        /// </summary>
+        public static void DragOnto(DraggableUIElement icon, GameObject zone)
+        {
+            System.Reflection.MethodInfo press = typeof(DraggableUIElement).GetMethod("OnPress", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            press.Invoke(icon, new object[] { true });
+            icon.transform.position = zone.transform.position;
+            typeof(DraggableUIElement).GetMethod("OnDrag", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(icon, new object[] { new Vector2(0, -1) });
+            press.Invoke(icon, new object[] { false });
+            GameStart.Frames(2);
+        }
         public static long Count(int item)
         {
             return Game.getPlayerInventory().count(item);
@@ -184,40 +242,61 @@ namespace GameTests
     [Collection("Engine")]
     public class ProductionBreedingTests
     {
+        /// <summary>
+        /// Job 7: a tap on the nest opens the breeding menu listing the island's monsters; both
+        /// are dragged onto the nest and bred. Sped up, a tap collects the egg into the nursery;
+        /// sped up, a tap on the nursery opens the hatch menu, whose place button puts the baby
+        /// on the grid where the context bar's confirm drops it.
+        /// </summary>
         [Fact]
         public void BreedCollectEggAndHatch()
         {
-            GameStart.Boot();
-            Structure nest = Production.Find<Structure>(Production.Nest);
-            Structure nursery = Production.Find<Structure>(Production.Nursery);
-            Monster mossback = Production.Find<Monster>(Production.Mossback);
-            Monster puffwing = Production.Find<Monster>(Production.Puffwing);
+            Grid grid = Production.Boot();
+            UIGameEntity nest = Production.OnGrid(Production.Nest);
+            UIGameEntity nursery = Production.OnGrid(Production.Nursery);
 
-            // UIBreedingGround.BreedMonsters
-            Production.Execute(Production.Game.breederBreed(nest, mossback, puffwing));
-            Assert.Single(nest.craftingQueue.internalQueuedItems());
-            Assert.Equal(ServerCommand.ValidationCode.NO_ITEMS_FOUND, Production.Offer(Production.Game.breederCollect(nest, nursery)));
-            Assert.Equal(1, Production.SpeedUp(nest));
+            BreedingMenuScript breeding = Production.Tap<BreedingMenuScript>(nest);
+            BreedingEntry[] entries = breeding.grid.GetComponentsInChildren<BreedingEntry>();
+            Assert.Equal(new[] { Production.Mossback, Production.Puffwing }, entries.Select(e => e.ReferenceMonster.EntityId).OrderBy(id => id));
+            foreach (BreedingEntry entry in entries)
+            {
+                Production.DragOnto(entry.dropSprite, breeding.dropZone.gameObject);
+            }
+            breeding.BreedMonsters();
+            GameStart.Frames(2);
+            Structure nestItem = (Structure)nest.InstanceItem;
+            Assert.Single(nestItem.craftingQueue.internalQueuedItems());
+            Assert.Null(UIManager.Instance.TopMenu());
 
-            // UIBreedingGround.CollectRewards moves the egg to the nursery.
+            Assert.Equal(1, Production.SpeedUpSelected());
             long xp = Production.Count(Production.XP);
-            Production.Execute(Production.Game.breederCollect(nest, nursery));
-            Assert.Empty(nest.craftingQueue.internalQueuedItems());
-            Assert.Single(nursery.craftingQueue.internalQueuedItems());
+            grid.DeselectEntity();
+            Production.Tap<MenuScript>(nest);
+            Assert.Empty(nestItem.craftingQueue.internalQueuedItems());
+            Structure nurseryItem = (Structure)nursery.InstanceItem;
+            Assert.Single(nurseryItem.craftingQueue.internalQueuedItems());
             Assert.Equal(xp + 1, Production.Count(Production.XP));
-            int baby = Recipe(nursery.craftingQueue.peek().recipeId).getRewards()[0].getDatabaseID();
+            int baby = Recipe(nurseryItem.craftingQueue.peek().recipeId).getRewards()[0].getDatabaseID();
 
-            // UIHatchery: the hatched monster is placed where the player drops it.
-            Production.SpeedUp(nursery);
-            GameHatcherCollect hatch = Production.Game.hatcherCollect(nursery, 0, 16, 16);
-            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Production.Offer(hatch));
-            WorldEntity born = Production.Game.hatcheryExecute(hatch);
+            Production.Tap<MenuScript>(nursery);
+            Production.SpeedUpSelected();
+            grid.DeselectEntity();
+            HatchMonsterMenuScript hatch = Production.Tap<HatchMonsterMenuScript>(nursery);
+            Assert.Same(nursery, hatch.target);
+            List<Monster> monsters = Production.Game.getIslandItems(1).OfType<Monster>().ToList();
+            hatch.HatchCompletedMonster();
+            GameStart.Frames(3);
+            // The finger drags the baby to a free cell (the stand-in engine has no touch input).
+            grid.MovingEntity.transform.localPosition = new Vector3(16, 0, 16);
+            new ContextbarFunctions().ConfirmMove(UIManager.Instance.hud.contextbar_);
+            GameStart.Frames(3);
+
+            Monster born = Production.Game.getIslandItems(1).OfType<Monster>().Except(monsters).Single();
             Assert.Equal(baby, born.getEntityDatabaseID());
-            Assert.Equal(1, born.getLevel());
             Assert.Equal(16, born.getX());
-            Assert.Same(born, Production.Game.findItemInstance(born.getInstanceId()));
+            Assert.Same(born, grid.IslandEntityMap[(int)born.getInstanceId()].InstanceItem);
             Assert.NotNull(Production.Game.getOrder(born));
-            Assert.Empty(nursery.craftingQueue.internalQueuedItems());
+            Assert.Empty(nurseryItem.craftingQueue.internalQueuedItems());
         }
 
         static RecipeStatic Recipe(int id)
@@ -260,35 +339,51 @@ namespace GameTests
     [Collection("Engine")]
     public class ProductionCraftingTests
     {
+        /// <summary>
+        /// Job 8: a tap on the workshop opens its menu listing the catalogue's recipes; the Plank
+        /// recipe dragged onto the next open queue slot is queued for its coins, and the Rope
+        /// behind it is cancelled from its slot's cancel popup. The menu's speed-up pays one
+        /// diamond in its popup; a tap on the workshop then collects the Plank.
+        /// </summary>
         [Fact]
-        public void QueueSpeedUpAndCollect()
+        public void QueueCancelSpeedUpAndCollect()
         {
-            GameStart.Boot();
-            Structure workshop = Production.Find<Structure>(Production.Workshop);
+            Production.Boot();
+            UIGameEntity workshop = Production.OnGrid(Production.Workshop);
+            Structure item = (Structure)workshop.InstanceItem;
             long coins = Production.Count(Production.Coins);
 
-            // ConstructorQueueScript.ElementDropped queues the recipe dropped on the workshop.
-            Production.Execute(Production.Game.craftQueueAdd(workshop, Production.Recipe(500)));
+            MenuConstructorScript menu = Production.Tap<MenuConstructorScript>(workshop);
+            BladeEntryRecipe[] recipes = menu.recipeList.grid.GetComponentsInChildren<BladeEntryRecipe>();
+            Assert.Contains(recipes, r => r.RecipeStatic.getDatabaseID() == 500);
+            QueueSlotScript[] slots = menu.queueScript.grid.GetComponentsInChildren<QueueSlotScript>(true);
+            Assert.Equal(4, slots.Length);
+            Production.DragOnto(recipes.Single(r => r.RecipeStatic.getDatabaseID() == 500).DraggableUIElement, slots[0].gameObject);
             Assert.Equal(coins - 10, Production.Count(Production.Coins));
-            Assert.Single(workshop.craftingQueue.internalQueuedItems());
-            Assert.Equal(ServerCommand.ValidationCode.NO_ITEMS_FOUND, Production.Offer(Production.Game.craftQueueCollect(workshop)));
+            Production.DragOnto(recipes.Single(r => r.RecipeStatic.getDatabaseID() == 501).DraggableUIElement, slots[1].gameObject);
+            Assert.Equal(new[] { 500, 501 }, item.craftingQueue.internalQueuedItems().Select(q => q.recipeId));
 
-            // UIGameEntity.ConfirmSpeedUp asks first; SpeedupConfirmationScript.UseDiamonds pays:
-            // 60 seconds left cost 1 diamond.
-            UIStructure ui = new GameObject("Workshop").AddComponent<UIStructure>();
-            ui.Init(workshop.getStaticData());
-            ui.InstanceItem = workshop;
+            slots[1].CancelCrafting();
+            CraftCancellationConfirmationScript cancel = UIManager.Instance.TopMenu().GetComponent<CraftCancellationConfirmationScript>();
+            Assert.Same(slots[1], cancel.QueueSlot);
+            GameStart.Frames(2);
+            cancel.Confirm();
+            GameStart.Frames(2);
+            Assert.Equal(500, item.craftingQueue.internalQueuedItems().Single().recipeId);
+            Assert.Equal(coins - 25, Production.Count(Production.Coins));
+
             long diamonds = Production.Count(Production.Diamonds);
-            ui.ConfirmSpeedUp();
+            menu.SpeedUp();
             UIManager.Instance.TopMenu().GetComponent<SpeedupConfirmationScript>().UseDiamonds();
-            GameStart.Frames(1);
+            GameStart.Frames(2);
             Assert.Equal(diamonds - 1, Production.Count(Production.Diamonds));
             Production.ClockPassesASecond();
             long xp = Production.Count(Production.XP);
-            Production.Execute(Production.Game.craftQueueCollect(workshop));
+            workshop.Grid.DeselectEntity();
+            Production.Tap<MenuScript>(workshop);
             Assert.Equal(1, Production.Count(Production.Plank));
             Assert.Equal(xp + 1, Production.Count(Production.XP));
-            Assert.Empty(workshop.craftingQueue.internalQueuedItems());
+            Assert.Empty(item.craftingQueue.internalQueuedItems());
         }
 
         [Fact]
@@ -360,44 +455,44 @@ namespace GameTests
     public class ProductionUpgradeTests
     {
         /// <summary>
-        /// UpgradeMenuScript.UpgradeStructure: the structure's upgrade command, with the missing
-        /// materials bought for diamonds when they are short; then the upgrade is built.
+        /// Job 9: a tap on the castle opens its menu with the island's beds; the context bar's
+        /// upgrade opens the upgrade menu with the catalogue's next level, whose upgrade queues
+        /// the castle's upgrade recipe for its coins, the missing Planks bought with diamonds. Sped up and tapped, the castle reaches
+        /// level 2 with more beds, then 3, its maximum, where no upgrade is left.
         /// </summary>
-        static void Upgrade(Structure structure, UIStructure ui)
-        {
-            ServerCommand upgrade = ui.UpgradeCommand();
-            if (Production.Offer(upgrade) == ServerCommand.ValidationCode.REQUIREMENTS_NOT_MET)
-            {
-                upgrade = Production.Game.diamondBuyMissing(upgrade);
-            }
-            Production.Execute(upgrade);
-            Production.SpeedUp(structure);
-            Production.Execute(Production.Game.craftQueueCollect(structure));
-        }
-
         [Fact]
         public void CastleUpgradesAddBedsUpToItsMaximumLevel()
         {
-            GameStart.Boot();
-            Structure castle = Production.Find<Structure>(Production.Castle);
-            UICastle ui = new GameObject("Castle").AddComponent<UICastle>();
-            ui.Init(castle.getStaticData());
-            ui.InstanceItem = castle;
+            Production.Boot();
+            UIStructure castle = (UIStructure)Production.OnGrid(Production.Castle);
             int beds = Production.Game.bedCount(1);
             long coins = Production.Count(Production.Coins);
 
-            // The recipe whose upgrade count is the next level.
-            Assert.Equal(520, ui.UpgradeRecipe().getDatabaseID());
-            Upgrade(castle, ui);
-            Assert.Equal(2, castle.getLevel());
-            Assert.Equal(coins - 1000, Production.Count(Production.Coins));
+            CastleMenuScript menu = Production.Tap<CastleMenuScript>(castle);
+            Assert.Equal(Production.Game.usedBeds(1) + "/" + beds, menu.bedsStat.result.text);
+            for (int level = 2; level <= 3; level++)
+            {
+                new ContextbarFunctions().UpgradeObject();
+                UpgradeMenuScript upgrade = UIManager.Instance.TopMenu().GetComponent<UpgradeMenuScript>();
+                Assert.Equal(level.ToString(), upgrade.toLevel.text);
+                // The Planks it needs are missing: the buy-materials popup buys them with diamonds.
+                long diamonds = Production.Count(Production.Diamonds);
+                upgrade.UpgradeStructure();
+                UIManager.Instance.TopMenu().GetComponent<BuyMaterialsConfirmationScript>().Confirm();
+                GameStart.Frames(2);
+                Assert.True(Production.Count(Production.Diamonds) < diamonds);
+                Production.Tap<MenuScript>(castle);
+                Production.SpeedUpSelected();
+                castle.Grid.DeselectEntity();
+                Production.Tap<MenuScript>(castle);
+                Assert.Equal(level, castle.InstanceItem.getLevel());
+                castle.Grid.DeselectEntity();
+                Production.Tap<CastleMenuScript>(castle);
+            }
+            Assert.Equal(coins - 1000 - 2000, Production.Count(Production.Coins));
             Assert.True(Production.Game.bedCount(1) > beds);
-
-            Assert.Equal(522, ui.UpgradeRecipe().getDatabaseID());
-            Upgrade(castle, ui);
-            Assert.Equal(3, castle.getLevel());
             // At the castle's maximum level there is nothing left to upgrade (UpgradeButtonAttachment).
-            Assert.Null(ui.UpgradeCommand());
+            Assert.Null(castle.UpgradeCommand());
         }
     }
 }
