@@ -118,7 +118,7 @@ namespace UnityEngine
 
         private static bool IsLive(Camera c)
         {
-            return c != null && c.isActiveAndEnabled;
+            return c != null && c.isActiveAndEnabled && !c.gameObject.IsAsset;
         }
 
         public static Camera[] allCameras
