@@ -268,7 +268,7 @@ public class AllData : SingletonScriptableObjectWithPath<AllData>, IScriptablePa
                     // from the file gets an empty one when it names none.
                     if (data.IslandMonsterData == null)
                     {
-                        data.IslandMonsterData = new MonsterDataIslandRef();
+                        data.IslandMonsterData = new MonsterDataIslandRef { guid = "" };
                     }
                     container.IslandData.Add(new MonsterDataContainer.IslandEntry(islands[i], data));
                 }

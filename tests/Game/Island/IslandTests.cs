@@ -83,51 +83,58 @@ namespace GameTests
         /// <summary>
         /// The context bar's store button (ContextbarFunctions.ShowStore) opens the store; the
         /// decoration tab and a tap on an entry show its info screen, whose buy
-        /// (BladeInfoScreenScript.BuyItem) creates the entity moving on the grid; the context bar's
-        /// confirm (ContextbarFunctions.ConfirmMove) buys it where it stands. BuyItem finds its
-        /// cell by a ray from the island camera through the screen's centre; the island prefab
-        /// that sets the camera above the grid is an asset (the placeholder island is itself the
-        /// camera, the grid lying in its view plane), so the test runs BuyItem's placement on
-        /// cell (0, 0) of chunk 0.
+        /// (BladeInfoScreenScript.BuyItem) creates the entity moving on the cell at the screen's
+        /// centre (the island camera looks down on the grid); the context bar's confirm
+        /// (ContextbarFunctions.ConfirmMove) buys it there.
         /// </summary>
         [Fact]
-        public void StoreBuy_PlacesEntityOnGridAndTakesItsPrice()
+        public void StoreBuy_PlacesEntityOnCentreCellAndTakesItsPrice()
         {
             Grid grid = LoadedGrid();
             long coins = Count(CoinsId);
             long xp = Count(XpId);
-            new ContextbarFunctions().ShowStore();
+            GridChunk chunk;
+            int x, y;
+            float gx, gz;
+            grid.ScreenPointToGrid(new Vector3(Screen.width / 2, Screen.height / 2, 0), out chunk, out x, out y, out gx, out gz, true);
+            Assert.NotNull(chunk);
+
+            WorldEntity placed = BuyThroughStore(grid, EntityType.DECORATION, FlowerBed);
+
+            Assert.Equal(coins - 50, Count(CoinsId));
+            Assert.Equal(xp + 5, Count(XpId));
+            Assert.Same(placed, Player.findGridItem(Core, chunk.chunkId, x, y));
+            Assert.Equal(FlowerBed, grid.IslandEntityMap[placed.getInstanceId()].EntityStatic.getDatabaseID());
+            Assert.Null(grid.MovingEntity);
+        }
+
+        /// <summary>
+        /// The store's path to a new island object: the store button, the category tab, a tap on
+        /// the entry, the info screen's buy, then the context bar's confirm.
+        /// </summary>
+        static WorldEntity BuyThroughStore(Grid grid, EntityType category, int databaseId)
+        {
+            List<int> before = Server.getIslandItems(Core).Select(e => e.getInstanceId()).ToList();
+            ContextBarScript bar = UIManager.Instance.hud.contextbar_;
+            bar.luaReplacement.ShowStore();
             GameStart.Frames(3);
             BladeMenuScript store = UIManager.Instance.TopMenu().GetComponent<BladeMenuScript>();
-            store.CategoryTab_CategorySelected(EntityType.DECORATION);
+            store.CategoryTab_CategorySelected(category);
             GameStart.Frames(3);
             store.table.GetComponentsInChildren<BladeEntryGameEntity>()
-                .Single(e => e.EntityStatic.getDatabaseID() == FlowerBed).objectSprite.SendMessage("OnClick");
+                .Single(e => e.EntityStatic.getDatabaseID() == databaseId).objectSprite.SendMessage("OnClick");
             BladeInfoScreenScript info = store.bladeInfoScreen;
             Assert.True(info.gameObject.activeSelf);
-            Assert.Equal(FlowerBed, info.selectedEntityStatic.getDatabaseID());
+            Assert.Equal(databaseId, info.selectedEntityStatic.getDatabaseID());
 
-            info.StartCoroutine(grid.CreateEntityAtAsync(info.selectedEntityStatic, grid.GridChunk(0), 0, 0, true, true, x =>
-            {
-                UIManager.Instance.hud.contextbar_.Enable();
-                UIManager.Instance.PopMenu();
-                x.StartMoving();
-                grid.ObjectPlacementSubmission += grid.PurchaseNewEntity;
-                x.Show();
-            }));
+            info.BuyItem();
             GameStart.Frames(3);
             Assert.NotNull(grid.MovingEntity);
             Assert.Null(UIManager.Instance.TopMenu());
 
-            new ContextbarFunctions().ConfirmMove(UIManager.Instance.hud.contextbar_);
+            bar.luaReplacement.ConfirmMove(bar);
             GameStart.Frames(3);
-
-            Assert.Equal(coins - 50, Count(CoinsId));
-            Assert.Equal(xp + 5, Count(XpId));
-            WorldEntity placed = Player.findGridItem(Core, 0, 0, 0);
-            Assert.Equal(FlowerBed, placed.getEntityDatabaseID());
-            Assert.Equal(FlowerBed, grid.IslandEntityMap[placed.getInstanceId()].EntityStatic.getDatabaseID());
-            Assert.Null(grid.MovingEntity);
+            return Server.getIslandItems(Core).Single(e => !before.Contains(e.getInstanceId()));
         }
 
         static Grid LoadedGrid()
