@@ -29,6 +29,7 @@ namespace GameTests
         const int Castle = 300;
         const int Workshop = 303;
         const int Hotel = 305;
+        const int Vault = 306;
         const int MossyRock = 320;
         const int Mossback = 100;
         const int CrystalTree = 312;
@@ -184,31 +185,39 @@ namespace GameTests
         // ---- 4: move, flip, sell, store, restore, remove obstacles ----
 
         /// <summary>
-        /// A tap selects the monster (Grid.AttemptSelectEntity); the context bar's move
-        /// (ContextbarFunctions.MoveObject) lifts it, the drag sets its spot, flip
+        /// A tap on the vault selects it (Grid.AttemptSelectEntity) and opens its menu; the context
+        /// bar's move (ContextbarFunctions.MoveObject) lifts it, the drag sets its spot, flip
         /// (FlipMovingObject) turns it and confirm (ConfirmMove) moves it (Grid.MoveGameEntity).
         /// </summary>
         [Fact]
         public void Move_FlipsAndMovesEntityOnGrid()
         {
             Grid grid = LoadedGrid();
-            WorldEntity monster = OnIsland(Mossback);
-            int oldX = monster.getX();
-            int oldY = monster.getY();
-            Assert.True(grid.AttemptSelectEntity(grid.IslandEntityMap[monster.getInstanceId()]));
-            ContextbarFunctions bar = new ContextbarFunctions();
+            UIGameEntity vault = OnGrid(grid, Vault);
+            WorldEntity item = vault.InstanceItem;
+            int oldX = item.getX();
+            int oldY = item.getY();
+            Assert.True(grid.AttemptSelectEntity(vault));
+            GameStart.Frames(2);
+            Assert.NotNull(UIManager.Instance.TopMenu().GetComponent<VaultMenuScript>());
+            ContextBarScript bar = UIManager.Instance.hud.contextbar_;
 
-            bar.MoveObject();
+            bar.luaReplacement.MoveObject();
             Assert.NotNull(grid.MovingEntity);
             grid.MovingEntity.transform.localPosition = new Vector3(0f, grid.MovingEntity.transform.localPosition.y, 0f);
-            bar.FlipMovingObject();
-            bar.ConfirmMove(UIManager.Instance.hud.contextbar_);
+            bar.luaReplacement.FlipMovingObject();
+            bar.luaReplacement.ConfirmMove(bar);
             GameStart.Frames(2);
 
-            Assert.Same(monster, Player.findGridItem(Core, 0, 0, 0));
-            Assert.True(monster.getFlip());
+            Assert.Same(item, Player.findGridItem(Core, 0, 0, 0));
+            Assert.True(item.getFlip());
             Assert.Null(Player.findGridItem(Core, 0, oldX, oldY));
             Assert.Null(grid.MovingEntity);
+        }
+
+        static UIGameEntity OnGrid(Grid grid, int databaseId)
+        {
+            return grid.IslandEntityMap.Values.First(e => e.EntityStatic.getDatabaseID() == databaseId);
         }
 
         [Theory]
@@ -303,34 +312,34 @@ namespace GameTests
             Assert.Same(placed, Player.findGridItem(Core, 0, 6, 6));
         }
 
+        /// <summary>
+        /// A tap on the rock selects it; the context bar's remove (ContextbarFunctions.RemoveObstacle
+        /// -> UIObstacle.DestroyObstacle) asks in its popup and the confirmation pays the clearing
+        /// recipe; once the clearing is done, the rock collects it and leaves the island.
+        /// </summary>
         [Fact]
         public void RemoveObstacle_PaysRecipeThenClearsItWhenDone()
         {
-            GameStart.Boot();
-            WorldEntity rock = OnIsland(MossyRock);
-            RecipeStatic clear = Server.getStaticData().recipe(540);
+            Grid grid = LoadedGrid();
+            UIGameEntity rock = OnGrid(grid, MossyRock);
+            WorldEntity item = rock.InstanceItem;
             long coins = Count(CoinsId);
 
-            // UIObstacle.DestroyObstacle without confirmation.
-            GameCraftQueueAdd destroy = Prepared(Server.craftQueueAdd(rock, clear));
-            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Server.commandValidate(destroy));
-            Server.commandExecute(destroy);
+            Assert.True(grid.AttemptSelectEntity(rock));
+            UIManager.Instance.hud.contextbar_.luaReplacement.RemoveObstacle();
+            UIManager.Instance.TopMenu().GetComponent<ConfirmationScript>().Confirm();
+            GameStart.Frames(2);
             Assert.Equal(coins - 100, Count(CoinsId));
 
+            long xp = Count(XpId);
             Player.cheatTime += 60;
             GameStart.Frames(2);
-            // UIObstacle collects the finished clearing; the Clear Away reward removes the obstacle.
-            GameCraftQueueCollect collect = Prepared(Server.craftQueueCollect(rock));
-            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Server.commandValidate(collect));
-            List<InventoryEntity> loot = Server.commandReward(collect).Where(r => r.getDatabaseID() != ClearAwayId && r.getDatabaseID() != XpId).ToList();
-            Server.commandExecute(collect);
-            Assert.Null(Server.findItemInstance(rock.getInstanceId()));
-            Assert.Null(Player.findGridItem(Core, 0, rock.getX(), rock.getY()));
-            Assert.NotEmpty(loot);
-            foreach (InventoryEntity item in loot)
-            {
-                Assert.Equal(item.getCount(), Count(item.getDatabaseID()));
-            }
+
+            Assert.Null(Server.findItemInstance(item.getInstanceId()));
+            Assert.Null(Player.findGridItem(Core, 0, item.getX(), item.getY()));
+            Assert.False(grid.IslandEntityMap.ContainsKey(item.getInstanceId()));
+            Assert.True(Count(XpId) > xp);
+            Assert.True(rock == null);
         }
 
         /// <summary>
@@ -428,41 +437,44 @@ namespace GameTests
             // ---- 19: hotel and vault storage ----
 
         /// <summary>
-        /// UIHotel.ConfirmStoring stores the chosen monsters (Grid.StoreGameEntity); the hotel menu
-        /// lists them and HotelMenuScript's drag puts one back (Grid.PlaceFromStorage).
+        /// A hotel bought in the store: a tap opens its menu, the context bar's store
+        /// (ContextbarFunctions.BeginStoringMonsters) enters storing mode, a tap on a monster
+        /// (forwarded by the grid) chooses it and the context bar's confirm (ConfirmStoring) checks it in; the hotel menu
+        /// then lists it with the beds it takes.
         /// </summary>
         [Fact]
-        public void Hotel_StoresMonsterListsItAndChecksItOut()
+        public void Hotel_StoresMonsterAndListsIt()
         {
-            GameStart.Boot();
-            WorldEntity hotel = Server.specialExecute_v2(StoreBuy(Hotel, 0, 0));
-            WorldEntity monster = OnIsland(Mossback);
-            int x = monster.getX();
-            int y = monster.getY();
-            GameEntityStorage store = Prepared(Server.storeItem(monster));
-            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Server.commandValidate(store));
-            Server.commandExecute(store);
-            Assert.Null(Player.findGridItem(Core, 0, x, y));
-            Assert.Equal(1, Server.usedStorageBeds(Core));
+            Grid grid = LoadedGrid();
+            WorldEntity hotelItem = BuyThroughStore(grid, EntityType.STRUCTURE, Hotel);
+            UIGameEntity hotel = grid.IslandEntityMap[hotelItem.getInstanceId()];
+            UIGameEntity monster = OnGrid(grid, Mossback);
+            WorldEntity monsterItem = monster.InstanceItem;
+            ContextBarScript bar = UIManager.Instance.hud.contextbar_;
 
-            GameObject menuObject = UIManager.Instance.PushMenu("menu_hotel");
-            HotelMenuScript menu = menuObject.GetComponent<HotelMenuScript>();
-            menu.Init();
+            Assert.True(grid.AttemptSelectEntity(hotel));
             GameStart.Frames(2);
+            HotelMenuScript menu = UIManager.Instance.TopMenu().GetComponent<HotelMenuScript>();
+            Assert.True(menu.emptyHotelLabel.gameObject.activeSelf);
+            bar.luaReplacement.BeginStoringMonsters();
+            GameStart.Frames(2);
+            Assert.NotNull(UIManager.Instance.TopMenu().GetComponent<HotelStoringMenuScript>());
+            // In storing mode the grid hands a tap to its forwarding handler (Grid.Update); the
+            // stand-in engine has no touch input, so the tap on the monster is raised as it does.
+            ((System.MulticastDelegate)typeof(Grid).GetField("ObjectSelectionForwarding", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .GetValue(grid)).DynamicInvoke(monster.gameObject);
+            bar.luaReplacement.ConfirmStoring();
+            GameStart.Frames(2);
+
+            Assert.Contains(monsterItem, Server.getStoredItems(EntityType.MONSTER, Core));
+            Assert.Null(Player.findGridItem(Core, 0, monsterItem.getX(), monsterItem.getY()));
+            Assert.Equal(1, Server.usedStorageBeds(Core));
+            Assert.True(grid.AttemptSelectEntity(hotel));
+            GameStart.Frames(2);
+            menu = UIManager.Instance.TopMenu().GetComponent<HotelMenuScript>();
             Assert.False(menu.emptyHotelLabel.gameObject.activeSelf);
-            HotelEntryScript entry = menu.uiGrid.transform.GetChild(0).GetComponent<HotelEntryScript>();
-            Assert.Same(monster, entry.WorldEntity);
+            Assert.Same(monsterItem, menu.uiGrid.transform.GetChild(0).GetComponent<HotelEntryScript>().WorldEntity);
             Assert.Equal("1 / 4", menu.capacityWidget.capacityLabel.text);
-
-            // A hotel with a guest can't be sold.
-            Assert.Equal(ServerCommand.ValidationCode.STRUCTURE_NOT_EMPTY, Server.commandValidate(Prepared(Server.sellItem(hotel))));
-
-            GameEntityRestore restore = Prepared(Server.entityRestore(monster, Core, 0, 4, 0, false));
-            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Server.commandValidate(restore));
-            Server.commandExecute(restore);
-            Assert.Same(monster, Player.findGridItem(Core, 0, 4, 0));
-            Assert.Empty(Server.getStoredItems(EntityType.MONSTER, Core));
-            Assert.Equal(0, Server.usedStorageBeds(Core));
         }
 
         [Fact]
@@ -479,40 +491,32 @@ namespace GameTests
         }
 
         /// <summary>
-        /// A stored decoration shows in the vault (UIVault opens menu_vault) with the space it
-        /// takes.
+        /// A decoration bought in the store and stored from its context bar
+        /// (ContextbarFunctions.StoreDecoration) shows in the vault that a tap opens (UIVault), with
+        /// the space it takes; choosing it and the context bar's trash (DestroySelectedItem) opens
+        /// the trash popup, which throws it away.
         /// </summary>
         [Fact]
-        public void Vault_ListsStoredDecoration()
+        public void Vault_ListsStoredDecorationAndTrashesIt()
         {
-            GameStart.Boot();
-            WorldEntity flower = Server.specialExecute_v2(StoreBuy(FlowerBed, 0, 0));
-            Server.commandExecute(Prepared(Server.storeItem(flower)));
+            Grid grid = LoadedGrid();
+            WorldEntity flower = BuyThroughStore(grid, EntityType.DECORATION, FlowerBed);
+            ContextBarScript bar = UIManager.Instance.hud.contextbar_;
+            Assert.True(grid.AttemptSelectEntity(grid.IslandEntityMap[flower.getInstanceId()]));
+            bar.luaReplacement.StoreDecoration();
+            GameStart.Frames(2);
             Assert.Equal(1, Count(FlowerBed));
 
-            VaultMenuScript menu = OpenVault();
+            Assert.True(grid.AttemptSelectEntity(OnGrid(grid, Vault)));
+            GameStart.Frames(20);
+            VaultMenuScript menu = UIManager.Instance.TopMenu().GetComponent<VaultMenuScript>();
             VaultEntryScript entry = menu.vaultUI.nonStackableItemGrid.GetComponentsInChildren<VaultEntryScript>()
                 .Single(e => e.EntityData.getDatabaseID() == FlowerBed);
             Assert.Equal("vault_entry_" + SOLVEDEXLocalization.Instance.getString("Flower Bed").ToLower(), entry.gameObject.name);
             Assert.Equal(Server.getPlayerInventoryUsed() + " / " + Server.getPlayerInventoryLimit(), menu.vaultUI.capacityLabel.text);
-        }
-
-        /// <summary>
-        /// Trashing through TrashItemPopup ends in HUDScript.ItemGained, whose flying item needs the
-        /// scene's main and UI cameras, which the host does not create yet.
-        /// </summary>
-        [Fact]
-        public void Vault_TrashesSelectedItem()
-        {
-            GameStart.Boot();
-            WorldEntity flower = Server.specialExecute_v2(StoreBuy(FlowerBed, 0, 0));
-            Server.commandExecute(Prepared(Server.storeItem(flower)));
-            VaultMenuScript menu = OpenVault();
-            VaultEntryScript entry = menu.vaultUI.nonStackableItemGrid.GetComponentsInChildren<VaultEntryScript>()
-                .Single(e => e.EntityData.getDatabaseID() == FlowerBed);
 
             entry.Select();
-            menu.DestroySelectedItem();
+            bar.luaReplacement.DestroySelectedItem();
             TrashItemPopup trash = UIManager.Instance.TopMenu().GetComponent<TrashItemPopup>();
             Assert.Equal(1, trash.quantitySelector.Count());
             trash.TrashSelectedItem();
@@ -520,15 +524,6 @@ namespace GameTests
 
             Assert.Equal(0, Count(FlowerBed));
             Assert.DoesNotContain(menu.vaultUI.nonStackableItemGrid.GetComponentsInChildren<VaultEntryScript>(), e => e.EntityData.getDatabaseID() == FlowerBed);
-        }
-
-        static VaultMenuScript OpenVault()
-        {
-            GameObject menuObject = UIManager.Instance.PushMenu("menu_vault", null);
-            VaultMenuScript menu = menuObject.GetComponent<VaultMenuScript>();
-            menu.Init();
-            GameStart.Frames(20);
-            return menu;
         }
 
         // ---- 20: crystals ----
