@@ -529,15 +529,21 @@ namespace GameTests
         // ---- 20: crystals ----
 
         /// <summary>
-        /// UICrystalSpawner reads the crystal tree's timer, ForceSpawnCrystal adds a crystal and
-        /// collecting it (HiddenObjectState.CollectCrystal) gives the grid's crystal reward. The
-        /// catalogue's crystal is the grid recipe's reward item.
+        /// A tap on the crystal tree (UICrystalSpawner) shows its context bar; the spawner reads
+        /// the tree's timer, ForceSpawnCrystal adds a crystal and collecting it
+        /// (HiddenObjectState.CollectCrystal) gives the grid's crystal reward. The catalogue's
+        /// crystal is the grid recipe's reward item.
         /// </summary>
         [Fact]
         public void Crystals_ForceSpawnThenCollect()
         {
-            GameStart.Boot();
-            Structure tree = (Structure)OnIsland(CrystalTree);
+            Grid grid = LoadedGrid();
+            UIGameEntity treeObject = OnGrid(grid, CrystalTree);
+            Assert.True(grid.AttemptSelectEntity(treeObject));
+            GameStart.Frames(20);
+            Assert.IsType<UICrystalSpawner>(treeObject);
+            Assert.Equal("context_structure", UIManager.Instance.hud.contextbar_.ActiveContext.name);
+            Structure tree = (Structure)treeObject.InstanceItem;
             RecipeStatic crystalRecipe = Player.getIslandByID(Core).getGridByID(0).getStaticData().crystalRecipe;
             int crystalId = crystalRecipe.getRewards()[0].getDatabaseID();
 
