@@ -16,7 +16,7 @@ using javax.json;
 
 namespace GameServerStandIn
 {
-    public class GameServer
+    public partial class GameServer
     {
         const int LOGIN = 10;
         const int DLC_SYNC = 8;
@@ -50,9 +50,17 @@ namespace GameServerStandIn
                 { GameServerStateBase.REQUEST_PLAYER_SYNC, PlayerSync },
                 { GameServerStateBase.REQUEST_SUBMIT_COMMANDS, SubmitCommands },
             };
+            AddMarketAnswers();
+            AddSocialAnswers();
+            AddPlayerAnswers();
             listener.Prefixes.Add(Address);
             listener.Start();
         }
+
+        // Each feature's answers (its own file) add themselves to the tables above.
+        partial void AddMarketAnswers();
+        partial void AddSocialAnswers();
+        partial void AddPlayerAnswers();
 
         public string Address { get; private set; }
 
