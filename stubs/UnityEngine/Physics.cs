@@ -178,7 +178,7 @@ namespace UnityEngine
             List<RaycastHit> hits = new List<RaycastHit>();
             foreach (Collider c in Collider.all.ToArray())
             {
-                if (!c.enabled || c.gameObject == null || !c.gameObject.activeInHierarchy || ((1 << c.gameObject.layer) & layerMask) == 0)
+                if (!c.enabled || c.gameObject == null || !c.gameObject.activeInHierarchy || c.gameObject.IsAsset || ((1 << c.gameObject.layer) & layerMask) == 0)
                     continue;
                 RaycastHit hit;
                 if (c.Raycast(ray, maxDistance, out hit))
