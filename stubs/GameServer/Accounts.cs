@@ -19,6 +19,8 @@ namespace GameServerStandIn
         public string sessionId = string.Empty;
         public int session;
         public int sequence;
+        // The answer (101) to that queue, repeated for a resend of it.
+        public JsonObject accepted;
         // The player's state, as PlayerState.toJson writes it.
         public JsonObject state;
     }
@@ -59,6 +61,7 @@ namespace GameServerStandIn
                 sessionId = json.getString("session_id"),
                 session = json.getInt("session"),
                 sequence = json.getInt("sequence"),
+                accepted = json.containsKey("accepted") ? json.getJsonObject("accepted") : null,
                 state = json.getJsonObject("state"),
             };
         }
@@ -73,6 +76,10 @@ namespace GameServerStandIn
                 .add("session", account.session)
                 .add("sequence", account.sequence)
                 .add("state", account.state);
+            if (account.accepted != null)
+            {
+                json.add("accepted", account.accepted);
+            }
             File.WriteAllText(FileOf(account.token), json.build().toString());
         }
 

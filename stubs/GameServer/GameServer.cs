@@ -189,6 +189,7 @@ namespace GameServerStandIn
             ResponseLoginSuccessful login = new ResponseLoginSuccessful(account.session + 1, account.session, account.sequence, new ServerTime(account.created));
             account.session++;
             account.sequence = 0;
+            account.accepted = null;
             account.sessionId = Guid.NewGuid().ToString("N");
             JsonObject json = login.toJson().build();
             json.obj[ResponseLoginSuccessful.SESSION_ID_KEY] = account.sessionId;
@@ -234,8 +235,9 @@ namespace GameServerStandIn
 
         /// <summary>
         /// Applies a queue that is the next of the account's session (101 with the commands'
-        /// answers), accepts a resend of the last one without applying it again (101), and
-        /// rejects any other (102): the client then asks for the state.
+        /// answers, a command answered with nothing adding none), accepts a resend of the last one
+        /// without applying it again (the same 101 again), and rejects any other (102): the client
+        /// then asks for the state.
         /// </summary>
         void SubmitCommands(Account account, JsonObject data, JsonArrayBuilder answer)
         {
@@ -247,13 +249,15 @@ namespace GameServerStandIn
                 foreach (ServerCommand command in queue.commands())
                 {
                     Func<Account, ServerCommand, ServerCommand> commandAnswer;
-                    if (command != null && commandAnswers.TryGetValue(command.commandType(), out commandAnswer))
+                    ServerCommand response = command != null && commandAnswers.TryGetValue(command.commandType(), out commandAnswer) ? commandAnswer(account, command) : null;
+                    if (response != null)
                     {
-                        responses.Add(commandAnswer(account, command));
+                        responses.Add(response);
                     }
                 }
                 account.state = rules.Apply(account.state, responses);
                 account.sequence = queue.sequenceIndex;
+                account.accepted = new ResponseCommandsAccepted { commands = responses, index = queue.sequenceIndex }.toJson().build();
                 accounts.Save(account);
                 Console.WriteLine("queue " + queue.sequenceIndex + " of " + account.userId + " applied: " + string.Join(", ", queue.commands().ConvertAll(c => c == null ? "?" : c.commandName())));
             }
@@ -263,7 +267,7 @@ namespace GameServerStandIn
                 Console.WriteLine("queue " + queue.sessionIndex + "/" + queue.sequenceIndex + " of " + account.userId + " rejected");
                 return;
             }
-            answer.add(new ResponseCommandsAccepted { commands = responses, index = queue.sequenceIndex }.toJson());
+            answer.add(account.accepted ?? new ResponseCommandsAccepted { commands = responses, index = queue.sequenceIndex }.toJson().build());
         }
     }
 }

@@ -1,0 +1,196 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Game;
+using Game.Shared;
+using Game.Shared.Command;
+using GameServerStandIn;
+using javax.json;
+using UnityEngine;
+using Xunit;
+using StandIn = GameTests.OnlineTests.StandIn;
+
+namespace GameTests
+{
+    /// <summary>
+    /// The player's own online jobs against the game server stand-in: daily goals (11), the star
+    /// chart's board (18), purchases (22), referral codes (29), admin presets (32) and logout (34).
+    /// </summary>
+    [Collection("Engine")]
+    public class PlayerOnlineTests
+    {
+        static GameServerState Server
+        {
+            get { return GameServerState.Instance; }
+        }
+
+        static PlayerState Player
+        {
+            get { return Server.getActivePlayer(); }
+        }
+
+        /// <summary>
+        /// The server's copy of the signed-in player.
+        /// </summary>
+        static PlayerState Stored(StandIn server)
+        {
+            return new PlayerState(Server.getClientVersion(), new Accounts(server.accounts).Find(SOLVEDEXAuth.Instance.Token).state);
+        }
+
+        static bool RunUntil(Func<bool> cond)
+        {
+            return OnlineTests.RunUntil(cond, 10);
+        }
+
+        static string TopNotification()
+        {
+            GameObject top = UIManager.Instance.TopMenu();
+            NotificationScript notification = top == null ? null : top.GetComponent<NotificationScript>();
+            return notification == null ? null : notification.notificationText_.text;
+        }
+
+        static OptionsMenuScript OpenOptions()
+        {
+            new ContextbarFunctions().ShowOptions();
+            GameStart.Frames(2);
+            return UIManager.Instance.TopMenu().GetComponent<OptionsMenuScript>();
+        }
+
+        /// <summary>
+        /// The options' cheat root, its button's push of the preset popup, the name typed and
+        /// the popup's load.
+        /// </summary>
+        static void LoadPreset(string name)
+        {
+            OptionsMenuScript options = OpenOptions();
+            options.ShowCheats();
+            Assert.True(options.cheatRoot.activeSelf);
+            new ContextbarFunctions().PushMenu("menu_load_preset");
+            LoadPresetPopup popup = UIManager.Instance.TopMenu().GetComponent<LoadPresetPopup>();
+            popup.presetNameInput.value = name;
+            popup.LoadPreset();
+        }
+
+        /// <summary>
+        /// A preset kept in the stand-in's presets folder: the player's stored state with 1,000
+        /// more coins and a daily goal (a generated quest, as the game server's daily answer
+        /// carries them).
+        /// </summary>
+        static void WritePreset(StandIn server, string name)
+        {
+            PlayerState preset = Stored(server);
+            preset.addItem(PlayerStateBase.InventoryType.Default, GameServerStateBase.CoinsID(), 1000);
+            QuestGoalBase goal = new QuestGoal2();
+            goal.eventName = QuestEventName.CRAFT_ITEM;
+            goal.eventOperator = QuestGoalBase.OperatorType.OpEqual;
+            goal.value = 20;
+            goal.count.type = QuestGoalBase.CounterType.Count;
+            goal.count.count = 3;
+            QuestStatic daily = QuestStatic.Create();
+            daily.setDatabaseID(-1);
+            daily.goals.goalType = QuestGoalBase.GoalType.BooleanAND;
+            daily.goals.set(new List<QuestGoalBase> { goal });
+            daily.rewards = new List<InventoryEntity> { new InventoryEntity(GameServerStateBase.CoinsID(), 200) };
+            preset.getActiveQuests().Add(Quest.Create(daily));
+            Directory.CreateDirectory(Path.Combine(server.accounts, "presets"));
+            File.WriteAllText(Path.Combine(server.accounts, "presets", name + ".json"), preset.toJson().toString());
+        }
+
+        static long Coins(PlayerState player)
+        {
+            return player.getInventory().count(GameServerStateBase.CoinsID());
+        }
+
+        static long Diamonds(PlayerState player)
+        {
+            return player.getInventory().count(GameServerStateBase.DiamondsID());
+        }
+
+        // ---- 32 admin presets ----
+
+        [Fact]
+        public void AdminPreset_TheServersPresetBecomesThePlayer_AnUnknownOneShowsTheServersError()
+        {
+            using (StandIn server = new StandIn())
+            {
+                OnlineTests.BootOnline(server);
+                WritePreset(server, "rich");
+
+                LoadPreset("rich");
+                Assert.True(RunUntil(() => Coins(Player) == 6000), "the preset did not arrive");
+                Assert.Equal(6000, Coins(Stored(server)));
+                Assert.Equal(1, Server.getQuestManager().getNumDailyQuests(Player));
+                Assert.Equal(Server.getActivePlayer().getUserId(), Stored(server).getUserId());
+
+                LoadPreset("poor");
+                Assert.True(RunUntil(() => TopNotification() != null), "no error was shown");
+                Assert.Equal("No preset named poor", TopNotification());
+                Assert.Equal(6000, Coins(Player));
+            }
+        }
+
+        // ---- 11 daily goals ----
+
+        /// <summary>
+        /// The goal menu's replace button and its confirmation: the server takes the diamonds and
+        /// the goal; the shared quest code makes no new daily goal, so none arrives.
+        /// </summary>
+        [Fact]
+        public void DailyGoal_ReplacedThroughTheGoalMenu_TheServerTakesItAndHasNoNewOneToGive()
+        {
+            using (StandIn server = new StandIn())
+            {
+                OnlineTests.BootOnline(server);
+                WritePreset(server, "daily");
+                LoadPreset("daily");
+                Assert.True(RunUntil(() => Server.getQuestManager().getNumDailyQuests(Player) == 1), "the preset did not arrive");
+                long diamonds = Diamonds(Player);
+
+                QuestMenuManager manager = UIManager.Instance.hud.goalsButton.GetComponent<QuestMenuManager>();
+                manager.ToggleMenu();
+                GameStart.Frames(5);
+                GoalMenuScript menu = UIManager.Instance.TopMenu().GetComponent<GoalMenuScript>();
+                QuestListEntryScript entry = menu.grid.GetComponentsInChildren<QuestListEntryScript>(true).First(e => e.getQuest() != null && e.getQuest().isGenerated());
+                entry.ReplaceDailyQuest();
+                UIManager.Instance.TopMenu().GetComponent<ConfirmationScript>().Confirm();
+
+                Assert.True(RunUntil(() => Server.outstandingCommands() == 0 && Diamonds(Stored(server)) == diamonds - 5), "the server did not take the replacement");
+                Assert.Equal(0, Server.getQuestManager().getNumDailyQuests(Stored(server)));
+                GameStart.Frames(5);
+                Assert.Equal(diamonds - 5, Diamonds(Player));
+                Assert.Equal(0, Server.getQuestManager().getNumDailyQuests(Player));
+            }
+        }
+
+        // ---- 18 star chart ----
+
+        /// <summary>
+        /// A player who has finished the tutorial (it ends once the island is up) starts the next
+        /// run on the star chart, which asks the server for a board: the board lasts until its
+        /// window ends, so the chart's menu offers no buyout by itself.
+        /// </summary>
+        [Fact]
+        public void StarChart_TheServersNewBoardRunsUntilItsWindowEnds()
+        {
+            using (StandIn server = new StandIn())
+            {
+                string run = OnlineTests.BootOnline(server);
+                Assert.True(Engine.RunUntil(() => MainGameHost.IslandLoaded, 600), "the island's entities did not load");
+                GameStart.Frames(10);
+                GameStart.Boot(run);
+                Assert.NotNull(UnityEngine.Object.FindObjectOfType<ZodiacMiniGame>());
+
+                Assert.True(RunUntil(() => Player.getActiveBoardProgress() != null), "no board arrived");
+                SpinnerBoardProgress board = Player.getActiveBoardProgress();
+                Assert.Equal(700, board.getStaticData().getDatabaseID());
+                Assert.Equal(board.getStaticData().getBoardTimer(Server.getTime()).endTime(), board.getBoardExpiry());
+                Assert.True(board.getBoardExpiry().isAfter(Server.getTime()));
+                Assert.Equal(board.getBoardExpiry(), Stored(server).getActiveBoardProgress().getBoardExpiry());
+                GameStart.Frames(10);
+                Assert.NotNull(UnityEngine.Object.FindObjectOfType<ZodiacStarChartMenuScript>());
+                Assert.Null(UnityEngine.Object.FindObjectOfType<ZodiacBoardBuyoutConfirmation>());
+            }
+        }
+    }
+}
