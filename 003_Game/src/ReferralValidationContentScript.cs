@@ -17,7 +17,7 @@ public class ReferralValidationContentScript : MonoBehaviour
 	private string code;
 
 	/// <summary>
-	/// Asks the server what the code gives; the spinner runs until its answer
+	/// Asks the server what the code gives, at once; the spinner runs until its answer
 	/// (ResponseRedemptionCodeCheck) arrives.
 	/// </summary>
 	public void ValidateCode(string code)
@@ -32,6 +32,7 @@ public class ReferralValidationContentScript : MonoBehaviour
 		loadingSpinner.SetActive(true);
 		GameServerState.Instance.CodeEntryResponseReceived += ValidationComplete;
 		GameServerState.Instance.commandExecute(command);
+		GameServerState.Instance.internalForceCommandsNow();
 	}
 
 	/// <summary>

@@ -171,7 +171,8 @@ namespace UnityIAP
 
         /// <summary>
         /// A rejected receipt the server marks for deletion is dropped from the store; any other
-        /// stays pending and is verified again on the next start.
+        /// stays pending and is verified again on the next start. The menu shows the server's
+        /// message on its failure panel.
         /// </summary>
         public override void onFailedPurchase(string receipt, string message, bool delete)
         {
@@ -181,7 +182,6 @@ namespace UnityIAP
                 controller.ConfirmPendingPurchase(product);
             }
             if (menu != null) menu.setFailure(message);
-            if (menu != null) menu.setBlockerEnabled(false, false, string.Empty);
             purchaseLock = false;
         }
 

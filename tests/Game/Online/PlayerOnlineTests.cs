@@ -8,6 +8,7 @@ using Game.Shared.Command;
 using GameServerStandIn;
 using javax.json;
 using UnityEngine;
+using UnityIAP;
 using Xunit;
 using StandIn = GameTests.OnlineTests.StandIn;
 
@@ -190,6 +191,126 @@ namespace GameTests
                 GameStart.Frames(10);
                 Assert.NotNull(UnityEngine.Object.FindObjectOfType<ZodiacStarChartMenuScript>());
                 Assert.Null(UnityEngine.Object.FindObjectOfType<ZodiacBoardBuyoutConfirmation>());
+            }
+        }
+
+        // ---- 22 purchases ----
+
+        /// <summary>
+        /// A receipt sent for verification from the diamond store (the billing stand-in makes
+        /// none, as PlayerTests' unpaid purchase shows): no store took a payment, so the server
+        /// verifies none; the store shows the failure and nothing is granted.
+        /// </summary>
+        [Fact]
+        public void Purchase_TheServerVerifiesNoReceipt_TheStoreShowsTheFailureAndNothingIsGranted()
+        {
+            using (StandIn server = new StandIn())
+            {
+                OnlineTests.BootOnline(server);
+                long diamonds = Diamonds(Player);
+                HUDScript.ShowDiamondIAPStatic();
+                IAPMenuScript menu = UIManager.Instance.TopMenu().GetComponent<IAPMenuScript>();
+
+                PurchasableItem pack = IAPHandler.Instance.getItems(GameServerStateBase.DiamondsID()).Single(p => p.Id == "diamonds_small");
+                ClientGameMakePurchase purchase = new ClientGameMakePurchase(Server.getTime(), Server.getPlayerUserID(), pack);
+                GameVerifyPurchase verify = Server.verifyPurchase("{\"fake\":true}", purchase, "android");
+                Server.applyOffer(verify, Server.findBestOffer(verify));
+                Assert.True(Server.isValidCommand(verify, true));
+                Server.commandExecute(verify);
+
+                Assert.True(RunUntil(() => menu.failure.activeInHierarchy), "the store showed no failure");
+                Assert.Equal(UnityCommon.Singleton.SingletonBehaviour<SOLVEDEXLocalization>.Instance.getString("PURCHASE_FAILED_MESSAGE"), menu.failure.GetComponentInChildren<UILabel>().text);
+                Assert.Equal(diamonds, Diamonds(Player));
+                Assert.Equal(diamonds, Diamonds(Stored(server)));
+                Assert.Empty(Stored(server).mailbox.mail);
+            }
+        }
+
+        // ---- 29 referral codes ----
+
+        static SubmitReferralMenuScript SubmitReferral(string code)
+        {
+            OpenOptions().ShowReferralSubmission();
+            GameStart.Frames(2);
+            SubmitReferralMenuScript referral = UIManager.Instance.TopMenu().GetComponent<SubmitReferralMenuScript>();
+            referral.referralContent.input.value = code;
+            referral.referralContent.SubmitReferral();
+            return referral;
+        }
+
+        /// <summary>
+        /// A second player enters the first one's friend code: the server knows it and lists the
+        /// referral's gifts (kept in its folder), the code is redeemed and the gifts arrive as a
+        /// mail; a code no player holds is refused.
+        /// </summary>
+        [Fact]
+        public void Referral_AnotherPlayersFriendCodeGivesItsGiftsByMail_AnUnknownCodeIsRefused()
+        {
+            using (StandIn server = new StandIn())
+            {
+                OnlineTests.BootOnline(server);
+                string code = Player.getFriendCode();
+                string run = OnlineTests.BootOnline(server);
+                Assert.NotEqual(code, Player.getFriendCode());
+                Directory.CreateDirectory(Path.Combine(server.accounts, "referral"));
+                File.WriteAllText(Path.Combine(server.accounts, "referral", "gifts.json"), "{\"gifts\": [[1, 250]]}");
+
+                SubmitReferralMenuScript referral = SubmitReferral(code);
+                Assert.False(referral.referralContent.gameObject.activeSelf);
+                Assert.True(referral.blocker.enabled);
+                ReferralValidationContentScript validation = referral.validationContent.GetComponent<ReferralValidationContentScript>();
+                Assert.True(validation.loadingSpinner.activeSelf);
+                Assert.True(RunUntil(() => !validation.loadingSpinner.activeSelf), "the server did not answer the code");
+                Assert.Equal("+250", validation.rewardPanel.GetComponentInChildren<UILabel>().text);
+                referral.CloseMenu();
+                GameStart.Frames(2);
+
+                referral = SubmitReferral("NOSUCHCODE");
+                Assert.True(RunUntil(() => TopNotification() != null), "the unknown code was not refused");
+                Assert.Equal("ERROR_UNKNOWN_FAILURE", TopNotification());
+                GameStart.Frames(2);
+                Assert.True(referral == null, "the referral menu stayed open");
+
+                // The next start sends the redeem.
+                GameStart.Boot(run);
+                Assert.True(RunUntil(() => Stored(server).mailbox.containsMailWithID("referral-" + code)), "the gifts were not mailed");
+                MailSystem.Attachment gift = Stored(server).mailbox["referral-" + code].attachments.Single().Value;
+                Assert.Equal(new[] { 1, 250 }, new[] { gift.dbId, gift.amount });
+            }
+        }
+
+        // ---- 34 logout ----
+
+        /// <summary>
+        /// The options' logout and its confirmation: the server's answer finishes the logout and
+        /// the start screen's login button comes back; logging in again opens the same account.
+        /// </summary>
+        [Fact]
+        public void Logout_TheServersAnswerLogsOut_AndTheLoginButtonSignsInAgain()
+        {
+            using (StandIn server = new StandIn())
+            {
+                OnlineTests.BootOnline(server);
+                string userGameId = SOLVEDEXAuth.Instance.UserGameId;
+                string userId = Player.getUserId();
+
+                OpenOptions().Logout();
+                UIManager.Instance.TopMenu().GetComponent<ConfirmationScript>().Confirm();
+                Assert.StartsWith("menu_popup_logging_out", UIManager.Instance.TopMenu().name);
+
+                GameStartLoadScreen screen = null;
+                Assert.True(RunUntil(() => (screen = UnityEngine.Object.FindObjectOfType<GameStartLoadScreen>()) != null && screen.LoginButton.activeSelf), "the login button did not come back");
+                Assert.False(SOLVEDEXAuth.Instance.IsLoggedIn);
+                Assert.True(SOLVEDEXAuth.Instance.isLoggedOut());
+
+                bool loaded = false;
+                System.Action onLoaded = delegate { loaded = true; };
+                GameStartLoadScreen.onGameStartLoadComplete += onLoaded;
+                screen.login();
+                Assert.True(Engine.RunUntil(() => loaded, GameStart.MaxFrames));
+                GameStartLoadScreen.onGameStartLoadComplete -= onLoaded;
+                Assert.Equal(userGameId, SOLVEDEXAuth.Instance.UserGameId);
+                Assert.Equal(userId, Player.getUserId());
             }
         }
     }

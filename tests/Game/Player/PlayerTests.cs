@@ -385,48 +385,5 @@ namespace GameTests
 
             Assert.Equal(enabled, referral.referralContent.submitButton.isEnabled);
         }
-
-        /// <summary>
-        /// Submitting shows the validation view and asks the server about the code; its answer
-        /// (ResponseRedemptionCodeCheck) lists the rewards and the code is redeemed, or gives
-        /// nothing for an unknown code, which is refused.
-        /// </summary>
-        [Theory]
-        [InlineData("[[1, 100]]")]
-        [InlineData("[]")]
-        public void Referral_ValidationShowsTheRewardsOrRefusesAnUnknownCode(string gifts)
-        {
-            GameStart.Boot();
-            SubmitReferralMenuScript referral = OpenReferral();
-            referral.referralContent.input.value = "FRIEND42";
-            System.Collections.Generic.List<int> sent = new System.Collections.Generic.List<int>();
-            Server.CommandExecuted += delegate(ServerCommand command) { sent.Add(command.commandType()); };
-
-            referral.referralContent.SubmitReferral();
-
-            Assert.False(referral.referralContent.gameObject.activeSelf);
-            Assert.True(referral.validationContent.activeSelf);
-            Assert.True(referral.blocker.enabled);
-            ReferralValidationContentScript validation = referral.validationContent.GetComponent<ReferralValidationContentScript>();
-            Assert.True(validation.loadingSpinner.activeSelf);
-            Assert.Equal(new[] { ServerRedemptionCodeCheck.commandCode }, sent);
-
-            Server.commandExecute(ServerCommandQueue.internalCreateCommand(javax.json.JsonReader.createReader(
-                "{\"command\": 613, \"when\": " + Server.getTime().getLong() + ", \"redemption_code\": \"FRIEND42\", \"dataFormat\": 0, \"gifts\": " + gifts + "}").readObject()));
-
-            Assert.False(validation.loadingSpinner.activeSelf);
-            if (gifts == "[]")
-            {
-                Assert.Equal("ERROR_UNKNOWN_FAILURE", TopNotification());
-                GameStart.Frames(2);
-                Assert.True(referral == null, "the referral menu stayed open");
-                Assert.DoesNotContain(ServerRedemptionCode.commandCode, sent);
-            }
-            else
-            {
-                Assert.Equal("+100", validation.rewardPanel.GetComponentInChildren<UILabel>().text);
-                Assert.Contains(ServerRedemptionCode.commandCode, sent);
-            }
-        }
     }
 }

@@ -141,23 +141,8 @@ namespace GameTests
             options.Logout();
             UIManager.Instance.TopMenu().GetComponent<ConfirmationScript>().Confirm();
             GameStart.Frames(3);
+            // The server's answer finishes the logout (PlayerOnlineTests); offline none comes.
             Assert.StartsWith("menu_popup_logging_out", UIManager.Instance.TopMenu().name);
-
-            // The server's answer to the logout (ClientResponseGameLogout) sets this flag.
-            GameServerState.Instance.requiresLogout = true;
-            GameStart.Frames(30);
-            Assert.False(SOLVEDEXAuth.Instance.IsLoggedIn);
-            Assert.True(SOLVEDEXAuth.Instance.isLoggedOut());
-            GameStartLoadScreen screen = UnityEngine.Object.FindObjectOfType<GameStartLoadScreen>();
-            Assert.True(screen.LoginButton.activeSelf);
-
-            bool loaded = false;
-            System.Action onLoaded = delegate { loaded = true; };
-            GameStartLoadScreen.onGameStartLoadComplete += onLoaded;
-            screen.login();
-            Assert.True(Engine.RunUntil(() => loaded, GameStart.MaxFrames));
-            GameStartLoadScreen.onGameStartLoadComplete -= onLoaded;
-            Assert.Equal(userGameId, SOLVEDEXAuth.Instance.UserGameId);
         }
 
         /// <summary>
