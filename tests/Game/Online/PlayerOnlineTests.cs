@@ -6,7 +6,6 @@ using Game;
 using Game.Shared;
 using Game.Shared.Command;
 using GameServerStandIn;
-using javax.json;
 using UnityEngine;
 using UnityIAP;
 using Xunit;
@@ -110,6 +109,10 @@ namespace GameTests
 
         // ---- 32 admin presets ----
 
+        /// <summary>
+        /// The popup's request answers with the preset the server holds, which becomes the player
+        /// on the client and the server; a name it does not hold shows the server's error.
+        /// </summary>
         [Fact]
         public void AdminPreset_TheServersPresetBecomesThePlayer_AnUnknownOneShowsTheServersError()
         {
