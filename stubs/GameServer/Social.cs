@@ -1,0 +1,292 @@
+// Stand-in for the game server's social answers: the mailbox, friends and visits, the airship
+// leaderboards, the top islands and a friend's airship help. What one player's answer reads of
+// another comes from the stored accounts (their states); the friend lists, which the player's state
+// does not keep, are kept as friends/USER.json in the accounts folder (the friends as the client
+// reads them). No airship order is made here: the shared code has no maker for one.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Game;
+using Game.Shared;
+using Game.Shared.Command;
+using javax.json;
+using MailSystem;
+using Market;
+
+namespace GameServerStandIn
+{
+    public partial class GameServer
+    {
+        const int LEADERBOARD_LIMIT = 100;
+
+        partial void AddSocialAnswers()
+        {
+            commandAnswers.Add(GameMailRefresh.commandCode, (account, command) => Mail(account, null));
+            commandAnswers.Add(GameMailDelete.commandCode, (account, command) => Mail(account, command.toJson().getString("mail")));
+            commandAnswers.Add(GameGetFriends.commandCode, (account, command) => Friends(account, null, false));
+            commandAnswers.Add(GameAddFriend.commandCode, AddFriend);
+            commandAnswers.Add(GameRemoveFriend.commandCode, (account, command) => Friends(account, command.toJson().getString("friend"), null));
+            commandAnswers.Add(GameSetFavoriteFriend.commandCode, (account, command) => Friends(account, command.toJson().getString("friend"), command.toJson().getBoolean("is_favorite")));
+            commandAnswers.Add(GameVisitFriend.commandCode, VisitFriend);
+            commandAnswers.Add(GameLeaderboardView.commandCode, Leaderboards);
+            commandAnswers.Add(GameIslandLeaderboardView.commandCode, IslandLeaderboard);
+            commandAnswers.Add(GameOrderHelpFriend.commandCode, HelpFriend);
+        }
+
+        /// <summary>
+        /// The stored mailbox (320); a deleted mail is left out of it, and the answer, applied to
+        /// the stored state as to the client's, takes it away.
+        /// </summary>
+        ServerCommand Mail(Account account, string deleted)
+        {
+            JsonObject json = Player(account.state).mailbox.toJson();
+            ArrayList mail = json.getJsonArray("mail").obj;
+            mail.Remove(mail.Cast<Hashtable>().FirstOrDefault(m => (string)m["key"] == deleted));
+            return AsClient(new ResponseMailRefresh(new Mailbox(rules.getDataFormatVersion(), json), rules.getTime()));
+        }
+
+        /// <summary>
+        /// The friend list (405), each friend as their stored account shows them now; a removed
+        /// friend (favourite null) or a favourite's change is stored first.
+        /// </summary>
+        ServerCommand Friends(Account account, string changed, bool? favourite)
+        {
+            List<JsonObject> stored = StoredFriends(account);
+            stored.RemoveAll(f => f.getString(PlayerInfoBase.USER_ID_KEY) == changed && favourite == null);
+            foreach (JsonObject friend in stored.Where(f => f.getString(PlayerInfoBase.USER_ID_KEY) == changed))
+            {
+                friend.obj["is_favorite"] = favourite.Value;
+            }
+            if (changed != null)
+            {
+                SaveFriends(account, stored);
+            }
+            Dictionary<string, JsonObject> states = StoredStates(account).ToDictionary(s => UserOf(s), s => s);
+            SortedDictionary<string, Friend> friends = new SortedDictionary<string, Friend>();
+            foreach (JsonObject friend in stored.Where(f => states.ContainsKey(f.getString(PlayerInfoBase.USER_ID_KEY))))
+            {
+                friends.Add(friend.getString(PlayerInfoBase.USER_ID_KEY), FriendOf(states[friend.getString(PlayerInfoBase.USER_ID_KEY)], friend.getBoolean("is_favorite")));
+            }
+            return AsClient(new ResponseGetFriends(friends, rules.getTime()));
+        }
+
+        /// <summary>
+        /// The player whose friend code was typed (401), kept in the friend list; an unknown code
+        /// (or the player's own) answers without a friend, which the client shows as refused.
+        /// </summary>
+        ServerCommand AddFriend(Account account, ServerCommand command)
+        {
+            string code = command.toJson().getString("friend");
+            JsonObject state = StoredStates(account).FirstOrDefault(s => UserOf(s) != account.userId && InfoOf(s).getString("friend_code") == code);
+            Friend friend = state == null ? null : FriendOf(state, false);
+            List<JsonObject> stored = StoredFriends(account);
+            if (friend != null && !stored.Any(f => f.getString(PlayerInfoBase.USER_ID_KEY) == friend.getUserId()))
+            {
+                stored.Add(friend.toJson());
+                SaveFriends(account, stored);
+            }
+            return AsClient(new ResponseAddFriend(friend, rules.getTime()));
+        }
+
+        /// <summary>
+        /// The friend's state for the visit (407): an unknown player is an error, an island the
+        /// friend has not got is empty.
+        /// </summary>
+        ServerCommand VisitFriend(Account account, ServerCommand command)
+        {
+            JsonObject json = command.toJson();
+            int island = json.getInt("island");
+            JsonObject state = StoredStates(account).FirstOrDefault(s => json.containsKey("friend") && UserOf(s) == json.getString("friend"));
+            PlayerState friend = state == null ? null : Player(state);
+            ResponseVisitFriend visit = new ResponseVisitFriend(friend, island, rules.getTime());
+            visit.setResult(friend == null ? VisitResult.INVALID_ID : friend.hasIsland(island) ? VisitResult.SUCCESS : VisitResult.NO_PASS_ID);
+            return AsClient(visit);
+        }
+
+        /// <summary>
+        /// The four airship boards (1713): the stored players ranked by the tickets they hold.
+        /// </summary>
+        ServerCommand Leaderboards(Account account, ServerCommand command)
+        {
+            PlayerStateStatic statics = rules.getStaticData().getPlayerStaticState();
+            Func<EntityStatic, string, LeaderboardData> board = (ticket, name) =>
+            {
+                LeaderboardData data = new LeaderboardData(name, LEADERBOARD_LIMIT);
+                foreach (JsonObject state in StoredStates(account))
+                {
+                    PlayerState player = Player(state);
+                    PlayerInfo info = player.getInfo();
+                    info.setAirshipShippingTickets(Tickets(player, statics.getAirshipShippingTicket()));
+                    info.setAirshipAssistTickets(Tickets(player, statics.getAirshipAssistTicket()));
+                    info.setMonthlyShippingTickets(Tickets(player, statics.getAirshipShippingTicketMonthly()));
+                    info.setMonthlyAssistTickets(Tickets(player, statics.getAirshipAssistTicketMonthly()));
+                    data.entries.Add(new LeaderboardDataBase.Entry(player.getUserId(), string.Empty, (int)Tickets(player, ticket)) { player = info });
+                }
+                return Ranked(data, account.userId);
+            };
+            return AsClient(new ResponseLeaderboardView_v2(board(statics.getAirshipShippingTicket(), "shipping"), board(statics.getAirshipAssistTicket(), "assist"),
+                board(statics.getAirshipShippingTicketMonthly(), "shipping_monthly"), board(statics.getAirshipAssistTicketMonthly(), "assist_monthly"), rules.getTime()));
+        }
+
+        /// <summary>
+        /// The top islands of this week (1712): the votes in the stored players' voter boxes,
+        /// tallied by island owner and island; the name ends in the week's start.
+        /// </summary>
+        ServerCommand IslandLeaderboard(Account account, ServerCommand command)
+        {
+            JsonObject json = command.toJson();
+            int island = json.containsKey("island") ? json.getInt("island") : -1;
+            DateTime now = DateTimeOffset.FromUnixTimeMilliseconds(rules.getTime().getLong()).UtcDateTime;
+            DateTime week = now.Date.AddDays(-(((int)now.DayOfWeek + 6) % 7));
+            LeaderboardData data = new LeaderboardData("top_islands_" + new DateTimeOffset(week, TimeSpan.Zero).ToUnixTimeMilliseconds(), LEADERBOARD_LIMIT);
+            List<JsonObject> states = StoredStates(account);
+            Dictionary<string, int> votes = new Dictionary<string, int>();
+            foreach (JsonObject state in states)
+            {
+                JsonArray box = Player(state).getVoterBox().toJson().getJsonArray("votes");
+                for (int i = 0; i < box.size(); i += 2)
+                {
+                    if (island == -1 || box.getInt(i + 1) == island)
+                    {
+                        string key = box.getString(i) + "_" + box.getInt(i + 1);
+                        votes[key] = votes.TryGetValue(key, out int count) ? count + 1 : 1;
+                    }
+                }
+            }
+            foreach (KeyValuePair<string, int> tally in votes)
+            {
+                string owner = tally.Key.Substring(0, tally.Key.LastIndexOf('_'));
+                JsonObject state = states.FirstOrDefault(s => UserOf(s) == owner);
+                if (state != null)
+                {
+                    data.entries.Add(new LeaderboardDataBase.Entry(owner, tally.Key.Substring(owner.Length + 1), tally.Value) { player = Player(state).getInfo() });
+                }
+            }
+            return AsClient(new ResponseIslandLeaderboardView(rules.getTime(), Ranked(data, account.userId)));
+        }
+
+        /// <summary>
+        /// A friend's airship help (1407): the requester's request, unhelped, is marked helped by
+        /// this player in the requester's stored market, and the helper gets the request's reward;
+        /// one already helped (or gone) gives the items back.
+        /// </summary>
+        ServerCommand HelpFriend(Account account, ServerCommand command)
+        {
+            JsonObject json = command.toJson();
+            int slot = json.getInt("slot");
+            string file = StoredFiles().FirstOrDefault(f => UserOf(Stored(f).getJsonObject("state")) == json.getString("user"));
+            JsonObject requesterAccount = file == null ? null : Stored(file);
+            PlayerState requester = requesterAccount == null ? null : Player(requesterAccount.getJsonObject("state"));
+            MarketListing request;
+            if (requester == null || !requester.getMarket().boatRequests.TryGetValue(slot, out request) || requester.getMarket().boatAssists.ContainsKey(slot))
+            {
+                return AsClient(new ResponseOrderHelpFriend(rules.getTime(), json.getInt("item"), json.getInt("count"), 0));
+            }
+            PlayerState helper = Player(account.state);
+            requester.getMarket().boatAssists[slot] = new MarketSoldData(helper.getDisplayName(), slot, helper.getFacebookId());
+            requesterAccount.obj["state"] = requester.toJson().obj;
+            File.WriteAllText(file, requesterAccount.toString());
+            return AsClient(new ResponseOrderHelpFriend(rules.getTime(), request.itemId, request.count, request.price));
+        }
+
+        /// <summary>
+        /// The answer as the client re-creates it from its JSON (the client's own class for that
+        /// command), so the stored state takes it as the client's state does.
+        /// </summary>
+        static ServerCommand AsClient(ServerCommand response)
+        {
+            ServerCommandQueue queue = new ServerCommandQueue();
+            queue.Add(response);
+            return new ServerCommandQueue(queue.toJson()).commands()[0];
+        }
+
+        /// <summary>
+        /// The board's entries by score, highest first, with the asking player's rank and score.
+        /// </summary>
+        static LeaderboardData Ranked(LeaderboardData data, string userId)
+        {
+            data.entries = data.entries.OrderByDescending(e => e.score).ThenBy(e => e.userId).Take(data.limit).ToList();
+            int rank = data.entries.FindIndex(e => e.userId == userId);
+            data.playerRank = rank < 0 ? -1 : rank + 1;
+            data.playerScore = rank < 0 ? -1 : data.entries[rank].score;
+            return data;
+        }
+
+        static long Tickets(PlayerState player, EntityStatic ticket)
+        {
+            return ticket == null ? 0 : player.getInventory().count(ticket.getDatabaseID());
+        }
+
+        PlayerState Player(JsonObject state)
+        {
+            return new PlayerState(rules.getClientVersion(), state);
+        }
+
+        static JsonObject InfoOf(JsonObject state)
+        {
+            return state.getJsonObject(PlayerStateBase.PLAYER_INFO_KEY);
+        }
+
+        static string UserOf(JsonObject state)
+        {
+            return InfoOf(state).getString(PlayerInfoBase.USER_ID_KEY);
+        }
+
+        /// <summary>
+        /// A friend as the client reads one: the player's info with the favourite mark.
+        /// </summary>
+        static Friend FriendOf(JsonObject state, bool favourite)
+        {
+            JsonObject json = JsonReader.createReader(InfoOf(state).toString()).readObject();
+            json.obj["is_favorite"] = favourite;
+            return new Friend(json);
+        }
+
+        IEnumerable<string> StoredFiles()
+        {
+            return Directory.GetFiles(accounts.Folder, "*.json");
+        }
+
+        static JsonObject Stored(string file)
+        {
+            return JsonReader.createReader(File.ReadAllText(file)).readObject();
+        }
+
+        /// <summary>
+        /// Every stored player's state; the asking account's is the one being answered.
+        /// </summary>
+        List<JsonObject> StoredStates(Account account)
+        {
+            return StoredFiles().Select(f => Stored(f).getJsonObject("state")).Where(s => UserOf(s) != account.userId).Append(account.state).ToList();
+        }
+
+        string FriendsFile(Account account)
+        {
+            return Path.Combine(accounts.Folder, "friends", account.userId + ".json");
+        }
+
+        List<JsonObject> StoredFriends(Account account)
+        {
+            List<JsonObject> friends = new List<JsonObject>();
+            if (File.Exists(FriendsFile(account)))
+            {
+                JsonArray json = JsonReader.createReader(File.ReadAllText(FriendsFile(account))).readArray();
+                for (int i = 0; i < json.size(); i++)
+                {
+                    friends.Add(json.getJsonObject(i));
+                }
+            }
+            return friends;
+        }
+
+        void SaveFriends(Account account, List<JsonObject> friends)
+        {
+            JsonArrayBuilder json = GameServerState.getJsonFactory().createArrayBuilder();
+            friends.ForEach(f => json.add(f));
+            Directory.CreateDirectory(Path.GetDirectoryName(FriendsFile(account)));
+            File.WriteAllText(FriendsFile(account), json.build().toString());
+        }
+    }
+}
