@@ -36,15 +36,18 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// The stored mailbox (320); a deleted mail is left out of it, and the answer, applied to
-        /// the stored state as to the client's, takes it away.
+        /// The stored mailbox (320), without a deleted mail: it is taken out of the stored state,
+        /// and the answer takes it out of the client's.
         /// </summary>
         ServerCommand Mail(Account account, string deleted)
         {
-            JsonObject json = Player(account.state).mailbox.toJson();
+            PlayerState player = Player(account.state);
+            JsonObject json = player.mailbox.toJson();
             ArrayList mail = json.getJsonArray("mail").obj;
             mail.Remove(mail.Cast<Hashtable>().FirstOrDefault(m => (string)m["key"] == deleted));
-            return AsClient(new ResponseMailRefresh(new Mailbox(rules.getDataFormatVersion(), json), rules.getTime()));
+            player.setMailBox(new Mailbox(rules.getDataFormatVersion(), json));
+            account.state = player.toJson();
+            return AsClient(new ResponseMailRefresh(player.mailbox, rules.getTime()));
         }
 
         /// <summary>
@@ -203,13 +206,14 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// The board's entries by score, highest first, with the asking player's rank and score.
+        /// The board's entries by score, highest first, with the asking player's rank (counted from
+        /// 0, as the client shows it) and score; -1 for both when not on the board.
         /// </summary>
         static LeaderboardData Ranked(LeaderboardData data, string userId)
         {
             data.entries = data.entries.OrderByDescending(e => e.score).ThenBy(e => e.userId).Take(data.limit).ToList();
             int rank = data.entries.FindIndex(e => e.userId == userId);
-            data.playerRank = rank < 0 ? -1 : rank + 1;
+            data.playerRank = rank;
             data.playerScore = rank < 0 ? -1 : data.entries[rank].score;
             return data;
         }

@@ -1,6 +1,9 @@
+using System.IO;
 using System.Linq;
 using Game;
 using Game.Shared;
+using Game.Shared.Command;
+using javax.json;
 using UnityEngine;
 using Xunit;
 
@@ -27,6 +30,31 @@ namespace GameTests
             OnlineTests.BootOnline(server);
             Assert.True(Engine.RunUntil(() => MainGameHost.IslandLoaded, 600), "the island's entities did not load");
             return Object.FindObjectOfType<Grid>();
+        }
+
+        /// <summary>
+        /// The player's state as the server holds it.
+        /// </summary>
+        static PlayerState Stored(OnlineTests.StandIn server)
+        {
+            JsonObject account = Directory.GetFiles(server.accounts, "*.json").Select(f => JsonReader.createReader(File.ReadAllText(f)).readObject())
+                .Single(a => a.getString("user") == Player.getUserId());
+            return new PlayerState(GameServerState.Instance.getClientVersion(), account.getJsonObject("state"));
+        }
+
+        /// <summary>
+        /// Loads the player's stored state with a change, as an admin's preset that the
+        /// load-preset popup loads.
+        /// </summary>
+        static void LoadPreset(OnlineTests.StandIn server, System.Action<PlayerState> change)
+        {
+            PlayerState preset = Stored(server);
+            change(preset);
+            Directory.CreateDirectory(Path.Combine(server.accounts, "presets"));
+            File.WriteAllText(Path.Combine(server.accounts, "presets", "test.json"), preset.toJson().toString());
+            LoadPresetPopup load = UIManager.Instance.PushMenu("menu_load_preset").GetComponent<LoadPresetPopup>();
+            load.presetNameInput.label.text = "test";
+            load.LoadPreset();
         }
 
         /// <summary>
@@ -127,6 +155,77 @@ namespace GameTests
                 Assert.True(popup.addButton.isEnabled);
                 Assert.False(popup.loadingSpinner.activeSelf);
                 Assert.Empty(GameServerState.Instance.getLastViewedFriendsList());
+            }
+        }
+    
+        /// <summary>
+        /// Job 12: mail the player's stored mailbox holds (here an admin's gift, as a preset the
+        /// load-preset popup loads) is listed by the mailbox; once its Planks are collected,
+        /// deleting it takes it out of the stored mailbox, and the mailbox opened again is empty.
+        /// </summary>
+        [Fact]
+        public void Mailbox_ListsTheStoredMail_AndDeleteTakesItAway()
+        {
+            using (OnlineTests.StandIn server = new OnlineTests.StandIn())
+            {
+                Grid grid = NewPlayer(server);
+                LoadPreset(server, preset => preset.mailbox.addMail(new MailSystem.Mail(1, JsonReader.createReader("{\"key\":\"m1\",\"sender_id\":\"admin\","
+                    + "\"sender_name\":\"Admin\",\"message\":\"Gift\",\"title\":\"Hello\",\"auto_collect\":false,\"collected\":false,\"start_time\":0,\"end_time\":0,"
+                    + "\"viewed\":false,\"platform\":0,\"entities\":[{\"id\":\"a1\",\"dbId\":" + Social.Plank + ",\"amount\":3,\"num_collected\":0,\"level\":1,\"island\":0,"
+                    + "\"rewardId\":\"r1\"}]}").readObject())));
+                Assert.True(OnlineTests.RunUntil(() => Player.mailbox.containsMailWithID("m1"), 5), "the preset did not load");
+
+                Social.Tap(grid, Social.Mailbox);
+                MailboxMenuScript mailbox = Social.Top<MailboxMenuScript>();
+                Assert.True(OnlineTests.RunUntil(() => mailbox.mailList.grid.transform.childCount > 0, 5), "the mailbox did not arrive");
+                mailbox.mailList.grid.GetComponentsInChildren<MailEntryScript>(true).Single().OnButtonClick(true);
+                GameStart.Frames(2);
+                Social.Child<MailBoxAttachmentEntry>(mailbox.mailContents.attachmentGrid).SendMessage("OnClick");
+                Assert.Equal(3, Social.Count(Social.Plank));
+                mailbox.mailContents.ShowDeleteConfirmation();
+                Social.Top<ConfirmationScript>().Confirm();
+                GameStart.Frames(2);
+                Assert.Equal(0, mailbox.mailList.grid.transform.childCount);
+                UIManager.Instance.PopMenu();
+
+                Social.Tap(grid, Social.Mailbox);
+                mailbox = Social.Top<MailboxMenuScript>();
+                Assert.True(OnlineTests.RunUntil(() => !mailbox.mailList.loadingSpinner.activeSelf, 5), "the mailbox did not arrive");
+                Assert.True(mailbox.mailList.mailboxEmpty.gameObject.activeSelf);
+                Assert.False(Stored(server).mailbox.containsMailWithID("m1"));
+            }
+        }
+    
+        /// <summary>
+        /// Job 14: the airship dock's leaderboards button shows the boards the server ranks from
+        /// the stored players (here two, neither with tickets yet), with the player's own rank.
+        /// The player reaches the dock's level by an admin's preset with XP, then buys the dock.
+        /// </summary>
+        [Fact]
+        public void Leaderboards_RankTheStoredPlayers()
+        {
+            using (OnlineTests.StandIn server = new OnlineTests.StandIn())
+            {
+                NewPlayer(server);
+                string other = Player.getUserId();
+                NewPlayer(server);
+                LoadPreset(server, preset => preset.addItem(PlayerStateBase.InventoryType.Default, GameServerStateBase.XPID(), 500));
+                Assert.True(OnlineTests.RunUntil(() => Player.getLevel() == 3, 5), "the preset's XP did not level the player up");
+                GameEntityBuy dock = GameServerState.Instance.entityBuy_v2(Social.Dock, 1, 0, 16, 16, false);
+                Assert.Equal(ServerCommand.ValidationCode.SUCCESS, GameServerState.Instance.commandValidate(dock));
+                int built = GameServerState.Instance.specialExecute_v2(dock).getInstanceId();
+                GameStateManager.Instance.LoadIsland(1);
+                Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<Grid>() != null && Object.FindObjectOfType<Grid>().GridEntitiesLoaded
+                    && Object.FindObjectOfType<Grid>().IslandEntityMap.ContainsKey(built), 600), "the dock did not load");
+
+                Social.Tap(Object.FindObjectOfType<Grid>(), Social.Dock);
+                new ContextbarFunctions().ShowLeaderboards();
+                LeaderboardMenuScript boards = Social.Top<LeaderboardMenuScript>();
+                Assert.True(OnlineTests.RunUntil(() => !boards.rightSpinner.activeSelf, 5), "the leaderboards did not arrive");
+                string[] shippers = boards.topShipperGrid.GetComponentsInChildren<LeaderboardEntry>(true).Select(e => e.UserId).ToArray();
+                Assert.Equal(new[] { other, Player.getUserId() }.OrderBy(u => u), shippers);
+                Assert.Equal(2, boards.mostHelpfulGrid.transform.childCount);
+                Assert.Equal((System.Array.IndexOf(shippers, Player.getUserId()) + 1).ToString(), boards.shipperPlayerParent.GetComponentInChildren<LeaderboardEntry>().rankLabel.text);
             }
         }
     }
