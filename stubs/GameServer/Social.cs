@@ -25,10 +25,12 @@ namespace GameServerStandIn
         {
             commandAnswers.Add(GameMailRefresh.commandCode, (account, command) => Mail(account, null));
             commandAnswers.Add(GameMailDelete.commandCode, (account, command) => Mail(account, command.toJson().getString("mail")));
-            commandAnswers.Add(GameGetFriends.commandCode, (account, command) => Friends(account, null, false));
+            commandAnswers.Add(GameGetFriends.commandCode, (account, command) => Friends(account, null));
             commandAnswers.Add(GameAddFriend.commandCode, AddFriend);
-            commandAnswers.Add(GameRemoveFriend.commandCode, (account, command) => Friends(account, command.toJson().getString("friend"), null));
-            commandAnswers.Add(GameSetFavoriteFriend.commandCode, (account, command) => Friends(account, command.toJson().getString("friend"), command.toJson().getBoolean("is_favorite")));
+            commandAnswers.Add(GameRemoveFriend.commandCode, (account, command) => Friends(account, friends =>
+                friends.RemoveAll(f => f.getString(PlayerInfoBase.USER_ID_KEY) == command.toJson().getString("friend"))));
+            commandAnswers.Add(GameSetFavoriteFriend.commandCode, (account, command) => Friends(account, friends =>
+                friends.FindAll(f => f.getString(PlayerInfoBase.USER_ID_KEY) == command.toJson().getString("friend")).ForEach(f => f.obj["is_favorite"] = command.toJson().getBoolean("is_favorite"))));
             commandAnswers.Add(GameVisitFriend.commandCode, VisitFriend);
             commandAnswers.Add(GameLeaderboardView.commandCode, Leaderboards);
             commandAnswers.Add(GameIslandLeaderboardView.commandCode, IslandLeaderboard);
@@ -51,19 +53,15 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// The friend list (405), each friend as their stored account shows them now; a removed
-        /// friend (favourite null) or a favourite's change is stored first.
+        /// The friend list (405), each friend as their stored account shows them now; a change (a
+        /// friend removed, a favourite marked) is stored first.
         /// </summary>
-        ServerCommand Friends(Account account, string changed, bool? favourite)
+        ServerCommand Friends(Account account, Action<List<JsonObject>> change)
         {
             List<JsonObject> stored = StoredFriends(account);
-            stored.RemoveAll(f => f.getString(PlayerInfoBase.USER_ID_KEY) == changed && favourite == null);
-            foreach (JsonObject friend in stored.Where(f => f.getString(PlayerInfoBase.USER_ID_KEY) == changed))
+            if (change != null)
             {
-                friend.obj["is_favorite"] = favourite.Value;
-            }
-            if (changed != null)
-            {
+                change(stored);
                 SaveFriends(account, stored);
             }
             Dictionary<string, JsonObject> states = StoredStates(account).ToDictionary(s => UserOf(s), s => s);
@@ -114,19 +112,18 @@ namespace GameServerStandIn
         ServerCommand Leaderboards(Account account, ServerCommand command)
         {
             PlayerStateStatic statics = rules.getStaticData().getPlayerStaticState();
+            List<PlayerState> players = StoredStates(account).Select(Player).ToList();
+            foreach (PlayerState player in players)
+            {
+                player.getInfo().setAirshipShippingTickets(Tickets(player, statics.getAirshipShippingTicket()));
+                player.getInfo().setAirshipAssistTickets(Tickets(player, statics.getAirshipAssistTicket()));
+                player.getInfo().setMonthlyShippingTickets(Tickets(player, statics.getAirshipShippingTicketMonthly()));
+                player.getInfo().setMonthlyAssistTickets(Tickets(player, statics.getAirshipAssistTicketMonthly()));
+            }
             Func<EntityStatic, string, LeaderboardData> board = (ticket, name) =>
             {
                 LeaderboardData data = new LeaderboardData(name, LEADERBOARD_LIMIT);
-                foreach (JsonObject state in StoredStates(account))
-                {
-                    PlayerState player = Player(state);
-                    PlayerInfo info = player.getInfo();
-                    info.setAirshipShippingTickets(Tickets(player, statics.getAirshipShippingTicket()));
-                    info.setAirshipAssistTickets(Tickets(player, statics.getAirshipAssistTicket()));
-                    info.setMonthlyShippingTickets(Tickets(player, statics.getAirshipShippingTicketMonthly()));
-                    info.setMonthlyAssistTickets(Tickets(player, statics.getAirshipAssistTicketMonthly()));
-                    data.entries.Add(new LeaderboardDataBase.Entry(player.getUserId(), string.Empty, (int)Tickets(player, ticket)) { player = info });
-                }
+                data.entries = players.Select(p => new LeaderboardDataBase.Entry(p.getUserId(), string.Empty, (int)Tickets(p, ticket)) { player = p.getInfo() }).ToList();
                 return Ranked(data, account.userId);
             };
             return AsClient(new ResponseLeaderboardView_v2(board(statics.getAirshipShippingTicket(), "shipping"), board(statics.getAirshipAssistTicket(), "assist"),
@@ -144,29 +141,21 @@ namespace GameServerStandIn
             DateTime now = DateTimeOffset.FromUnixTimeMilliseconds(rules.getTime().getLong()).UtcDateTime;
             DateTime week = now.Date.AddDays(-(((int)now.DayOfWeek + 6) % 7));
             LeaderboardData data = new LeaderboardData("top_islands_" + new DateTimeOffset(week, TimeSpan.Zero).ToUnixTimeMilliseconds(), LEADERBOARD_LIMIT);
-            List<JsonObject> states = StoredStates(account);
-            Dictionary<string, int> votes = new Dictionary<string, int>();
-            foreach (JsonObject state in states)
+            Dictionary<string, PlayerState> players = StoredStates(account).Select(Player).ToDictionary(p => p.getUserId());
+            Dictionary<Tuple<string, int>, int> votes = new Dictionary<Tuple<string, int>, int>();
+            foreach (PlayerState voter in players.Values)
             {
-                JsonArray box = Player(state).getVoterBox().toJson().getJsonArray("votes");
+                JsonArray box = voter.getVoterBox().toJson().getJsonArray("votes");
                 for (int i = 0; i < box.size(); i += 2)
                 {
-                    if (island == -1 || box.getInt(i + 1) == island)
+                    Tuple<string, int> vote = Tuple.Create(box.getString(i), box.getInt(i + 1));
+                    if ((island == -1 || vote.Item2 == island) && players.ContainsKey(vote.Item1))
                     {
-                        string key = box.getString(i) + "_" + box.getInt(i + 1);
-                        votes[key] = votes.TryGetValue(key, out int count) ? count + 1 : 1;
+                        votes[vote] = votes.TryGetValue(vote, out int count) ? count + 1 : 1;
                     }
                 }
             }
-            foreach (KeyValuePair<string, int> tally in votes)
-            {
-                string owner = tally.Key.Substring(0, tally.Key.LastIndexOf('_'));
-                JsonObject state = states.FirstOrDefault(s => UserOf(s) == owner);
-                if (state != null)
-                {
-                    data.entries.Add(new LeaderboardDataBase.Entry(owner, tally.Key.Substring(owner.Length + 1), tally.Value) { player = Player(state).getInfo() });
-                }
-            }
+            data.entries = votes.Select(v => new LeaderboardDataBase.Entry(v.Key.Item1, v.Key.Item2.ToString(), v.Value) { player = players[v.Key.Item1].getInfo() }).ToList();
             return AsClient(new ResponseIslandLeaderboardView(rules.getTime(), Ranked(data, account.userId)));
         }
 

@@ -107,6 +107,7 @@ namespace GameTests
                 Assert.True(OnlineTests.RunUntil(() => UIManager.Instance.FindActiveMenuOfType<VisitingIslandMenuScript>() != null
                     && !UIManager.Instance.hud.contextbar_.IsDisabled(), 10), "the visit did not arrive");
                 Assert.Equal(friendId, GameServerState.Instance.getUIPlayer().getUserId());
+                Assert.Null(UIManager.Instance.FindActiveMenuOfType<LoadingIslandMenu>());
 
                 // The visiting context bar's rating button; then home by its home button.
                 UIManager.Instance.hud.contextbar_.GetComponentsInChildren<RateIslandAttachment>(true).Single().Like();
