@@ -136,7 +136,7 @@ namespace GameTests
                 Assert.Empty(OpenFriends().grid.GetComponentsInChildren<FriendEntry>());
             }
         }
-    
+
         /// <summary>
         /// A code no player has is refused: the popup shows the error and lets the player try
         /// again, and the list stays as it was.
@@ -158,7 +158,7 @@ namespace GameTests
                 Assert.Empty(GameServerState.Instance.getLastViewedFriendsList());
             }
         }
-    
+
         /// <summary>
         /// Job 12: mail the player's stored mailbox holds (here an admin's gift, as a preset the
         /// load-preset popup loads) is listed by the mailbox; once its Planks are collected,
@@ -196,7 +196,7 @@ namespace GameTests
                 Assert.False(Stored(server).mailbox.containsMailWithID("m1"));
             }
         }
-    
+
         /// <summary>
         /// Job 14: the airship dock's leaderboards button shows the boards the server ranks from
         /// the stored players (here two, neither with tickets yet), with the player's own rank.
