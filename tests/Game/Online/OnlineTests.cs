@@ -123,7 +123,7 @@ namespace GameTests
             }
         }
 
-        static string BootOnline(StandIn server)
+        internal static string BootOnline(StandIn server)
         {
             string run = GameStart.Boot();
             MainGameHost.PlayOnline(server.Port);
@@ -151,7 +151,7 @@ namespace GameTests
         /// Runs frames until cond holds or the seconds pass: the client's retries and the server's
         /// answers take real time.
         /// </summary>
-        static bool RunUntil(Func<bool> cond, int seconds)
+        internal static bool RunUntil(Func<bool> cond, int seconds)
         {
             Stopwatch clock = Stopwatch.StartNew();
             return Engine.RunUntil(() => cond() || clock.Elapsed.TotalSeconds > seconds, int.MaxValue) && cond();
@@ -160,10 +160,10 @@ namespace GameTests
         /// <summary>
         /// The stand-in's process, on a free loopback port, with its accounts in a new folder.
         /// </summary>
-        sealed class StandIn : IDisposable
+        internal sealed class StandIn : IDisposable
         {
             public readonly int Port;
-            readonly string accounts = Path.Combine(Path.GetTempPath(), "game-server-test-" + Guid.NewGuid().ToString("N"));
+            internal readonly string accounts = Path.Combine(Path.GetTempPath(), "game-server-test-" + Guid.NewGuid().ToString("N"));
             Process process;
 
             public StandIn()

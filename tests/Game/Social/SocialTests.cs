@@ -136,9 +136,9 @@ namespace GameTests
         /// <summary>
         /// Lists count Planks in slot through the sell screen at the lowest price: taps the empty
         /// slot, drops the Plank from the item strip onto the sell spot, sets the count and
-        /// presses finish.
+        /// presses finish; advertise ticks the newspaper toggle.
         /// </summary>
-        public static void Sell(MarketMenuUser market, int slot, int count, float price = 0f)
+        public static void Sell(MarketMenuUser market, int slot, int count, float price = 0f, bool advertise = false)
         {
             market.GetComponentsInChildren<MarketEntryUser>(true).First(e => e.name == "market_entry_00" + slot).SendMessage("OnClick");
             GameStart.Frames(30);
@@ -151,6 +151,7 @@ namespace GameTests
             sell.itemQuantity.SliderValueChanged();
             sell.costQuantity.slider.value = price;
             sell.costQuantity.SliderValueChanged();
+            sell.advertiseInMarket.value = advertise;
             sell.FinishProcess();
             GameStart.Frames(2);
         }

@@ -1,0 +1,195 @@
+using System;
+using System.IO;
+using System.Linq;
+using Game;
+using Game.Shared;
+using Game.Shared.Command;
+using javax.json;
+using Market;
+using UnityEngine;
+using Xunit;
+
+namespace GameTests
+{
+    /// <summary>
+    /// Job 10 online: markets through the game server stand-in. Two players share the test's run
+    /// folder: each has its own Persistent folder (its sign-in and saves), kept beside the run
+    /// folder while the other plays.
+    /// </summary>
+    [Collection("Engine")]
+    public class MarketTests
+    {
+        const int Plank = 20;
+        const int UpgradeCastle = 520;
+
+        static string playing;
+
+        static GameServerState Game
+        {
+            get { return GameServerState.Instance; }
+        }
+
+        static long Count(int item)
+        {
+            return Game.getActivePlayer().getInventory().count(item);
+        }
+
+        /// <summary>
+        /// The seller starts online with two Planks (bought with diamonds as the workshop's
+        /// buy-materials popup buys a recipe's missing ones) and lists them through its own
+        /// market's sell screen; the server holds the listing.
+        /// </summary>
+        static string SellerListsTwoPlanks(OnlineTests.StandIn server)
+        {
+            playing = "seller";
+#pragma warning disable 618
+            Production.Execute(new GameCraftBuyMissing(Game.getTime(), UpgradeCastle));
+#pragma warning restore 618
+            Assert.Equal(2, Count(Plank));
+            MarketMenuUser market = OwnMarket();
+            Social.Sell(market, 0, 2, 0f, true);
+            string seller = Game.getActivePlayer().getUserId();
+            Assert.True(OnlineTests.RunUntil(() => Stored(server, seller).getMarket().listings.ContainsKey(0), 5), "the server does not hold the listing");
+            return seller;
+        }
+
+        /// <summary>
+        /// Starts the game as the player: its Persistent folder becomes the run folder's, the last
+        /// player's is put beside it (a new player starts with none).
+        /// </summary>
+        static void PlayAs(string run, string player)
+        {
+            string persistent = Path.Combine(run, "Persistent");
+            Directory.Move(persistent, run + "-" + playing);
+            if (Directory.Exists(run + "-" + player))
+            {
+                Directory.Move(run + "-" + player, persistent);
+            }
+            playing = player;
+            GameStart.Boot(run);
+        }
+
+        static void DeletePutAside(string run)
+        {
+            foreach (string folder in Directory.GetDirectories(Path.GetDirectoryName(run), Path.GetFileName(run) + "-*"))
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        /// <summary>
+        /// The home island, once its objects stand: a player who has finished the tutorial starts
+        /// again on the star chart, and its go-home button leads there.
+        /// </summary>
+        static Grid Home()
+        {
+            GameStart.Frames(5);
+            ZodiacMiniGame chart = UnityEngine.Object.FindObjectOfType<ZodiacMiniGame>();
+            if (chart != null)
+            {
+                chart.GoHome();
+            }
+            Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<Grid>() != null && UnityEngine.Object.FindObjectOfType<Grid>().GridEntitiesLoaded, 600), "the island's entities did not load");
+            return UnityEngine.Object.FindObjectOfType<Grid>();
+        }
+
+        /// <summary>
+        /// The market stall's sell button: the player's own market, as the server holds it.
+        /// </summary>
+        static MarketMenuUser OwnMarket()
+        {
+            Social.Tap(Home(), Social.MarketStall);
+            Social.Top<MarketSelectionMenu>().SellButtonPressed();
+            MarketMenuUser market = Social.Top<MarketMenuUser>();
+            Assert.True(OnlineTests.RunUntil(() => !market.loadingSpinner.activeSelf, 5), "the own market did not come");
+            return market;
+        }
+
+        /// <summary>
+        /// The market stall's buy button: the newspaper, once the server's paper is laid out.
+        /// </summary>
+        static NewspaperEntry[] Newspaper()
+        {
+            Social.Tap(Home(), Social.MarketStall);
+            Social.Top<MarketSelectionMenu>().BuyButtonPressed();
+            NewspaperMenuScript paper = Social.Top<NewspaperMenuScript>();
+            Assert.True(OnlineTests.RunUntil(() => !paper.loadingWidget.activeSelf, 5), "the newspaper did not come");
+            return paper.pageGrid.GetComponentsInChildren<NewspaperEntry>(true);
+        }
+
+        static MarketEntryUser Entry(MarketMenuUser market, int slot)
+        {
+            return market.GetComponentsInChildren<MarketEntryUser>(true).Single(e => e.name == "market_entry_00" + slot);
+        }
+
+        /// <summary>
+        /// The user's player as the server holds it.
+        /// </summary>
+        static PlayerState Stored(OnlineTests.StandIn server, string user)
+        {
+            foreach (string file in Directory.GetFiles(server.accounts, "*.json"))
+            {
+                JsonObject account = JsonReader.createReader(File.ReadAllText(file)).readObject();
+                if (account.getString("user") == user)
+                {
+                    return new PlayerState(Game.getClientVersion(), account.getJsonObject("state"));
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// A lists two Planks; B (a new player) finds them in the newspaper, goes from the ad to
+        /// A's market and buys them there: the Planks are B's, the listing sold on the server.
+        /// A's next start shows the slot sold; a tap collects its price.
+        /// </summary>
+        [Fact]
+        public void ListedPlanks_AreBoughtByAnotherPlayerFromTheNewspaper_AndTheSellerCollects()
+        {
+            using (OnlineTests.StandIn server = new OnlineTests.StandIn())
+            {
+                string run = OnlineTests.BootOnline(server);
+                try
+                {
+                    string seller = SellerListsTwoPlanks(server);
+                    int price = Stored(server, seller).getMarket().listings[0].price;
+                    long sellerCoins = Count(GameServerStateBase.CoinsID());
+
+                    PlayAs(run, "buyer");
+                    Assert.NotEqual(seller, Game.getActivePlayer().getUserId());
+                    NewspaperEntry ad = Newspaper().Single(e => e.Listing.owner.user == seller);
+                    Assert.Equal(Plank, ad.Listing.listing.itemId);
+                    ad.SendMessage("OnClick");
+                    GameStart.Frames(2);
+                    ad.GetComponentInParent<NewspaperMenuScript>().GetComponentInChildren<NewspaperConfirmationPopup>().VisitMarket();
+                    MarketMenuUser market = Social.Top<MarketMenuUser>();
+                    Assert.True(OnlineTests.RunUntil(() => !market.loadingSpinner.activeSelf, 5), "the seller's market did not come");
+                    long coins = Count(GameServerStateBase.CoinsID());
+                    Entry(market, 0).SendMessage("OnClick");
+                    Social.Top<MarketBuyConfirmationScript>().Confirm();
+                    Assert.True(OnlineTests.RunUntil(() => Count(Plank) == 2, 5), "the Planks did not come");
+                    Assert.Equal(coins - price, Count(GameServerStateBase.CoinsID()));
+                    Assert.True(Stored(server, seller).getMarket().isSold(0));
+
+                    PlayAs(run, "seller");
+                    market = OwnMarket();
+                    Assert.True(market.GetComponentInChildren<MarketEntriesListUser>().CurrentPlayerMarket.isSold(0));
+                    Entry(market, 0).SendMessage("OnClick");
+                    Assert.Equal(sellerCoins + price, Count(GameServerStateBase.CoinsID()));
+                    Assert.False(Game.getActivePlayer().getMarket().listings.ContainsKey(0));
+
+                    // Opened again, the market asks the server, which gets the collect with it and pays it
+                    // from the sale it holds.
+                    market.CloseMenu();
+                    OwnMarket();
+                    Assert.True(OnlineTests.RunUntil(() => !Stored(server, seller).getMarket().listings.ContainsKey(0), 5), "the server's market keeps the sold listing");
+                    Assert.Equal(sellerCoins + price, Stored(server, seller).getInventory().count(GameServerStateBase.CoinsID()));
+                }
+                finally
+                {
+                    DeletePutAside(run);
+                }
+            }
+        }
+    }
+}
