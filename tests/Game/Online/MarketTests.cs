@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using Game;
 using Game.Shared;
 using Game.Shared.Command;
@@ -123,6 +125,26 @@ namespace GameTests
         }
 
         /// <summary>
+        /// A third player, on its own device, signs in and buys the listing first.
+        /// </summary>
+        static void AnotherPlayerBuys(OnlineTests.StandIn server, GameMarketBuy_v2 buy)
+        {
+            string token = Guid.NewGuid().ToString("N");
+            server.Login(token);
+            ServerCommandQueue queue = new ServerCommandQueue { sessionIndex = 1, sequenceIndex = 1 };
+            queue.Add(buy);
+            JsonArrayBuilder requests = GameServerState.getJsonFactory().createArrayBuilder().add(GameServerState.getJsonFactory().createObjectBuilder()
+                .add(GameServerStateBase.REQUEST_KEY, GameServerStateBase.REQUEST_SUBMIT_COMMANDS).add(GameServerStateBase.REQUEST_DATA_KEY, queue.toJson()));
+            using (HttpClient client = new HttpClient())
+            using (HttpRequestMessage message = new HttpRequestMessage(HttpMethod.Post, "http://127.0.0.1:" + server.Port + "/msm2rh"))
+            {
+                message.Headers.Add("Bearer", token);
+                message.Content = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>(GameServerStateBase.REQUEST_DATA_KEY, requests.build().toString()) });
+                Assert.Contains("\"type\":101", client.Send(message).Content.ReadAsStringAsync().Result);
+            }
+        }
+
+        /// <summary>
         /// The user's player as the server holds it.
         /// </summary>
         static PlayerState Stored(OnlineTests.StandIn server, string user)
@@ -184,6 +206,69 @@ namespace GameTests
                     OwnMarket();
                     Assert.True(OnlineTests.RunUntil(() => !Stored(server, seller).getMarket().listings.ContainsKey(0), 5), "the server's market keeps the sold listing");
                     Assert.Equal(sellerCoins + price, Stored(server, seller).getInventory().count(GameServerStateBase.CoinsID()));
+                }
+                finally
+                {
+                    DeletePutAside(run);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The modify screen's delist: the server takes the listing out of its market and gives
+        /// the Planks back for the delist cost; the market shown again has the slot empty.
+        /// </summary>
+        [Fact]
+        public void Delist_GivesThePlanksBackForTheDelistCost()
+        {
+            using (OnlineTests.StandIn server = new OnlineTests.StandIn())
+            {
+                OnlineTests.BootOnline(server);
+                string seller = SellerListsTwoPlanks(server);
+                MarketMenuUser market = Social.Top<MarketMenuUser>();
+                MarketListing listing = Game.getActivePlayer().getMarket().listings[0];
+                long coins = Count(GameServerStateBase.CoinsID());
+                Entry(market, 0).SendMessage("OnClick");
+                GameStart.Frames(30);
+
+                market.GetComponentsInChildren<ModifyListingManager>(true).Single().DelistItem();
+
+                Assert.True(OnlineTests.RunUntil(() => Count(Plank) == 2, 5), "the Planks did not come back");
+                Assert.Equal(coins - GameMarketDelist.buybackCoinCost(listing), Count(GameServerStateBase.CoinsID()));
+                Assert.True(OnlineTests.RunUntil(() => !Game.getActivePlayer().getMarket().listings.ContainsKey(0), 5), "the market still shows the listing");
+                Assert.False(Stored(server, seller).getMarket().listings.ContainsKey(0));
+                Assert.Equal(2, Stored(server, seller).getInventory().count(Plank));
+            }
+        }
+
+        /// <summary>
+        /// B has A's ad open in the newspaper when another player buys it: B's buy gets the price
+        /// back and the newspaper says it is sold.
+        /// </summary>
+        [Fact]
+        public void ListingAlreadySold_GivesThePriceBackAndSaysSo()
+        {
+            using (OnlineTests.StandIn server = new OnlineTests.StandIn())
+            {
+                string run = OnlineTests.BootOnline(server);
+                try
+                {
+                    string seller = SellerListsTwoPlanks(server);
+                    PlayAs(run, "buyer");
+                    NewspaperEntry ad = Newspaper().Single(e => e.Listing.owner.user == seller);
+                    ad.SendMessage("OnClick");
+                    GameStart.Frames(2);
+                    AnotherPlayerBuys(server, Game.marketBuy(ad.Listing));
+                    Assert.True(Stored(server, seller).getMarket().isSold(0));
+                    long coins = Count(GameServerStateBase.CoinsID());
+
+                    ad.GetComponentInParent<NewspaperMenuScript>().GetComponentInChildren<NewspaperConfirmationPopup>().BuyItem();
+
+                    Assert.True(OnlineTests.RunUntil(() => Social.Notification() != null, 5), "no answer came");
+                    Assert.Equal("NOTIFICATION_MARKET_ITEM_ALREADY_SOLD", Social.Notification());
+                    Assert.True(ad.Sold);
+                    Assert.True(OnlineTests.RunUntil(() => Count(GameServerStateBase.CoinsID()) == coins, 5), "the price did not come back");
+                    Assert.Equal(0, Count(Plank));
                 }
                 finally
                 {
