@@ -39,7 +39,7 @@ namespace GameTests
         /// <summary>
         /// The seller starts online with two Planks (bought with diamonds as the workshop's
         /// buy-materials popup buys a recipe's missing ones) and lists them through its own
-        /// market's sell screen; the server holds the listing.
+        /// market's sell screen; the server holds the listing, and the market is shown again.
         /// </summary>
         static string SellerListsTwoPlanks(OnlineTests.StandIn server)
         {
@@ -51,7 +51,7 @@ namespace GameTests
             MarketMenuUser market = OwnMarket();
             Social.Sell(market, 0, 2, 0f, true);
             string seller = Game.getActivePlayer().getUserId();
-            Assert.True(OnlineTests.RunUntil(() => Stored(server, seller).getMarket().listings.ContainsKey(0), 5), "the server does not hold the listing");
+            Assert.True(OnlineTests.RunUntil(() => Stored(server, seller).getMarket().listings.ContainsKey(0) && !market.loadingSpinner.activeSelf, 5), "the server does not hold the listing");
             return seller;
         }
 
