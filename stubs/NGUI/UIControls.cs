@@ -22,6 +22,17 @@ public class UIButton : UIButtonColor
 {
     bool mIsEnabled = true;
 
+    // What a prefab wires to the button; NGUI sends OnClick to the tapped object.
+    public List<EventDelegate> onClick = new List<EventDelegate>();
+
+    void OnClick()
+    {
+        if (isEnabled)
+        {
+            EventDelegate.Execute(onClick);
+        }
+    }
+
     public AlphaSprite normalSprite2D { get; set; }
 
     public bool isEnabled

@@ -27,7 +27,8 @@ namespace UnityEngine
         private bool playback = true;
 
         // What the controller's clips do, as a described prefab gives it: the animation event (a
-        // message to this object) that the state a trigger or Play starts sends, a frame later.
+        // message to this object) that the state a trigger, a bool set on or Play starts sends, a
+        // frame later.
         [Newtonsoft.Json.JsonProperty]
         private Dictionary<string, string> events = new Dictionary<string, string>();
 
@@ -36,7 +37,7 @@ namespace UnityEngine
 
         public void SetTrigger(string name) { parameters[name] = true; SendEvent(name); }
         public void ResetTrigger(string name) { parameters[name] = false; }
-        public void SetBool(string name, bool value) { parameters[name] = value; }
+        public void SetBool(string name, bool value) { parameters[name] = value; if (value) SendEvent(name); }
         public bool GetBool(string name) { object v; return parameters.TryGetValue(name, out v) && v is bool && (bool)v; }
         public void SetInteger(string name, int value) { parameters[name] = value; }
         public int GetInteger(string name) { object v; return parameters.TryGetValue(name, out v) && v is int ? (int)v : 0; }
