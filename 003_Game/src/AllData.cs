@@ -32,6 +32,9 @@ public class AllData : SingletonScriptableObjectWithPath<AllData>, IScriptablePa
     private const string ICON_KEY = "icon";
     private const string IMAGE_KEY = "image";
 
+    // An island's monster entry may name the monster's island data (its animations and song there).
+    private const string ISLAND_DATA_KEY = "island_data";
+
     // The file's sections whose entries may name their art.
     private static readonly string[] ART_SECTIONS = { GameStaticStateBase.ITEMS_KEY, GameStaticStateBase.DECORATIONS_KEY, GameStaticStateBase.MONSTERS_KEY, GameStaticStateBase.STRUCTURES_KEY, GameStaticStateBase.PORTRAITS_KEY };
 
@@ -312,6 +315,21 @@ public class AllData : SingletonScriptableObjectWithPath<AllData>, IScriptablePa
             else if (entity is SpinnerBoardStatic)
             {
                 ((SpinnerBoardStatic)entity).InstancePrefab = entry.prefab;
+            }
+        }
+
+        JsonArray islandEntries = json.getJsonArray(GameStaticStateBase.ISLANDS_KEY);
+        for (int i = 0; islandEntries != null && i < islandEntries.size(); i++)
+        {
+            JsonObject islandEntry = islandEntries.getJsonObject(i);
+            JsonArray monsterEntries = islandEntry.containsKey("monsterIslandMap") ? islandEntry.getJsonArray("monsterIslandMap") : null;
+            for (int j = 0; monsterEntries != null && j < monsterEntries.size(); j++)
+            {
+                JsonObject entry = monsterEntries.getJsonObject(j);
+                if (entry.containsKey(ISLAND_DATA_KEY))
+                {
+                    islands[i].getMonsterIslandDataMap()[entry.getInt("monsterId")].IslandMonsterData = new MonsterDataIslandRef { guid = entry.getString(ISLAND_DATA_KEY) };
+                }
             }
         }
 

@@ -116,8 +116,7 @@ namespace GameTests
         static WorldEntity BuyThroughStore(Grid grid, EntityType category, int databaseId)
         {
             List<int> before = Server.getIslandItems(Core).Select(e => e.getInstanceId()).ToList();
-            ContextBarScript bar = UIManager.Instance.hud.contextbar_;
-            bar.luaReplacement.ShowStore();
+            Production.Press("ContextButton_Shop");
             GameStart.Frames(3);
             BladeMenuScript store = UIManager.Instance.TopMenu().GetComponent<BladeMenuScript>();
             store.CategoryTab_CategorySelected(category);
@@ -133,7 +132,7 @@ namespace GameTests
             Assert.NotNull(grid.MovingEntity);
             Assert.Null(UIManager.Instance.TopMenu());
 
-            bar.luaReplacement.ConfirmMove(bar);
+            Production.Press("ContextButton_Confirm");
             GameStart.Frames(3);
             return Server.getIslandItems(Core).Single(e => !before.Contains(e.getInstanceId()));
         }
@@ -200,14 +199,12 @@ namespace GameTests
             Assert.True(grid.AttemptSelectEntity(vault));
             GameStart.Frames(2);
             Assert.NotNull(UIManager.Instance.TopMenu().GetComponent<VaultMenuScript>());
-            ContextBarScript bar = UIManager.Instance.hud.contextbar_;
 
-            bar.luaReplacement.MoveObject();
+            Production.Press("ContextButton_Move");
             Assert.NotNull(grid.MovingEntity);
-            grid.MovingEntity.transform.localPosition = new Vector3(0f, grid.MovingEntity.transform.localPosition.y, 0f);
-            bar.luaReplacement.FlipMovingObject();
-            bar.luaReplacement.ConfirmMove(bar);
-            GameStart.Frames(2);
+            Production.DragMovingTo(grid, 0, 0);
+            Production.Press("ContextButton_Flip");
+            Production.Press("ContextButton_Confirm");
 
             Assert.Same(item, Player.findGridItem(Core, 0, 0, 0));
             Assert.True(item.getFlip());
@@ -249,7 +246,7 @@ namespace GameTests
             long paid = Server.commandReward(Prepared(Server.sellItem(workshop.InstanceItem))).Single(r => r.getDatabaseID() == CoinsId).getCount();
 
             Assert.True(grid.AttemptSelectEntity(workshop));
-            new ContextbarFunctions().DisplaySellConfirmation();
+            Production.Press("ContextButton_Sell");
             UIManager.Instance.TopMenu().GetComponent<ConfirmationScript>().Confirm();
             GameStart.Frames(3);
 
@@ -326,7 +323,7 @@ namespace GameTests
             long coins = Count(CoinsId);
 
             Assert.True(grid.AttemptSelectEntity(rock));
-            UIManager.Instance.hud.contextbar_.luaReplacement.RemoveObstacle();
+            Production.Press("ContextButton_RemoveObstacle");
             UIManager.Instance.TopMenu().GetComponent<ConfirmationScript>().Confirm();
             GameStart.Frames(2);
             Assert.Equal(coins - 100, Count(CoinsId));
@@ -450,20 +447,19 @@ namespace GameTests
             UIGameEntity hotel = grid.IslandEntityMap[hotelItem.getInstanceId()];
             UIGameEntity monster = OnGrid(grid, Mossback);
             WorldEntity monsterItem = monster.InstanceItem;
-            ContextBarScript bar = UIManager.Instance.hud.contextbar_;
 
             Assert.True(grid.AttemptSelectEntity(hotel));
             GameStart.Frames(2);
             HotelMenuScript menu = UIManager.Instance.TopMenu().GetComponent<HotelMenuScript>();
             Assert.True(menu.emptyHotelLabel.gameObject.activeSelf);
-            bar.luaReplacement.BeginStoringMonsters();
+            Production.Press("ContextButton_Hotel_Store");
             GameStart.Frames(2);
             Assert.NotNull(UIManager.Instance.TopMenu().GetComponent<HotelStoringMenuScript>());
             // In storing mode the grid hands a tap to its forwarding handler (Grid.Update); the
             // stand-in engine has no touch input, so the tap on the monster is raised as it does.
             ((System.MulticastDelegate)typeof(Grid).GetField("ObjectSelectionForwarding", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
                 .GetValue(grid)).DynamicInvoke(monster.gameObject);
-            bar.luaReplacement.ConfirmStoring();
+            Production.Press("ContextButton_Hotel_Confirm");
             GameStart.Frames(2);
 
             Assert.Contains(monsterItem, Server.getStoredItems(EntityType.MONSTER, Core));
@@ -501,9 +497,8 @@ namespace GameTests
         {
             Grid grid = LoadedGrid();
             WorldEntity flower = BuyThroughStore(grid, EntityType.DECORATION, FlowerBed);
-            ContextBarScript bar = UIManager.Instance.hud.contextbar_;
             Assert.True(grid.AttemptSelectEntity(grid.IslandEntityMap[flower.getInstanceId()]));
-            bar.luaReplacement.StoreDecoration();
+            Production.Press("ContextButton_StoreDecoration");
             GameStart.Frames(2);
             Assert.Equal(1, Count(FlowerBed));
 
@@ -516,7 +511,7 @@ namespace GameTests
             Assert.Equal(Server.getPlayerInventoryUsed() + " / " + Server.getPlayerInventoryLimit(), menu.vaultUI.capacityLabel.text);
 
             entry.Select();
-            bar.luaReplacement.DestroySelectedItem();
+            Production.Press("ContextButton_Vault_Trash");
             TrashItemPopup trash = UIManager.Instance.TopMenu().GetComponent<TrashItemPopup>();
             Assert.Equal(1, trash.quantitySelector.Count());
             trash.TrashSelectedItem();

@@ -54,13 +54,25 @@ namespace GameTests
         }
 
         /// <summary>
-        /// The context bar's speed-up on the selected entity (ContextbarFunctions.SpeedUpEntity),
-        /// paid in the popup with diamonds; then the clock passes the end. Returns the diamonds.
+        /// A tap on the context bar's button (NGUI sends it OnClick) once the bar shows it enabled
+        /// (a speed-up button is enabled once its work's first second has passed).
+        /// </summary>
+        public static void Press(string button)
+        {
+            ContextBarScript bar = UIManager.Instance.hud.contextbar_;
+            Assert.True(Engine.RunUntil(() => bar.GetButtonObject(button) != null && !bar.Tweening() && bar.ButtonDictionary[button].Enabled, 100000), button + " is not on the context bar");
+            bar.GetButtonObject(button).SendMessage("OnClick");
+            GameStart.Frames(2);
+        }
+
+        /// <summary>
+        /// The context bar's speed-up on the selected entity, paid in the popup with diamonds;
+        /// then the clock passes the end. Returns the diamonds.
         /// </summary>
         public static long SpeedUpSelected()
         {
             long diamonds = Count(Diamonds);
-            new ContextbarFunctions().SpeedUpEntity();
+            Press("ContextButton_SpeedUp");
             UIManager.Instance.TopMenu().GetComponent<SpeedupConfirmationScript>().UseDiamonds();
             GameStart.Frames(2);
             ClockPassesASecond();
@@ -68,17 +80,28 @@ namespace GameTests
         }
 
         /// <summary>
-        /// A finger drags a list entry's icon onto a drop zone and lets go: pressed, moved over
-        /// the zone, released. NGUI sends OnPress with its value; the stand-in engine's
-        /// SendMessage takes none and it has no touch input to move the icon, so both are done here.
+        /// A finger drags the moving entity over a cell of its chunk: as its drag does for a touch
+        /// there (UIGameEntity.Tick), the grid's overlay checks the cell (enabling the context
+        /// bar's confirm) and the entity stands on it (the stand-in engine has no touch input).
+        /// </summary>
+        public static void DragMovingTo(Grid grid, int x, int y)
+        {
+            Transform moving = grid.MovingEntity.transform;
+            grid.UpdateGridOverlay(moving.parent.GetComponent<GridChunk>(), x, y);
+            moving.localPosition = new Vector3(x, moving.localPosition.y, y);
+        }
+
+        /// <summary>
+        /// A finger drags a list entry's icon onto a drop zone and lets go: NGUI sends it OnPress,
+        /// OnDrag while it is moved over the zone, and OnPress on release (the stand-in engine has
+        /// no touch input to move the icon, so it is put over the zone here).
         /// </summary>
         public static void DragOnto(DraggableUIElement icon, GameObject zone)
         {
-            System.Reflection.MethodInfo press = typeof(DraggableUIElement).GetMethod("OnPress", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-            press.Invoke(icon, new object[] { true });
+            icon.SendMessage("OnPress", true);
             icon.transform.position = zone.transform.position;
-            typeof(DraggableUIElement).GetMethod("OnDrag", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(icon, new object[] { new Vector2(0, -1) });
-            press.Invoke(icon, new object[] { false });
+            icon.SendMessage("OnDrag", new Vector2(0, -1));
+            icon.SendMessage("OnPress", false);
             GameStart.Frames(2);
         }
         public static long Count(int item)
@@ -146,44 +169,53 @@ namespace GameTests
     public class ProductionOrderTests
     {
         /// <summary>
-        /// MonsterOrderMenuScript.CompleteOrder: the goods are missing, so it offers to buy them
-        /// (AutoCompleteOrder); returns the order's XP reward.
+        /// The order menu shows the monster's order; one of its goods dragged onto the monster
+        /// completes it (MonsterOrderMenuScript.CompleteOrder), and as the goods are missing the
+        /// buy-materials popup buys them with diamonds (AutoCompleteOrder). Returns the order's XP.
         /// </summary>
-        static long CompleteBuyingMissing(Monster monster)
+        static long CompleteBuyingMissing(MonsterOrderMenuScript menu, Monster monster)
         {
             Quest order = Production.Game.getOrder(monster);
             long xpReward = order.getStaticQuest().rewards.Where(GameServerState.isXP).Sum(r => r.getCount());
             long coinReward = order.getStaticQuest().rewards.Where(GameServerState.isCoins).Sum(r => r.getCount());
             long coins = Production.Count(Production.Coins);
+            long diamonds = Production.Count(Production.Diamonds);
+            int wanted = (int)order.getStaticQuest().goals.get(0).value;
+            OrderRequirementEntry entry = null;
+            Assert.True(Engine.RunUntil(() => (entry = menu.grid.GetComponentsInChildren<OrderRequirementEntry>().FirstOrDefault(e => e.EntityStatic.getDatabaseID() == wanted)) != null, 600), "the order's goods are not shown");
 
-            GameOrderComplete complete = Production.Game.orderComplete(monster);
-            Assert.Equal(ServerCommand.ValidationCode.REQUIREMENTS_NOT_MET, Production.Offer(complete));
-            GameDiamondsBuyMissing buy = Production.Game.diamondBuyMissing(complete);
-            Production.Offer(buy);
-            long price = Production.Game.commandCost(buy)[0].getCount();
-            Assert.True(price > 0);
-            Assert.Equal(price, Production.Execute(buy));
+            Production.DragOnto(entry.DraggableUIElement, menu.dropZone.gameObject);
+            UIManager.Instance.TopMenu().GetComponent<BuyMaterialsConfirmationScript>().Confirm();
+            GameStart.Frames(2);
 
+            Assert.True(Production.Count(Production.Diamonds) < diamonds);
             Assert.Equal(coins + coinReward, Production.Count(Production.Coins));
-            Quest next = Production.Game.getOrder(monster);
-            Assert.NotEqual(order.getStaticQuest().getDatabaseID(), next.getStaticQuest().getDatabaseID());
+            Assert.NotEqual(order.getStaticQuest().getDatabaseID(), Production.Game.getOrder(monster).getStaticQuest().getDatabaseID());
             return xpReward;
         }
 
+        /// <summary>
+        /// Job 6: a tap on a monster opens its order menu and shows its level bar; orders completed
+        /// there (each next one shown as it comes) level the monster, its bar counting up.
+        /// </summary>
         [Fact]
         public void CompletedOrdersLevelTheMonster()
         {
-            GameStart.Boot();
-            Monster monster = Production.Find<Monster>(Production.Mossback);
+            Production.Boot();
+            UIMonster ui = (UIMonster)Production.OnGrid(Production.Mossback);
+            Monster monster = (Monster)ui.InstanceItem;
+            MonsterOrderMenuScript menu = Production.Tap<MonsterOrderMenuScript>(ui);
+            MonsterLevelBar bar = Object.FindObjectsOfType<MonsterLevelBar>().Single(b => b.gameObject.activeInHierarchy);
+            Assert.Equal("1", bar.levelLabel.text);
             int needed = monster.nextLevel();
             long xp = 0;
             for (int i = 0; i < 5 && monster.getLevel() == 1; i++)
             {
-                xp += CompleteBuyingMissing(monster);
+                xp += CompleteBuyingMissing(menu, monster);
             }
-            // MonsterLevelBar shows the level and the XP carried over.
             Assert.Equal(2, monster.getLevel());
             Assert.Equal(xp - needed, monster.getXP());
+            Assert.True(Engine.RunUntil(() => bar.levelLabel.text == "2", 100000), "the level bar shows " + bar.levelLabel.text);
         }
 
         [Fact]
@@ -208,19 +240,23 @@ namespace GameTests
         [Fact]
         public void CancelledOrderComesBackAfterTheTimerOrASpeedUp()
         {
-            GameStart.Boot();
-            Monster monster = Production.Find<Monster>(Production.Mossback);
+            Production.Boot();
+            UIMonster ui = (UIMonster)Production.OnGrid(Production.Mossback);
+            Monster monster = (Monster)ui.InstanceItem;
             int old = Production.Game.getOrder(monster).getStaticQuest().getDatabaseID();
 
-            // UIMonster.RequestNewOrder cancels the order; the new one waits monsterOrderTimer.
-            Production.Execute(Production.Game.orderCancel(monster));
+            // With the order menu open, the context bar's new order (UIMonster.RequestNewOrder)
+            // cancels it; the new one waits monsterOrderTimer.
+            Production.Tap<MonsterOrderMenuScript>(ui);
+            Production.Press("ContextButton_ResetOrder");
             Quest next = Production.Game.getOrder(monster);
             Assert.NotEqual(old, next.getStaticQuest().getDatabaseID());
             Assert.False(next.timer.isActiveAt(Production.Game.getTime()));
             Assert.Equal(ServerCommand.ValidationCode.QUEST_INACTIVE, Production.Offer(Production.Game.orderComplete(monster)));
 
-            // A moment under 30 minutes left: 1 diamond plus 1 per full 15 minutes.
-            Assert.Equal(2, Production.Execute(Production.Game.structureSpeedup(monster, 0)));
+            // The context bar's speed-up, a moment under 30 minutes left: 1 diamond plus 1 per
+            // full 15 minutes.
+            Assert.Equal(2, Production.SpeedUpSelected());
             Assert.True(Production.Game.getOrder(monster).timer.isActiveAt(Production.Game.getTime()));
             Assert.Equal(ServerCommand.ValidationCode.REQUIREMENTS_NOT_MET, Production.Offer(Production.Game.orderComplete(monster)));
         }
@@ -286,9 +322,8 @@ namespace GameTests
             List<Monster> monsters = Production.Game.getIslandItems(1).OfType<Monster>().ToList();
             hatch.HatchCompletedMonster();
             GameStart.Frames(3);
-            // The finger drags the baby to a free cell (the stand-in engine has no touch input).
-            grid.MovingEntity.transform.localPosition = new Vector3(16, 0, 16);
-            new ContextbarFunctions().ConfirmMove(UIManager.Instance.hud.contextbar_);
+            Production.DragMovingTo(grid, 16, 16);
+            Production.Press("ContextButton_Confirm");
             GameStart.Frames(3);
 
             Monster born = Production.Game.getIslandItems(1).OfType<Monster>().Except(monsters).Single();
@@ -472,7 +507,7 @@ namespace GameTests
             Assert.Equal(Production.Game.usedBeds(1) + "/" + beds, menu.bedsStat.result.text);
             for (int level = 2; level <= 3; level++)
             {
-                new ContextbarFunctions().UpgradeObject();
+                Production.Press("ContextButton_Upgrade");
                 UpgradeMenuScript upgrade = UIManager.Instance.TopMenu().GetComponent<UpgradeMenuScript>();
                 Assert.Equal(level.ToString(), upgrade.toLevel.text);
                 // The Planks it needs are missing: the buy-materials popup buys them with diamonds.
@@ -491,8 +526,11 @@ namespace GameTests
             }
             Assert.Equal(coins - 1000 - 2000, Production.Count(Production.Coins));
             Assert.True(Production.Game.bedCount(1) > beds);
-            // At the castle's maximum level there is nothing left to upgrade (UpgradeButtonAttachment).
+            // At the castle's maximum level there is nothing left to upgrade: its attachment turns
+            // the upgrade button off.
             Assert.Null(castle.UpgradeCommand());
+            Assert.True(Engine.RunUntil(() => UIManager.Instance.hud.contextbar_.ButtonDictionary.ContainsKey("ContextButton_Upgrade"), 300));
+            Assert.False(UIManager.Instance.hud.contextbar_.ButtonDictionary["ContextButton_Upgrade"].Enabled);
         }
     }
 }
