@@ -524,45 +524,33 @@ namespace GameTests
         // ---- 20: crystals ----
 
         /// <summary>
-        /// A tap on the crystal tree (UICrystalSpawner) shows its context bar; the spawner reads
-        /// the tree's timer, ForceSpawnCrystal adds a crystal and collecting it
-        /// (HiddenObjectState.CollectCrystal) gives the grid's crystal reward. The catalogue's
-        /// crystal is the grid recipe's reward item.
+        /// Job 20: a tap on the crystal tree (UICrystalSpawner) shows its context bar; its forced
+        /// spawn (ForceSpawnCrystal: the spawn command, then the crystal at the island's fixed
+        /// placement) puts the island's crystal in the world, and a tap on it (UIHiddenObject)
+        /// collects the grid recipe's reward item.
         /// </summary>
         [Fact]
-        public void Crystals_ForceSpawnThenCollect()
+        public void Crystals_ForcedSpawnIsTappedAndCollected()
         {
             Grid grid = LoadedGrid();
-            UIGameEntity treeObject = OnGrid(grid, CrystalTree);
-            Assert.True(grid.AttemptSelectEntity(treeObject));
+            UICrystalSpawner tree = (UICrystalSpawner)OnGrid(grid, CrystalTree);
+            Assert.True(grid.AttemptSelectEntity(tree));
             GameStart.Frames(20);
-            Assert.IsType<UICrystalSpawner>(treeObject);
             Assert.Equal("context_structure", UIManager.Instance.hud.contextbar_.ActiveContext.name);
-            Structure tree = (Structure)treeObject.InstanceItem;
-            RecipeStatic crystalRecipe = Player.getIslandByID(Core).getGridByID(0).getStaticData().crystalRecipe;
-            int crystalId = crystalRecipe.getRewards()[0].getDatabaseID();
+            int crystalId = Player.getIslandByID(Core).getGridByID(0).getStaticData().crystalRecipe.getRewards()[0].getDatabaseID();
+            Assert.Null(Object.FindObjectOfType<UIHiddenObject>());
 
-            // UICrystalSpawner.InitOnGrid
-            LimitedCollectionTimer timer = Server.resultsCrystalSpawner(tree);
-            Assert.Equal(0, timer.currentCount(Server.getTime()));
-            GameHiddenObjCollect early = Prepared(new GameHiddenObjCollect(Server.getTime(), crystalId, Core, tree.getInstanceId()));
-            Assert.Equal(ServerCommand.ValidationCode.HIDDEN_OBJECT_NOT_READY, Server.commandValidate(early));
-
-            // UICrystalSpawner.WaitForSpawnCommand
-            GameHiddenObjForceSpawn spawn = Server.hiddenObjSpawn(Core, tree);
-            Assert.True(Server.isValidCommand(spawn, false));
-            Server.commandExecute(spawn);
-            // UICrystalSpawner.Tick
-            timer.read(tree.craftingQueue.internalGetSpecializedData());
-            Assert.Equal(1, timer.currentCount(Server.getTime()));
-
+            tree.ForceSpawnCrystal();
+            UIHiddenObject crystal = null;
+            Assert.True(Engine.RunUntil(() => (crystal = Object.FindObjectOfType<UIHiddenObject>()) != null, 600), "no crystal spawned");
+            Assert.Equal(crystalId, crystal.HiddenObjInstance.staticData.getDatabaseID());
             long before = Count(crystalId);
-            GameHiddenObjCollect collect = Prepared(new GameHiddenObjCollect(Server.getTime(), crystalId, Core, tree.getInstanceId()));
-            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Server.commandValidate(collect));
-            Server.commandExecute(collect);
+            crystal.SendMessage("OnClick");
+            GameStart.Frames(2);
+
             Assert.Equal(before + 1, Count(crystalId));
-            timer.read(tree.craftingQueue.internalGetSpecializedData());
-            Assert.Equal(0, timer.currentCount(Server.getTime()));
+            Assert.True(crystal == null);
+            Assert.Empty(Server.getPlayerHiddenObjectState().ActiveHiddenObjects);
         }
 
         [Fact]

@@ -8,13 +8,13 @@ using Xunit;
 namespace GameTests
 {
     /// <summary>
-    /// Offline jobs that ended early: the whirlpool's brews, crystals, tutorials and the bulletin's
+    /// Offline jobs that ended early: the whirlpool's brews, tutorials and the bulletin's
     /// news.
     /// </summary>
     [Collection("Engine")]
     public class OfflineJobsTests
     {
-        const int Core = 1, Plank = 20, Stone = 21, Rope = 22, Whirlpool = 309, CrystalTree = 312;
+        const int Core = 1, Plank = 20, Stone = 21, Rope = 22, Whirlpool = 309;
 
         static GameServerState Server
         {
@@ -76,38 +76,6 @@ namespace GameTests
                 Assert.Equal(1, Count(first));
                 Assert.Equal(1, Count(second));
             }
-        }
-
-        // ---- 20 crystals ----
-
-        /// <summary>
-        /// The crystal tree's forced spawn (UICrystalSpawner: the spawn command, then the crystal
-        /// at the fixed placement of the island's placements) puts the island's crystal on the
-        /// core island; a tap on it (UIHiddenObject, HiddenObjectState.CollectCrystal) collects it.
-        /// </summary>
-        [Fact]
-        public void ForcedCrystalSpawnsAtTheFixedPlacementAndIsCollected()
-        {
-            GameStart.Boot();
-            Structure tree = (Structure)Server.getIslandItems(Core).First(e => e.getEntityDatabaseID() == CrystalTree);
-            IslandStatic island = Server.getStaticData().island(Core);
-            HiddenObjectState crystals = Server.getPlayerHiddenObjectState();
-            int crystalId = Player.getIslandByID(Core).getGridByID(0).getStaticData().crystalRecipe.getRewards()[0].getDatabaseID();
-
-            GameHiddenObjForceSpawn spawn = Server.hiddenObjSpawn(Core, tree);
-            Assert.True(Server.isValidCommand(spawn, false));
-            Server.commandExecute(spawn);
-            var placements = crystals.getValidCrystalPlacements(island, tree.getGridId(), null);
-            Assert.True(placements.Count > 10, placements.Count + " placements");
-            crystals.SpawnCrystal(island, Server.getPlayerLevel(), Server.getTime(), tree.getGridId(), placements[10], null);
-            HiddenObject crystal = crystals.ActiveHiddenObjects.Last();
-            Assert.Equal(crystalId, crystal.staticData.getDatabaseID());
-            long before = Count(crystalId);
-
-            Assert.True(crystals.CollectCrystal(crystal, Server.getTime(), tree));
-
-            Assert.Equal(before + 1, Count(crystalId));
-            Assert.DoesNotContain(crystal, crystals.ActiveHiddenObjects);
         }
 
         // ---- 26 tutorials ----
