@@ -366,6 +366,33 @@ namespace GameTests
         // ---- 5: monster coins and piggybank ----
 
         /// <summary>
+        /// Job 5: a monster bought for a second island earns coins there; with that island shown
+        /// and the time passed, a tap on the monster (UIMonster.Select) collects them.
+        /// </summary>
+        [Fact]
+        public void CollectMonsterCoins_TapOnMonsterOnAnotherIsland()
+        {
+            GameStart.Boot();
+            Server.commandExecute(Prepared(Server.addIsland(2)));
+            WorldEntity monster = Server.specialExecute_v2(Prepared(Server.entityBuy_v2(Mossback, 2, 0, 3, 3, false)));
+            GameStateManager.Instance.LoadIsland(2);
+            Grid grid = null;
+            Assert.True(Engine.RunUntil(() => (grid = Object.FindObjectOfType<Grid>()) != null && grid.GridEntitiesLoaded && grid.IslandEntityMap.ContainsKey(monster.getInstanceId()), 600), "island 2 did not load");
+            UIGameEntity ui = grid.IslandEntityMap[monster.getInstanceId()];
+            Player.cheatTime += 3600;
+            GameStart.Frames(2);
+            long coins = Count(CoinsId);
+            long paid = Server.commandReward(Prepared(Server.entityCollect(monster))).Single(r => r.getDatabaseID() == CoinsId).getCount();
+
+            Assert.True(grid.AttemptSelectEntity(ui));
+            GameStart.Frames(2);
+
+            Assert.True(paid > 0);
+            Assert.Equal(coins + paid, Count(CoinsId));
+            Assert.Equal(ServerCommand.ValidationCode.NO_ITEMS_FOUND, Server.commandValidate(Prepared(Server.entityCollect(monster))));
+        }
+
+        /// <summary>
         /// A monster's coin timer starts with its order (at 0 for a new order), and each collect
         /// restarts it; coins build up over a day at most.
         /// </summary>
