@@ -40,7 +40,7 @@ public class WhirlpoolMenuScript : MenuStructureScript
     {
         base.Init();
         brewButton.GetComponent<UIFollowEntity>().Init(target);
-        dropZone.Init(target);
+        dropZone.Init(target, true);
 
         // Unsubscribed in Pop; Init without a matching Pop would add a second handler.
         UIManager.Instance.hud.contextbar_.ContextButtonClicked += ContextBarScript_ContextButtonClicked;

@@ -8,10 +8,7 @@ using Xunit;
 namespace GameTests
 {
     /// <summary>
-    /// Job 21: the whirlpool's lottery command (GameInventoryLotto), and job 15: the airship help
-    /// commands. WhirlpoolMenuScript.Brew is empty in the first commit and nothing in the client
-    /// builds GameInventoryLotto, so the command runs here through GameServerState.commandExecute.
-    /// Airship orders and friends' help requests come from the game server (ResponseOrderCreation,
+    /// Job 15: the airship help commands. Airship orders and friends' help requests come from the game server (ResponseOrderCreation,
     /// the friend's market), so offline only the refusals run.
     /// </summary>
     [Collection("Engine")]
@@ -24,26 +21,6 @@ namespace GameTests
         {
             Server.applyOffer(command, Server.findBestOffer(command, false));
             return Server.commandValidate(command);
-        }
-
-        [Fact]
-        public void TheWhirlpoolTakesTheItemsPutIn()
-        {
-            GameStart.Boot();
-            Assert.Equal(1, Player.getInventory().count(7));
-            GameInventoryLotto lotto = new GameInventoryLotto(Server.getTime(), "whirlpool", 7, 1);
-            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Validate(lotto));
-            Server.commandExecute(lotto);
-            Assert.Equal(0, Player.getInventory().count(7));
-        }
-
-        [Theory]
-        [InlineData(0, ServerCommand.ValidationCode.INV_SELL_INVALID_COUNT)]
-        [InlineData(2, ServerCommand.ValidationCode.NO_ITEMS_FOUND)]
-        public void TheWhirlpoolRefusesCountsItCannotTake(int count, ServerCommand.ValidationCode expected)
-        {
-            GameStart.Boot();
-            Assert.Equal(expected, Validate(new GameInventoryLotto(Server.getTime(), "whirlpool", 7, count)));
         }
 
         /// <summary>

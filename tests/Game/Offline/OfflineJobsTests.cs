@@ -40,42 +40,107 @@ namespace GameTests
         // ---- 21 whirlpool ----
 
         /// <summary>
-        /// A pair the whirlpool has a recipe for brews that recipe's reward; any other pair gives
-        /// its two items back once the brew is done (GameCraftQueueAddPair, then the whirlpool's
-        /// collect, as UIStructure.Select runs it).
+        /// A whirlpool on the island (bought, then the island shown again) and the two items in
+        /// the inventory; a tap on it opens its menu.
         /// </summary>
-        [Theory]
-        [InlineData(Plank, Stone, Rope)]
-        [InlineData(Stone, Rope, 0)]
-        public void WhirlpoolBrewsThePairsRecipeOrGivesThePairBack(int first, int second, int brewed)
+        static WhirlpoolMenuScript OpenWhirlpool(int first, int second, out UIGameEntity ui)
         {
             GameStart.Boot();
             WorldEntity whirlpool = Server.specialExecute_v2(Prepared(Server.entityBuy_v2(Whirlpool, Core, 0, 16, 16, false)));
             Player.addItem(PlayerStateBase.InventoryType.Default, first, 1);
             Player.addItem(PlayerStateBase.InventoryType.Default, second, 1);
+            GameStateManager.Instance.LoadIsland(Core);
+            Grid grid = null;
+            Assert.True(Engine.RunUntil(() => (grid = Object.FindObjectOfType<Grid>()) != null && grid.GridEntitiesLoaded && grid.IslandEntityMap.ContainsKey(whirlpool.getInstanceId()), 600), "the whirlpool did not load");
+            ui = grid.IslandEntityMap[whirlpool.getInstanceId()];
+            return Production.Tap<WhirlpoolMenuScript>(ui);
+        }
 
-            GameCraftQueueAddPair brew = Prepared(Server.craftQueueAddPair(whirlpool, Server.getStaticData().getItemByID(first), Server.getStaticData().getItemByID(second)));
-            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Server.commandValidate(brew));
-            Server.commandExecute(brew);
-            Assert.Equal(0, Count(first) + Count(second));
+        /// <summary>
+        /// Brewed (sped up from the context bar), a tap on the whirlpool collects the brew.
+        /// </summary>
+        static void CollectBrew(UIGameEntity ui)
+        {
+            Production.Tap<MenuScript>(ui);
+            Production.SpeedUpSelected();
+            ui.Grid.DeselectEntity();
+            Production.Tap<MenuScript>(ui);
+            Assert.Empty(((Structure)ui.InstanceItem).craftingQueue.internalQueuedItems());
+        }
+
+        /// <summary>
+        /// Job 21: the whirlpool's menu lists the inventory's items; two dragged onto it fill its
+        /// drop points, its brew (WhirlpoolMenuScript.Brew) queues the pair's recipe and closes
+        /// the menu, and collecting the brew gives the recipe's result.
+        /// </summary>
+        [Fact]
+        public void WhirlpoolBrewsTwoDroppedItemsIntoTheRecipesResult()
+        {
+            UIGameEntity ui;
+            WhirlpoolMenuScript menu = OpenWhirlpool(Plank, Stone, out ui);
+            foreach (int item in new[] { Plank, Stone })
+            {
+                VaultEntryScript entry = null;
+                Assert.True(Engine.RunUntil(() => (entry = menu.inventoryGrid.GetComponentsInChildren<VaultEntryScript>().FirstOrDefault(e => e.EntityStatic.getDatabaseID() == item)) != null, 600), item + " is not listed");
+                Production.DragOnto(entry.DraggableUIElement, menu.dropZone.gameObject);
+            }
+
+            menu.Brew();
+            GameStart.Frames(2);
+            Assert.Null(UIManager.Instance.TopMenu());
+            Assert.Equal(550, ((Structure)ui.InstanceItem).craftingQueue.peek().recipeId);
+            Assert.Equal(0, Count(Plank) + Count(Stone));
+
+            CollectBrew(ui);
+            Assert.Equal(1, Count(Rope));
+        }
+
+        /// <summary>
+        /// The context bar's recipes button opens the recipe list over the menu, listing the
+        /// whirlpool's catalogue recipes; a recipe's brew (WhirlpoolRecipe.Brew) queues it.
+        /// </summary>
+        [Fact]
+        public void WhirlpoolRecipeListBrewsARecipe()
+        {
+            UIGameEntity ui;
+            OpenWhirlpool(Plank, Stone, out ui);
+            Production.Press("ContextButton_Recipes");
+            WhirlpoolRecipeList list = UIManager.Instance.TopMenu().GetComponent<WhirlpoolRecipeList>();
+            WhirlpoolRecipe[] recipes = list.recipeGrid.GetComponentsInChildren<WhirlpoolRecipe>(true);
+            Assert.Equal(2, recipes.Length);
+            // Only the recipe whose items the player has (Plank and Stone: 550) can be brewed.
+            Assert.Equal(new[] { true, false }, recipes.Select(r => r.brewButton.gameObject.activeSelf));
+
+            recipes[0].Brew();
+            GameStart.Frames(2);
+            Assert.Equal(550, ((Structure)ui.InstanceItem).craftingQueue.peek().recipeId);
+            CollectBrew(ui);
+            Assert.Equal(1, Count(Rope));
+        }
+
+        /// <summary>
+        /// A pair the whirlpool has no recipe for gives its two items back once the brew is done
+        /// (GameCraftQueueAddPair, then the whirlpool's collect).
+        /// </summary>
+        [Fact]
+        public void WhirlpoolGivesAPairWithoutRecipeBack()
+        {
+            GameStart.Boot();
+            WorldEntity whirlpool = Server.specialExecute_v2(Prepared(Server.entityBuy_v2(Whirlpool, Core, 0, 16, 16, false)));
+            Player.addItem(PlayerStateBase.InventoryType.Default, Stone, 1);
+            Player.addItem(PlayerStateBase.InventoryType.Default, Rope, 1);
+
+            Server.commandExecute(Prepared(Server.craftQueueAddPair(whirlpool, Server.getStaticData().getItemByID(Stone), Server.getStaticData().getItemByID(Rope))));
+            Assert.Equal(0, Count(Stone) + Count(Rope));
             Assert.Equal(ServerCommand.ValidationCode.NO_ITEMS_FOUND, Server.commandValidate(Prepared(Server.craftQueueCollect(whirlpool))));
-
             Player.cheatTime += ((Structure)whirlpool).craftingQueue.peek().totalTime + 1;
             GameStart.Frames(2);
             GameCraftQueueCollect collect = Prepared(Server.craftQueueCollect(whirlpool));
             Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Server.commandValidate(collect));
             Server.commandExecute(collect);
 
-            if (brewed != 0)
-            {
-                Assert.Equal(1, Count(brewed));
-                Assert.Equal(0, Count(first) + Count(second));
-            }
-            else
-            {
-                Assert.Equal(1, Count(first));
-                Assert.Equal(1, Count(second));
-            }
+            Assert.Equal(1, Count(Stone));
+            Assert.Equal(1, Count(Rope));
         }
 
         // ---- 26 tutorials ----
