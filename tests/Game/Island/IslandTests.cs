@@ -116,8 +116,7 @@ namespace GameTests
         static WorldEntity BuyThroughStore(Grid grid, EntityType category, int databaseId)
         {
             List<int> before = Server.getIslandItems(Core).Select(e => e.getInstanceId()).ToList();
-            ContextBarScript bar = UIManager.Instance.hud.contextbar_;
-            bar.luaReplacement.ShowStore();
+            Production.Press("ContextButton_Shop");
             GameStart.Frames(3);
             BladeMenuScript store = UIManager.Instance.TopMenu().GetComponent<BladeMenuScript>();
             store.CategoryTab_CategorySelected(category);
@@ -133,7 +132,7 @@ namespace GameTests
             Assert.NotNull(grid.MovingEntity);
             Assert.Null(UIManager.Instance.TopMenu());
 
-            bar.luaReplacement.ConfirmMove(bar);
+            Production.Press("ContextButton_Confirm");
             GameStart.Frames(3);
             return Server.getIslandItems(Core).Single(e => !before.Contains(e.getInstanceId()));
         }
@@ -200,14 +199,12 @@ namespace GameTests
             Assert.True(grid.AttemptSelectEntity(vault));
             GameStart.Frames(2);
             Assert.NotNull(UIManager.Instance.TopMenu().GetComponent<VaultMenuScript>());
-            ContextBarScript bar = UIManager.Instance.hud.contextbar_;
 
-            bar.luaReplacement.MoveObject();
+            Production.Press("ContextButton_Move");
             Assert.NotNull(grid.MovingEntity);
-            grid.MovingEntity.transform.localPosition = new Vector3(0f, grid.MovingEntity.transform.localPosition.y, 0f);
-            bar.luaReplacement.FlipMovingObject();
-            bar.luaReplacement.ConfirmMove(bar);
-            GameStart.Frames(2);
+            Production.DragMovingTo(grid, 0, 0);
+            Production.Press("ContextButton_Flip");
+            Production.Press("ContextButton_Confirm");
 
             Assert.Same(item, Player.findGridItem(Core, 0, 0, 0));
             Assert.True(item.getFlip());
@@ -249,7 +246,7 @@ namespace GameTests
             long paid = Server.commandReward(Prepared(Server.sellItem(workshop.InstanceItem))).Single(r => r.getDatabaseID() == CoinsId).getCount();
 
             Assert.True(grid.AttemptSelectEntity(workshop));
-            new ContextbarFunctions().DisplaySellConfirmation();
+            Production.Press("ContextButton_Sell");
             UIManager.Instance.TopMenu().GetComponent<ConfirmationScript>().Confirm();
             GameStart.Frames(3);
 
@@ -326,7 +323,7 @@ namespace GameTests
             long coins = Count(CoinsId);
 
             Assert.True(grid.AttemptSelectEntity(rock));
-            UIManager.Instance.hud.contextbar_.luaReplacement.RemoveObstacle();
+            Production.Press("ContextButton_RemoveObstacle");
             UIManager.Instance.TopMenu().GetComponent<ConfirmationScript>().Confirm();
             GameStart.Frames(2);
             Assert.Equal(coins - 100, Count(CoinsId));
@@ -367,6 +364,33 @@ namespace GameTests
         }
 
         // ---- 5: monster coins and piggybank ----
+
+        /// <summary>
+        /// Job 5: a monster bought for a second island earns coins there; with that island shown
+        /// and the time passed, a tap on the monster (UIMonster.Select) collects them.
+        /// </summary>
+        [Fact]
+        public void CollectMonsterCoins_TapOnMonsterOnAnotherIsland()
+        {
+            GameStart.Boot();
+            Server.commandExecute(Prepared(Server.addIsland(2)));
+            WorldEntity monster = Server.specialExecute_v2(Prepared(Server.entityBuy_v2(Mossback, 2, 0, 3, 3, false)));
+            GameStateManager.Instance.LoadIsland(2);
+            Grid grid = null;
+            Assert.True(Engine.RunUntil(() => (grid = Object.FindObjectOfType<Grid>()) != null && grid.GridEntitiesLoaded && grid.IslandEntityMap.ContainsKey(monster.getInstanceId()), 600), "island 2 did not load");
+            UIGameEntity ui = grid.IslandEntityMap[monster.getInstanceId()];
+            Player.cheatTime += 3600;
+            GameStart.Frames(2);
+            long coins = Count(CoinsId);
+            long paid = Server.commandReward(Prepared(Server.entityCollect(monster))).Single(r => r.getDatabaseID() == CoinsId).getCount();
+
+            Assert.True(grid.AttemptSelectEntity(ui));
+            GameStart.Frames(2);
+
+            Assert.True(paid > 0);
+            Assert.Equal(coins + paid, Count(CoinsId));
+            Assert.Equal(ServerCommand.ValidationCode.NO_ITEMS_FOUND, Server.commandValidate(Prepared(Server.entityCollect(monster))));
+        }
 
         /// <summary>
         /// A monster's coin timer starts with its order (at 0 for a new order), and each collect
@@ -450,20 +474,19 @@ namespace GameTests
             UIGameEntity hotel = grid.IslandEntityMap[hotelItem.getInstanceId()];
             UIGameEntity monster = OnGrid(grid, Mossback);
             WorldEntity monsterItem = monster.InstanceItem;
-            ContextBarScript bar = UIManager.Instance.hud.contextbar_;
 
             Assert.True(grid.AttemptSelectEntity(hotel));
             GameStart.Frames(2);
             HotelMenuScript menu = UIManager.Instance.TopMenu().GetComponent<HotelMenuScript>();
             Assert.True(menu.emptyHotelLabel.gameObject.activeSelf);
-            bar.luaReplacement.BeginStoringMonsters();
+            Production.Press("ContextButton_Hotel_Store");
             GameStart.Frames(2);
             Assert.NotNull(UIManager.Instance.TopMenu().GetComponent<HotelStoringMenuScript>());
             // In storing mode the grid hands a tap to its forwarding handler (Grid.Update); the
             // stand-in engine has no touch input, so the tap on the monster is raised as it does.
             ((System.MulticastDelegate)typeof(Grid).GetField("ObjectSelectionForwarding", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
                 .GetValue(grid)).DynamicInvoke(monster.gameObject);
-            bar.luaReplacement.ConfirmStoring();
+            Production.Press("ContextButton_Hotel_Confirm");
             GameStart.Frames(2);
 
             Assert.Contains(monsterItem, Server.getStoredItems(EntityType.MONSTER, Core));
@@ -501,9 +524,8 @@ namespace GameTests
         {
             Grid grid = LoadedGrid();
             WorldEntity flower = BuyThroughStore(grid, EntityType.DECORATION, FlowerBed);
-            ContextBarScript bar = UIManager.Instance.hud.contextbar_;
             Assert.True(grid.AttemptSelectEntity(grid.IslandEntityMap[flower.getInstanceId()]));
-            bar.luaReplacement.StoreDecoration();
+            Production.Press("ContextButton_StoreDecoration");
             GameStart.Frames(2);
             Assert.Equal(1, Count(FlowerBed));
 
@@ -516,7 +538,7 @@ namespace GameTests
             Assert.Equal(Server.getPlayerInventoryUsed() + " / " + Server.getPlayerInventoryLimit(), menu.vaultUI.capacityLabel.text);
 
             entry.Select();
-            bar.luaReplacement.DestroySelectedItem();
+            Production.Press("ContextButton_Vault_Trash");
             TrashItemPopup trash = UIManager.Instance.TopMenu().GetComponent<TrashItemPopup>();
             Assert.Equal(1, trash.quantitySelector.Count());
             trash.TrashSelectedItem();
@@ -529,45 +551,33 @@ namespace GameTests
         // ---- 20: crystals ----
 
         /// <summary>
-        /// A tap on the crystal tree (UICrystalSpawner) shows its context bar; the spawner reads
-        /// the tree's timer, ForceSpawnCrystal adds a crystal and collecting it
-        /// (HiddenObjectState.CollectCrystal) gives the grid's crystal reward. The catalogue's
-        /// crystal is the grid recipe's reward item.
+        /// Job 20: a tap on the crystal tree (UICrystalSpawner) shows its context bar; its forced
+        /// spawn (ForceSpawnCrystal: the spawn command, then the crystal at the island's fixed
+        /// placement) puts the island's crystal in the world, and a tap on it (UIHiddenObject)
+        /// collects the grid recipe's reward item.
         /// </summary>
         [Fact]
-        public void Crystals_ForceSpawnThenCollect()
+        public void Crystals_ForcedSpawnIsTappedAndCollected()
         {
             Grid grid = LoadedGrid();
-            UIGameEntity treeObject = OnGrid(grid, CrystalTree);
-            Assert.True(grid.AttemptSelectEntity(treeObject));
+            UICrystalSpawner tree = (UICrystalSpawner)OnGrid(grid, CrystalTree);
+            Assert.True(grid.AttemptSelectEntity(tree));
             GameStart.Frames(20);
-            Assert.IsType<UICrystalSpawner>(treeObject);
             Assert.Equal("context_structure", UIManager.Instance.hud.contextbar_.ActiveContext.name);
-            Structure tree = (Structure)treeObject.InstanceItem;
-            RecipeStatic crystalRecipe = Player.getIslandByID(Core).getGridByID(0).getStaticData().crystalRecipe;
-            int crystalId = crystalRecipe.getRewards()[0].getDatabaseID();
+            int crystalId = Player.getIslandByID(Core).getGridByID(0).getStaticData().crystalRecipe.getRewards()[0].getDatabaseID();
+            Assert.Null(Object.FindObjectOfType<UIHiddenObject>());
 
-            // UICrystalSpawner.InitOnGrid
-            LimitedCollectionTimer timer = Server.resultsCrystalSpawner(tree);
-            Assert.Equal(0, timer.currentCount(Server.getTime()));
-            GameHiddenObjCollect early = Prepared(new GameHiddenObjCollect(Server.getTime(), crystalId, Core, tree.getInstanceId()));
-            Assert.Equal(ServerCommand.ValidationCode.HIDDEN_OBJECT_NOT_READY, Server.commandValidate(early));
-
-            // UICrystalSpawner.WaitForSpawnCommand
-            GameHiddenObjForceSpawn spawn = Server.hiddenObjSpawn(Core, tree);
-            Assert.True(Server.isValidCommand(spawn, false));
-            Server.commandExecute(spawn);
-            // UICrystalSpawner.Tick
-            timer.read(tree.craftingQueue.internalGetSpecializedData());
-            Assert.Equal(1, timer.currentCount(Server.getTime()));
-
+            tree.ForceSpawnCrystal();
+            UIHiddenObject crystal = null;
+            Assert.True(Engine.RunUntil(() => (crystal = Object.FindObjectOfType<UIHiddenObject>()) != null, 600), "no crystal spawned");
+            Assert.Equal(crystalId, crystal.HiddenObjInstance.staticData.getDatabaseID());
             long before = Count(crystalId);
-            GameHiddenObjCollect collect = Prepared(new GameHiddenObjCollect(Server.getTime(), crystalId, Core, tree.getInstanceId()));
-            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Server.commandValidate(collect));
-            Server.commandExecute(collect);
+            crystal.SendMessage("OnClick");
+            GameStart.Frames(2);
+
             Assert.Equal(before + 1, Count(crystalId));
-            timer.read(tree.craftingQueue.internalGetSpecializedData());
-            Assert.Equal(0, timer.currentCount(Server.getTime()));
+            Assert.True(crystal == null);
+            Assert.Empty(Server.getPlayerHiddenObjectState().ActiveHiddenObjects);
         }
 
         [Fact]
