@@ -70,7 +70,7 @@ namespace GameTests
 
         /// <summary>
         /// Job 21: the whirlpool's menu lists the inventory's items; two dragged onto it fill its
-        /// drop points, its brew (WhirlpoolMenuScript.Brew) queues the pair's recipe and closes
+        /// drop points, its brew button (WhirlpoolMenuScript.Brew) queues the pair's recipe and closes
         /// the menu, and collecting the brew gives the recipe's result.
         /// </summary>
         [Fact]
@@ -85,7 +85,7 @@ namespace GameTests
                 Production.DragOnto(entry.DraggableUIElement, menu.dropZone.gameObject);
             }
 
-            menu.Brew();
+            menu.brewButton.SendMessage("OnClick");
             GameStart.Frames(2);
             Assert.Null(UIManager.Instance.TopMenu());
             Assert.Equal(550, ((Structure)ui.InstanceItem).craftingQueue.peek().recipeId);
@@ -97,7 +97,7 @@ namespace GameTests
 
         /// <summary>
         /// The context bar's recipes button opens the recipe list over the menu, listing the
-        /// whirlpool's catalogue recipes; a recipe's brew (WhirlpoolRecipe.Brew) queues it.
+        /// whirlpool's catalogue recipes; a recipe's brew button (WhirlpoolRecipe.Brew) queues it.
         /// </summary>
         [Fact]
         public void WhirlpoolRecipeListBrewsARecipe()
@@ -111,7 +111,7 @@ namespace GameTests
             // Only the recipe whose items the player has (Plank and Stone: 550) can be brewed.
             Assert.Equal(new[] { true, false }, recipes.Select(r => r.brewButton.gameObject.activeSelf));
 
-            recipes[0].Brew();
+            recipes[0].brewButton.SendMessage("OnClick");
             GameStart.Frames(2);
             Assert.Equal(550, ((Structure)ui.InstanceItem).craftingQueue.peek().recipeId);
             CollectBrew(ui);

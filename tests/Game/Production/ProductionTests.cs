@@ -402,7 +402,7 @@ namespace GameTests
             CraftCancellationConfirmationScript cancel = UIManager.Instance.TopMenu().GetComponent<CraftCancellationConfirmationScript>();
             Assert.Same(slots[1], cancel.QueueSlot);
             GameStart.Frames(2);
-            cancel.Confirm();
+            cancel.GetComponentInChildren<UIButton>().SendMessage("OnClick");
             GameStart.Frames(2);
             Assert.Equal(500, item.craftingQueue.internalQueuedItems().Single().recipeId);
             Assert.Equal(coins - 25, Production.Count(Production.Coins));
