@@ -63,6 +63,14 @@ namespace GameTests
         }
 
         /// <summary>
+        /// A tap on the screen's button of this name (NGUI sends it OnClick).
+        /// </summary>
+        public static void Click(Component root, string button)
+        {
+            root.GetComponentsInChildren<UIButton>(true).Single(b => b.name == button).SendMessage("OnClick");
+        }
+
+        /// <summary>
         /// The player owns this many Planks (as after crafting them).
         /// </summary>
         public static void GivePlanks(int count)
@@ -118,7 +126,7 @@ namespace GameTests
         public static MarketMenuUser OwnMarket()
         {
             Tap(LoadedGrid(), MarketStall);
-            Top<MarketSelectionMenu>().SellButtonPressed();
+            Click(Top<MarketSelectionMenu>(), "Sell");
             GameStart.Frames(2);
             return Top<MarketMenuUser>();
         }
@@ -152,7 +160,7 @@ namespace GameTests
             sell.costQuantity.slider.value = price;
             sell.costQuantity.SliderValueChanged();
             sell.advertiseInMarket.value = advertise;
-            sell.FinishProcess();
+            sell.finishProcessButton.SendMessage("OnClick");
             GameStart.Frames(2);
         }
     }
@@ -212,7 +220,7 @@ namespace GameTests
             MarketMenuUser market = Social.OwnMarket();
             MarketEntryLocked next = market.GetComponentsInChildren<MarketEntryLocked>(true).First(e => e.buyButton.gameObject.activeSelf);
 
-            next.Purchase();
+            next.buyButton.SendMessage("OnClick");
             Social.Top<ConfirmationScript>().Confirm();
             GameStart.Frames(2);
 
@@ -270,13 +278,13 @@ namespace GameTests
 
             ModifyListingManager modify = Modify(market);
             SlidePrice(modify, max - 1);
-            modify.SubmitListingModification();
+            Social.Click(modify, "Submit");
             GameStart.Frames(2);
             Assert.Equal(max - 1, Social.Player.getMarket().listings[0].price);
 
             modify = Modify(market);
             SlidePrice(modify, max - 2);
-            modify.SubmitListingModification();
+            Social.Click(modify, "Submit");
             Assert.Equal(max - 1, Social.Player.getMarket().listings[0].price);
             Assert.Contains("MODIFY_TIMER_DELAY", Social.Notification());
 
@@ -313,7 +321,7 @@ namespace GameTests
         {
             Social.Tap(Social.LoadedGrid(), Social.MarketStall);
 
-            Social.Top<MarketSelectionMenu>().BuyButtonPressed();
+            Social.Click(Social.Top<MarketSelectionMenu>(), "Buy");
             GameStart.Frames(5);
 
             NewspaperMenuScript paper = Social.Top<NewspaperMenuScript>();
@@ -405,14 +413,13 @@ namespace GameTests
     {
         /// <summary>
         /// The HUD's friends button (ContextbarFunctions.ShowFriends) opens the friends menu; its
-        /// add button (ShowAddFriend) opens the add-friend popup.
+        /// context bar's add button (ShowAddFriend) opens the add-friend popup.
         /// </summary>
         static AddFriendPopup OpenAddFriend()
         {
             Social.LoadedGrid();
-            ContextbarFunctions bar = new ContextbarFunctions();
-            bar.ShowFriends();
-            bar.ShowAddFriend();
+            Production.Press("ContextButton_Friends");
+            Production.Press("ContextButton_AddFriend");
             return Social.Top<AddFriendPopup>();
         }
 
@@ -427,7 +434,7 @@ namespace GameTests
             List<int> sent = Social.RecordCommands();
             int friendCount = Social.Player.getFriendList().Count;
 
-            popup.SubmitFriendCode();
+            popup.addButton.SendMessage("OnClick");
             GameStart.Frames(2);
 
             Assert.Contains(GameAddFriend.commandCode, sent);
@@ -439,10 +446,9 @@ namespace GameTests
         [Fact]
         public void FriendsMenu_OfflineListsThePlayerWithoutError()
         {
-            GameStart.Boot();
-            FriendsMenuScript menu = Social.Menu<FriendsMenuScript>("menu_friends");
-            menu.Init();
-            GameStart.Frames(2);
+            Social.LoadedGrid();
+            Production.Press("ContextButton_Friends");
+            FriendsMenuScript menu = Social.Top<FriendsMenuScript>();
 
             FriendsList list = Social.Child<FriendsList>(menu);
             Assert.NotEqual("ERROR_LOADING_FRIENDS", list.emptyLabel.text);
@@ -457,7 +463,7 @@ namespace GameTests
             AddFriendPopup popup = OpenAddFriend();
             popup.friendCodeInput.label.text = "";
 
-            popup.SubmitFriendCode();
+            popup.addButton.SendMessage("OnClick");
 
             Assert.Contains("INVALID_FRIEND_CODE", Social.Notification());
         }
@@ -493,18 +499,18 @@ namespace GameTests
     public class SocialLeaderboardTests
     {
         /// <summary>
-        /// The top islands button (ContextbarFunctions.ViewTopIslands, here from the friends
-        /// menu) opens the top islands menu, which asks the server; offline its list stays empty.
+        /// The top islands button (ContextbarFunctions.ViewTopIslands, on the friends menu's
+        /// context bar) opens the top islands menu, which asks the server; offline its list stays
+        /// empty.
         /// </summary>
         [Fact]
         public void TopIslands_RequestGoesOutAndListStaysEmptyOffline()
         {
             Social.LoadedGrid();
-            ContextbarFunctions bar = new ContextbarFunctions();
-            bar.ShowFriends();
+            Production.Press("ContextButton_Friends");
             List<int> sent = Social.RecordCommands();
 
-            bar.ViewTopIslands();
+            Production.Press("ContextButton_TopIslands");
             GameStart.Frames(5);
 
             TopIslandsMenuScript menu = Social.Top<TopIslandsMenuScript>();
@@ -525,7 +531,7 @@ namespace GameTests
             Assert.NotNull(Social.Top<SkyboatMenuScript>());
             List<int> sent = Social.RecordCommands();
 
-            new ContextbarFunctions().ShowLeaderboards();
+            Production.Press("ContextButton_Leaderboards");
             GameStart.Frames(5);
 
             LeaderboardMenuScript boards = Social.Top<LeaderboardMenuScript>();
