@@ -11,8 +11,8 @@ namespace GameTests
     /// Job 17: teleporting a monster to another island through the Teleporter. A tap on the
     /// teleporter opens its menu; the picked island is added and its monsters listed, and one
     /// dragged onto the teleporter and confirmed leaves (HandleTeleport). Once the trip is done,
-    /// the HUD's teleportCollect places it (the arrival transition prefab is not described, so
-    /// the test runs the HUD's collect command).
+    /// a tap on the teleporter plays the arrival transition, which loads the island; there the
+    /// monster is placed by the context bar's confirm (the HUD's teleportCollect).
     /// </summary>
     [Collection("Engine")]
     public class AdventureTeleportTests
@@ -80,10 +80,13 @@ namespace GameTests
 
             Player.cheatTime += 61;
             GameStart.Frames(1);
-            Execute(Server.teleportCollect(teleporter, 2, 0, 3, 3, false));
+            Production.Tap<MenuScript>(ui);
+            Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<TeleporterTransition>() == null && Grid != null && Grid.MovingEntity != null, 600), "the transition did not bring the monster to the island");
+            Assert.Equal(2, GameStateManager.Instance.GetCurrentIsland().getDatabaseID());
+            Production.Press("ContextButton_Confirm");
 
             Assert.Equal(2, mossback.getIslandDatabaseID());
-            Assert.Same(mossback, Player.findGridItem(2, 0, 3, 3));
+            Assert.Same(mossback, Player.findGridItem(2, 0, 5, 5));
             Assert.Empty(teleporter.craftingQueue.internalQueuedItems());
         }
 
