@@ -101,7 +101,7 @@ namespace GameTests
         static MarketMenuUser OwnMarket()
         {
             Social.Tap(Home(), Social.MarketStall);
-            Social.Top<MarketSelectionMenu>().SellButtonPressed();
+            Social.Click(Social.Top<MarketSelectionMenu>(), "Sell");
             MarketMenuUser market = Social.Top<MarketMenuUser>();
             Assert.True(OnlineTests.RunUntil(() => !market.loadingSpinner.activeSelf, 5), "the own market did not come");
             return market;
@@ -113,7 +113,7 @@ namespace GameTests
         static NewspaperEntry[] Newspaper()
         {
             Social.Tap(Home(), Social.MarketStall);
-            Social.Top<MarketSelectionMenu>().BuyButtonPressed();
+            Social.Click(Social.Top<MarketSelectionMenu>(), "Buy");
             NewspaperMenuScript paper = Social.Top<NewspaperMenuScript>();
             Assert.True(OnlineTests.RunUntil(() => !paper.loadingWidget.activeSelf, 5), "the newspaper did not come");
             return paper.pageGrid.GetComponentsInChildren<NewspaperEntry>(true);
@@ -188,7 +188,7 @@ namespace GameTests
                     Assert.True(OnlineTests.RunUntil(() => !market.loadingSpinner.activeSelf, 5), "the seller's market did not come");
                     long coins = Count(GameServerStateBase.CoinsID());
                     Entry(market, 0).SendMessage("OnClick");
-                    Social.Top<MarketBuyConfirmationScript>().Confirm();
+                    Social.Click(Social.Top<MarketBuyConfirmationScript>(), "Confirm");
                     Assert.True(OnlineTests.RunUntil(() => Count(Plank) == 2, 5), "the Planks did not come");
                     Assert.Equal(coins - price, Count(GameServerStateBase.CoinsID()));
                     Assert.True(Stored(server, seller).getMarket().isSold(0));

@@ -62,9 +62,8 @@ namespace GameTests
         /// </summary>
         static AddFriendPopup TypeFriendCode(string code)
         {
-            ContextbarFunctions bar = new ContextbarFunctions();
-            bar.ShowFriends();
-            bar.ShowAddFriend();
+            Production.Press("ContextButton_Friends");
+            Production.Press("ContextButton_AddFriend");
             AddFriendPopup popup = Social.Top<AddFriendPopup>();
             popup.friendCodeInput.label.text = code;
             return popup;
@@ -75,7 +74,7 @@ namespace GameTests
         /// </summary>
         static FriendsList OpenFriends()
         {
-            new ContextbarFunctions().ShowFriends();
+            Production.Press("ContextButton_Friends");
             FriendsList list = Social.Child<FriendsList>(Social.Top<FriendsMenuScript>());
             Assert.True(OnlineTests.RunUntil(() => !list.loadingSpinner.activeSelf, 5), "the friend list did not arrive");
             return list;
@@ -95,7 +94,7 @@ namespace GameTests
                 string code = Player.getFriendCode();
                 NewPlayer(server);
 
-                TypeFriendCode(code.ToLowerInvariant()).SubmitFriendCode();
+                TypeFriendCode(code.ToLowerInvariant()).addButton.SendMessage("OnClick");
                 Assert.True(OnlineTests.RunUntil(() => Social.Top<FriendsMenuScript>() != null, 5), "the friend code was not taken");
                 FriendsMenuScript menu = Social.Top<FriendsMenuScript>();
                 FriendsList list = Social.Child<FriendsList>(menu);
@@ -149,7 +148,7 @@ namespace GameTests
                 NewPlayer(server);
                 AddFriendPopup popup = TypeFriendCode("NOSUCHCODE");
 
-                popup.SubmitFriendCode();
+                popup.addButton.SendMessage("OnClick");
 
                 Assert.True(OnlineTests.RunUntil(() => Social.Notification() != null, 5), "no answer came");
                 Assert.Equal("ERROR_INVALID_FRIEND_CODE", Social.Notification());
@@ -220,7 +219,7 @@ namespace GameTests
                     && Object.FindObjectOfType<Grid>().IslandEntityMap.ContainsKey(built), 600), "the dock did not load");
 
                 Social.Tap(Object.FindObjectOfType<Grid>(), Social.Dock);
-                new ContextbarFunctions().ShowLeaderboards();
+                Production.Press("ContextButton_Leaderboards");
                 LeaderboardMenuScript boards = Social.Top<LeaderboardMenuScript>();
                 Assert.True(OnlineTests.RunUntil(() => !boards.rightSpinner.activeSelf, 5), "the leaderboards did not arrive");
                 string[] shippers = boards.topShipperGrid.GetComponentsInChildren<LeaderboardEntry>(true).Select(e => e.UserId).ToArray();
