@@ -323,6 +323,11 @@ public class AllData : SingletonScriptableObjectWithPath<AllData>, IScriptablePa
             {
                 continue;
             }
+            // Its egg (art set on the asset in the inspector) is blank.
+            if (monster.Egg == null)
+            {
+                monster.Egg = ScriptableObject.CreateInstance<AlphaSprite>();
+            }
             MonsterDataContainer container = new MonsterDataContainer(monster);
             for (int i = 0; i < islands.Count; i++)
             {

@@ -144,6 +144,13 @@ public class UIManager : SingletonBehaviour<UIManager>
             {
                 menu.SetActive(true);
                 AddToStack(menu, menuName, menu.transform.parent == frontPopupRoot.transform);
+
+                // It shows as it opens (a menu's Start may leave that out, e.g. the FOV screen's).
+                MenuScript[] scripts = menu.GetComponents<MenuScript>();
+                for (int i = 0; i < scripts.Length; i++)
+                {
+                    scripts[i].Show();
+                }
             }
         }
     }

@@ -181,6 +181,33 @@ namespace GameTests
             Assert.True(Server.getPlayerOptions().GetNotificationPreferences().GetPref("CRAFTING"));
         }
 
+        /// <summary>
+        /// The options' FOV screen opens once the options close; its slider moves the camera's
+        /// view, and the context bar's cancel takes the view back and saves the one it started with.
+        /// </summary>
+        [Fact]
+        public void Options_FovSliderMovesTheViewAndCancelKeepsTheOldOne()
+        {
+            GameStart.Boot();
+            Camera camera = Camera.main;
+            float before = camera.fieldOfView;
+            OpenOptions().AdjustFOV();
+            Assert.True(Engine.RunUntil(() => UIManager.Instance.FindActiveMenuOfType<AdjustFOVMenuScript>() != null, 60), "no FOV screen");
+            AdjustFOVMenuScript fov = UIManager.Instance.FindActiveMenuOfType<AdjustFOVMenuScript>();
+            GameStart.Frames(30);
+
+            fov.slider.value = 0f;
+            Assert.Equal(camera.GetComponent<CameraScroller>().maxFov, camera.fieldOfView);
+            Assert.EndsWith(": " + (int)camera.fieldOfView, fov.fovLabel.text);
+
+            UIManager.Instance.hud.contextbar_.GetButtonObject("button_fov_cancel").SendMessage("OnClick");
+            GameStart.Frames(90);
+
+            Assert.Null(UIManager.Instance.TopMenu());
+            Assert.Equal(before, camera.fieldOfView);
+            Assert.Equal((int)before, Server.getPlayerOptions().FieldOfView);
+        }
+
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
@@ -326,10 +353,20 @@ namespace GameTests
             Assert.Equal("2 10 250", Server.getActivePlayer().getLevel() + " " + Count(GameServerStateBase.XPID()) + " " + Server.xpToLevel());
 
             // The HUD's level bar steps its label up and queues the level-up menu, which opens with
-            // the new level (its Done waits for the exit animation, which the stand-in engine does not play).
+            // the new level and what it unlocks (monsters first, by genes): Driftfin, Reedling, Teleporter, Stone Lamp, Lantern.
             Assert.True(Engine.RunUntil(() => UIManager.Instance.FindActiveMenuOfType<LevelUpMenuScript>() != null, 20000), "no level-up menu");
+            LevelUpMenuScript levelUp = UIManager.Instance.FindActiveMenuOfType<LevelUpMenuScript>();
             Assert.Equal("2", UIManager.Instance.hud.levelLabel.text);
-            Assert.Equal("2", UIManager.Instance.FindActiveMenuOfType<LevelUpMenuScript>().levelLabel.text);
+            Assert.Equal("2", levelUp.levelLabel.text);
+            Assert.Equal(new[] { 103, 102, 307, 401, 23 }, levelUp.unlockGrid.GetComponentsInChildren<LevelUpEntry>().Select(e => e.EntityStatic.getDatabaseID()));
+
+            // Done plays the exit, whose end closes the menu and tells the HUD's listeners the level.
+            int told = 0;
+            UIManager.Instance.hud.PlayerLevelUp += delegate(int level) { told = level; };
+            levelUp.DoneButtonPressed();
+            GameStart.Frames(3);
+            Assert.Null(UIManager.Instance.TopMenu());
+            Assert.Equal(2, told);
         }
 
         [Theory]
