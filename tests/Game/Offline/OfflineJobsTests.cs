@@ -8,8 +8,7 @@ using Xunit;
 namespace GameTests
 {
     /// <summary>
-    /// Offline jobs that ended early: the whirlpool's brews, crystals, tutorials and the bulletin's
-    /// news.
+    /// Offline jobs that ended early: the whirlpool's brews, crystals and tutorials.
     /// </summary>
     [Collection("Engine")]
     public class OfflineJobsTests
@@ -134,27 +133,6 @@ namespace GameTests
             Assert.True(InputManager.Enabled);
             Assert.Null(Server.getQuestManager().CurrentTutorial);
             Assert.Null(Object.FindObjectOfType<TutorialBase>());
-        }
-
-        // ---- 28 bulletin ----
-
-        /// <summary>
-        /// The ad network's answer to the bulletin board's news request (the news downloaded for
-        /// the "news_list" placement) reads the placement, which holds no news: the news is loaded
-        /// and empty, and the bulletin lists nothing.
-        /// </summary>
-        [Fact]
-        public void BulletinNewsAnswerWithoutAdsLoadsNoNews()
-        {
-            GameStart.Boot();
-            Server.getBulletinNews().onimageDataDownloadComplete("news_list");
-
-            Assert.True(Server.getBulletinNews().isDataLoaded());
-            Assert.False(Server.getBulletinNews().getUnseenNews());
-            BulletinMenuScript bulletin = UIManager.Instance.PushMenu("menu_bulletinboard").GetComponent<BulletinMenuScript>();
-            bulletin.Init();
-            GameStart.Frames(5);
-            Assert.Equal(0, bulletin.entryList.grid.transform.childCount);
         }
     }
 }

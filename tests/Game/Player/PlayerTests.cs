@@ -384,16 +384,36 @@ namespace GameTests
 
         // ---- 28 bulletin news ----
 
+        /// <summary>
+        /// A Bulletin Board bought in the store asks the ad network for its news as it comes up;
+        /// the answer holds no news, and a tap on the board opens the bulletin listing none.
+        /// </summary>
         [Fact]
-        public void Bulletin_OpensEmptyWithoutAdNewsAndFiresItsQuestEventOnClose()
+        public void Bulletin_TapOnTheStoreBoughtBoardShowsNoNews()
         {
             GameStart.Boot();
-            // As the bulletin board's DisplayMenu opens it (the catalogue holds no board).
-            BulletinMenuScript bulletin = UIManager.Instance.PushMenu("menu_bulletinboard").GetComponent<BulletinMenuScript>();
-            bulletin.Init();
+            Assert.True(Engine.RunUntil(() => MainGameHost.IslandLoaded, 600), "the island's entities did not load");
+            Grid grid = Object.FindObjectOfType<Grid>();
+            ContextBarScript bar = UIManager.Instance.hud.contextbar_;
+            bar.luaReplacement.ShowStore();
+            GameStart.Frames(3);
+            BladeMenuScript store = UIManager.Instance.TopMenu().GetComponent<BladeMenuScript>();
+            store.CategoryTab_CategorySelected(Game.Shared.EntityType.STRUCTURE);
+            GameStart.Frames(3);
+            store.table.GetComponentsInChildren<BladeEntryGameEntity>().Single(e => e.EntityStatic.getDatabaseID() == 311).objectSprite.SendMessage("OnClick");
+            store.bladeInfoScreen.BuyItem();
+            GameStart.Frames(3);
+            bar.luaReplacement.ConfirmMove(bar);
+            Assert.True(Engine.RunUntil(() => grid.IslandEntityMap.Values.OfType<UIBullitinBoard>().Any(), 100), "no board on the island");
             GameStart.Frames(5);
-            Assert.Equal(0, bulletin.entryList.grid.transform.childCount);
+            Assert.True(Server.getBulletinNews().isDataLoaded());
+            Assert.False(Server.getBulletinNews().getUnseenNews());
 
+            Assert.True(grid.AttemptSelectEntity(grid.IslandEntityMap.Values.OfType<UIBullitinBoard>().Single()));
+            GameStart.Frames(5);
+
+            BulletinMenuScript bulletin = UIManager.Instance.TopMenu().GetComponent<BulletinMenuScript>();
+            Assert.Equal(0, bulletin.entryList.grid.transform.childCount);
             UIManager.Instance.PopSpecificMenu(bulletin.gameObject);
             GameStart.Frames(5);
             Assert.Null(UIManager.Instance.TopMenu());
