@@ -46,10 +46,17 @@ namespace GameTests
             GameStart.Boot();
             long diamonds = Count(GameServerStateBase.DiamondsID());
 
-            // The diamond store offline: no purchase rows are offered.
-            HUDScript.ShowDiamondIAPStatic();
+            // The HUD's coin and diamond taps open the currency store, which offers no purchase
+            // rows offline (they are listed only with the server enabled).
+            UIManager.Instance.hud.ShowCoinIAP();
+            Assert.Equal(0, UIManager.Instance.TopMenu().GetComponent<IAPMenuScript>().grid.transform.childCount);
+            UIManager.Instance.hud.ShowDiamondIAP();
+            GameStart.Frames(3);
             IAPMenuScript menu = UIManager.Instance.TopMenu().GetComponent<IAPMenuScript>();
+            Assert.Equal("menu_currency", UIManager.Instance.TopMenu().name.Replace("(Clone)", ""));
             Assert.Equal(0, menu.grid.transform.childCount);
+            UIManager.Instance.PopAll();
+            GameStart.Frames(3);
 
             // A diamond pack of the store's product list, bought from the special offer screen, goes
             // to the store, which answers unpaid.
@@ -141,6 +148,30 @@ namespace GameTests
 
             Assert.Equal(shown ?? before, Server.getDisplayName());
             Assert.Equal(name.StartsWith("darn") ? "ERROR_BAD_WORD" : null, TopNotification());
+        }
+
+        /// <summary>
+        /// The own profile's picture opens the portrait picker, which lists the default portrait
+        /// and the ones the player owns; a tap on one and the confirm make it the player's image.
+        /// </summary>
+        [Fact]
+        public void Identity_PortraitPickerListsOwnedPortraitsAndConfirmChangesIt()
+        {
+            GameStart.Boot();
+            Server.getActivePlayer().addItem(PlayerStateBase.InventoryType.Default, 801, 1);
+
+            MyProfile().ShowPictureSelect();
+            GameStart.Frames(3);
+            PortraitSelectMenu picker = UIManager.Instance.TopMenu().GetComponent<PortraitSelectMenu>();
+            PortraitEntry[] entries = picker.grid.GetComponentsInChildren<PortraitEntry>();
+            Assert.Equal(new[] { 800, 801 }, entries.Select(e => e.portraitStatic.getDatabaseID()));
+
+            entries[1].SendMessage("OnClick");
+            picker.Confirm();
+            GameStart.Frames(5);
+
+            Assert.Equal("db:801", Server.getDisplayImage());
+            Assert.IsType<FriendsMenuScript>(UIManager.Instance.TopMenu().GetComponent<FriendsMenuScript>());
         }
 
         // ---- 24 options ----
