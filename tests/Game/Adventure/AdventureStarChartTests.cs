@@ -66,22 +66,18 @@ namespace GameTests
             ZodiacDie[] dice = menu.diceRoller.GetComponentsInChildren<ZodiacDie>();
             Assert.NotEmpty(dice);
 
-            // The dice's roll and collect animations call these when they land and open.
-            foreach (ZodiacDie die in dice)
-            {
-                die.DieRollComplete();
-            }
-            GameStart.Frames(30);
-            foreach (ZodiacDie die in dice)
-            {
-                die.ContinueCollectAnim();
-            }
-            GameStart.Frames(5);
+            // The dice's roll animations land them and their collect animations open them.
+            GameStart.Frames(60);
             Assert.Equal(starChart.steps[position].position, starChart.token.position);
 
             // The token passed the prize on the third square: the player goes to the star island to place it.
             GameStart.Frames(120);
             Assert.Equal(Server.getStaticData().getPlayerStaticState().getZodiacIsland().getDatabaseID(), GameStateManager.Instance.GetCurrentIsland().getDatabaseID());
+            // The prize is shown there while it is placed on the island's second grid (a prize that is
+            // not a monster shows as the chart's placeholder monster).
+            Grid grid = UnityEngine.Object.FindObjectOfType<Grid>();
+            UIGameEntity prize = grid.MovingEntity.GetComponent<UIGameEntity>();
+            Assert.Equal("Mossback", prize.EntityStatic.getName());
         }
 
         /// <summary>
