@@ -46,10 +46,17 @@ namespace GameTests
             GameStart.Boot();
             long diamonds = Count(GameServerStateBase.DiamondsID());
 
-            // The diamond store offline: no purchase rows are offered.
-            HUDScript.ShowDiamondIAPStatic();
+            // The HUD's coin and diamond taps open the currency store, which offers no purchase
+            // rows offline (they are listed only with the server enabled).
+            UIManager.Instance.hud.ShowCoinIAP();
+            Assert.Equal(0, UIManager.Instance.TopMenu().GetComponent<IAPMenuScript>().grid.transform.childCount);
+            UIManager.Instance.hud.ShowDiamondIAP();
+            GameStart.Frames(3);
             IAPMenuScript menu = UIManager.Instance.TopMenu().GetComponent<IAPMenuScript>();
+            Assert.Equal("menu_currency", UIManager.Instance.TopMenu().name.Replace("(Clone)", ""));
             Assert.Equal(0, menu.grid.transform.childCount);
+            UIManager.Instance.PopAll();
+            GameStart.Frames(3);
 
             // A diamond pack of the store's product list, bought from the special offer screen, goes
             // to the store, which answers unpaid.
@@ -143,6 +150,30 @@ namespace GameTests
             Assert.Equal(name.StartsWith("darn") ? "ERROR_BAD_WORD" : null, TopNotification());
         }
 
+        /// <summary>
+        /// The own profile's picture opens the portrait picker, which lists the default portrait
+        /// and the ones the player owns; a tap on one and the confirm make it the player's image.
+        /// </summary>
+        [Fact]
+        public void Identity_PortraitPickerListsOwnedPortraitsAndConfirmChangesIt()
+        {
+            GameStart.Boot();
+            Server.getActivePlayer().addItem(PlayerStateBase.InventoryType.Default, 801, 1);
+
+            MyProfile().ShowPictureSelect();
+            GameStart.Frames(3);
+            PortraitSelectMenu picker = UIManager.Instance.TopMenu().GetComponent<PortraitSelectMenu>();
+            PortraitEntry[] entries = picker.grid.GetComponentsInChildren<PortraitEntry>();
+            Assert.Equal(new[] { 800, 801 }, entries.Select(e => e.portraitStatic.getDatabaseID()));
+
+            entries[1].SendMessage("OnClick");
+            picker.Confirm();
+            GameStart.Frames(5);
+
+            Assert.Equal("db:801", Server.getDisplayImage());
+            Assert.IsType<FriendsMenuScript>(UIManager.Instance.TopMenu().GetComponent<FriendsMenuScript>());
+        }
+
         // ---- 24 options ----
 
         /// <summary>
@@ -179,6 +210,33 @@ namespace GameTests
             Assert.True(Server.getPlayerOptions().MuteAmbience);
             Assert.False(Server.getPlayerOptions().GetNotificationPreferences().GetPref("MAIL"));
             Assert.True(Server.getPlayerOptions().GetNotificationPreferences().GetPref("CRAFTING"));
+        }
+
+        /// <summary>
+        /// The options' FOV screen opens once the options close; its slider moves the camera's
+        /// view, and the context bar's cancel takes the view back and saves the one it started with.
+        /// </summary>
+        [Fact]
+        public void Options_FovSliderMovesTheViewAndCancelKeepsTheOldOne()
+        {
+            GameStart.Boot();
+            Camera camera = Camera.main;
+            float before = camera.fieldOfView;
+            OpenOptions().AdjustFOV();
+            Assert.True(Engine.RunUntil(() => UIManager.Instance.FindActiveMenuOfType<AdjustFOVMenuScript>() != null, 60), "no FOV screen");
+            AdjustFOVMenuScript fov = UIManager.Instance.FindActiveMenuOfType<AdjustFOVMenuScript>();
+            GameStart.Frames(30);
+
+            fov.slider.value = 0f;
+            Assert.Equal(camera.GetComponent<CameraScroller>().maxFov, camera.fieldOfView);
+            Assert.EndsWith(": " + (int)camera.fieldOfView, fov.fovLabel.text);
+
+            UIManager.Instance.hud.contextbar_.GetButtonObject("button_fov_cancel").SendMessage("OnClick");
+            GameStart.Frames(90);
+
+            Assert.Null(UIManager.Instance.TopMenu());
+            Assert.Equal(before, camera.fieldOfView);
+            Assert.Equal((int)before, Server.getPlayerOptions().FieldOfView);
         }
 
         [Theory]
@@ -326,10 +384,20 @@ namespace GameTests
             Assert.Equal("2 10 250", Server.getActivePlayer().getLevel() + " " + Count(GameServerStateBase.XPID()) + " " + Server.xpToLevel());
 
             // The HUD's level bar steps its label up and queues the level-up menu, which opens with
-            // the new level (its Done waits for the exit animation, which the stand-in engine does not play).
+            // the new level and what it unlocks (monsters first, by genes): Driftfin, Reedling, Teleporter, Stone Lamp, Lantern.
             Assert.True(Engine.RunUntil(() => UIManager.Instance.FindActiveMenuOfType<LevelUpMenuScript>() != null, 20000), "no level-up menu");
+            LevelUpMenuScript levelUp = UIManager.Instance.FindActiveMenuOfType<LevelUpMenuScript>();
             Assert.Equal("2", UIManager.Instance.hud.levelLabel.text);
-            Assert.Equal("2", UIManager.Instance.FindActiveMenuOfType<LevelUpMenuScript>().levelLabel.text);
+            Assert.Equal("2", levelUp.levelLabel.text);
+            Assert.Equal(new[] { 103, 102, 307, 401, 23 }, levelUp.unlockGrid.GetComponentsInChildren<LevelUpEntry>().Select(e => e.EntityStatic.getDatabaseID()));
+
+            // Done plays the exit, whose end closes the menu and tells the HUD's listeners the level.
+            int told = 0;
+            UIManager.Instance.hud.PlayerLevelUp += delegate(int level) { told = level; };
+            levelUp.DoneButtonPressed();
+            GameStart.Frames(3);
+            Assert.Null(UIManager.Instance.TopMenu());
+            Assert.Equal(2, told);
         }
 
         [Theory]
@@ -347,16 +415,36 @@ namespace GameTests
 
         // ---- 28 bulletin news ----
 
+        /// <summary>
+        /// A Bulletin Board bought in the store asks the ad network for its news as it comes up;
+        /// the answer holds no news, and a tap on the board opens the bulletin listing none.
+        /// </summary>
         [Fact]
-        public void Bulletin_OpensEmptyWithoutAdNewsAndFiresItsQuestEventOnClose()
+        public void Bulletin_TapOnTheStoreBoughtBoardShowsNoNews()
         {
             GameStart.Boot();
-            // As the bulletin board's DisplayMenu opens it (the catalogue holds no board).
-            BulletinMenuScript bulletin = UIManager.Instance.PushMenu("menu_bulletinboard").GetComponent<BulletinMenuScript>();
-            bulletin.Init();
+            Assert.True(Engine.RunUntil(() => MainGameHost.IslandLoaded, 600), "the island's entities did not load");
+            Grid grid = Object.FindObjectOfType<Grid>();
+            ContextBarScript bar = UIManager.Instance.hud.contextbar_;
+            bar.luaReplacement.ShowStore();
+            GameStart.Frames(3);
+            BladeMenuScript store = UIManager.Instance.TopMenu().GetComponent<BladeMenuScript>();
+            store.CategoryTab_CategorySelected(Game.Shared.EntityType.STRUCTURE);
+            GameStart.Frames(3);
+            store.table.GetComponentsInChildren<BladeEntryGameEntity>().Single(e => e.EntityStatic.getDatabaseID() == 311).objectSprite.SendMessage("OnClick");
+            store.bladeInfoScreen.BuyItem();
+            GameStart.Frames(3);
+            bar.luaReplacement.ConfirmMove(bar);
+            Assert.True(Engine.RunUntil(() => grid.IslandEntityMap.Values.OfType<UIBullitinBoard>().Any(), 100), "no board on the island");
             GameStart.Frames(5);
-            Assert.Equal(0, bulletin.entryList.grid.transform.childCount);
+            Assert.True(Server.getBulletinNews().isDataLoaded());
+            Assert.False(Server.getBulletinNews().getUnseenNews());
 
+            Assert.True(grid.AttemptSelectEntity(grid.IslandEntityMap.Values.OfType<UIBullitinBoard>().Single()));
+            GameStart.Frames(5);
+
+            BulletinMenuScript bulletin = UIManager.Instance.TopMenu().GetComponent<BulletinMenuScript>();
+            Assert.Equal(0, bulletin.entryList.grid.transform.childCount);
             UIManager.Instance.PopSpecificMenu(bulletin.gameObject);
             GameStart.Frames(5);
             Assert.Null(UIManager.Instance.TopMenu());
