@@ -300,6 +300,23 @@ public class AllData : SingletonScriptableObjectWithPath<AllData>, IScriptablePa
             entity.name = entity.entityName;
         }
 
+        // The intro tutorial's steps are loaded with this asset, before the catalogue exists, so
+        // their quest and entities are the catalogue's of the names they refer to.
+        if (tutorials != null && tutorials.introTutorial != null)
+        {
+            foreach (TutorialStatic step in tutorials.introTutorial.tutorialSteps)
+            {
+                if (step.TutorialQuest != null)
+                {
+                    step.TutorialQuest = Quests.Items.Find(q => q.name == step.TutorialQuest.name);
+                }
+                if (step.TutorialEntityStatic != null)
+                {
+                    step.TutorialEntityStatic = step.TutorialEntityStatic.ConvertAll(e => Entities.Items.Find(x => x.name == e.name));
+                }
+            }
+        }
+
         // The catalogue's structures, decorations and star-chart boards get their prefabs from the asset.
         foreach (EntityPrefab entry in EntityPrefabs)
         {

@@ -144,6 +144,7 @@ namespace UnityEngine
         {
             frameCount++;
             time = (double)frameCount / FramesPerSecond;
+            Input.NextFrame();
 
             KeyValuePair<AsyncOperation, Action>[] ops = pendingOperations.ToArray();
             pendingOperations.Clear();
@@ -219,6 +220,7 @@ namespace UnityEngine
             pendingOperations.Clear();
             Coroutines.Clear();
             Resources.Clear();
+            Input.Reset();
             frameCount = 0;
             time = 0;
             levelLoadTime = 0;

@@ -1,5 +1,10 @@
-// Stand-in for the Unity engine API: input (no touches, keys or mouse buttons), a fixed
-// 1280x720 screen, and the device description.
+// Stand-in for the Unity engine API: input, a fixed 1280x720 screen, and the device description.
+// Input has no keys and one finger, which is also the mouse's left button: Input.SetTouch(position)
+// puts the finger on the screen at that point (or moves it there), SetTouch(null) lifts it. The
+// frame loop takes the finger's state at the start of each frame, as the engine samples input,
+// and reports it as the engine does: a touch Began on the first frame down, then Moved or
+// Stationary, and Ended on the frame after it is lifted (mouse: GetMouseButtonDown, GetMouseButton,
+// GetMouseButtonUp on the same frames; mousePosition the finger's last point).
 using System;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
@@ -18,12 +23,45 @@ namespace UnityEngine
 
     public static class Input
     {
-        public static Vector3 mousePosition { get { return Vector3.zero; } }
-        public static int touchCount { get { return 0; } }
-        public static Touch[] touches { get { return new Touch[0]; } }
-        public static bool GetMouseButton(int button) { return false; }
-        public static bool GetMouseButtonDown(int button) { return false; }
-        public static bool GetMouseButtonUp(int button) { return false; }
+        // The finger as the test sets it, and as the current and previous frames saw it.
+        static Vector2? finger, current, previous;
+        static Vector2 last;
+
+        public static void SetTouch(Vector2? position)
+        {
+            finger = position;
+        }
+
+        // Called by the frame loop at the start of each frame; Reset lifts the finger.
+        internal static void NextFrame()
+        {
+            previous = current;
+            current = finger;
+            if (current != null)
+                last = current.Value;
+        }
+
+        internal static void Reset()
+        {
+            finger = current = previous = null;
+            last = Vector2.zero;
+        }
+
+        public static Vector3 mousePosition { get { return new Vector3(last.x, last.y, 0f); } }
+        public static int touchCount { get { return touches.Length; } }
+        public static Touch[] touches
+        {
+            get
+            {
+                if (current == null && previous == null)
+                    return new Touch[0];
+                TouchPhase phase = current == null ? TouchPhase.Ended : previous == null ? TouchPhase.Began : current == previous ? TouchPhase.Stationary : TouchPhase.Moved;
+                return new[] { new Touch { fingerId = 0, position = last, phase = phase } };
+            }
+        }
+        public static bool GetMouseButton(int button) { return button == 0 && current != null; }
+        public static bool GetMouseButtonDown(int button) { return button == 0 && current != null && previous == null; }
+        public static bool GetMouseButtonUp(int button) { return button == 0 && current == null && previous != null; }
         public static float GetAxis(string axisName) { return 0f; }
         public static bool GetKeyDown(KeyCode key) { return false; }
     }

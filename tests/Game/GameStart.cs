@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -17,13 +18,15 @@ namespace GameTests
         // process (GameServerState's static constructor), as it runs once per install.
         static readonly string RunFolder = Path.Combine(Path.GetTempPath(), "game-test-" + Environment.ProcessId);
 
-        /// <summary>
-        /// Boots on the saved state of runFolder (the folder a previous Boot returned), or on an
-        /// emptied run folder when null, as a first start; returns the folder.
-        /// </summary>
         static bool booted;
 
-        public static string Boot(string runFolder = null)
+        /// <summary>
+        /// Boots on the saved state of runFolder (the folder a previous Boot returned), or on an
+        /// emptied run folder when null, as a first start; returns the folder. A player who has not
+        /// finished the intro tutorial plays it through first, as a new player does, unless
+        /// atTutorial asks to stop at its start.
+        /// </summary>
+        public static string Boot(string runFolder = null, bool atTutorial = false)
         {
             if (booted)
             {
@@ -43,7 +46,81 @@ namespace GameTests
             // online, in GameServerState's static initializer.
             Game.GameServerState.disableServer = !ServerSettings.serverEnabled;
             Assert.True(MainGameHost.Boot(MaxFrames, null), "the game did not finish loading");
+            if (!atTutorial && !Game.GameServerState.Instance.getPlayerTutorialComplete(null))
+            {
+                PlayIntroTutorial();
+            }
             return runFolder;
+        }
+
+        /// <summary>
+        /// Plays the intro tutorial through a player's taps; atStep sees each step as it waits for
+        /// its tap: the Noggin's banner next, the store button, a drag of the store's Mossback onto
+        /// the island's centre cell and the context bar's confirm, the goals button.
+        /// </summary>
+        public static void PlayIntroTutorial(Action<TutorialBase> atStep = null)
+        {
+            HUDScript hud = UIManager.Instance.hud;
+            TutorialMenu menu = null;
+            TutorialBase step = null;
+            Func<bool> shown = delegate
+            {
+                menu = UIManager.Instance.GetComponentInChildren<TutorialMenu>();
+                step = hud.Tutorial == null ? null : hud.Tutorial.GetComponentsInChildren<TutorialBase>().LastOrDefault();
+                return step != null && menu.bannerWindow.activeSelf && menu.bannerLabel.text.Length > 0;
+            };
+
+            Assert.True(Engine.RunUntil(shown, 600), "no tutorial step shows");
+            Assert.IsType<TutorialNoggin>(step);
+            atStep?.Invoke(step);
+            menu.bannerNextButton.SendMessage("OnClick");
+
+            Assert.True(Engine.RunUntil(() => shown() && step is TutorialStoreMonsterIntro, 300), "the store step does not show");
+            atStep?.Invoke(step);
+            Production.Press("ContextButton_Shop");
+
+            Assert.True(Engine.RunUntil(() => shown() && step is TutorialStoreMonster, 300), "the store's monster step does not show");
+            BladeMenuScript store = UIManager.Instance.TopMenu().GetComponent<BladeMenuScript>();
+            store.CategoryTab_CategorySelected(Game.Shared.EntityType.MONSTER);
+            // The monster tab shows with every entry but Mossback's locked (its collider off).
+            Func<BladeEntryGameEntity, bool> touchable = e => e.objectSprite.GetComponent<BoxCollider>().enabled;
+            Assert.True(Engine.RunUntil(() => store.table.GetComponentsInChildren<BladeEntryGameEntity>().Count(touchable) == 1, 300), "the store does not single out Mossback");
+            atStep?.Invoke(step);
+            BladeEntryGameEntity mossback = store.table.GetComponentsInChildren<BladeEntryGameEntity>().Single(touchable);
+            Assert.Equal("Mossback", mossback.EntityStatic.name);
+            // The store's entries sit left of the island's centre, where Mossback goes.
+            Vector2 to = new Vector2(Screen.width / 2, Screen.height / 2);
+            Drag(mossback.objectSprite.gameObject, to - new Vector2(300, 0), to);
+            Production.Press("ContextButton_Confirm");
+
+            Assert.True(Engine.RunUntil(() => shown() && step is TutorialToDoListIntro, 300), "the goals step does not show");
+            atStep?.Invoke(step);
+            hud.goalsButton.GetComponent<QuestMenuManager>().ToggleMenu();
+            Assert.True(Engine.RunUntil(() => hud.Tutorial == null, 300), "the tutorial does not end");
+        }
+
+        /// <summary>
+        /// A finger presses a widget at from and drags it to to, a tenth of the way each frame, and
+        /// lifts: NGUI sends the widget OnPress, OnDrag with each move, and OnPress on release.
+        /// </summary>
+        public static void Drag(GameObject widget, Vector2 from, Vector2 to)
+        {
+            Input.SetTouch(from);
+            Frames(1);
+            widget.SendMessage("OnPress", true);
+            Vector2 at = from;
+            for (int i = 1; i <= 10; i++)
+            {
+                Vector2 next = Vector2.Lerp(from, to, i / 10f);
+                Input.SetTouch(next);
+                Frames(1);
+                widget.SendMessage("OnDrag", next - at);
+                at = next;
+            }
+            Input.SetTouch(null);
+            Frames(1);
+            widget.SendMessage("OnPress", false);
+            Frames(2);
         }
 
         public static void Frames(int count)

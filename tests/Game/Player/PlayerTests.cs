@@ -330,36 +330,39 @@ namespace GameTests
 
         // ---- 26 tutorials ----
 
+        /// <summary>
+        /// A new player's intro tutorial plays through its taps: the Noggin's banner locks the
+        /// island until its next, a pointer shows the store button, Mossback is dragged from the
+        /// store's monster tab onto the island and confirmed, completing the tutorial's quest, and
+        /// the goals button ends it; the completion is saved and kept by the next start.
+        /// </summary>
         [Fact]
-        public void Tutorial_NewPlayerFinishesIntroAndKeepsIt()
+        public void Tutorial_NewPlayerPlaysTheIntroThroughItsTaps()
         {
-            string run = GameStart.Boot();
-            Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<Grid>().GridEntitiesLoaded, 600), "the island's entities did not load");
-            GameStart.Frames(10);
+            string run = GameStart.Boot(atTutorial: true);
+            Grid grid = Object.FindObjectOfType<Grid>();
+            QuestStatic quest = Server.getStaticData().questList().Find(q => q.getDatabaseID() == 1);
+            System.Collections.Generic.List<string> steps = new System.Collections.Generic.List<string>();
+            GameStart.PlayIntroTutorial(delegate(TutorialBase step)
+            {
+                steps.Add(step.GetType().Name);
+                Assert.Same(quest, Server.getQuestManager().CurrentTutorial);
+                if (step is TutorialNoggin)
+                {
+                    Assert.False(grid.GridTouchable);
+                    Assert.True(UIManager.Instance.hud.contextbar_.Disabled);
+                }
+            });
+            Assert.Equal(new[] { "TutorialNoggin", "TutorialStoreMonsterIntro", "TutorialStoreMonster", "TutorialToDoListIntro" }, steps);
+
+            Assert.Contains(Server.getIslandItems(1), e => e.getEntityDatabaseID() == 100);
+            Assert.True(Server.getQuestManager().isQuestCompleted(Server.getActivePlayer(), quest));
             Assert.True(Server.getPlayerTutorialComplete(null));
+            Assert.True(grid.GridTouchable);
 
             Server.saveState();
-            GameStart.Boot(run);
+            GameStart.Boot(run, atTutorial: true);
             Assert.True(Server.getPlayerTutorialComplete(null));
-        }
-
-        [Fact]
-        public void Tutorial_SetWithActiveQuestPlaysItsStep()
-        {
-            GameStart.Boot();
-            QuestStatic firstPlank = Server.getStaticData().questList().Find(q => q.getDatabaseID() == 900);
-            TutorialStatic step = ScriptableObject.CreateInstance<TutorialStatic>();
-            step.TutorialQuest = firstPlank;
-            step.TutorialScriptedPrefab = Placeholder.CreateGameObject("tutorial_step");
-            TutorialSet set = ScriptableObject.CreateInstance<TutorialSet>();
-            set.tutorialSteps.Add(step);
-
-            UIManager.Instance.hud.LaunchTutorial(set);
-            GameStart.Frames(5);
-
-            Assert.Same(firstPlank, Server.getQuestManager().CurrentTutorial);
-            Assert.NotNull(UIManager.Instance.hud.Tutorial.GetComponentInChildren<TutorialBase>());
-            Assert.False(set.IsComplete());
         }
 
         // ---- 27 XP and level up ----
