@@ -48,7 +48,11 @@ namespace GameTests
             Assert.True(MainGameHost.Boot(MaxFrames, null), "the game did not finish loading");
             if (!atTutorial && !Game.GameServerState.Instance.getPlayerTutorialComplete(null))
             {
+                // The tutorial's completion is sent by the start after its quest is collected.
                 PlayIntroTutorial();
+                Game.GameServerState.Instance.saveState();
+                Boot(runFolder, true);
+                Assert.True(Engine.RunUntil(() => Game.GameServerState.Instance.getPlayerTutorialComplete(null), 600), "the tutorial was not completed");
             }
             return runFolder;
         }
@@ -56,7 +60,8 @@ namespace GameTests
         /// <summary>
         /// Plays the intro tutorial through a player's taps; atStep sees each step as it waits for
         /// its tap: the Noggin's banner next, the store button, a drag of the store's Mossback onto
-        /// the island's centre cell and the context bar's confirm, the goals button.
+        /// the island's centre cell and the context bar's confirm, the goals button; then the goals
+        /// menu's collect of the tutorial's quest.
         /// </summary>
         public static void PlayIntroTutorial(Action<TutorialBase> atStep = null)
         {
@@ -97,11 +102,22 @@ namespace GameTests
             atStep?.Invoke(step);
             hud.goalsButton.GetComponent<QuestMenuManager>().ToggleMenu();
             Assert.True(Engine.RunUntil(() => hud.Tutorial == null, 300), "the tutorial does not end");
+
+            // The goals menu lists the tutorial's quest done: its reward is collected, and the menu closed.
+            GoalMenuScript goals = UIManager.Instance.TopMenu().GetComponent<GoalMenuScript>();
+            Func<QuestListEntryScript> entry = () => goals.grid.GetComponentsInChildren<QuestListEntryScript>(true)
+                .FirstOrDefault(e => e.getQuest() != null && e.getQuest().getStaticQuest().name == "tutorial_buy_monster");
+            Assert.True(Engine.RunUntil(() => entry() != null && entry().collectRewardButton.gameObject.activeSelf, 300), "the tutorial's quest cannot be collected");
+            entry().CollectQuest();
+            Frames(2);
+            goals.CloseButtonPressed();
+            Frames(2);
         }
 
         /// <summary>
         /// A finger presses a widget at from and drags it to to, a tenth of the way each frame, and
-        /// lifts: NGUI sends the widget OnPress, OnDrag with each move, and OnPress on release.
+        /// lifts: NGUI sends the widget OnPress, OnDrag with each move, and OnPress on release,
+        /// while the widget is still shown.
         /// </summary>
         public static void Drag(GameObject widget, Vector2 from, Vector2 to)
         {
@@ -114,12 +130,18 @@ namespace GameTests
                 Vector2 next = Vector2.Lerp(from, to, i / 10f);
                 Input.SetTouch(next);
                 Frames(1);
-                widget.SendMessage("OnDrag", next - at);
+                if (widget != null && widget.activeInHierarchy)
+                {
+                    widget.SendMessage("OnDrag", next - at);
+                }
                 at = next;
             }
             Input.SetTouch(null);
             Frames(1);
-            widget.SendMessage("OnPress", false);
+            if (widget != null && widget.activeInHierarchy)
+            {
+                widget.SendMessage("OnPress", false);
+            }
             Frames(2);
         }
 

@@ -334,7 +334,8 @@ namespace GameTests
         /// A new player's intro tutorial plays through its taps: the Noggin's banner locks the
         /// island until its next, a pointer shows the store button, Mossback is dragged from the
         /// store's monster tab onto the island and confirmed, completing the tutorial's quest, and
-        /// the goals button ends it; the completion is saved and kept by the next start.
+        /// the goals button ends it, where the quest is collected; the next start completes the
+        /// tutorial, and the completion is saved.
         /// </summary>
         [Fact]
         public void Tutorial_NewPlayerPlaysTheIntroThroughItsTaps()
@@ -342,6 +343,7 @@ namespace GameTests
             string run = GameStart.Boot(atTutorial: true);
             Grid grid = Object.FindObjectOfType<Grid>();
             QuestStatic quest = Server.getStaticData().questList().Find(q => q.getDatabaseID() == 1);
+            int mossbacks = Server.getIslandItems(1).Count(e => e.getEntityDatabaseID() == 100);
             System.Collections.Generic.List<string> steps = new System.Collections.Generic.List<string>();
             GameStart.PlayIntroTutorial(delegate(TutorialBase step)
             {
@@ -355,11 +357,17 @@ namespace GameTests
             });
             Assert.Equal(new[] { "TutorialNoggin", "TutorialStoreMonsterIntro", "TutorialStoreMonster", "TutorialToDoListIntro" }, steps);
 
-            Assert.Contains(Server.getIslandItems(1), e => e.getEntityDatabaseID() == 100);
-            Assert.True(Server.getQuestManager().isQuestCompleted(Server.getActivePlayer(), quest));
-            Assert.True(Server.getPlayerTutorialComplete(null));
+            Assert.Equal(mossbacks + 1, Server.getIslandItems(1).Count(e => e.getEntityDatabaseID() == 100));
+            Assert.True(Server.getQuestManager().isQuestCollected(Server.getActivePlayer(), quest));
+            Assert.Null(UIManager.Instance.hud.Tutorial);
             Assert.True(grid.GridTouchable);
+            Assert.False(UIManager.Instance.hud.contextbar_.Disabled);
 
+            // The next start finds the set's quest collected: the tutorial is complete, and saved.
+            Server.saveState();
+            GameStart.Boot(run, atTutorial: true);
+            Assert.True(Engine.RunUntil(() => Server.getPlayerTutorialComplete(null), 600), "the tutorial was not completed");
+            Assert.Null(UIManager.Instance.hud.Tutorial);
             Server.saveState();
             GameStart.Boot(run, atTutorial: true);
             Assert.True(Server.getPlayerTutorialComplete(null));
