@@ -46,6 +46,9 @@ namespace GameTests
             // online, in GameServerState's static initializer.
             Game.GameServerState.disableServer = !ServerSettings.serverEnabled;
             Assert.True(MainGameHost.Boot(MaxFrames, null), "the game did not finish loading");
+            // A new start of the program runs InputManager's static constructor again on its first
+            // use, which hooks its per-frame tick into an updater object (the reset destroyed the old).
+            typeof(InputManager).TypeInitializer.Invoke(null, null);
             if (!atTutorial && !Game.GameServerState.Instance.getPlayerTutorialComplete(null))
             {
                 // The tutorial's completion is sent by the start after its quest is collected.
@@ -93,9 +96,11 @@ namespace GameTests
             atStep?.Invoke(step);
             BladeEntryGameEntity mossback = store.table.GetComponentsInChildren<BladeEntryGameEntity>().Single(touchable);
             Assert.Equal("Mossback", mossback.EntityStatic.name);
-            // The store's entries sit left of the island's centre, where Mossback goes.
+            // The store's entries sit left of the island's centre, where Mossback goes; the store
+            // hands the entry to the grid once it is dragged 100 pixels across.
             Vector2 to = new Vector2(Screen.width / 2, Screen.height / 2);
-            Drag(mossback.objectSprite.gameObject, to - new Vector2(300, 0), to);
+            // The finger holds on the island until the store has closed.
+            Drag(mossback.objectSprite.gameObject, to - new Vector2(120, 0), to, () => UIManager.Instance.TopMenu() == null);
             Production.Press("ContextButton_Confirm");
 
             Assert.True(Engine.RunUntil(() => shown() && step is TutorialToDoListIntro, 300), "the goals step does not show");
@@ -115,19 +120,19 @@ namespace GameTests
         }
 
         /// <summary>
-        /// A finger presses a widget at from and drags it to to, a tenth of the way each frame, and
-        /// lifts: NGUI sends the widget OnPress, OnDrag with each move, and OnPress on release,
-        /// while the widget is still shown.
+        /// A finger presses a widget at from and drags it to to, a third of the way each frame, and
+        /// lifts once held holds: NGUI sends the widget OnPress, OnDrag with each move, and OnPress
+        /// on release, while the widget is still shown.
         /// </summary>
-        public static void Drag(GameObject widget, Vector2 from, Vector2 to)
+        public static void Drag(GameObject widget, Vector2 from, Vector2 to, Func<bool> held)
         {
             Input.SetTouch(from);
             Frames(1);
             widget.SendMessage("OnPress", true);
             Vector2 at = from;
-            for (int i = 1; i <= 10; i++)
+            for (int i = 1; i <= 3; i++)
             {
-                Vector2 next = Vector2.Lerp(from, to, i / 10f);
+                Vector2 next = Vector2.Lerp(from, to, i / 3f);
                 Input.SetTouch(next);
                 Frames(1);
                 if (widget != null && widget.activeInHierarchy)
@@ -136,6 +141,7 @@ namespace GameTests
                 }
                 at = next;
             }
+            Assert.True(Engine.RunUntil(held, 300), "the drag did not take");
             Input.SetTouch(null);
             Frames(1);
             if (widget != null && widget.activeInHierarchy)
