@@ -28,6 +28,7 @@ namespace GameTests
         /// </summary>
         public static string Boot(string runFolder = null, bool atTutorial = false)
         {
+            bool restart = booted;
             if (booted)
             {
                 // Drops the game's state as the game's own reset does (ResetHelper calls OnReset),
@@ -46,9 +47,13 @@ namespace GameTests
             // online, in GameServerState's static initializer.
             Game.GameServerState.disableServer = !ServerSettings.serverEnabled;
             Assert.True(MainGameHost.Boot(MaxFrames, null), "the game did not finish loading");
-            // A new start of the program runs InputManager's static constructor again on its first
-            // use, which hooks its per-frame tick into an updater object (the reset destroyed the old).
-            typeof(InputManager).TypeInitializer.Invoke(null, null);
+            if (restart)
+            {
+                // A new start of the program runs InputManager's static constructor again, which
+                // hooks its per-frame tick into an updater object (the reset destroyed the old).
+                InputManager.Reset();
+                UnityCommon.Util.StaticUpdater.Add("Input", InputManager.Tick);
+            }
             if (!atTutorial && !Game.GameServerState.Instance.getPlayerTutorialComplete(null))
             {
                 // The tutorial's completion is sent by the start after its quest is collected.
