@@ -123,6 +123,16 @@ namespace GameTests
         /// </summary>
         static Quest ReceiveDailyQuest()
         {
+            Quest quest = DailyQuest();
+            Server.commandExecute(new ClientResponseRequestQuests(new List<Quest> { quest }, Server.getTime()));
+            return quest;
+        }
+
+        /// <summary>
+        /// A generated daily goal (craft three Planks for 200 coins), built as the game builds them.
+        /// </summary>
+        internal static Quest DailyQuest()
+        {
             QuestGoalBase goal = new QuestGoal2();
             goal.eventName = QuestEventName.CRAFT_ITEM;
             goal.eventOperator = QuestGoalBase.OperatorType.OpEqual;
@@ -134,9 +144,7 @@ namespace GameTests
             daily.goals.goalType = QuestGoalBase.GoalType.BooleanAND;
             daily.goals.set(new List<QuestGoalBase> { goal });
             daily.rewards = new List<InventoryEntity> { new InventoryEntity(GameServerStateBase.CoinsID(), 200) };
-            Quest quest = Quest.Create(daily);
-            Server.commandExecute(new ClientResponseRequestQuests(new List<Quest> { quest }, Server.getTime()));
-            return quest;
+            return Quest.Create(daily);
         }
 
         [Fact]

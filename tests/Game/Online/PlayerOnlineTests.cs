@@ -81,18 +81,7 @@ namespace GameTests
         {
             PlayerState preset = Stored(server);
             preset.addItem(PlayerStateBase.InventoryType.Default, GameServerStateBase.CoinsID(), 1000);
-            QuestGoalBase goal = new QuestGoal2();
-            goal.eventName = QuestEventName.CRAFT_ITEM;
-            goal.eventOperator = QuestGoalBase.OperatorType.OpEqual;
-            goal.value = 20;
-            goal.count.type = QuestGoalBase.CounterType.Count;
-            goal.count.count = 3;
-            QuestStatic daily = QuestStatic.Create();
-            daily.setDatabaseID(-1);
-            daily.goals.goalType = QuestGoalBase.GoalType.BooleanAND;
-            daily.goals.set(new List<QuestGoalBase> { goal });
-            daily.rewards = new List<InventoryEntity> { new InventoryEntity(GameServerStateBase.CoinsID(), 200) };
-            preset.getActiveQuests().Add(Quest.Create(daily));
+            preset.getActiveQuests().Add(AdventureQuestTests.DailyQuest());
             Directory.CreateDirectory(Path.Combine(server.accounts, "presets"));
             File.WriteAllText(Path.Combine(server.accounts, "presets", name + ".json"), preset.toJson().toString());
         }
