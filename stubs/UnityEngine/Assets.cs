@@ -457,7 +457,7 @@ namespace UnityEngine
             {
                 if (typeof(ScriptableObject).IsAssignableFrom(type))
                     return Engine.FindScriptable(type, name) ?? bundle.LoadAsset(name, type);
-                Transform t = (object)owner == null ? null : FindPath(owner.transform, name);
+                Transform t = (object)owner == null || name == "." ? null : FindPath(owner.transform, name);
                 if ((object)t == null && (object)root != null)
                     t = FindPath(root.transform, name);
                 if ((object)t != null)
