@@ -54,6 +54,8 @@ public static class Program
             Console.WriteLine("island grid entities loaded: " + MainGameHost.IslandLoaded);
         }
         Engine.RunFrames(5);
+        // The run ends as the player's program is closed: the engine quits (the game saves).
+        Application.Quit();
         return 0;
     }
 }

@@ -64,7 +64,7 @@ namespace UnityEngine
         public static void Quit()
         {
             System.Console.WriteLine("Application.Quit");
-            Engine.QuitRequested = true;
+            Engine.Quit();
         }
 
         public static AsyncOperation LoadLevelAsync(string name)

@@ -32,7 +32,7 @@ namespace UnityEngine
         static string streamingAssetsFolder;
         static string persistentFolder;
 
-        // Set by Application.Quit; RunFrames and RunUntil stop once it is set.
+        // Set by Quit (Application.Quit); RunFrames and RunUntil stop once it is set.
         public static bool QuitRequested { get; internal set; }
 
         // Folder whose files Resources.Load returns as TextAssets (SetDataFolder sets it to
@@ -195,6 +195,18 @@ namespace UnityEngine
                 RunFrame();
             }
             return cond();
+        }
+
+        // Quits as the engine quits the player (Application.Quit, or the program closed): every
+        // behaviour on an object active in the scene gets OnApplicationQuit, then no frame runs.
+        public static void Quit()
+        {
+            foreach (MonoBehaviour b in behaviours.ToArray())
+            {
+                if (!b.destroyed && b.go.liveActive)
+                    Call(FindMessage(b.GetType(), "OnApplicationQuit", false), b, null);
+            }
+            QuitRequested = true;
         }
 
         // Destroys every object (with OnDisable/OnDestroy) and clears the frame loop, time, scene,

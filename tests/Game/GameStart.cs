@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -25,13 +26,7 @@ namespace GameTests
 
         public static string Boot(string runFolder = null)
         {
-            if (booted)
-            {
-                // Drops the game's state as the game's own reset does (ResetHelper calls OnReset),
-                // so this start reads the saves as a new start of the program does.
-                Engine.Reset();
-                Game.GameServerState.Instance.OnReset();
-            }
+            Quit();
             if (runFolder == null && Directory.Exists(RunFolder))
             {
                 Directory.Delete(RunFolder, true);
@@ -44,6 +39,25 @@ namespace GameTests
             Game.GameServerState.disableServer = !ServerSettings.serverEnabled;
             Assert.True(MainGameHost.Boot(MaxFrames, null), "the game did not finish loading");
             return runFolder;
+        }
+
+        /// <summary>
+        /// Ends the running game as the program's end does: the engine quits (the game's quit
+        /// handlers run, its save among them), then the game's state is dropped as the game's own
+        /// reset does (ResetHelper calls OnReset), with the singletons' quitting mark as a new
+        /// start of the program has it, so the next start reads the saves as a new start does.
+        /// </summary>
+        public static void Quit()
+        {
+            if (!booted)
+            {
+                return;
+            }
+            booted = false;
+            Engine.Quit();
+            typeof(UnityCommon.Singleton.SingletonBehaviourBase).GetField("applicationQuitting", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+            Engine.Reset();
+            Game.GameServerState.Instance.OnReset();
         }
 
         public static void Frames(int count)

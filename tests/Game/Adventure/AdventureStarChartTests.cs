@@ -38,7 +38,6 @@ namespace GameTests
             string run = GameStart.Boot();
             Assert.True(UnityEngine.Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<Grid>().GridEntitiesLoaded, 600), "the island's entities did not load");
             GameStart.Frames(10);
-            Server.saveState();
             GameStart.Boot(run);
             GameStart.Frames(5);
             return UnityEngine.Object.FindObjectOfType<ZodiacMiniGame>();

@@ -56,11 +56,13 @@ namespace GameTests
         }
 
         /// <summary>
-        /// Starts the game as the player: its Persistent folder becomes the run folder's, the last
-        /// player's is put beside it (a new player starts with none).
+        /// Starts the game as the player: the game quits (saving into the last player's folder),
+        /// the player's Persistent folder becomes the run folder's, the last player's is put
+        /// beside it (a new player starts with none).
         /// </summary>
         static void PlayAs(string run, string player)
         {
+            GameStart.Quit();
             string persistent = Path.Combine(run, "Persistent");
             Directory.Move(persistent, run + "-" + playing);
             if (Directory.Exists(run + "-" + player))

@@ -280,7 +280,6 @@ namespace GameTests
             GameStart.Frames(10);
             Assert.True(Server.getPlayerTutorialComplete(null));
 
-            Server.saveState();
             GameStart.Boot(run);
             Assert.True(Server.getPlayerTutorialComplete(null));
         }

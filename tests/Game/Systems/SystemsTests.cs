@@ -46,7 +46,6 @@ namespace GameTests
             Assert.Null(button.GetComponent<uguiSOLVEDEXLocalize>());
 
             GameServerState.Instance.setSaveStateAsDirty();
-            GameServerState.Instance.saveState();
             GameStart.Boot(folder);
             Assert.Equal("Islander", SOLVEDEXLocalization.Instance.getString("DEFAULT_PLAYER_NAME"));
             Assert.Equal("en", SOLVEDEXLocalization.Instance.CurrentLanguage);
