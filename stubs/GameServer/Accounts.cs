@@ -80,7 +80,9 @@ namespace GameServerStandIn
             {
                 json.add("accepted", account.accepted);
             }
-            File.WriteAllText(FileOf(account.token), json.build().toString());
+            // Written whole, so whoever reads the file meanwhile reads the last one.
+            File.WriteAllText(FileOf(account.token) + ".tmp", json.build().toString());
+            File.Move(FileOf(account.token) + ".tmp", FileOf(account.token), true);
         }
 
         string FileOf(string token)

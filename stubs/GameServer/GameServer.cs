@@ -31,7 +31,8 @@ namespace GameServerStandIn
         // The answers to game requests, by request name, for a signed-in account.
         readonly Dictionary<string, Action<Account, JsonObject, JsonArrayBuilder>> gameAnswers;
         // The response commands a submitted command gets back inside the queue's acceptance (101),
-        // by command type; each is applied to the stored state too, as the client applies it.
+        // by command type (null: none); each is applied to the stored state too, as the client
+        // applies it.
         readonly Dictionary<int, Func<Account, ServerCommand, ServerCommand>> commandAnswers = new Dictionary<int, Func<Account, ServerCommand, ServerCommand>>();
 
         public GameServer(int port, string accountsFolder)
@@ -165,7 +166,9 @@ namespace GameServerStandIn
         /// <summary>
         /// Makes the account's player on its first login. Answers the offers, the clock and the new
         /// session; the player's state rides along unless the client's saved state is the one the
-        /// server holds (the session and sequence it last had accepted).
+        /// server holds (the session and sequence it last had accepted), or the one before the
+        /// queue the client says it sent last: the client then sends that queue again in the new
+        /// session (as sequence 0, which repeats its answer) and its saved queue after it.
         /// </summary>
         void Login(Account account, AuthRequest request, NameValueCollection form, JsonArrayBuilder answer)
         {
@@ -174,7 +177,8 @@ namespace GameServerStandIn
                 answer.add(new ResponseRequireAuth { message = "not signed in" }.toJson());
                 return;
             }
-            bool sync = account.state == null || request.previousSession != account.session || request.previousSequence != account.sequence;
+            bool sync = account.state == null || request.previousSession != account.session
+                || (request.previousSequence != account.sequence && (request.previousSequence + 1 != account.sequence || request.previousSessionAttemptedQueues == 0));
             if (account.state == null)
             {
                 account.userId = Guid.NewGuid().ToString("N");
@@ -189,7 +193,6 @@ namespace GameServerStandIn
             ResponseLoginSuccessful login = new ResponseLoginSuccessful(account.session + 1, account.session, account.sequence, new ServerTime(account.created));
             account.session++;
             account.sequence = 0;
-            account.accepted = null;
             account.sessionId = Guid.NewGuid().ToString("N");
             JsonObject json = login.toJson().build();
             json.obj[ResponseLoginSuccessful.SESSION_ID_KEY] = account.sessionId;
@@ -223,21 +226,34 @@ namespace GameServerStandIn
                 JsonObject preset = JsonReader.createReader(File.ReadAllText(file)).readObject();
                 account.state = rules.WithIdentity(preset, account.userId, account.friendCode, account.created);
                 accounts.Save(account);
-                answer.add(new ResponsePlayerState { stateData = account.state }.toJson());
+                answer.add(new ResponsePlayerState { stateData = StateAsOf(account) }.toJson());
             }
         }
 
         void PlayerSync(Account account, JsonObject data, JsonArrayBuilder answer)
         {
-            answer.add(new ResponsePlayerState { stateData = account.state }.toJson());
+            answer.add(new ResponsePlayerState { stateData = StateAsOf(account) }.toJson());
             Console.WriteLine("state of " + account.userId + " sent");
+        }
+
+        /// <summary>
+        /// The stored state marked with the session and the last queue it holds: the client keeps
+        /// the state it is sent with these and names them at its next login.
+        /// </summary>
+        JsonObject StateAsOf(Account account)
+        {
+            PlayerState player = new PlayerState(rules.getClientVersion(), account.state);
+            player.getInfo().loadedSessionIndex = account.session;
+            player.getInfo().loadedSequenceIndex = account.sequence;
+            return player.toJson();
         }
 
         /// <summary>
         /// Applies a queue that is the next of the account's session (101 with the commands'
         /// answers, a command answered with nothing adding none), accepts a resend of the last one
         /// without applying it again (the same 101 again), and rejects any other (102): the client
-        /// then asks for the state.
+        /// then asks for the state. The stored state takes the queue, then each answer in turn as
+        /// the client folds them into its snapshot, so an answer sees the ones before it.
         /// </summary>
         void SubmitCommands(Account account, JsonObject data, JsonArrayBuilder answer)
         {
@@ -253,9 +269,11 @@ namespace GameServerStandIn
                     if (response != null)
                     {
                         responses.Add(response);
+                        ServerCommandQueue applied = new ServerCommandQueue();
+                        applied.Add(response);
+                        account.state = rules.Apply(account.state, applied);
                     }
                 }
-                account.state = rules.Apply(account.state, responses);
                 account.sequence = queue.sequenceIndex;
                 account.accepted = new ResponseCommandsAccepted { commands = responses, index = queue.sequenceIndex }.toJson().build();
                 accounts.Save(account);

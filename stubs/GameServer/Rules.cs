@@ -75,14 +75,15 @@ namespace GameServerStandIn
 
         /// <summary>
         /// Runs the queue's commands on the state with the game's processCommandQueue, as the client
-        /// folds an accepted queue into its saved snapshot.
+        /// folds an accepted queue and its answers into its saved snapshot: each command made again
+        /// from its JSON, so an answer runs as the client's own class for it.
         /// </summary>
         public JsonObject Apply(JsonObject state, ServerCommandQueue queue)
         {
             PlayerState player = new PlayerState(getClientVersion(), state);
             setPlayer(player);
             updateFrameTime(internalNowCalanderTime());
-            processCommandQueue(queue);
+            processCommandQueue(new ServerCommandQueue(queue.toJson()));
             setPlayer(null);
             return player.toJson();
         }

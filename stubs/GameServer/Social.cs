@@ -38,18 +38,15 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// The stored mailbox (320), without a deleted mail: it is taken out of the stored state,
-        /// and the answer takes it out of the client's.
+        /// The stored mailbox (320), without a deleted mail: the answer takes it out of the stored
+        /// state and the client's.
         /// </summary>
         ServerCommand Mail(Account account, string deleted)
         {
-            PlayerState player = Player(account.state);
-            JsonObject json = player.mailbox.toJson();
+            JsonObject json = Player(account.state).mailbox.toJson();
             ArrayList mail = json.getJsonArray("mail").obj;
             mail.Remove(mail.Cast<Hashtable>().FirstOrDefault(m => (string)m["key"] == deleted));
-            player.setMailBox(new Mailbox(rules.getDataFormatVersion(), json));
-            account.state = player.toJson();
-            return AsClient(new ResponseMailRefresh(player.mailbox, rules.getTime()));
+            return new ResponseMailRefresh(new Mailbox(rules.getDataFormatVersion(), json), rules.getTime());
         }
 
         /// <summary>
@@ -70,7 +67,7 @@ namespace GameServerStandIn
             {
                 friends.Add(friend.getString(PlayerInfoBase.USER_ID_KEY), FriendOf(states[friend.getString(PlayerInfoBase.USER_ID_KEY)], friend.getBoolean("is_favorite")));
             }
-            return AsClient(new ResponseGetFriends(friends, rules.getTime()));
+            return new ResponseGetFriends(friends, rules.getTime());
         }
 
         /// <summary>
@@ -88,7 +85,7 @@ namespace GameServerStandIn
                 stored.Add(friend.toJson());
                 SaveFriends(account, stored);
             }
-            return AsClient(new ResponseAddFriend(friend, rules.getTime()));
+            return new ResponseAddFriend(friend, rules.getTime());
         }
 
         /// <summary>
@@ -103,7 +100,7 @@ namespace GameServerStandIn
             PlayerState friend = state == null ? null : Player(state);
             ResponseVisitFriend visit = new ResponseVisitFriend(friend, island, rules.getTime());
             visit.setResult(friend == null ? VisitResult.INVALID_ID : friend.hasIsland(island) ? VisitResult.SUCCESS : VisitResult.NO_PASS_ID);
-            return AsClient(visit);
+            return visit;
         }
 
         /// <summary>
@@ -126,8 +123,8 @@ namespace GameServerStandIn
                 data.entries = players.Select(p => new LeaderboardDataBase.Entry(p.getUserId(), string.Empty, (int)Tickets(p, ticket)) { player = p.getInfo() }).ToList();
                 return Ranked(data, account.userId);
             };
-            return AsClient(new ResponseLeaderboardView_v2(board(statics.getAirshipShippingTicket(), "shipping"), board(statics.getAirshipAssistTicket(), "assist"),
-                board(statics.getAirshipShippingTicketMonthly(), "shipping_monthly"), board(statics.getAirshipAssistTicketMonthly(), "assist_monthly"), rules.getTime()));
+            return new ResponseLeaderboardView_v2(board(statics.getAirshipShippingTicket(), "shipping"), board(statics.getAirshipAssistTicket(), "assist"),
+                board(statics.getAirshipShippingTicketMonthly(), "shipping_monthly"), board(statics.getAirshipAssistTicketMonthly(), "assist_monthly"), rules.getTime());
         }
 
         /// <summary>
@@ -156,7 +153,7 @@ namespace GameServerStandIn
                 }
             }
             data.entries = votes.Select(v => new LeaderboardDataBase.Entry(v.Key.Item1, v.Key.Item2.ToString(), v.Value) { player = players[v.Key.Item1].getInfo() }).ToList();
-            return AsClient(new ResponseIslandLeaderboardView(rules.getTime(), Ranked(data, account.userId)));
+            return new ResponseIslandLeaderboardView(rules.getTime(), Ranked(data, account.userId));
         }
 
         /// <summary>
@@ -174,24 +171,13 @@ namespace GameServerStandIn
             MarketListing request;
             if (requester == null || !requester.getMarket().boatRequests.TryGetValue(slot, out request) || requester.getMarket().boatAssists.ContainsKey(slot))
             {
-                return AsClient(new ResponseOrderHelpFriend(rules.getTime(), json.getInt("item"), json.getInt("count"), 0));
+                return new ResponseOrderHelpFriend(rules.getTime(), json.getInt("item"), json.getInt("count"), 0);
             }
             PlayerState helper = Player(account.state);
             requester.getMarket().boatAssists[slot] = new MarketSoldData(helper.getDisplayName(), slot, helper.getFacebookId());
             requesterAccount.obj["state"] = requester.toJson().obj;
             File.WriteAllText(file, requesterAccount.toString());
-            return AsClient(new ResponseOrderHelpFriend(rules.getTime(), request.itemId, request.count, request.price));
-        }
-
-        /// <summary>
-        /// The answer as the client re-creates it from its JSON (the client's own class for that
-        /// command), so the stored state takes it as the client's state does.
-        /// </summary>
-        static ServerCommand AsClient(ServerCommand response)
-        {
-            ServerCommandQueue queue = new ServerCommandQueue();
-            queue.Add(response);
-            return new ServerCommandQueue(queue.toJson()).commands()[0];
+            return new ResponseOrderHelpFriend(rules.getTime(), request.itemId, request.count, request.price);
         }
 
         /// <summary>

@@ -80,13 +80,15 @@ namespace GameTests
         /// <summary>
         /// The same account signs in on another device, which opens a new session: the queue this
         /// client sends in its old one is rejected (102), and the client takes the server's state.
+        /// A buy made then and saved by the game's quit is the server's after the next start: the
+        /// state the server sent names its session and last queue, which the login reports.
         /// </summary>
         [Fact]
         public void QueueOutOfSequence_IsRejected_AndTheClientResyncsToTheServersState()
         {
             using (StandIn server = new StandIn())
             {
-                BootOnline(server);
+                string run = BootOnline(server);
                 server.Login(SOLVEDEXAuth.Instance.Token);
 
                 LevelUpByBuyingAHotelAndAWhirlpool();
@@ -96,6 +98,10 @@ namespace GameTests
                 Assert.Equal(1, Server.getActivePlayer().getLevel());
                 Assert.Equal(5000, Server.getActivePlayer().getInventory().count(GameServerStateBase.CoinsID()));
                 Assert.False(server.Holds(Core, Hotel, 2, 16));
+
+                Buy(FlowerBed, 0, 0);
+                GameStart.Boot(run);
+                Assert.True(RunUntil(() => server.Holds(Core, FlowerBed, 0, 0), 5), "the server does not hold the buy");
             }
         }
 
@@ -123,6 +129,34 @@ namespace GameTests
             }
         }
 
+        /// <summary>
+        /// The game quits after the server took its queue but before the answer came, with a buy
+        /// made after it not sent yet; the game's quit saves both. At the next start the server
+        /// keeps its state (it holds the client's saved state and the queue the client says it
+        /// sent), the client sends that queue again (answered, not applied twice) and then the buy.
+        /// </summary>
+        [Fact]
+        public void QuitBeforeTheAnswer_TheNextStartSendsBothQueues_AndTheServerHoldsTheLaterBuy()
+        {
+            using (StandIn server = new StandIn())
+            {
+                string run = BootOnline(server);
+                Assert.True(RunUntil(() => MainGameHost.IslandLoaded && !Server.overrideCommandQueueBusy() && Server.outstandingCommands() == 0, 10), "the start's queues were not sent");
+                LevelUpByBuyingAHotelAndAWhirlpool();
+                Assert.True(Engine.RunUntil(() => Server.overrideCommandQueueBusy(), 30), "the level-up did not send the queue");
+                Assert.True(SpinWait.SpinUntil(() => server.Holds(Core, Hotel, 2, 16), 5000), "the server did not take the queue");
+                Buy(FlowerBed, 0, 0);
+
+                GameStart.Boot(run);
+                Assert.True(RunUntil(() => server.Holds(Core, FlowerBed, 0, 0), 5), "the server does not hold the buy");
+                Assert.True(server.Holds(Core, Hotel, 2, 16));
+                Assert.Equal(FlowerBed, Server.getActivePlayer().findGridItem(Core, 0, 0, 0).getEntityDatabaseID());
+                Assert.Equal(2, Server.getActivePlayer().getLevel());
+                Assert.Equal(new PlayerState(Server.getClientVersion(), server.State()).getInventory().count(GameServerStateBase.CoinsID()),
+                    Server.getActivePlayer().getInventory().count(GameServerStateBase.CoinsID()));
+            }
+        }
+
         internal static string BootOnline(StandIn server)
         {
             string run = GameStart.Boot();
@@ -138,13 +172,16 @@ namespace GameTests
         /// </summary>
         static void LevelUpByBuyingAHotelAndAWhirlpool()
         {
-            foreach (int[] buy in new[] { new[] { Hotel, 2, 16 }, new[] { 309, 16, 16 } })
-            {
-                GameEntityBuy cmd = Server.entityBuy_v2(buy[0], Core, 0, buy[1], buy[2], false);
-                Server.applyOffer(cmd, Server.findBestOffer(cmd, false));
-                Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Server.commandValidate(cmd));
-                Server.specialExecute_v2(cmd);
-            }
+            Buy(Hotel, 2, 16);
+            Buy(309, 16, 16);
+        }
+
+        static void Buy(int databaseId, int x, int y)
+        {
+            GameEntityBuy cmd = Server.entityBuy_v2(databaseId, Core, 0, x, y, false);
+            Server.applyOffer(cmd, Server.findBestOffer(cmd, false));
+            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Server.commandValidate(cmd));
+            Server.specialExecute_v2(cmd);
         }
 
         /// <summary>
