@@ -80,6 +80,15 @@ public class UIToggle : MonoBehaviour
         }
     }
 
+    // A tap turns the toggle over (its onChange runs).
+    void OnClick()
+    {
+        if (enabled)
+        {
+            value = !value;
+        }
+    }
+
     void Set(bool state)
     {
         if (mIsActive == state)

@@ -158,7 +158,7 @@ namespace GameTests
             QuestListEntryScript entry = Entry<QuestListEntryScript>(OpenGoalMenu(), -1);
             Assert.True(entry.dailyCancelButton.gameObject.activeSelf);
             entry.ReplaceDailyQuest();
-            UIManager.Instance.TopMenu().GetComponent<ConfirmationScript>().Confirm();
+            Social.Click(UIManager.Instance.TopMenu().transform, "Confirm");
             GameStart.Frames(2);
 
             Assert.Equal(diamonds - 5, Player.getInventory().count(GameServerStateBase.DiamondsID()));

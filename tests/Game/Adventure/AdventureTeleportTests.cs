@@ -73,7 +73,7 @@ namespace GameTests
             Monster mossback = Owned(100);
             TeleportMonsterEntry entry = menu.GetComponentsInChildren<TeleportMonsterEntry>(true).Single(e => e.Monster == mossback);
             Production.DragOnto(entry.DraggableUIElement, ui.gameObject);
-            UIManager.Instance.TopMenu().GetComponent<ConfirmationScript>().Confirm();
+            Social.Click(UIManager.Instance.TopMenu().transform, "Confirm");
             GameStart.Frames(2);
             Assert.Equal(coins - 1200, Coins);
             Assert.Equal(3, mossback.getIslandDatabaseID());

@@ -247,7 +247,7 @@ namespace GameTests
 
             Assert.True(grid.AttemptSelectEntity(workshop));
             Production.Press("ContextButton_Sell");
-            UIManager.Instance.TopMenu().GetComponent<ConfirmationScript>().Confirm();
+            Social.Click(UIManager.Instance.TopMenu().transform, "Confirm");
             GameStart.Frames(3);
 
             Assert.True(paid > 0);
@@ -324,7 +324,7 @@ namespace GameTests
 
             Assert.True(grid.AttemptSelectEntity(rock));
             Production.Press("ContextButton_RemoveObstacle");
-            UIManager.Instance.TopMenu().GetComponent<ConfirmationScript>().Confirm();
+            Social.Click(UIManager.Instance.TopMenu().transform, "Confirm");
             GameStart.Frames(2);
             Assert.Equal(coins - 100, Count(CoinsId));
 

@@ -231,7 +231,9 @@ namespace GameTests
                 Entry(market, 0).SendMessage("OnClick");
                 GameStart.Frames(30);
 
-                market.GetComponentsInChildren<ModifyListingManager>(true).Single().DelistItem();
+                ModifyListingManager modify = market.GetComponentsInChildren<ModifyListingManager>(true).Single();
+                modify.delistTab.SendMessage("OnClick");
+                Social.Click(modify, "Delist");
 
                 Assert.True(OnlineTests.RunUntil(() => Count(Plank) == 2, 5), "the Planks did not come back");
                 Assert.Equal(coins - GameMarketDelist.buybackCoinCost(listing), Count(GameServerStateBase.CoinsID()));

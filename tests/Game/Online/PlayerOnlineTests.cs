@@ -146,7 +146,7 @@ namespace GameTests
                 GoalMenuScript menu = UIManager.Instance.TopMenu().GetComponent<GoalMenuScript>();
                 QuestListEntryScript entry = menu.grid.GetComponentsInChildren<QuestListEntryScript>(true).First(e => e.getQuest() != null && e.getQuest().isGenerated());
                 entry.ReplaceDailyQuest();
-                UIManager.Instance.TopMenu().GetComponent<ConfirmationScript>().Confirm();
+                Social.Click(UIManager.Instance.TopMenu().transform, "Confirm");
 
                 Assert.True(RunUntil(() => Server.outstandingCommands() == 0 && Diamonds(Stored(server)) == diamonds - 5), "the server did not take the replacement");
                 Assert.Equal(0, Server.getQuestManager().getNumDailyQuests(Stored(server)));
@@ -287,7 +287,7 @@ namespace GameTests
                 string userId = Player.getUserId();
 
                 OpenOptions().Logout();
-                UIManager.Instance.TopMenu().GetComponent<ConfirmationScript>().Confirm();
+                Social.Click(UIManager.Instance.TopMenu().transform, "Confirm");
                 Assert.StartsWith("menu_popup_logging_out", UIManager.Instance.TopMenu().name);
 
                 GameStartLoadScreen screen = null;

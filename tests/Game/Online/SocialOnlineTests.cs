@@ -130,7 +130,7 @@ namespace GameTests
                 Assert.True(entry.Favourite);
                 entry.SendMessage("OnClick");
                 Social.Top<FriendsMenuScript>().RemoveFriend();
-                Social.Top<ConfirmationScript>().Confirm();
+                Social.Click(Social.Top<ConfirmationScript>(), "Confirm");
                 UIManager.Instance.PopMenu();
                 Assert.Empty(OpenFriends().grid.GetComponentsInChildren<FriendEntry>());
             }
@@ -183,7 +183,7 @@ namespace GameTests
                 Social.Child<MailBoxAttachmentEntry>(mailbox.mailContents.attachmentGrid).SendMessage("OnClick");
                 Assert.Equal(3, Social.Count(Social.Plank));
                 mailbox.mailContents.ShowDeleteConfirmation();
-                Social.Top<ConfirmationScript>().Confirm();
+                Social.Click(Social.Top<ConfirmationScript>(), "Confirm");
                 GameStart.Frames(2);
                 Assert.Equal(0, mailbox.mailList.grid.transform.childCount);
                 UIManager.Instance.PopMenu();

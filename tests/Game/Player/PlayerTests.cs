@@ -167,7 +167,7 @@ namespace GameTests
             Assert.Equal(new[] { 800, 801 }, entries.Select(e => e.portraitStatic.getDatabaseID()));
 
             entries[1].SendMessage("OnClick");
-            picker.Confirm();
+            Social.Click(picker, "Confirm");
             GameStart.Frames(5);
 
             Assert.Equal("db:801", Server.getDisplayImage());

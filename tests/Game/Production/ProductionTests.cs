@@ -73,7 +73,7 @@ namespace GameTests
         {
             long diamonds = Count(Diamonds);
             Press("ContextButton_SpeedUp");
-            UIManager.Instance.TopMenu().GetComponent<SpeedupConfirmationScript>().UseDiamonds();
+            Social.Click(UIManager.Instance.TopMenu().transform, "UseDiamonds");
             GameStart.Frames(2);
             ClockPassesASecond();
             return diamonds - Count(Diamonds);
@@ -185,7 +185,7 @@ namespace GameTests
             Assert.True(Engine.RunUntil(() => (entry = menu.grid.GetComponentsInChildren<OrderRequirementEntry>().FirstOrDefault(e => e.EntityStatic.getDatabaseID() == wanted)) != null, 600), "the order's goods are not shown");
 
             Production.DragOnto(entry.DraggableUIElement, menu.dropZone.gameObject);
-            UIManager.Instance.TopMenu().GetComponent<BuyMaterialsConfirmationScript>().Confirm();
+            Social.Click(UIManager.Instance.TopMenu().transform, "Confirm");
             GameStart.Frames(2);
 
             Assert.True(Production.Count(Production.Diamonds) < diamonds);
@@ -409,7 +409,7 @@ namespace GameTests
 
             long diamonds = Production.Count(Production.Diamonds);
             menu.SpeedUp();
-            UIManager.Instance.TopMenu().GetComponent<SpeedupConfirmationScript>().UseDiamonds();
+            Social.Click(UIManager.Instance.TopMenu().transform, "UseDiamonds");
             GameStart.Frames(2);
             Assert.Equal(diamonds - 1, Production.Count(Production.Diamonds));
             Production.ClockPassesASecond();
@@ -513,7 +513,7 @@ namespace GameTests
                 // The Planks it needs are missing: the buy-materials popup buys them with diamonds.
                 long diamonds = Production.Count(Production.Diamonds);
                 upgrade.UpgradeStructure();
-                UIManager.Instance.TopMenu().GetComponent<BuyMaterialsConfirmationScript>().Confirm();
+                Social.Click(UIManager.Instance.TopMenu().transform, "Confirm");
                 GameStart.Frames(2);
                 Assert.True(Production.Count(Production.Diamonds) < diamonds);
                 Production.Tap<MenuScript>(castle);

@@ -221,7 +221,7 @@ namespace GameTests
             MarketEntryLocked next = market.GetComponentsInChildren<MarketEntryLocked>(true).First(e => e.buyButton.gameObject.activeSelf);
 
             next.buyButton.SendMessage("OnClick");
-            Social.Top<ConfirmationScript>().Confirm();
+            Social.Click(Social.Top<ConfirmationScript>(), "Confirm");
             GameStart.Frames(2);
 
             Assert.Equal(3, next.SlotIndex);
@@ -288,8 +288,10 @@ namespace GameTests
             Assert.Equal(max - 1, Social.Player.getMarket().listings[0].price);
             Assert.Contains("MODIFY_TIMER_DELAY", Social.Notification());
 
-            modify.ConfirmTrashSlot();
-            Social.Top<ConfirmationScript>().Confirm();
+            modify.trashTab.SendMessage("OnClick");
+            Assert.True(modify.trashContent.activeSelf);
+            Social.Click(modify, "Trash");
+            Social.Click(Social.Top<ConfirmationScript>(), "Confirm");
             GameStart.Frames(2);
             Assert.False(Social.Player.getMarket().listings.ContainsKey(0));
             Assert.Equal(0, Social.Count(Social.Plank));
@@ -304,7 +306,8 @@ namespace GameTests
             ModifyListingManager modify = Modify(market);
             List<int> sent = Social.RecordCommands();
 
-            modify.DelistItem();
+            modify.delistTab.SendMessage("OnClick");
+            Social.Click(modify, "Delist");
 
             // The listing and the Planks come back only with the server's delist answer.
             Assert.Contains(GameMarketDelist.commandCode, sent);

@@ -139,7 +139,7 @@ namespace GameTests
             new ContextbarFunctions().ShowOptions();
             OptionsMenuScript options = UIManager.Instance.TopMenu().GetComponent<OptionsMenuScript>();
             options.Logout();
-            UIManager.Instance.TopMenu().GetComponent<ConfirmationScript>().Confirm();
+            Social.Click(UIManager.Instance.TopMenu().transform, "Confirm");
             GameStart.Frames(3);
             // The server's answer finishes the logout (PlayerOnlineTests); offline none comes.
             Assert.StartsWith("menu_popup_logging_out", UIManager.Instance.TopMenu().name);
