@@ -178,7 +178,7 @@ namespace GameTests
                 Social.Tap(grid, Social.Mailbox);
                 MailboxMenuScript mailbox = Social.Top<MailboxMenuScript>();
                 Assert.True(OnlineTests.RunUntil(() => mailbox.mailList.grid.transform.childCount > 0, 5), "the mailbox did not arrive");
-                mailbox.mailList.grid.GetComponentsInChildren<MailEntryScript>(true).Single().OnButtonClick(true);
+                mailbox.mailList.grid.GetComponentsInChildren<MailEntryScript>(true).Single().attachmentButton.SendMessage("OnClick");
                 GameStart.Frames(2);
                 Social.Child<MailBoxAttachmentEntry>(mailbox.mailContents.attachmentGrid).SendMessage("OnClick");
                 Assert.Equal(3, Social.Count(Social.Plank));

@@ -385,7 +385,7 @@ namespace GameTests
             mailbox.StartCoroutine(mailbox.mailList.DisplayMailList(null, Social.Player.mailbox));
             GameStart.Frames(2);
 
-            mailbox.mailList.grid.GetComponentsInChildren<MailEntryScript>(true).Single().OnButtonClick(true);
+            mailbox.mailList.grid.GetComponentsInChildren<MailEntryScript>(true).Single().attachmentButton.SendMessage("OnClick");
             GameStart.Frames(2);
             MailContentsScript contents = mailbox.mailContents;
             Assert.True(contents.gameObject.activeSelf);
