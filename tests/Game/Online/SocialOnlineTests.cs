@@ -25,7 +25,7 @@ namespace GameTests
         /// <summary>
         /// A new player online, with the home island's objects loaded.
         /// </summary>
-        static Grid NewPlayer(OnlineTests.StandIn server)
+        internal static Grid NewPlayer(OnlineTests.StandIn server)
         {
             OnlineTests.BootOnline(server);
             Assert.True(Engine.RunUntil(() => MainGameHost.IslandLoaded, 600), "the island's entities did not load");
@@ -35,7 +35,7 @@ namespace GameTests
         /// <summary>
         /// The player's state as the server holds it.
         /// </summary>
-        static PlayerState Stored(OnlineTests.StandIn server)
+        internal static PlayerState Stored(OnlineTests.StandIn server)
         {
             JsonObject account = Directory.GetFiles(server.accounts, "*.json").Select(f => JsonReader.createReader(File.ReadAllText(f)).readObject())
                 .Single(a => a.getString("user") == Player.getUserId());
@@ -46,7 +46,7 @@ namespace GameTests
         /// Loads the player's stored state with a change, as an admin's preset that the
         /// load-preset popup loads.
         /// </summary>
-        static void LoadPreset(OnlineTests.StandIn server, System.Action<PlayerState> change)
+        internal static void LoadPreset(OnlineTests.StandIn server, System.Action<PlayerState> change)
         {
             PlayerState preset = Stored(server);
             change(preset);
@@ -60,7 +60,7 @@ namespace GameTests
         /// <summary>
         /// The friends menu (the HUD's friends button) and its add button, with a code typed.
         /// </summary>
-        static AddFriendPopup TypeFriendCode(string code)
+        internal static AddFriendPopup TypeFriendCode(string code)
         {
             Production.Press("ContextButton_Friends");
             Production.Press("ContextButton_AddFriend");

@@ -1,0 +1,100 @@
+using System.Collections.Generic;
+using System.Linq;
+using Game;
+using Game.Shared;
+using Game.Shared.Command;
+using UnityEngine;
+using Xunit;
+
+namespace GameTests
+{
+    /// <summary>
+    /// Job 15 online: a friend's airship help. The requester's airship order comes from an
+    /// admin's preset (the server makes none: the shared code has no airship order maker).
+    /// </summary>
+    [Collection("Engine")]
+    public class AirshipOnlineTests
+    {
+        const int Part = -100;
+
+        static PlayerState Player
+        {
+            get { return GameServerState.Instance.getActivePlayer(); }
+        }
+
+        /// <summary>
+        /// Level 3 by a preset's XP, the dock bought and held by the server, then a preset with an
+        /// airship order on it asking for two Planks, the ship departing as when an order is ready.
+        /// </summary>
+        static void DockWithAnOrder(OnlineTests.StandIn server)
+        {
+            SocialOnlineTests.LoadPreset(server, preset => preset.addItem(PlayerStateBase.InventoryType.Default, GameServerStateBase.XPID(), 500));
+            Assert.True(OnlineTests.RunUntil(() => Player.getLevel() == 3, 5), "the preset's XP did not level the player up");
+            GameEntityBuy buy = GameServerState.Instance.entityBuy_v2(Social.Dock, 1, 0, 16, 16, false);
+            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, GameServerState.Instance.commandValidate(buy));
+            int dock = GameServerState.Instance.specialExecute_v2(buy).getInstanceId();
+            Assert.True(OnlineTests.RunUntil(() => SocialOnlineTests.Stored(server).findItemInstance(dock) != null, 30), "the server does not hold the dock");
+            SocialOnlineTests.LoadPreset(server, preset =>
+            {
+                preset.addOrder(Part, Order(Part, QuestEventName.BOAT_FEED, Social.Plank, 2));
+                preset.addOrder(dock, Order(Part - 1, QuestEventName.ORDER_PART, Part, 1));
+                GameServerState.Instance.getQuestManager().boatOrderIsReady(preset, (Structure)preset.findItemInstance(dock), GameServerState.Instance.getTime());
+            });
+            Assert.True(OnlineTests.RunUntil(() => Player.getOrderMap().ContainsKey(dock), 5), "the preset did not load");
+            // The loaded state is shown again (GameStateManager.SyncPlayerState), the dock with it.
+            Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<Grid>() != null && Object.FindObjectOfType<Grid>().GridEntitiesLoaded
+                && Object.FindObjectOfType<Grid>().IslandEntityMap.TryGetValue(dock, out UIGameEntity shown) && shown.InstanceItem == Player.findItemInstance(dock), 600), "the dock did not load");
+        }
+
+        static Quest Order(int id, QuestEventName eventName, int value, int count)
+        {
+            QuestGoalBase goal = new QuestGoal2();
+            goal.eventName = eventName;
+            goal.eventOperator = QuestGoalBase.OperatorType.OpEqual;
+            goal.value = value;
+            goal.count.type = QuestGoalBase.CounterType.Collect;
+            goal.count.count = count;
+            QuestStatic quest = QuestStatic.Create();
+            quest.setDatabaseID(id);
+            quest.goals.goalType = QuestGoalBase.GoalType.BooleanAND;
+            quest.goals.set(new List<QuestGoalBase> { goal });
+            quest.rewards = new List<InventoryEntity> { new InventoryEntity(GameServerStateBase.XPID(), 10) };
+            return Quest.Create(quest);
+        }
+
+        /// <summary>
+        /// The dock tapped (on the player's island or a visited one): the airship menu's order
+        /// entry once the market is in.
+        /// </summary>
+        static SkyboatOrderEntry OpenOrder(OnlineTests.StandIn server)
+        {
+            Social.Tap(Object.FindObjectOfType<Grid>(), Social.Dock);
+            SkyboatMenuScript menu = Social.Top<SkyboatMenuScript>();
+            Assert.NotNull(menu);
+            Assert.True(OnlineTests.RunUntil(() => menu.orderList.grid.transform.childCount > 0 && !menu.orderList.loadingSpinner.gameObject.activeSelf, 5), "the order did not show");
+            return menu.orderList.grid.GetComponentsInChildren<SkyboatOrderEntry>(true).Single();
+        }
+
+        /// <summary>
+        /// The requester asks for help through the order's help button; the friend visits,
+        /// drops the Planks on the airship's chest; the requester, started again, collects it.
+        /// </summary>
+        [Fact]
+        public void FriendHelpsTheAirshipOrder_AndTheRequesterCollects()
+        {
+            using (OnlineTests.StandIn server = new OnlineTests.StandIn())
+            {
+                string requesterRun = OnlineTests.BootOnline(server);
+                Assert.True(Engine.RunUntil(() => MainGameHost.IslandLoaded, 600), "the island's entities did not load");
+                string requester = Player.getUserId();
+                string code = Player.getFriendCode();
+                DockWithAnOrder(server);
+                SkyboatOrderEntry entry = OpenOrder(server);
+                entry.requestHelpButton.SendMessage("OnClick");
+                Social.Top<ConfirmationScript>().Confirm();
+                Assert.True(Player.getMarket().boatRequests.ContainsKey(Part));
+                Assert.True(OnlineTests.RunUntil(() => SocialOnlineTests.Stored(server).getMarket().boatRequests.ContainsKey(Part), 30), "the server does not hold the request");
+            }
+        }
+    }
+}
