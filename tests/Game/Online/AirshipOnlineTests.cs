@@ -46,6 +46,12 @@ namespace GameTests
                 && Object.FindObjectOfType<Grid>().IslandEntityMap.TryGetValue(dock, out UIGameEntity shown) && shown.InstanceItem == Player.findItemInstance(dock), 600), "the dock did not load");
         }
 
+        static PlayerState StoredPlayer(OnlineTests.StandIn server, string user)
+        {
+            return System.IO.Directory.GetFiles(server.accounts, "*.json").Select(f => javax.json.JsonReader.createReader(System.IO.File.ReadAllText(f)).readObject())
+                .Where(a => a.getString("user") == user).Select(a => new PlayerState(GameServerState.Instance.getClientVersion(), a.getJsonObject("state"))).Single();
+        }
+
         static Quest Order(int id, QuestEventName eventName, int value, int count)
         {
             QuestGoalBase goal = new QuestGoal2();
@@ -66,9 +72,10 @@ namespace GameTests
         /// The dock tapped (on the player's island or a visited one): the airship menu's order
         /// entry once the market is in.
         /// </summary>
-        static SkyboatOrderEntry OpenOrder(OnlineTests.StandIn server)
+        static SkyboatOrderEntry OpenOrder()
         {
-            Social.Tap(Object.FindObjectOfType<Grid>(), Social.Dock);
+            Grid grid = Object.FindObjectOfType<Grid>();
+            Assert.True(grid.AttemptSelectEntity(grid.IslandEntityMap.Values.Single(e => e.InstanceItem.getEntityDatabaseID() == Social.Dock)));
             SkyboatMenuScript menu = Social.Top<SkyboatMenuScript>();
             Assert.NotNull(menu);
             Assert.True(OnlineTests.RunUntil(() => menu.orderList.grid.transform.childCount > 0 && !menu.orderList.loadingSpinner.gameObject.activeSelf, 5), "the order did not show");
@@ -89,11 +96,37 @@ namespace GameTests
                 string requester = Player.getUserId();
                 string code = Player.getFriendCode();
                 DockWithAnOrder(server);
-                SkyboatOrderEntry entry = OpenOrder(server);
+                SkyboatOrderEntry entry = OpenOrder();
                 entry.requestHelpButton.SendMessage("OnClick");
                 Social.Top<ConfirmationScript>().Confirm();
                 Assert.True(Player.getMarket().boatRequests.ContainsKey(Part));
                 Assert.True(OnlineTests.RunUntil(() => SocialOnlineTests.Stored(server).getMarket().boatRequests.ContainsKey(Part), 30), "the server does not hold the request");
+
+                // The friend, at the dock's level with two Planks, adds the requester by code and visits.
+                SocialOnlineTests.NewPlayer(server);
+                string helper = Player.getUserId();
+                SocialOnlineTests.LoadPreset(server, preset =>
+                {
+                    preset.addItem(PlayerStateBase.InventoryType.Default, GameServerStateBase.XPID(), 500);
+                    preset.addItem(PlayerStateBase.InventoryType.Default, new InventoryEntity(Social.Plank, 2));
+                });
+                Assert.True(OnlineTests.RunUntil(() => Social.Count(Social.Plank) == 2, 5), "the preset did not load");
+                SocialOnlineTests.TypeFriendCode(code).addButton.SendMessage("OnClick");
+                Assert.True(OnlineTests.RunUntil(() => Social.Top<FriendsMenuScript>() != null, 5), "the friend code was not taken");
+                Social.Child<FriendsList>(Social.Top<FriendsMenuScript>()).grid.GetComponentsInChildren<FriendEntry>().Single().SendMessage("OnClick");
+                new ContextbarFunctions().VisitIsland();
+                Assert.True(OnlineTests.RunUntil(() => UIManager.Instance.FindActiveMenuOfType<VisitingIslandMenuScript>() != null
+                    && !UIManager.Instance.hud.contextbar_.IsDisabled() && Object.FindObjectOfType<Grid>() != null && Object.FindObjectOfType<Grid>().GridEntitiesLoaded, 10), "the visit did not arrive");
+                Assert.Equal(requester, GameServerState.Instance.getUIPlayer().getUserId());
+
+                // The requester's dock: the order's Planks dropped on the airship's chest.
+                entry = OpenOrder();
+                SkyboatMenuScript menu = Social.Top<SkyboatMenuScript>();
+                entry.itemSprite.transform.position = menu.chestWidget.Chest.transform.position;
+                Social.Release(entry.DraggableUIElement);
+                Assert.Equal(0, Social.Count(Social.Plank));
+                Assert.True(OnlineTests.RunUntil(() => UIManager.Instance.FindActiveMenuOfType<SkyboatHelpFriendPopup>() == null, 10), "the help was not answered");
+                Assert.True(StoredPlayer(server, requester).getMarket().boatAssists.ContainsKey(Part));
             }
         }
     }
