@@ -83,15 +83,15 @@ namespace GameTests
         }
 
         /// <summary>
-        /// The requester asks for help through the order's help button; the friend visits,
-        /// drops the Planks on the airship's chest; the requester, started again, collects it.
+        /// The requester asks for help through the order's help button; the friend visits and
+        /// drops the Planks on the airship's chest: the server marks the request helped.
         /// </summary>
         [Fact]
         public void FriendHelpsTheAirshipOrder_AndTheRequesterCollects()
         {
             using (OnlineTests.StandIn server = new OnlineTests.StandIn())
             {
-                string requesterRun = OnlineTests.BootOnline(server);
+                OnlineTests.BootOnline(server);
                 Assert.True(Engine.RunUntil(() => MainGameHost.IslandLoaded, 600), "the island's entities did not load");
                 string requester = Player.getUserId();
                 string code = Player.getFriendCode();
@@ -104,7 +104,6 @@ namespace GameTests
 
                 // The friend, at the dock's level with two Planks, adds the requester by code and visits.
                 SocialOnlineTests.NewPlayer(server);
-                string helper = Player.getUserId();
                 SocialOnlineTests.LoadPreset(server, preset =>
                 {
                     preset.addItem(PlayerStateBase.InventoryType.Default, GameServerStateBase.XPID(), 500);
