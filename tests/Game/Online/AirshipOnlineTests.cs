@@ -84,15 +84,17 @@ namespace GameTests
 
         /// <summary>
         /// The requester asks for help through the order's help button; the friend visits and
-        /// drops the Planks on the airship's chest: the server marks the request helped.
+        /// drops the Planks on the airship's chest: the server marks the request helped; the
+        /// requester, back on its island, taps the dock and collects the help.
         /// </summary>
         [Fact]
         public void FriendHelpsTheAirshipOrder_AndTheRequesterCollects()
         {
             using (OnlineTests.StandIn server = new OnlineTests.StandIn())
             {
-                OnlineTests.BootOnline(server);
+                string run = OnlineTests.BootOnline(server);
                 Assert.True(Engine.RunUntil(() => MainGameHost.IslandLoaded, 600), "the island's entities did not load");
+                MarketTests.playing = "requester";
                 string requester = Player.getUserId();
                 string code = Player.getFriendCode();
                 DockWithAnOrder(server);
@@ -103,7 +105,8 @@ namespace GameTests
                 Assert.True(OnlineTests.RunUntil(() => SocialOnlineTests.Stored(server).getMarket().boatRequests.ContainsKey(Part), 30), "the server does not hold the request");
 
                 // The friend, at the dock's level with two Planks, adds the requester by code and visits.
-                SocialOnlineTests.NewPlayer(server);
+                MarketTests.PlayAs(run, "friend");
+                Assert.True(Engine.RunUntil(() => MainGameHost.IslandLoaded, 600), "the island's entities did not load");
                 SocialOnlineTests.LoadPreset(server, preset =>
                 {
                     preset.addItem(PlayerStateBase.InventoryType.Default, GameServerStateBase.XPID(), 500);
@@ -126,6 +129,16 @@ namespace GameTests
                 Assert.Equal(0, Social.Count(Social.Plank));
                 Assert.True(OnlineTests.RunUntil(() => UIManager.Instance.FindActiveMenuOfType<SkyboatHelpFriendPopup>() == null, 10), "the help was not answered");
                 Assert.True(StoredPlayer(server, requester).getMarket().boatAssists.ContainsKey(Part));
+
+                // The requester, back, opens the dock: the order's part shows helped and is collected.
+                List<int> sent = new List<int>();
+                MarketTests.PlayAs(run, "requester");
+                MarketTests.Home();
+                GameServerState.Instance.CommandExecuted += delegate(ServerCommand command) { sent.Add(command.commandType()); };
+                Grid grid = Object.FindObjectOfType<Grid>();
+                Assert.True(grid.AttemptSelectEntity(grid.IslandEntityMap.Values.Single(e => e.InstanceItem.getEntityDatabaseID() == Social.Dock)));
+                Assert.True(OnlineTests.RunUntil(() => sent.Contains(GameOrderCollectHelp.commandCode), 10), "the help was not collected");
+                MarketTests.DeletePutAside(run);
             }
         }
     }

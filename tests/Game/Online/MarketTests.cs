@@ -24,7 +24,7 @@ namespace GameTests
         const int Plank = 20;
         const int UpgradeCastle = 520;
 
-        static string playing;
+        internal static string playing;
 
         static GameServerState Game
         {
@@ -60,7 +60,7 @@ namespace GameTests
         /// the player's Persistent folder becomes the run folder's, the last player's is put
         /// beside it (a new player starts with none).
         /// </summary>
-        static void PlayAs(string run, string player)
+        internal static void PlayAs(string run, string player)
         {
             GameStart.Quit();
             string persistent = Path.Combine(run, "Persistent");
@@ -73,7 +73,7 @@ namespace GameTests
             GameStart.Boot(run);
         }
 
-        static void DeletePutAside(string run)
+        internal static void DeletePutAside(string run)
         {
             foreach (string folder in Directory.GetDirectories(Path.GetDirectoryName(run), Path.GetFileName(run) + "-*"))
             {
@@ -85,7 +85,7 @@ namespace GameTests
         /// The home island, once its objects stand: a player who has finished the tutorial starts
         /// again on the star chart, and its go-home button leads there.
         /// </summary>
-        static Grid Home()
+        internal static Grid Home()
         {
             GameStart.Frames(5);
             ZodiacMiniGame chart = UnityEngine.Object.FindObjectOfType<ZodiacMiniGame>();
