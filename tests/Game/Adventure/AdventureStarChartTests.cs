@@ -17,18 +17,6 @@ namespace GameTests
         static GameServerState Server { get { return GameServerState.Instance; } }
         static PlayerState Player { get { return GameServerState.Instance.getActivePlayer(); } }
 
-        static ServerCommand.ValidationCode Validate(ServerCommand command)
-        {
-            Server.applyOffer(command, Server.findBestOffer(command, false));
-            return Server.commandValidate(command);
-        }
-
-        static void Execute(ServerCommand command)
-        {
-            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Validate(command));
-            Server.commandExecute(command);
-        }
-
         /// <summary>
         /// A player who has finished the tutorial (it ends once the island is up) starts the next
         /// run on the star chart.
@@ -112,20 +100,20 @@ namespace GameTests
             ServerCommand command = Server.bonusSpin(situation == "board not held" ? 701 : 700, 0);
             if (situation != "board not held")
             {
-                Execute(Server.bonusSpin(700, 0));
+                Production.Execute(Server.bonusSpin(700, 0));
             }
             if (situation == "paid spin without Star Spin")
             {
-                Execute(Server.bonusSpin(700, 1));
+                Production.Execute(Server.bonusSpin(700, 1));
                 Assert.Equal(0, Player.getInventory().count(Server.getStaticData().getPlayerStaticState().getSpinnerSpin().getDatabaseID()));
                 command = Server.bonusSpin(700, 1);
             }
             if (situation == "prize collected twice")
             {
-                Execute(Server.bonusCollect(700, 2, 1, 0, 16, 16, false));
+                Production.Execute(Server.bonusCollect(700, 2, 1, 0, 16, 16, false));
                 command = Server.bonusCollect(700, 2, 1, 0, 16, 16, false);
             }
-            Assert.Equal(expected, Validate(command));
+            Assert.Equal(expected, Production.Offer(command));
         }
     }
 }

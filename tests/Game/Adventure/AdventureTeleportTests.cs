@@ -24,18 +24,6 @@ namespace GameTests
 
         static long Coins { get { return Player.getInventory().count(GameServerStateBase.CoinsID()); } }
 
-        static ServerCommand.ValidationCode Validate(ServerCommand command)
-        {
-            Server.applyOffer(command, Server.findBestOffer(command, false));
-            return Server.commandValidate(command);
-        }
-
-        static void Execute(ServerCommand command)
-        {
-            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Validate(command));
-            Server.commandExecute(command);
-        }
-
         /// <summary>
         /// Level 2 (the Teleporter's level) and a Teleporter on the home island.
         /// </summary>
@@ -45,7 +33,7 @@ namespace GameTests
             Player.addItem(PlayerStateBase.InventoryType.Default, GameServerStateBase.XPID(), 100);
             Server.checkPlayerLevel();
             GameEntityBuy buy = Server.entityBuy_v2(307, 1, 0, 16, 16, false);
-            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Validate(buy));
+            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Production.Offer(buy));
             return (Structure)Server.specialExecute_v2(buy);
         }
 
@@ -100,9 +88,9 @@ namespace GameTests
         public void TeleportingIsRefused(int island, long coinsToSpend, ServerCommand.ValidationCode expected)
         {
             Structure teleporter = BuyTeleporter();
-            Execute(Server.addIsland(2));
+            Production.Execute(Server.addIsland(2));
             Player.removeItem(PlayerStateBase.InventoryType.Default, new InventoryEntity(GameServerStateBase.CoinsID(), System.Math.Min(coinsToSpend, Coins)));
-            Assert.Equal(expected, Validate(Server.teleportPrep(teleporter, Owned(101), island)));
+            Assert.Equal(expected, Production.Offer(Server.teleportPrep(teleporter, Owned(101), island)));
         }
     }
 }

@@ -342,19 +342,27 @@ namespace GameTests
             Assert.True(Server.getPlayerTutorialComplete(null));
         }
 
+        /// <summary>
+        /// The HUD launches a tutorial set of one step on the quest.
+        /// </summary>
+        internal static TutorialSet LaunchTutorialOn(QuestStatic quest)
+        {
+            TutorialStatic step = ScriptableObject.CreateInstance<TutorialStatic>();
+            step.TutorialQuest = quest;
+            step.TutorialScriptedPrefab = Placeholder.CreateGameObject("tutorial_step");
+            TutorialSet set = ScriptableObject.CreateInstance<TutorialSet>();
+            set.tutorialSteps.Add(step);
+            UIManager.Instance.hud.LaunchTutorial(set);
+            GameStart.Frames(5);
+            return set;
+        }
+
         [Fact]
         public void Tutorial_SetWithActiveQuestPlaysItsStep()
         {
             GameStart.Boot();
             QuestStatic firstPlank = Server.getStaticData().questList().Find(q => q.getDatabaseID() == 900);
-            TutorialStatic step = ScriptableObject.CreateInstance<TutorialStatic>();
-            step.TutorialQuest = firstPlank;
-            step.TutorialScriptedPrefab = Placeholder.CreateGameObject("tutorial_step");
-            TutorialSet set = ScriptableObject.CreateInstance<TutorialSet>();
-            set.tutorialSteps.Add(step);
-
-            UIManager.Instance.hud.LaunchTutorial(set);
-            GameStart.Frames(5);
+            TutorialSet set = LaunchTutorialOn(firstPlank);
 
             Assert.Same(firstPlank, Server.getQuestManager().CurrentTutorial);
             Assert.NotNull(UIManager.Instance.hud.Tutorial.GetComponentInChildren<TutorialBase>());
