@@ -313,7 +313,6 @@ namespace UnityEngine
         {
             if (m == null)
                 return null;
-            running.Add(target);
             try
             {
                 return m.Invoke(target, args);
@@ -323,14 +322,7 @@ namespace UnityEngine
                 Debug.LogException(e.InnerException ?? e);
                 return null;
             }
-            finally
-            {
-                running.RemoveAt(running.Count - 1);
-            }
         }
-
-        // The objects whose messages are being run, innermost last.
-        internal static readonly List<object> running = new List<object>();
 
         // The project's behaviours and scriptable objects come with their serialized fields set up
         // as the engine's serializer leaves them (Object.InitSerializedFields).

@@ -4,10 +4,8 @@
 // it gets a blank placeholder for each null GameObject, Component or ScriptableObject reference
 // among its serialized fields (public or [SerializeField]), and null lists and arrays become
 // empty. Placeholders made for fields sit one level deeper; from MaxDepth on, no more are made.
-// A field of the type of a behaviour whose message is running when the placeholder is made stays
-// null: such a prefab refers back to that scene object, which only its code can set. A field of the
-// project's own types (a menu's target, a Grid, an entity) is never filled: only a description or
-// the code gives one. A described prefab (a bundle asset, see AssetBundle) adds nothing it is asked
+// A field of the project's own types (a menu's target, a Grid, an entity) is never filled: only a
+// description or the code gives one. A described prefab (a bundle asset, see AssetBundle) adds nothing it is asked
 // for; its components get blanks only for engine and package references (FillDescribed).
 // Instantiating a placeholder asset gives a placeholder instance; while the frame in which it was
 // made lasts, FindObjectOfType<T>() that finds no live T asks the newest such instance that stands
@@ -137,14 +135,6 @@ namespace UnityEngine
             return typeof(Object).IsAssignableFrom(t) ? CreateAsset(t, name) : null;
         }
 
-        static bool SetByRunningCode(Type t)
-        {
-            foreach (object o in Engine.running)
-                if (t.IsInstanceOfType(o))
-                    return true;
-            return false;
-        }
-
         internal static void Fill(Object target, int depth)
         {
             Component owner = target as Component;
@@ -168,7 +158,7 @@ namespace UnityEngine
                 Object value = null;
                 if (t == typeof(GameObject))
                     value = NewGameObject(f.Name, owner, false, depth + 1);
-                else if (typeof(Component).IsAssignableFrom(t) && CanAdd(t) && !SetByRunningCode(t))
+                else if (typeof(Component).IsAssignableFrom(t) && CanAdd(t))
                     value = NewGameObject(f.Name, owner, false, depth + 1).GetComponent(t);
                 else if (typeof(ScriptableObject).IsAssignableFrom(t) && CanAdd(t))
                     value = NewScriptable(t, f.Name, depth + 1);
