@@ -32,7 +32,7 @@ namespace UnityEngine
         static string streamingAssetsFolder;
         static string persistentFolder;
 
-        // Set by Application.Quit; RunFrames and RunUntil stop once it is set.
+        // Set by Quit (Application.Quit); RunFrames and RunUntil stop once it is set.
         public static bool QuitRequested { get; internal set; }
 
         // Folder whose files Resources.Load returns as TextAssets (SetDataFolder sets it to
@@ -198,6 +198,18 @@ namespace UnityEngine
             return cond();
         }
 
+        // Quits as the engine quits the player (Application.Quit, or the program closed): every
+        // behaviour on an object active in the scene gets OnApplicationQuit, then no frame runs.
+        public static void Quit()
+        {
+            foreach (MonoBehaviour b in behaviours.ToArray())
+            {
+                if (!b.destroyed && b.go.liveActive)
+                    Call(FindMessage(b.GetType(), "OnApplicationQuit", false), b, null);
+            }
+            QuitRequested = true;
+        }
+
         // Destroys every object (with OnDisable/OnDestroy) and clears the frame loop, time, scene,
         // pending work and loaded resources for a fresh start. Registered scenes and the data
         // folders stay.
@@ -303,7 +315,6 @@ namespace UnityEngine
         {
             if (m == null)
                 return null;
-            running.Add(target);
             try
             {
                 return m.Invoke(target, args);
@@ -313,14 +324,7 @@ namespace UnityEngine
                 Debug.LogException(e.InnerException ?? e);
                 return null;
             }
-            finally
-            {
-                running.RemoveAt(running.Count - 1);
-            }
         }
-
-        // The objects whose messages are being run, innermost last.
-        internal static readonly List<object> running = new List<object>();
 
         // The project's behaviours and scriptable objects come with their serialized fields set up
         // as the engine's serializer leaves them (Object.InitSerializedFields).

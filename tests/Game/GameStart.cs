@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -18,29 +19,33 @@ namespace GameTests
         // process (GameServerState's static constructor), as it runs once per install.
         static readonly string RunFolder = Path.Combine(Path.GetTempPath(), "game-test-" + Environment.ProcessId);
 
+        // A player past the intro tutorial, saved once per process by the first offline start that
+        // plays it; a new start offline begins from a copy of it.
+        static readonly string PastTutorial = RunFolder + "-past-tutorial";
+
         static bool booted;
 
         /// <summary>
         /// Boots on the saved state of runFolder (the folder a previous Boot returned), or on an
         /// emptied run folder when null, as a first start; returns the folder. A player who has not
-        /// finished the intro tutorial plays it through first, as a new player does, unless
-        /// atTutorial asks to stop at its start.
+        /// finished the intro tutorial plays it through first, as a new player does (offline, a new
+        /// start begins from a copy of the first player who did), unless atTutorial asks to stop at
+        /// its start.
         /// </summary>
         public static string Boot(string runFolder = null, bool atTutorial = false)
         {
             bool restart = booted;
-            if (booted)
-            {
-                // Drops the game's state as the game's own reset does (ResetHelper calls OnReset),
-                // so this start reads the saves as a new start of the program does.
-                Engine.Reset();
-                Game.GameServerState.Instance.OnReset();
-            }
-            if (runFolder == null && Directory.Exists(RunFolder))
+            Quit();
+            bool fresh = runFolder == null;
+            if (fresh && Directory.Exists(RunFolder))
             {
                 Directory.Delete(RunFolder, true);
             }
             runFolder = RunFolder;
+            if (fresh && !atTutorial && !ServerSettings.serverEnabled && Directory.Exists(PastTutorial))
+            {
+                Copy(PastTutorial, RunFolder);
+            }
             booted = true;
             MainGameHost.Setup(runFolder);
             // A new start of the program also reads the per-user setting that makes the game play
@@ -58,17 +63,51 @@ namespace GameTests
             {
                 // The tutorial's completion is sent by the start after its quest is collected.
                 PlayIntroTutorial();
-                Game.GameServerState.Instance.saveState();
                 Boot(runFolder, true);
                 Assert.True(Engine.RunUntil(() => Game.GameServerState.Instance.getPlayerTutorialComplete(null), 600), "the tutorial was not completed");
+                if (!ServerSettings.serverEnabled && !Directory.Exists(PastTutorial))
+                {
+                    Quit();
+                    Copy(RunFolder, PastTutorial);
+                    Boot(runFolder, true);
+                }
             }
             return runFolder;
+        }
+
+        static void Copy(string from, string to)
+        {
+            foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+            {
+                string target = Path.Combine(to, Path.GetRelativePath(from, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target, true);
+            }
+        }
+
+        /// <summary>
+        /// Ends the running game as the program's end does: the engine quits (the game's quit
+        /// handlers run, its save among them), then the game's state is dropped as the game's own
+        /// reset does (ResetHelper calls OnReset), with the singletons' quitting mark as a new
+        /// start of the program has it, so the next start reads the saves as a new start does.
+        /// </summary>
+        public static void Quit()
+        {
+            if (!booted)
+            {
+                return;
+            }
+            booted = false;
+            Engine.Quit();
+            typeof(UnityCommon.Singleton.SingletonBehaviourBase).GetField("applicationQuitting", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+            Engine.Reset();
+            Game.GameServerState.Instance.OnReset();
         }
 
         /// <summary>
         /// Plays the intro tutorial through a player's taps; atStep sees each step as it waits for
         /// its tap: the Noggin's banner next, the store button, a drag of the store's Mossback onto
-        /// the island's centre cell and the context bar's confirm, the goals button; then the goals
+        /// the island right of its centre and the context bar's confirm, the goals button; then the goals
         /// menu's collect of the tutorial's quest.
         /// </summary>
         public static void PlayIntroTutorial(Action<TutorialBase> atStep = null)
@@ -101,9 +140,9 @@ namespace GameTests
             atStep?.Invoke(step);
             BladeEntryGameEntity mossback = store.table.GetComponentsInChildren<BladeEntryGameEntity>().Single(touchable);
             Assert.Equal("Mossback", mossback.EntityStatic.name);
-            // The store's entries sit left of the island's centre, where Mossback goes; the store
-            // hands the entry to the grid once it is dragged 100 pixels across.
-            Vector2 to = new Vector2(Screen.width / 2, Screen.height / 2);
+            // Mossback goes right of the island's centre, the store's entries left of where it goes;
+            // the store hands the entry to the grid once it is dragged 100 pixels across.
+            Vector2 to = new Vector2(Screen.width / 2 + 200, Screen.height / 2);
             // The finger holds on the island until the store has closed.
             Drag(mossback.objectSprite.gameObject, to - new Vector2(120, 0), to, () => UIManager.Instance.TopMenu() == null);
             Production.Press("ContextButton_Confirm");

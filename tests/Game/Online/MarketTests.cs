@@ -24,7 +24,7 @@ namespace GameTests
         const int Plank = 20;
         const int UpgradeCastle = 520;
 
-        static string playing;
+        internal static string playing;
 
         static GameServerState Game
         {
@@ -56,11 +56,13 @@ namespace GameTests
         }
 
         /// <summary>
-        /// Starts the game as the player: its Persistent folder becomes the run folder's, the last
-        /// player's is put beside it (a new player starts with none).
+        /// Starts the game as the player: the game quits (saving into the last player's folder),
+        /// the player's Persistent folder becomes the run folder's, the last player's is put
+        /// beside it (a new player starts with none).
         /// </summary>
-        static void PlayAs(string run, string player)
+        internal static void PlayAs(string run, string player)
         {
+            GameStart.Quit();
             string persistent = Path.Combine(run, "Persistent");
             Directory.Move(persistent, run + "-" + playing);
             if (Directory.Exists(run + "-" + player))
@@ -71,7 +73,7 @@ namespace GameTests
             GameStart.Boot(run);
         }
 
-        static void DeletePutAside(string run)
+        internal static void DeletePutAside(string run)
         {
             foreach (string folder in Directory.GetDirectories(Path.GetDirectoryName(run), Path.GetFileName(run) + "-*"))
             {
@@ -83,7 +85,7 @@ namespace GameTests
         /// The home island, once its objects stand: a player who has finished the tutorial starts
         /// again on the star chart, and its go-home button leads there.
         /// </summary>
-        static Grid Home()
+        internal static Grid Home()
         {
             GameStart.Frames(5);
             ZodiacMiniGame chart = UnityEngine.Object.FindObjectOfType<ZodiacMiniGame>();
@@ -231,7 +233,9 @@ namespace GameTests
                 Entry(market, 0).SendMessage("OnClick");
                 GameStart.Frames(30);
 
-                market.GetComponentsInChildren<ModifyListingManager>(true).Single().DelistItem();
+                ModifyListingManager modify = market.GetComponentsInChildren<ModifyListingManager>(true).Single();
+                modify.delistTab.SendMessage("OnClick");
+                Social.Click(modify, "Delist");
 
                 Assert.True(OnlineTests.RunUntil(() => Count(Plank) == 2, 5), "the Planks did not come back");
                 Assert.Equal(coins - GameMarketDelist.buybackCoinCost(listing), Count(GameServerStateBase.CoinsID()));

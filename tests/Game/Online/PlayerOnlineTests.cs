@@ -81,18 +81,7 @@ namespace GameTests
         {
             PlayerState preset = Stored(server);
             preset.addItem(PlayerStateBase.InventoryType.Default, GameServerStateBase.CoinsID(), 1000);
-            QuestGoalBase goal = new QuestGoal2();
-            goal.eventName = QuestEventName.CRAFT_ITEM;
-            goal.eventOperator = QuestGoalBase.OperatorType.OpEqual;
-            goal.value = 20;
-            goal.count.type = QuestGoalBase.CounterType.Count;
-            goal.count.count = 3;
-            QuestStatic daily = QuestStatic.Create();
-            daily.setDatabaseID(-1);
-            daily.goals.goalType = QuestGoalBase.GoalType.BooleanAND;
-            daily.goals.set(new List<QuestGoalBase> { goal });
-            daily.rewards = new List<InventoryEntity> { new InventoryEntity(GameServerStateBase.CoinsID(), 200) };
-            preset.getActiveQuests().Add(Quest.Create(daily));
+            preset.getActiveQuests().Add(AdventureQuestTests.DailyQuest());
             Directory.CreateDirectory(Path.Combine(server.accounts, "presets"));
             File.WriteAllText(Path.Combine(server.accounts, "presets", name + ".json"), preset.toJson().toString());
         }
@@ -157,7 +146,7 @@ namespace GameTests
                 GoalMenuScript menu = UIManager.Instance.TopMenu().GetComponent<GoalMenuScript>();
                 QuestListEntryScript entry = menu.grid.GetComponentsInChildren<QuestListEntryScript>(true).First(e => e.getQuest() != null && e.getQuest().isGenerated());
                 entry.ReplaceDailyQuest();
-                UIManager.Instance.TopMenu().GetComponent<ConfirmationScript>().Confirm();
+                Social.Click(UIManager.Instance.TopMenu().transform, "Confirm");
 
                 Assert.True(RunUntil(() => Server.outstandingCommands() == 0 && Diamonds(Stored(server)) == diamonds - 5), "the server did not take the replacement");
                 Assert.Equal(0, Server.getQuestManager().getNumDailyQuests(Stored(server)));
@@ -298,7 +287,7 @@ namespace GameTests
                 string userId = Player.getUserId();
 
                 OpenOptions().Logout();
-                UIManager.Instance.TopMenu().GetComponent<ConfirmationScript>().Confirm();
+                Social.Click(UIManager.Instance.TopMenu().transform, "Confirm");
                 Assert.StartsWith("menu_popup_logging_out", UIManager.Instance.TopMenu().name);
 
                 GameStartLoadScreen screen = null;

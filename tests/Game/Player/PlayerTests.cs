@@ -167,7 +167,7 @@ namespace GameTests
             Assert.Equal(new[] { 800, 801 }, entries.Select(e => e.portraitStatic.getDatabaseID()));
 
             entries[1].SendMessage("OnClick");
-            picker.Confirm();
+            Social.Click(picker, "Confirm");
             GameStart.Frames(5);
 
             Assert.Equal("db:801", Server.getDisplayImage());
@@ -364,13 +364,26 @@ namespace GameTests
             Assert.False(UIManager.Instance.hud.contextbar_.Disabled);
 
             // The next start finds the set's quest collected: the tutorial is complete, and saved.
-            Server.saveState();
             GameStart.Boot(run, atTutorial: true);
             Assert.True(Engine.RunUntil(() => Server.getPlayerTutorialComplete(null), 600), "the tutorial was not completed");
             Assert.Null(UIManager.Instance.hud.Tutorial);
-            Server.saveState();
             GameStart.Boot(run, atTutorial: true);
             Assert.True(Server.getPlayerTutorialComplete(null));
+        }
+
+        /// <summary>
+        /// The HUD launches a tutorial set of one step on the quest.
+        /// </summary>
+        internal static TutorialSet LaunchTutorialOn(QuestStatic quest)
+        {
+            TutorialStatic step = ScriptableObject.CreateInstance<TutorialStatic>();
+            step.TutorialQuest = quest;
+            step.TutorialScriptedPrefab = Placeholder.CreateGameObject("tutorial_step");
+            TutorialSet set = ScriptableObject.CreateInstance<TutorialSet>();
+            set.tutorialSteps.Add(step);
+            UIManager.Instance.hud.LaunchTutorial(set);
+            GameStart.Frames(5);
+            return set;
         }
 
         // ---- 27 XP and level up ----
