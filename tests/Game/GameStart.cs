@@ -29,10 +29,10 @@ namespace GameTests
         /// Boots on the saved state of runFolder (the folder a previous Boot returned), or on an
         /// emptied run folder when null, as a first start; returns the folder. A player who has not
         /// finished the intro tutorial plays it through first, as a new player does (offline, a new
-        /// start begins from a copy of the first player who did), unless atTutorial asks to stop at
-        /// its start.
+        /// start begins from a copy of the first player who did), and one who starts on the star
+        /// chart goes home; unless atStart asks to stay where the start shows.
         /// </summary>
-        public static string Boot(string runFolder = null, bool atTutorial = false)
+        public static string Boot(string runFolder = null, bool atStart = false)
         {
             bool restart = booted;
             Quit();
@@ -42,7 +42,7 @@ namespace GameTests
                 Directory.Delete(RunFolder, true);
             }
             runFolder = RunFolder;
-            if (fresh && !atTutorial && !ServerSettings.serverEnabled && Directory.Exists(PastTutorial))
+            if (fresh && !atStart && !ServerSettings.serverEnabled && Directory.Exists(PastTutorial))
             {
                 Copy(PastTutorial, RunFolder);
             }
@@ -59,7 +59,7 @@ namespace GameTests
                 InputManager.Reset();
                 UnityCommon.Util.StaticUpdater.Add("Input", InputManager.Tick);
             }
-            if (!atTutorial && !Game.GameServerState.Instance.getPlayerTutorialComplete(null))
+            if (!atStart && !Game.GameServerState.Instance.getPlayerTutorialComplete(null))
             {
                 // The tutorial's completion is sent by the start after its quest is collected.
                 PlayIntroTutorial();
@@ -69,7 +69,20 @@ namespace GameTests
                 {
                     Quit();
                     Copy(RunFolder, PastTutorial);
-                    Boot(runFolder, true);
+                    return Boot();
+                }
+            }
+            else if (!atStart)
+            {
+                // A player past the tutorial starts on the star chart while the day has a spin; the
+                // player goes home from its context bar.
+                Func<Grid> grid = () => UnityEngine.Object.FindObjectOfType<Grid>();
+                Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<ZodiacMiniGame>() != null || grid() != null, 600), "the start shows neither the star chart nor the island");
+                if (UnityEngine.Object.FindObjectOfType<ZodiacMiniGame>() != null)
+                {
+                    Assert.True(Engine.RunUntil(() => !Prime31.TransitionKit.TransitionKit.instance.waitingForDelegate, 600), "the star chart does not show");
+                    Production.Press("ContextButton_Zodiac_GoHome");
+                    Assert.True(Engine.RunUntil(() => grid() != null && grid().GridEntitiesLoaded, 600), "the star chart does not go home");
                 }
             }
             return runFolder;

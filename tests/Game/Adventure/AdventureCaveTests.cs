@@ -89,7 +89,9 @@ namespace GameTests
         [InlineData("not a cave", ServerCommand.ValidationCode.INCORRECT_OBJECT_TYPE)]
         public void ExploringIsRefused(string situation, ServerCommand.ValidationCode expected)
         {
-            GameStart.Boot();
+            // The tutorial's Mossback gives 30 XP, so only a player who has not played it stays at
+            // level 1 with the cave's 80.
+            GameStart.Boot(atStart: situation == "level 1");
             Structure cave = BuyCave();
             if (situation != "level 1")
             {

@@ -177,20 +177,20 @@ namespace GameTests
         public void QuestCommandsRefuse(string action, ServerCommand.ValidationCode expected)
         {
             GameStart.Boot();
-            Quest hatch = ActiveQuest(903);
+            Quest rock = ActiveQuest(902);
             ServerCommand command;
             switch (action)
             {
                 case "collect unfinished":
-                    command = Server.questCollect(hatch);
-                    QuestListEntryScript entry = Entry<QuestListEntryScript>(OpenGoalMenu(), 903);
+                    command = Server.questCollect(rock);
+                    QuestListEntryScript entry = Entry<QuestListEntryScript>(OpenGoalMenu(), 902);
                     Assert.False(entry.collectRewardButton.gameObject.activeSelf);
                     break;
                 case "collect unknown":
                     command = new GameQuestCollect(Server.getTime(), 951);
                     break;
                 default:
-                    command = Server.replaceQuest(hatch);
+                    command = Server.replaceQuest(rock);
                     break;
             }
             Server.applyOffer(command, Server.findBestOffer(command, false));

@@ -26,7 +26,7 @@ namespace GameTests
             string run = GameStart.Boot();
             Assert.True(UnityEngine.Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<Grid>().GridEntitiesLoaded, 600), "the island's entities did not load");
             GameStart.Frames(10);
-            GameStart.Boot(run);
+            GameStart.Boot(run, atStart: true);
             GameStart.Frames(5);
             return UnityEngine.Object.FindObjectOfType<ZodiacMiniGame>();
         }

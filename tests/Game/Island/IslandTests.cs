@@ -264,9 +264,11 @@ namespace GameTests
             WorldEntity flower = Server.specialExecute_v2(StoreBuy(FlowerBed, 0, 0));
             Assert.Equal(ServerCommand.ValidationCode.INCORRECT_OBJECT_TYPE, Server.commandValidate(Prepared(Server.sellItem(flower))));
 
-            // Two monsters: the first sells, the last one left on the core island does not.
-            WorldEntity first = OnIsland(Mossback);
-            Server.commandExecute(Prepared(Server.sellItem(first)));
+            // Monsters sell while another is left; the last one left on the core island does not.
+            foreach (WorldEntity monster in Server.getIslandItems(Core).Where(e => e is Monster).Skip(1).ToList())
+            {
+                Server.commandExecute(Prepared(Server.sellItem(monster)));
+            }
             WorldEntity last = Server.getIslandItems(Core).Single(e => e is Monster);
             GameEntitySell sellLast = Prepared(Server.sellItem(last));
             Assert.Equal(ServerCommand.ValidationCode.LAST_ENTITY_OF_TYPE, Server.commandValidate(sellLast));

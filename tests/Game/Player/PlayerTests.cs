@@ -247,11 +247,12 @@ namespace GameTests
             GameStart.Boot();
             Server.getPlayerOptions().SetMuteAmbience(mute);
             AudioClip clip = new AudioClip();
+            AudioSource menuSource = AudioManager.Instance.GetComponentsInChildren<AudioSource>()[(int)AudioManager.SoundContext.MENU];
+            AudioClip before = menuSource.clip;
 
             AudioManager.PlaySound(clip, AudioManager.SoundContext.MENU);
 
-            AudioSource menuSource = AudioManager.Instance.GetComponentsInChildren<AudioSource>()[(int)AudioManager.SoundContext.MENU];
-            Assert.Equal(mute ? null : clip, menuSource.clip);
+            Assert.Equal(mute ? before : clip, menuSource.clip);
         }
 
         // ---- 25 support ----
@@ -340,7 +341,7 @@ namespace GameTests
         [Fact]
         public void Tutorial_NewPlayerPlaysTheIntroThroughItsTaps()
         {
-            string run = GameStart.Boot(atTutorial: true);
+            string run = GameStart.Boot(atStart: true);
             Grid grid = Object.FindObjectOfType<Grid>();
             QuestStatic quest = Server.getStaticData().questList().Find(q => q.getDatabaseID() == 1);
             int mossbacks = Server.getIslandItems(1).Count(e => e.getEntityDatabaseID() == 100);
@@ -364,10 +365,10 @@ namespace GameTests
             Assert.False(UIManager.Instance.hud.contextbar_.Disabled);
 
             // The next start finds the set's quest collected: the tutorial is complete, and saved.
-            GameStart.Boot(run, atTutorial: true);
+            GameStart.Boot(run, atStart: true);
             Assert.True(Engine.RunUntil(() => Server.getPlayerTutorialComplete(null), 600), "the tutorial was not completed");
             Assert.Null(UIManager.Instance.hud.Tutorial);
-            GameStart.Boot(run, atTutorial: true);
+            GameStart.Boot(run, atStart: true);
             Assert.True(Server.getPlayerTutorialComplete(null));
         }
 
@@ -395,7 +396,8 @@ namespace GameTests
             Assert.Equal(1, Server.getActivePlayer().getLevel());
             int island = GameStateManager.Instance.GetCurrentIsland().getDatabaseID();
 
-            // Hotel (500 coins) and Whirlpool (600 coins) give 50 and 60 XP: 110 of the 100 needed.
+            // Hotel (500 coins) and Whirlpool (600 coins) give 50 and 60 XP: with the tutorial's 30,
+            // 140 of the 100 needed.
             foreach (int[] buy in new[] { new[] { 305, 2, 16 }, new[] { 309, 16, 16 } })
             {
                 GameEntityBuy cmd = Server.entityBuy_v2(buy[0], island, 0, buy[1], buy[2], false);
@@ -405,7 +407,7 @@ namespace GameTests
             }
             GameStart.Frames(10);
 
-            Assert.Equal("2 10 250", Server.getActivePlayer().getLevel() + " " + Count(GameServerStateBase.XPID()) + " " + Server.xpToLevel());
+            Assert.Equal("2 40 250", Server.getActivePlayer().getLevel() + " " + Count(GameServerStateBase.XPID()) + " " + Server.xpToLevel());
 
             // The HUD's level bar steps its label up and queues the level-up menu, which opens with
             // the new level and what it unlocks (monsters first, by genes): Driftfin, Reedling, Teleporter, Stone Lamp, Lantern.

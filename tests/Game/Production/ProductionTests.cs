@@ -293,8 +293,9 @@ namespace GameTests
 
             BreedingMenuScript breeding = Production.Tap<BreedingMenuScript>(nest);
             BreedingEntry[] entries = breeding.grid.GetComponentsInChildren<BreedingEntry>();
-            Assert.Equal(new[] { Production.Mossback, Production.Puffwing }, entries.Select(e => e.ReferenceMonster.EntityId).OrderBy(id => id));
-            foreach (BreedingEntry entry in entries)
+            // The island's two Mossbacks (one from the tutorial) and its Puffwing; one of each is bred.
+            Assert.Equal(new[] { Production.Mossback, Production.Mossback, Production.Puffwing }, entries.Select(e => e.ReferenceMonster.EntityId).OrderBy(id => id));
+            foreach (BreedingEntry entry in entries.GroupBy(e => e.ReferenceMonster.EntityId).Select(g => g.First()))
             {
                 Production.DragOnto(entry.dropSprite, breeding.dropZone.gameObject);
             }

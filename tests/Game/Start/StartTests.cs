@@ -18,7 +18,7 @@ namespace GameTests
         [Fact]
         public void FirstStart_CreatesThePlayerFromTheCatalogue_OnTheCoreIsland()
         {
-            GameStart.Boot();
+            GameStart.Boot(atStart: true);
             GameStart.Frames(2 * Engine.FramesPerSecond);
 
             PlayerState player = GameServerState.Instance.getActivePlayer();
@@ -46,6 +46,7 @@ namespace GameTests
         {
             string run = GameStart.Boot();
             string userId = GameServerState.Instance.getActivePlayer().getUserId();
+            long coins = Coins();
             // A Flower Bed (400, 50 coins) bought onto the core island's grid 0.
             GameEntityBuy buy = GameServerState.Instance.entityBuy_v2(400, 1, 0, 18, 18, false);
             Assert.Equal(ServerCommand.ValidationCode.SUCCESS, GameServerState.Instance.commandValidate(buy));
@@ -57,7 +58,7 @@ namespace GameTests
             GameStart.Boot(run);
 
             Assert.Equal(userId, GameServerState.Instance.getActivePlayer().getUserId());
-            Assert.Equal(4950, Coins());
+            Assert.Equal(coins - 50, Coins());
             int flowerBeds = 0;
             foreach (WorldEntity entity in GameServerState.Instance.getActivePlayer().getIslandByID(1).getInstanceItems())
             {

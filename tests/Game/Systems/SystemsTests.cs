@@ -120,7 +120,8 @@ namespace GameTests
         [Fact]
         public void AccountInfoShowsTheLoginAndOptionsLogOut()
         {
-            GameStart.Boot();
+            // A first start: the login is new, and no saved player record without an id hides it.
+            GameStart.Boot(atStart: true);
             string userGameId = SOLVEDEXAuth.Instance.UserGameId;
             Assert.StartsWith("anon-", userGameId);
             Assert.Equal(userGameId, GameServerState.Instance.userGameID);
