@@ -21,9 +21,9 @@ namespace GameTests
 
         // A player past the intro tutorial, saved once per process by the first offline start that
         // plays it; a new start offline begins from a copy of it.
-        static readonly string PastTutorial = RunFolder + "-past-tutorial";
+        static readonly string PastTutorial = Path.Combine(Path.GetTempPath(), "game-test-past-tutorial-" + Environment.ProcessId);
 
-        static bool booted;
+        static bool booted, started;
 
         /// <summary>
         /// Boots on the saved state of runFolder (the folder a previous Boot returned), or on an
@@ -34,7 +34,7 @@ namespace GameTests
         /// </summary>
         public static string Boot(string runFolder = null, bool atStart = false)
         {
-            bool restart = booted;
+            bool restart = started;
             Quit();
             bool fresh = runFolder == null;
             if (fresh && Directory.Exists(RunFolder))
@@ -46,7 +46,7 @@ namespace GameTests
             {
                 Copy(PastTutorial, RunFolder);
             }
-            booted = true;
+            booted = started = true;
             MainGameHost.Setup(runFolder);
             // A new start of the program also reads the per-user setting that makes the game play
             // online, in GameServerState's static initializer.

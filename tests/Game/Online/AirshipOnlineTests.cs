@@ -23,17 +23,19 @@ namespace GameTests
         }
 
         /// <summary>
-        /// Level 3 by a preset's XP, the dock bought and held by the server, then a preset with an
+        /// Level 3 by a preset, the dock bought and held by the server, then a preset with an
         /// airship order on it asking for two Planks, the ship departing as when an order is ready.
         /// </summary>
-        static void DockWithAnOrder(OnlineTests.StandIn server)
+        static void DockWithAnOrder(OnlineTests.StandIn server, string run)
         {
-            SocialOnlineTests.LoadPreset(server, preset => preset.addItem(PlayerStateBase.InventoryType.Default, GameServerStateBase.XPID(), 500));
-            Assert.True(OnlineTests.RunUntil(() => Player.getLevel() == 3, 5), "the preset's XP did not level the player up");
+            SocialOnlineTests.LoadPreset(server, preset => preset.getInfo().setLevel(3));
+            Assert.True(OnlineTests.RunUntil(() => Player.getLevel() == 3, 5), "the preset did not raise the level");
             GameEntityBuy buy = GameServerState.Instance.entityBuy_v2(Social.Dock, 1, 0, 16, 16, false);
             Assert.Equal(ServerCommand.ValidationCode.SUCCESS, GameServerState.Instance.commandValidate(buy));
             int dock = GameServerState.Instance.specialExecute_v2(buy).getInstanceId();
-            Assert.True(OnlineTests.RunUntil(() => SocialOnlineTests.Stored(server).findItemInstance(dock) != null, 30), "the server does not hold the dock");
+            // The buy alone waits a minute in the queue; the next start sends it.
+            GameStart.Boot(run);
+            Assert.True(OnlineTests.RunUntil(() => SocialOnlineTests.Stored(server).findItemInstance(dock) != null, 5), "the server does not hold the dock");
             SocialOnlineTests.LoadPreset(server, preset =>
             {
                 preset.addOrder(Part, Order(Part, QuestEventName.BOAT_FEED, Social.Plank, 2));
@@ -97,7 +99,7 @@ namespace GameTests
                 MarketTests.playing = "requester";
                 string requester = Player.getUserId();
                 string code = Player.getFriendCode();
-                DockWithAnOrder(server);
+                DockWithAnOrder(server, run);
                 SkyboatOrderEntry entry = OpenOrder();
                 entry.requestHelpButton.SendMessage("OnClick");
                 Social.Top<ConfirmationScript>().Confirm();
@@ -109,7 +111,7 @@ namespace GameTests
                 Assert.True(Engine.RunUntil(() => MainGameHost.IslandLoaded, 600), "the island's entities did not load");
                 SocialOnlineTests.LoadPreset(server, preset =>
                 {
-                    preset.addItem(PlayerStateBase.InventoryType.Default, GameServerStateBase.XPID(), 500);
+                    preset.getInfo().setLevel(3);
                     preset.addItem(PlayerStateBase.InventoryType.Default, new InventoryEntity(Social.Plank, 2));
                 });
                 Assert.True(OnlineTests.RunUntil(() => Social.Count(Social.Plank) == 2, 5), "the preset did not load");

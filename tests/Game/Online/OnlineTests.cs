@@ -40,7 +40,8 @@ namespace GameTests
                 string run = BootOnline(server);
                 GameStart.Frames(2 * Engine.FramesPerSecond);
                 HUDScript hud = UIManager.Instance.hud;
-                Assert.Equal("5,000 50 1", hud.coinsLabel.text + " " + hud.diamondLabel.text + " " + hud.levelLabel.text);
+                // 5,000 coins less the tutorial's Mossback (300) and with its quest's 100.
+                Assert.Equal("4,800 50 1", hud.coinsLabel.text + " " + hud.diamondLabel.text + " " + hud.levelLabel.text);
                 Assert.Equal(server.State().getJsonObject(PlayerStateBase.PLAYER_INFO_KEY).getString(PlayerInfoBase.USER_ID_KEY), Server.getActivePlayer().getUserId());
                 Assert.NotEqual(string.Empty, Server.getActivePlayer().getFriendCode());
 
@@ -73,7 +74,7 @@ namespace GameTests
                 GameStart.Boot(run);
                 Assert.True(RunUntil(() => server.Holds(Core, FlowerBed, 0, 0), 5), "the server's state does not hold the buy");
                 Assert.Equal(FlowerBed, Server.getActivePlayer().findGridItem(Core, 0, 0, 0).getEntityDatabaseID());
-                Assert.Equal(4950, Server.getActivePlayer().getInventory().count(GameServerStateBase.CoinsID()));
+                Assert.Equal(4750, Server.getActivePlayer().getInventory().count(GameServerStateBase.CoinsID()));
             }
         }
 
@@ -96,7 +97,8 @@ namespace GameTests
 
                 Assert.True(RunUntil(() => Server.getActivePlayer().findGridItem(Core, 0, 2, 16) == null, 5), "the client kept its rejected buys");
                 Assert.Equal(1, Server.getActivePlayer().getLevel());
-                Assert.Equal(5000, Server.getActivePlayer().getInventory().count(GameServerStateBase.CoinsID()));
+                Assert.Equal(new PlayerState(Server.getClientVersion(), server.State()).getInventory().count(GameServerStateBase.CoinsID()),
+                    Server.getActivePlayer().getInventory().count(GameServerStateBase.CoinsID()));
                 Assert.False(server.Holds(Core, Hotel, 2, 16));
 
                 Buy(FlowerBed, 0, 0);
@@ -159,10 +161,12 @@ namespace GameTests
 
         internal static string BootOnline(StandIn server)
         {
-            string run = GameStart.Boot();
+            // A new install, whose new login makes a new player on the server.
+            string run = GameStart.Boot(atStart: true);
             MainGameHost.PlayOnline(server.Port);
             GameStart.Boot(run);
             Assert.False(GameServerState.disableServer);
+            Assert.True(RunUntil(() => SocialOnlineTests.Stored(server).getInfo().getTutorialComplete(), 10), "the server does not hold the tutorial's completion");
             return run;
         }
 

@@ -108,18 +108,19 @@ namespace GameTests
             using (StandIn server = new StandIn())
             {
                 OnlineTests.BootOnline(server);
+                long rich = Coins(Stored(server)) + 1000;
                 WritePreset(server, "rich");
 
                 LoadPreset("rich");
-                Assert.True(RunUntil(() => Coins(Player) == 6000), "the preset did not arrive");
-                Assert.Equal(6000, Coins(Stored(server)));
+                Assert.True(RunUntil(() => Coins(Player) == rich), "the preset did not arrive");
+                Assert.Equal(rich, Coins(Stored(server)));
                 Assert.Equal(1, Server.getQuestManager().getNumDailyQuests(Player));
                 Assert.Equal(Server.getActivePlayer().getUserId(), Stored(server).getUserId());
 
                 LoadPreset("poor");
                 Assert.True(RunUntil(() => TopNotification() != null), "no error was shown");
                 Assert.Equal("No preset named poor", TopNotification());
-                Assert.Equal(6000, Coins(Player));
+                Assert.Equal(rich, Coins(Player));
             }
         }
 
@@ -171,7 +172,7 @@ namespace GameTests
                 string run = OnlineTests.BootOnline(server);
                 Assert.True(Engine.RunUntil(() => MainGameHost.IslandLoaded, 600), "the island's entities did not load");
                 GameStart.Frames(10);
-                GameStart.Boot(run);
+                GameStart.Boot(run, atStart: true);
                 Assert.NotNull(UnityEngine.Object.FindObjectOfType<ZodiacMiniGame>());
 
                 Assert.True(RunUntil(() => Player.getActiveBoardProgress() != null), "no board arrived");

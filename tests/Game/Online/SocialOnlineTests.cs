@@ -174,6 +174,9 @@ namespace GameTests
                     + "\"viewed\":false,\"platform\":0,\"entities\":[{\"id\":\"a1\",\"dbId\":" + Social.Plank + ",\"amount\":3,\"num_collected\":0,\"level\":1,\"island\":0,"
                     + "\"rewardId\":\"r1\"}]}").readObject())));
                 Assert.True(OnlineTests.RunUntil(() => Player.mailbox.containsMailWithID("m1"), 5), "the preset did not load");
+                // The loaded state is shown again (GameStateManager.SyncPlayerState), the mailbox with it.
+                int box = GameServerState.Instance.getIslandItems(1).First(e => e.getEntityDatabaseID() == Social.Mailbox).getInstanceId();
+                Assert.True(Engine.RunUntil(() => grid.IslandEntityMap.TryGetValue(box, out UIGameEntity shown) && shown.InstanceItem == Player.findItemInstance(box), 600), "the mailbox did not load");
 
                 Social.Tap(grid, Social.Mailbox);
                 MailboxMenuScript mailbox = Social.Top<MailboxMenuScript>();
@@ -199,7 +202,7 @@ namespace GameTests
         /// <summary>
         /// Job 14: the airship dock's leaderboards button shows the boards the server ranks from
         /// the stored players (here two, neither with tickets yet), with the player's own rank.
-        /// The player reaches the dock's level by an admin's preset with XP, then buys the dock.
+        /// The player reaches the dock's level by an admin's preset, then buys the dock.
         /// </summary>
         [Fact]
         public void Leaderboards_RankTheStoredPlayers()
@@ -209,8 +212,8 @@ namespace GameTests
                 NewPlayer(server);
                 string other = Player.getUserId();
                 NewPlayer(server);
-                LoadPreset(server, preset => preset.addItem(PlayerStateBase.InventoryType.Default, GameServerStateBase.XPID(), 500));
-                Assert.True(OnlineTests.RunUntil(() => Player.getLevel() == 3, 5), "the preset's XP did not level the player up");
+                LoadPreset(server, preset => preset.getInfo().setLevel(3));
+                Assert.True(OnlineTests.RunUntil(() => Player.getLevel() == 3, 5), "the preset did not raise the level");
                 GameEntityBuy dock = GameServerState.Instance.entityBuy_v2(Social.Dock, 1, 0, 16, 16, false);
                 Assert.Equal(ServerCommand.ValidationCode.SUCCESS, GameServerState.Instance.commandValidate(dock));
                 int built = GameServerState.Instance.specialExecute_v2(dock).getInstanceId();
