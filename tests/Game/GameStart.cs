@@ -120,7 +120,7 @@ namespace GameTests
         /// <summary>
         /// Plays the intro tutorial through a player's taps; atStep sees each step as it waits for
         /// its tap: the Noggin's banner next, the store button, a drag of the store's Mossback onto
-        /// the island right of its centre and the context bar's confirm, the goals button; then the goals
+        /// the island, off its centre, and the context bar's confirm, the goals button; then the goals
         /// menu's collect of the tutorial's quest.
         /// </summary>
         public static void PlayIntroTutorial(Action<TutorialBase> atStep = null)
@@ -153,11 +153,12 @@ namespace GameTests
             atStep?.Invoke(step);
             BladeEntryGameEntity mossback = store.table.GetComponentsInChildren<BladeEntryGameEntity>().Single(touchable);
             Assert.Equal("Mossback", mossback.EntityStatic.name);
-            // Mossback goes right of the island's centre, the store's entries left of where it goes;
-            // the store hands the entry to the grid once it is dragged 100 pixels across.
-            Vector2 to = new Vector2(Screen.width / 2 + 200, Screen.height / 2);
+            // The store's entries sit left of the island's centre, where the store puts Mossback
+            // once it is dragged 100 pixels across; it is moved off the centre before its confirm.
+            Vector2 to = new Vector2(Screen.width / 2, Screen.height / 2);
             // The finger holds on the island until the store has closed.
             Drag(mossback.objectSprite.gameObject, to - new Vector2(120, 0), to, () => UIManager.Instance.TopMenu() == null);
+            Production.DragMovingTo(UnityEngine.Object.FindObjectOfType<Grid>(), 16, 5);
             Production.Press("ContextButton_Confirm");
 
             Assert.True(Engine.RunUntil(() => shown() && step is TutorialToDoListIntro, 300), "the goals step does not show");

@@ -111,9 +111,10 @@ namespace GameTests
 
         /// <summary>
         /// The store's path to a new island object: the store button, the category tab, a tap on
-        /// the entry, the info screen's buy, then the context bar's confirm.
+        /// the entry, the info screen's buy, a drag onto (x, y) where given, then the context bar's
+        /// confirm.
         /// </summary>
-        static WorldEntity BuyThroughStore(Grid grid, EntityType category, int databaseId)
+        static WorldEntity BuyThroughStore(Grid grid, EntityType category, int databaseId, int x = -1, int y = -1)
         {
             List<int> before = Server.getIslandItems(Core).Select(e => e.getInstanceId()).ToList();
             Production.Press("ContextButton_Shop");
@@ -131,6 +132,10 @@ namespace GameTests
             GameStart.Frames(3);
             Assert.NotNull(grid.MovingEntity);
             Assert.Null(UIManager.Instance.TopMenu());
+            if (x >= 0)
+            {
+                Production.DragMovingTo(grid, x, y);
+            }
 
             Production.Press("ContextButton_Confirm");
             GameStart.Frames(3);
@@ -472,7 +477,7 @@ namespace GameTests
         public void Hotel_StoresMonsterAndListsIt()
         {
             Grid grid = LoadedGrid();
-            WorldEntity hotelItem = BuyThroughStore(grid, EntityType.STRUCTURE, Hotel);
+            WorldEntity hotelItem = BuyThroughStore(grid, EntityType.STRUCTURE, Hotel, 16, 16);
             UIGameEntity hotel = grid.IslandEntityMap[hotelItem.getInstanceId()];
             UIGameEntity monster = OnGrid(grid, Mossback);
             WorldEntity monsterItem = monster.InstanceItem;
