@@ -524,19 +524,6 @@ namespace UnityEngine
 
         // ---- finding ----
 
-        // The newest live clone of a blank placeholder asset made in this frame that stands at the
-        // scene root (see Placeholder.cs).
-        internal static GameObject NewestPlaceholderInstance()
-        {
-            for (int i = gameObjects.Count - 1; i >= 0; i--)
-            {
-                GameObject go = gameObjects[i];
-                if (go.instantiatedFrame == frameCount && !go.destroyed && go.liveActive && (object)go.transform.parentTransform == null)
-                    return go;
-            }
-            return null;
-        }
-
         // The newest live ScriptableObject of the type with the name, or null.
         internal static ScriptableObject FindScriptable(Type type, string name)
         {

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.GameObject (Unity engine): a named object with a Transform, a list of
-// components, an active flag and a place in the hierarchy. A blank placeholder (see Placeholder.cs)
-// adds the components it is asked for.
+// components, an active flag and a place in the hierarchy. It holds only the components its
+// description or the code gives it; on a blank placeholder (see Placeholder.cs) an added component
+// gets blanks for its engine references.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -24,8 +25,6 @@ namespace UnityEngine
         internal bool asset;
         // 0 or more: a blank placeholder; the depth bounds how far its fields get placeholders.
         internal int placeholderDepth = -1;
-        // The frame in which this object was made as a clone of a placeholder asset, else -1.
-        internal int instantiatedFrame = -1;
         internal string sceneName;
         // The tag a described object is given (Camera.main is the camera tagged "MainCamera").
         internal string tagValue = "Untagged";
@@ -89,8 +88,6 @@ namespace UnityEngine
             Engine.RefreshActive(this);
         }
 
-        // With no live object of that name, the newest placeholder prefab instance made in this
-        // frame gets a blank child of that name (Placeholder.cs).
         public static GameObject Find(string name)
         {
             foreach (GameObject go in Engine.gameObjects.ToArray())
@@ -98,8 +95,7 @@ namespace UnityEngine
                 if (go.liveActive && go.objectName == name)
                     return go;
             }
-            GameObject instance = Engine.NewestPlaceholderInstance();
-            return (object)instance != null ? Placeholder.CreateChild(instance, name) : null;
+            return null;
         }
 
         // ---- components ----
@@ -175,10 +171,7 @@ namespace UnityEngine
 
         public Component GetComponent(Type type)
         {
-            Component c = FindComponent(type);
-            if ((object)c == null && IsPlaceholder && CanAdd(type))
-                c = AddComponent(type);
-            return c;
+            return FindComponent(type);
         }
 
         public T[] GetComponents<T>()
@@ -215,10 +208,7 @@ namespace UnityEngine
 
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
-            Component c = FindInChildren(type, includeInactive);
-            if ((object)c == null && IsPlaceholder && CanAdd(type))
-                c = AddComponent(type);
-            return c;
+            return FindInChildren(type, includeInactive);
         }
 
         Component FindInChildren(Type type, bool includeInactive)
@@ -263,7 +253,6 @@ namespace UnityEngine
                 child.gameObject.CollectInChildren(result, includeInactive);
         }
 
-        // Agrees with GetComponent: a blank placeholder that finds none up its parents adds one.
         public T GetComponentInParent<T>()
         {
             for (Transform t = transformValue; (object)t != null; t = t.parentTransform)
@@ -274,7 +263,7 @@ namespace UnityEngine
                 if ((object)c != null)
                     return (T)(object)c;
             }
-            return IsPlaceholder && CanAdd(typeof(T)) ? (T)(object)AddComponent(typeof(T)) : default(T);
+            return default(T);
         }
 
         // ---- messages ----

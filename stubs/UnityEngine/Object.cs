@@ -129,15 +129,10 @@ namespace UnityEngine
             return (T)FindObjectOfType(typeof(T));
         }
 
-        // With no live object of the type, the newest placeholder prefab instance made in this
-        // frame is asked for the component (Placeholder.cs).
         public static Object FindObjectOfType(Type type)
         {
             List<Object> found = Engine.FindObjects(type, true);
-            if (found.Count > 0)
-                return found[0];
-            GameObject instance = typeof(Component).IsAssignableFrom(type) ? Engine.NewestPlaceholderInstance() : null;
-            return (object)instance != null ? instance.GetComponent(type) : null;
+            return found.Count > 0 ? found[0] : null;
         }
 
         public static T[] FindObjectsOfType<T>() where T : Object
@@ -185,13 +180,10 @@ namespace UnityEngine
                 copy.transform.localPosition = go.transform.position;
                 copy.transform.localRotation = go.transform.rotation;
                 copy.activeSelfValue = go.activeSelf;
+                // An instance of a prefab holds the prefab's whole content: its blank placeholders
+                // count their depth from the instance again.
                 if (go.IsPlaceholder)
-                {
-                    copy.instantiatedFrame = Engine.frameCount;
-                    // An instance of a prefab holds the prefab's whole content: its blank
-                    // placeholders count their depth from the instance again.
                     RebaseDepth(copy, go.placeholderDepth);
-                }
                 Engine.RefreshActive(copy);
                 return (object)component != null ? map[component] : copy;
             }

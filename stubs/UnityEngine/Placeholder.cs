@@ -1,17 +1,11 @@
-// Stand-in engine behaviour for engine assets the project does not hold (scenes, prefabs,
-// inspector-set values; see PLAN.md): blank placeholders. A placeholder GameObject adds any
-// component it is asked for (GetComponent, GetComponentInChildren) and lacks; a component added to
-// it gets a blank placeholder for each null GameObject, Component or ScriptableObject reference
-// among its serialized fields (public or [SerializeField]), and null lists and arrays become
-// empty. Placeholders made for fields sit one level deeper; from MaxDepth on, no more are made.
+// Stand-in engine behaviour for engine assets the project does not describe (art, sounds; see
+// PLAN.md): blank placeholders. A placeholder GameObject holds only what it is given; a component
+// added to it gets a blank placeholder for each null GameObject, Component or ScriptableObject
+// reference among its serialized fields (public or [SerializeField]), and null lists and arrays
+// become empty. Placeholders made for fields sit one level deeper; from MaxDepth on, no more are made.
 // A field of the project's own types (a menu's target, a Grid, an entity) is never filled: only a
 // description or the code gives one. A described prefab (a bundle asset, see AssetBundle) adds nothing it is asked
 // for; its components get blanks only for engine and package references (FillDescribed).
-// Instantiating a placeholder asset gives a placeholder instance; while the frame in which it was
-// made lasts, FindObjectOfType<T>() that finds no live T asks the newest such instance that stands
-// at the scene root for T, and GameObject.Find(name) that finds nothing gets a blank child of that
-// name on it (so a blank level prefab, just instantiated, holds the components and objects the
-// code looks for in it).
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -52,11 +46,6 @@ namespace UnityEngine
             {
                 return null;
             }
-        }
-
-        internal static GameObject CreateChild(GameObject parent, string name)
-        {
-            return NewGameObject(name, parent.transform, true, parent.placeholderDepth + 1);
         }
 
         static GameObject NewGameObject(string name, Component owner, bool inScene, int depth)
