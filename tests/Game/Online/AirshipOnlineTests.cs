@@ -118,7 +118,7 @@ namespace GameTests
                 SocialOnlineTests.TypeFriendCode(code).addButton.SendMessage("OnClick");
                 Assert.True(OnlineTests.RunUntil(() => Social.Top<FriendsMenuScript>() != null, 5), "the friend code was not taken");
                 Social.Child<FriendsList>(Social.Top<FriendsMenuScript>()).grid.GetComponentsInChildren<FriendEntry>().Single().SendMessage("OnClick");
-                new ContextbarFunctions().VisitIsland();
+                Production.Press("ContextButton_VisitIsland");
                 Assert.True(OnlineTests.RunUntil(() => UIManager.Instance.FindActiveMenuOfType<VisitingIslandMenuScript>() != null
                     && !UIManager.Instance.hud.contextbar_.IsDisabled() && Object.FindObjectOfType<Grid>() != null && Object.FindObjectOfType<Grid>().GridEntitiesLoaded, 10), "the visit did not arrive");
                 Assert.Equal(requester, GameServerState.Instance.getUIPlayer().getUserId());

@@ -49,7 +49,7 @@ namespace GameTests
                 // it stands by the context bar's confirm (as IslandTests' store buy does).
                 Assert.True(Engine.RunUntil(() => MainGameHost.IslandLoaded, 600), "the island's entities did not load");
                 Grid grid = UnityEngine.Object.FindObjectOfType<Grid>();
-                new ContextbarFunctions().ShowStore();
+                Production.Press("ContextButton_Shop");
                 GameStart.Frames(3);
                 BladeMenuScript store = UIManager.Instance.TopMenu().GetComponent<BladeMenuScript>();
                 store.CategoryTab_CategorySelected(EntityType.DECORATION);
@@ -66,7 +66,7 @@ namespace GameTests
                     x.Show();
                 }));
                 GameStart.Frames(3);
-                new ContextbarFunctions().ConfirmMove(UIManager.Instance.hud.contextbar_);
+                Production.Press("ContextButton_Confirm");
                 GameStart.Frames(3);
                 Assert.Equal(FlowerBed, Server.getActivePlayer().findGridItem(Core, 0, 0, 0).getEntityDatabaseID());
 

@@ -52,7 +52,7 @@ namespace GameTests
 
         static OptionsMenuScript OpenOptions()
         {
-            new ContextbarFunctions().ShowOptions();
+            Production.Press("ContextButton_Options");
             GameStart.Frames(2);
             return UIManager.Instance.TopMenu().GetComponent<OptionsMenuScript>();
         }

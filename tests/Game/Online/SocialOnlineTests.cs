@@ -102,7 +102,7 @@ namespace GameTests
                 Assert.Equal(friendId, entry.FriendData.getUserId());
 
                 entry.SendMessage("OnClick");
-                new ContextbarFunctions().VisitIsland();
+                Production.Press("ContextButton_VisitIsland");
                 Assert.True(OnlineTests.RunUntil(() => UIManager.Instance.FindActiveMenuOfType<VisitingIslandMenuScript>() != null
                     && !UIManager.Instance.hud.contextbar_.IsDisabled(), 10), "the visit did not arrive");
                 Assert.Equal(friendId, GameServerState.Instance.getUIPlayer().getUserId());
@@ -110,12 +110,13 @@ namespace GameTests
 
                 // The visiting context bar's rating button; then home by its home button.
                 UIManager.Instance.hud.contextbar_.GetComponentsInChildren<RateIslandAttachment>(true).Single().Like();
-                new ContextbarFunctions().LeaveFriendIsland();
+                Production.Press("button_go_home");
                 Assert.True(OnlineTests.RunUntil(() => !GameServerState.Instance.isVisiting()
                     && UIManager.Instance.FindActiveMenuOfType<VisitingIslandMenuScript>() == null, 10), "the way home did not load");
 
                 // The top islands (job 14) tally the vote for the friend's home island.
-                new ContextbarFunctions().ViewTopIslands();
+                Production.Press("ContextButton_Friends");
+                Production.Press("ContextButton_TopIslands");
                 TopIslandsMenuScript top = Social.Top<TopIslandsMenuScript>();
                 Assert.True(OnlineTests.RunUntil(() => top.grid.transform.childCount > 0, 5), "the top islands did not arrive");
                 TopIslandEntry island = top.grid.GetComponentsInChildren<TopIslandEntry>().Single();
@@ -124,12 +125,12 @@ namespace GameTests
                 // Favourite, then removed: each reopened list is the server's.
                 entry = OpenFriends().grid.GetComponentsInChildren<FriendEntry>().Single();
                 entry.SendMessage("OnClick");
-                Social.Top<FriendsMenuScript>().ToggleFavourite();
+                Production.Press("ContextButton_Favourite");
                 UIManager.Instance.PopMenu();
                 entry = OpenFriends().grid.GetComponentsInChildren<FriendEntry>().Single();
                 Assert.True(entry.Favourite);
                 entry.SendMessage("OnClick");
-                Social.Top<FriendsMenuScript>().RemoveFriend();
+                Production.Press("ContextButton_RemoveFriend");
                 Social.Click(Social.Top<ConfirmationScript>(), "Confirm");
                 UIManager.Instance.PopMenu();
                 Assert.Empty(OpenFriends().grid.GetComponentsInChildren<FriendEntry>());

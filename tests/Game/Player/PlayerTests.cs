@@ -102,7 +102,7 @@ namespace GameTests
         /// </summary>
         static FriendDetailWidget MyProfile()
         {
-            new ContextbarFunctions().ShowFriends();
+            Production.Press("ContextButton_Friends");
             FriendsMenuScript friends = UIManager.Instance.TopMenu().GetComponent<FriendsMenuScript>();
             friends.DisplayMyProfile();
             return friends.GetComponentInChildren<FriendDetailWidget>();
@@ -181,7 +181,7 @@ namespace GameTests
         /// </summary>
         static OptionsMenuScript OpenOptions()
         {
-            new ContextbarFunctions().ShowOptions();
+            Production.Press("ContextButton_Options");
             GameStart.Frames(2);
             return UIManager.Instance.TopMenu().GetComponent<OptionsMenuScript>();
         }
@@ -231,7 +231,7 @@ namespace GameTests
             Assert.Equal(camera.GetComponent<CameraScroller>().maxFov, camera.fieldOfView);
             Assert.EndsWith(": " + (int)camera.fieldOfView, fov.fovLabel.text);
 
-            UIManager.Instance.hud.contextbar_.GetButtonObject("button_fov_cancel").SendMessage("OnClick");
+            Production.Press("button_fov_cancel");
             GameStart.Frames(90);
 
             Assert.Null(UIManager.Instance.TopMenu());

@@ -31,7 +31,7 @@ namespace GameTests
                 "{\"timestamp\":7,\"en\":{\"DEFAULT_PLAYER_NAME\":\"Islander\",\"LABEL_RETRY\":\"Retry\"},\"de\":{\"DEFAULT_PLAYER_NAME\":\"Inselbewohner\"}}"));
 
             // The support screen (options, then support) shows the default name for a player without one.
-            new ContextbarFunctions().ShowOptions();
+            Production.Press("ContextButton_Options");
             GameStart.Frames(2);
             UIManager.Instance.TopMenu().GetComponent<OptionsMenuScript>().ShowSupport();
             GameStart.Frames(2);
@@ -136,7 +136,7 @@ namespace GameTests
             UIManager.Instance.PopSpecificMenu(info.gameObject);
             GameStart.Frames(3);
 
-            new ContextbarFunctions().ShowOptions();
+            Production.Press("ContextButton_Options");
             OptionsMenuScript options = UIManager.Instance.TopMenu().GetComponent<OptionsMenuScript>();
             options.Logout();
             Social.Click(UIManager.Instance.TopMenu().transform, "Confirm");
@@ -158,7 +158,7 @@ namespace GameTests
             bool cancelled = false;
             SOLVEDEXAuth.Instance.Plugin.OnLoginCancelled += delegate { cancelled = true; };
 
-            new ContextbarFunctions().ShowOptions();
+            Production.Press("ContextButton_Options");
             OptionsMenuScript options = UIManager.Instance.TopMenu().GetComponent<OptionsMenuScript>();
             if (button == "showAuth")
             {
