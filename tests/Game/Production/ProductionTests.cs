@@ -399,7 +399,7 @@ namespace GameTests
             Production.DragOnto(recipes.Single(r => r.RecipeStatic.getDatabaseID() == 501).DraggableUIElement, slots[1].gameObject);
             Assert.Equal(new[] { 500, 501 }, item.craftingQueue.internalQueuedItems().Select(q => q.recipeId));
 
-            slots[1].CancelCrafting();
+            slots[1].cancelButton.SendMessage("OnClick");
             CraftCancellationConfirmationScript cancel = UIManager.Instance.TopMenu().GetComponent<CraftCancellationConfirmationScript>();
             Assert.Same(slots[1], cancel.QueueSlot);
             GameStart.Frames(2);
@@ -409,7 +409,7 @@ namespace GameTests
             Assert.Equal(coins - 25, Production.Count(Production.Coins));
 
             long diamonds = Production.Count(Production.Diamonds);
-            menu.SpeedUp();
+            Social.Click(menu, "SpeedUp");
             Social.Click(UIManager.Instance.TopMenu().transform, "UseDiamonds");
             GameStart.Frames(2);
             Assert.Equal(diamonds - 1, Production.Count(Production.Diamonds));
