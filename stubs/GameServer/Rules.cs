@@ -83,9 +83,32 @@ namespace GameServerStandIn
             PlayerState player = new PlayerState(getClientVersion(), state);
             setPlayer(player);
             updateFrameTime(internalNowCalanderTime());
-            processCommandQueue(new ServerCommandQueue(queue.toJson()));
+            processCommandQueue(new SharedCommandQueue(queue.toJson()));
             setPlayer(null);
             return player.toJson();
+        }
+
+        /// <summary>
+        /// The queue as the server runs it: a command the client sends in its own class (a
+        /// ClientGame... command, such as the purchase that reads the device's store) runs as its
+        /// shared class; answers keep the client's classes.
+        /// </summary>
+        class SharedCommandQueue : ServerCommandQueue
+        {
+            public SharedCommandQueue(JsonObject json) : base(json)
+            {
+            }
+
+            protected override ServerCommand createCommand(JsonObject json)
+            {
+                ServerCommand command = base.createCommand(json);
+                if (command != null && command.GetType().Name.StartsWith("ClientGame"))
+                {
+                    command = (ServerCommand)System.Activator.CreateInstance(command.GetType().BaseType);
+                    command.fromJson(json);
+                }
+                return command;
+            }
         }
     }
 }

@@ -190,9 +190,9 @@ namespace GameTests
         // ---- 22 purchases ----
 
         /// <summary>
-        /// A receipt sent for verification from the diamond store (the billing stand-in makes
-        /// none, as PlayerTests' unpaid purchase shows): no store took a payment, so the server
-        /// verifies none; the store shows the failure and nothing is granted.
+        /// Online the diamond store lists the catalogue's packs; a tap on one goes to the store,
+        /// which answers unpaid, and nothing is granted. A receipt sent for verification anyway
+        /// is not one a store took: the server verifies none and the store shows the failure.
         /// </summary>
         [Fact]
         public void Purchase_TheServerVerifiesNoReceipt_TheStoreShowsTheFailureAndNothingIsGranted()
@@ -204,6 +204,16 @@ namespace GameTests
                 HUDScript.ShowDiamondIAPStatic();
                 IAPMenuScript menu = UIManager.Instance.TopMenu().GetComponent<IAPMenuScript>();
 
+                // Online the store lists the catalogue's diamond packs; the small pack's row is tapped.
+                IAPPurchaseEntry[] rows = menu.grid.GetComponentsInChildren<IAPPurchaseEntry>();
+                Assert.Equal(IAPHandler.Instance.getItems(GameServerStateBase.DiamondsID()).Select(p => p.Id), rows.Select(r => r.ItemData.Id));
+                rows.Single(r => r.ItemData.Id == "diamonds_small").SendMessage("OnClick");
+                // The store answers unpaid: the purchase ends and nothing is granted.
+                Assert.True(RunUntil(() => Server.delayedPurchase == null && !IAPHandler.Instance.purchaseLock && !menu.blocker.gameObject.activeSelf), "the purchase did not end");
+                Assert.Equal(diamonds, Diamonds(Player));
+
+                // A receipt sent for verification all the same is not one a store took: the server
+                // verifies none and the store shows the failure.
                 PurchasableItem pack = IAPHandler.Instance.getItems(GameServerStateBase.DiamondsID()).Single(p => p.Id == "diamonds_small");
                 ClientGameMakePurchase purchase = new ClientGameMakePurchase(Server.getTime(), Server.getPlayerUserID(), pack);
                 GameVerifyPurchase verify = Server.verifyPurchase("{\"fake\":true}", purchase, "android");
