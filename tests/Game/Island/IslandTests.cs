@@ -489,10 +489,12 @@ namespace GameTests
             Production.Press("ContextButton_Hotel_Store");
             GameStart.Frames(2);
             Assert.NotNull(UIManager.Instance.TopMenu().GetComponent<HotelStoringMenuScript>());
-            // In storing mode the grid hands a tap to its forwarding handler (Grid.Update); the
-            // stand-in engine has no touch input, so the tap on the monster is raised as it does.
-            ((System.MulticastDelegate)typeof(Grid).GetField("ObjectSelectionForwarding", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .GetValue(grid)).DynamicInvoke(monster.gameObject);
+            // In storing mode the grid hands a tap on the monster to its forwarding handler (Grid.Update).
+            Vector3 at = Camera.main.WorldToScreenPoint(monster.transform.position);
+            Input.SetTouch(new Vector2(at.x, at.y));
+            GameStart.Frames(2);
+            Input.SetTouch(null);
+            GameStart.Frames(2);
             Production.Press("ContextButton_Hotel_Confirm");
             GameStart.Frames(2);
 
