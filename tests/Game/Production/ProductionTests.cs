@@ -80,21 +80,26 @@ namespace GameTests
         }
 
         /// <summary>
-        /// A finger drags the moving entity over a cell of its chunk: as its drag does for a touch
-        /// there (UIGameEntity.Tick), the grid's overlay checks the cell (enabling the context
-        /// bar's confirm) and the entity stands on it (the stand-in engine has no touch input).
+        /// A finger drags the moving entity onto a cell of its chunk: pressed on it, moved over the
+        /// cell (the grid's overlay checks it, enabling the context bar's confirm) and lifted.
         /// </summary>
         public static void DragMovingTo(Grid grid, int x, int y)
         {
             Transform moving = grid.MovingEntity.transform;
-            grid.UpdateGridOverlay(moving.parent.GetComponent<GridChunk>(), x, y);
-            moving.localPosition = new Vector3(x, moving.localPosition.y, y);
+            Vector3 cell = moving.parent.TransformPoint(new Vector3((x + 0.5f) * grid.tileWidth, 0, (y + 0.5f) * grid.tileWidth));
+            foreach (Vector3 at in new[] { Camera.main.WorldToScreenPoint(moving.position), Camera.main.WorldToScreenPoint(cell) })
+            {
+                Input.SetTouch(new Vector2(at.x, at.y));
+                GameStart.Frames(2);
+            }
+            Input.SetTouch(null);
+            GameStart.Frames(2);
         }
 
         /// <summary>
         /// A finger drags a list entry's icon onto a drop zone and lets go: NGUI sends it OnPress,
-        /// OnDrag while it is moved over the zone, and OnPress on release (the stand-in engine has
-        /// no touch input to move the icon, so it is put over the zone here).
+        /// OnDrag while it is moved over the zone, and OnPress on release (the stand-in's NGUI sends
+        /// widgets no touch events, so they are sent here and the icon is put over the zone).
         /// </summary>
         public static void DragOnto(DraggableUIElement icon, GameObject zone)
         {
