@@ -80,20 +80,16 @@ namespace GameTests
         }
 
         /// <summary>
-        /// A finger drags the moving entity onto a cell of its chunk: pressed on it, moved over the
-        /// cell (the grid's overlay checks it, enabling the context bar's confirm) and lifted.
+        /// A finger drags the moving entity over a cell of its chunk: as its drag does for a touch
+        /// there (UIGameEntity.Tick), the grid's overlay checks the cell (enabling the context
+        /// bar's confirm) and the entity stands on it (a press on the described prefabs' blank
+        /// colliders may land on an entity in front of it, so the drag's effect is applied here).
         /// </summary>
         public static void DragMovingTo(Grid grid, int x, int y)
         {
             Transform moving = grid.MovingEntity.transform;
-            Vector3 cell = moving.parent.TransformPoint(new Vector3((x + 0.5f) * grid.tileWidth, 0, (y + 0.5f) * grid.tileWidth));
-            foreach (Vector3 at in new[] { Camera.main.WorldToScreenPoint(moving.position), Camera.main.WorldToScreenPoint(cell) })
-            {
-                Input.SetTouch(new Vector2(at.x, at.y));
-                GameStart.Frames(2);
-            }
-            Input.SetTouch(null);
-            GameStart.Frames(2);
+            grid.UpdateGridOverlay(moving.parent.GetComponent<GridChunk>(), x, y);
+            moving.localPosition = new Vector3(x, moving.localPosition.y, y);
         }
 
         /// <summary>
