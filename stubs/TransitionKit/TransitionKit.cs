@@ -62,12 +62,17 @@ namespace Prime31.TransitionKit
 
         IEnumerator runTransition(TransitionKitDelegate transitionKitDelegate)
         {
+            Material own = material;
             waitingForDelegate = true;
             yield return StartCoroutine(transitionKitDelegate.onScreenObscured(this));
             waitingForDelegate = false;
 
-            transitionKitCamera.enabled = false;
-            material = null;
+            // A transition started meanwhile keeps its camera and material.
+            if (material == own)
+            {
+                transitionKitCamera.enabled = false;
+                material = null;
+            }
             if (onTransitionComplete != null)
             {
                 onTransitionComplete();
