@@ -154,7 +154,13 @@ namespace GameTests
             GameStart.Boot();
             QuestStatic notGiven = Server.getStaticData().questList().Find(q => q.getDatabaseID() == 901);
             Assert.Null(Server.getQuest(notGiven.ID));
-            PlayerTests.LaunchTutorialOn(notGiven);
+            TutorialStatic step = ScriptableObject.CreateInstance<TutorialStatic>();
+            step.TutorialQuest = notGiven;
+            step.TutorialScriptedPrefab = Placeholder.CreateGameObject("tutorial_step");
+            TutorialSet set = ScriptableObject.CreateInstance<TutorialSet>();
+            set.tutorialSteps.Add(step);
+            UIManager.Instance.hud.LaunchTutorial(set);
+            GameStart.Frames(5);
 
             Assert.True(InputManager.Enabled);
             Assert.Null(Server.getQuestManager().CurrentTutorial);

@@ -82,17 +82,11 @@ namespace GameTests
         }
 
         /// <summary>
-        /// The home island, once its objects stand: a player who has finished the tutorial starts
-        /// again on the star chart, and its go-home button leads there.
+        /// The home island, once its objects stand (a start on the star chart has gone home in
+        /// GameStart.Boot).
         /// </summary>
         internal static Grid Home()
         {
-            GameStart.Frames(5);
-            ZodiacMiniGame chart = UnityEngine.Object.FindObjectOfType<ZodiacMiniGame>();
-            if (chart != null)
-            {
-                chart.GoHome();
-            }
             Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<Grid>() != null && UnityEngine.Object.FindObjectOfType<Grid>().GridEntitiesLoaded, 600), "the island's entities did not load");
             return UnityEngine.Object.FindObjectOfType<Grid>();
         }

@@ -372,21 +372,6 @@ namespace GameTests
             Assert.True(Server.getPlayerTutorialComplete(null));
         }
 
-        /// <summary>
-        /// The HUD launches a tutorial set of one step on the quest.
-        /// </summary>
-        internal static TutorialSet LaunchTutorialOn(QuestStatic quest)
-        {
-            TutorialStatic step = ScriptableObject.CreateInstance<TutorialStatic>();
-            step.TutorialQuest = quest;
-            step.TutorialScriptedPrefab = Placeholder.CreateGameObject("tutorial_step");
-            TutorialSet set = ScriptableObject.CreateInstance<TutorialSet>();
-            set.tutorialSteps.Add(step);
-            UIManager.Instance.hud.LaunchTutorial(set);
-            GameStart.Frames(5);
-            return set;
-        }
-
         // ---- 27 XP and level up ----
 
         [Fact]
