@@ -103,6 +103,12 @@ public class OptionsMenuScript : MenuScript
 		cheatRoot.SetActive (true);
 	}
 
+	public void ShowLoadPreset()
+	{
+		UIManager.Instance.QueueMenu("menu_load_preset");
+		UIManager.Instance.PopMenu();
+	}
+
     void logout_ConfirmationSubmission(ConfirmationScript sender, ConfirmationScript.ConfirmationEventArgs args)
     {
         // The handler is removed only on confirm; a cancelled confirmation stays subscribed.

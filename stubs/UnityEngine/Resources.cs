@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.Resources (Unity engine). A text file under Engine.ResourcesFolder
 // (any extension, as the engine drops it from the asset path) loads as a TextAsset, or, asked for
-// a ScriptableObject, as that asset with the file's JSON object as its serialized fields; any
-// other asset comes back as a blank placeholder (Placeholder.cs), the same one for the same path.
+// a ScriptableObject, as that asset with the file's JSON object as its serialized fields, or, asked
+// for a prefab, as the prefab the file describes in the bundle form (AssetBundle); any other asset
+// comes back as a blank placeholder (Placeholder.cs), the same one for the same path.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -42,9 +43,12 @@ namespace UnityEngine
             string key = prefab ? "prefab:" + path : type.FullName + ":" + path;
             if (!loaded.TryGetValue(key, out asset) || asset == null)
             {
-                asset = Placeholder.CreateAsset(prefab ? typeof(GameObject) : type, Path.GetFileName(path));
-                string file = asset is ScriptableObject ? FindFile(path) : null;
-                if (file != null)
+                string file = FindFile(path);
+                if (prefab && file != null)
+                    asset = new AssetBundle(path, File.ReadAllBytes(file)).LoadAsset(Path.GetFileName(path), typeof(GameObject));
+                else
+                    asset = Placeholder.CreateAsset(prefab ? typeof(GameObject) : type, Path.GetFileName(path));
+                if (asset is ScriptableObject && file != null)
                     Newtonsoft.Json.JsonConvert.PopulateObject(File.ReadAllText(file), asset);
                 loaded[key] = asset;
             }

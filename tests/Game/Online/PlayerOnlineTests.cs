@@ -58,18 +58,18 @@ namespace GameTests
         }
 
         /// <summary>
-        /// The options' cheat root, its button's push of the preset popup, the name typed and
-        /// the popup's load.
+        /// The options' cheat root, its preset button (the preset popup opens once the options
+        /// close), the name typed and the popup's load.
         /// </summary>
         static void LoadPreset(string name)
         {
             OptionsMenuScript options = OpenOptions();
-            options.ShowCheats();
-            Assert.True(options.cheatRoot.activeSelf);
-            new ContextbarFunctions().PushMenu("menu_load_preset");
-            LoadPresetPopup popup = UIManager.Instance.TopMenu().GetComponent<LoadPresetPopup>();
+            Social.Click(options, "ShowCheats");
+            Social.Click(options, "LoadPreset");
+            LoadPresetPopup popup = null;
+            Assert.True(Engine.RunUntil(() => (popup = UIManager.Instance.FindActiveMenuOfType<LoadPresetPopup>()) != null, 60), "no preset popup");
             popup.presetNameInput.value = name;
-            popup.LoadPreset();
+            Social.Click(popup, "Load");
         }
 
         /// <summary>
@@ -233,11 +233,11 @@ namespace GameTests
 
         static SubmitReferralMenuScript SubmitReferral(string code)
         {
-            OpenOptions().ShowReferralSubmission();
+            Social.Click(OpenOptions(), "Referral");
             GameStart.Frames(2);
             SubmitReferralMenuScript referral = UIManager.Instance.TopMenu().GetComponent<SubmitReferralMenuScript>();
             referral.referralContent.input.value = code;
-            referral.referralContent.SubmitReferral();
+            Social.Click(referral, "Submit");
             return referral;
         }
 
@@ -265,7 +265,7 @@ namespace GameTests
                 Assert.True(validation.loadingSpinner.activeSelf);
                 Assert.True(RunUntil(() => !validation.loadingSpinner.activeSelf), "the server did not answer the code");
                 Assert.Equal("+250", validation.rewardPanel.GetComponentInChildren<UILabel>().text);
-                referral.CloseMenu();
+                Social.Click(referral, "Close");
                 GameStart.Frames(2);
 
                 referral = SubmitReferral("NOSUCHCODE");
@@ -297,7 +297,7 @@ namespace GameTests
                 string userGameId = SOLVEDEXAuth.Instance.UserGameId;
                 string userId = Player.getUserId();
 
-                OpenOptions().Logout();
+                Social.Click(OpenOptions(), "LogOut");
                 Social.Click(UIManager.Instance.TopMenu().transform, "Confirm");
                 Assert.StartsWith("menu_popup_logging_out", UIManager.Instance.TopMenu().name);
 
@@ -306,10 +306,20 @@ namespace GameTests
                 Assert.False(SOLVEDEXAuth.Instance.IsLoggedIn);
                 Assert.True(SOLVEDEXAuth.Instance.isLoggedOut());
 
+                // The start screen's account info (the game's support page for the account, then
+                // closed).
+                Social.Click(screen, "AccountInfo");
+                LoginAccountInfoMenuScript info = UIManager.Instance.TopMenu().GetComponent<LoginAccountInfoMenuScript>();
+                GameStart.Frames(3);
+                Assert.Contains("SUPPORT_URL?supportId=", PlayerTests.Opened(() => Social.Click(info, "ViewFAQ")));
+                Social.Click(info, "Close");
+                GameStart.Frames(3);
+                Assert.True(info == null, "the account info stayed open");
+
                 bool loaded = false;
                 System.Action onLoaded = delegate { loaded = true; };
                 GameStartLoadScreen.onGameStartLoadComplete += onLoaded;
-                screen.login();
+                Social.Click(screen, "LoginButton");
                 Assert.True(Engine.RunUntil(() => loaded, GameStart.MaxFrames));
                 GameStartLoadScreen.onGameStartLoadComplete -= onLoaded;
                 Assert.Equal(userGameId, SOLVEDEXAuth.Instance.UserGameId);

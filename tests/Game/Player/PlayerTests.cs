@@ -186,6 +186,25 @@ namespace GameTests
             return UIManager.Instance.TopMenu().GetComponent<OptionsMenuScript>();
         }
 
+        /// <summary>
+        /// What the game writes to the console (an opened address) while a tap runs.
+        /// </summary>
+        internal static string Opened(System.Action tap)
+        {
+            StringWriter output = new StringWriter();
+            TextWriter before = System.Console.Out;
+            System.Console.SetOut(output);
+            try
+            {
+                tap();
+            }
+            finally
+            {
+                System.Console.SetOut(before);
+            }
+            return output.ToString();
+        }
+
         [Fact]
         public void Options_MuteAndNotificationPrefsAreKeptAcrossStarts()
         {
@@ -194,13 +213,12 @@ namespace GameTests
             OptionsMenuScript options = OpenOptions();
             options.muteAmbienceWidget.toggle.value = true;
 
-            options.ShowNotificationPrefs();
+            Social.Click(options, "NotificationPrefs");
             GameStart.Frames(2);
             NotificationPrefsMenuScript prefs = UIManager.Instance.TopMenu().GetComponent<NotificationPrefsMenuScript>();
             Assert.Equal(PlayerOptions.NotificationPreferences.GetKeys().Length, prefs.grid.transform.childCount);
             NotificationPrefToggle mail = prefs.grid.transform.GetChild(2).GetComponent<NotificationPrefToggle>();
             mail.toggleWidget.value = false;
-            mail.OnToggleChange();
             GameStart.Frames(5);
 
             Assert.True(Server.getPlayerOptions().MuteAmbience);
@@ -222,7 +240,7 @@ namespace GameTests
             GameStart.Boot();
             Camera camera = Camera.main;
             float before = camera.fieldOfView;
-            OpenOptions().AdjustFOV();
+            Social.Click(OpenOptions(), "AdjustFOV");
             Assert.True(Engine.RunUntil(() => UIManager.Instance.FindActiveMenuOfType<AdjustFOVMenuScript>() != null, 60), "no FOV screen");
             AdjustFOVMenuScript fov = UIManager.Instance.FindActiveMenuOfType<AdjustFOVMenuScript>();
             GameStart.Frames(30);
@@ -286,21 +304,20 @@ namespace GameTests
                 GameStart.Boot(run);
                 Server.saveState();
 
-                OpenOptions().ShowSupport();
+                Social.Click(OpenOptions(), "Support");
                 GameStart.Frames(2);
                 SupportMenuScript support = UIManager.Instance.TopMenu().GetComponent<SupportMenuScript>();
                 Assert.Contains(Server.userGameID.ToUpper(), support.solvedexId.text);
                 Assert.Contains(ClientVersion.GetClientVersionString(), support.clientVersion.text);
+                Assert.Contains("SUPPORT_URL?supportId=" + Server.userGameID + "&", Opened(() => Social.Click(support, "ViewFAQ")));
 
-                // Nothing here loads the contact form's scene (the auth plugin has no support page),
-                // so its described form is made as that scene would; its page cannot load without a
-                // web view, and trying again sends the form.
-                DLC.GlobalLookupManager.Instance.LoadBundleSync("player.unity3d");
-                CSRSupportForm form = Object.Instantiate((GameObject)DLC.GlobalLookupManager.Instance.GetAssetFromBundle("player.unity3d", "csr_support_form")).GetComponent<CSRSupportForm>();
+                // The screen's contact form cannot load its page without a web view; its send
+                // button sends the form.
+                CSRSupportForm form = support.GetComponentInChildren<CSRSupportForm>();
                 GameStart.Frames(3);
                 Assert.True(form.notificationCommFail.gameObject.activeSelf);
 
-                form.TryAgain();
+                Social.Click(support, "TryAgain");
                 Assert.True(Engine.RunUntil(() => form.notification.gameObject.activeSelf, 500));
                 string request = received.Result;
                 Assert.StartsWith("/msm2csr", request);
@@ -316,11 +333,16 @@ namespace GameTests
             }
         }
 
+        /// <summary>
+        /// The options' privacy link opens the localized policy address; credits scroll and close.
+        /// </summary>
         [Fact]
         public void Credits_ScrollToTheEndAndClose()
         {
             GameStart.Boot();
-            OpenOptions().ShowCredits();
+            OptionsMenuScript options = OpenOptions();
+            Assert.Contains("Application.OpenURL: PRIVACY_POLICY_URL", Opened(() => Social.Click(options, "PrivacyPolicy")));
+            Social.Click(options, "Credits");
             GameStart.Frames(2);
             CreditsMenuScript credits = UIManager.Instance.TopMenu().GetComponent<CreditsMenuScript>();
             GameStart.Frames(30);
@@ -465,7 +487,7 @@ namespace GameTests
 
         static SubmitReferralMenuScript OpenReferral()
         {
-            OpenOptions().ShowReferralSubmission();
+            Social.Click(OpenOptions(), "Referral");
             GameStart.Frames(2);
             return UIManager.Instance.TopMenu().GetComponent<SubmitReferralMenuScript>();
         }

@@ -117,28 +117,20 @@ namespace GameTests
     [Collection("Engine")]
     public class SystemsAccountTests
     {
+        /// <summary>
+        /// A first start's login is new; the options' logout asks and waits for the server (the
+        /// account info on the start screen: PlayerOnlineTests).
+        /// </summary>
         [Fact]
-        public void AccountInfoShowsTheLoginAndOptionsLogOut()
+        public void FirstStartLogsInAndOptionsLogOut()
         {
-            // A first start: the login is new, and no saved player record without an id hides it.
             GameStart.Boot(atStart: true);
             string userGameId = SOLVEDEXAuth.Instance.UserGameId;
             Assert.StartsWith("anon-", userGameId);
             Assert.Equal(userGameId, GameServerState.Instance.userGameID);
 
-            LoginAccountInfoMenuScript info = UIManager.Instance.PushMenu("menu_login_account_info", null).GetComponent<LoginAccountInfoMenuScript>();
-            GameStart.Frames(3);
-            Assert.Equal("LABEL_ACCOUNT_INFO_LAST_ACCOUNT", info.subTitle.text);
-            Assert.Equal("LABEL_ACCOUNT_INFO_SUPPORT_ID " + userGameId.ToUpper(), info.supportCode.text);
-            // Offline no server record carries the account id, so name and level stay hidden.
-            Assert.False(info.level.gameObject.activeSelf);
-            Assert.False(info.displayName.gameObject.activeSelf);
-            UIManager.Instance.PopSpecificMenu(info.gameObject);
-            GameStart.Frames(3);
-
             Production.Press("ContextButton_Options");
-            OptionsMenuScript options = UIManager.Instance.TopMenu().GetComponent<OptionsMenuScript>();
-            options.Logout();
+            Social.Click(UIManager.Instance.TopMenu().GetComponent<OptionsMenuScript>(), "LogOut");
             Social.Click(UIManager.Instance.TopMenu().transform, "Confirm");
             GameStart.Frames(3);
             // The server's answer finishes the logout (PlayerOnlineTests); offline none comes.
@@ -149,8 +141,8 @@ namespace GameTests
         /// The plugin's account and bind screens close cancelled here; the login and the game stay.
         /// </summary>
         [Theory]
-        [InlineData("showAuth")]
-        [InlineData("bindAccount")]
+        [InlineData("ShowAuth")]
+        [InlineData("BindAccount")]
         public void CancelledAccountScreensKeepTheLogin(string button)
         {
             GameStart.Boot();
@@ -159,15 +151,7 @@ namespace GameTests
             SOLVEDEXAuth.Instance.Plugin.OnLoginCancelled += delegate { cancelled = true; };
 
             Production.Press("ContextButton_Options");
-            OptionsMenuScript options = UIManager.Instance.TopMenu().GetComponent<OptionsMenuScript>();
-            if (button == "showAuth")
-            {
-                options.showAuth();
-            }
-            else
-            {
-                options.bindAccount();
-            }
+            Social.Click(UIManager.Instance.TopMenu().GetComponent<OptionsMenuScript>(), button);
             GameStart.Frames(5);
 
             Assert.True(cancelled);
