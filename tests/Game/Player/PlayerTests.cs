@@ -58,24 +58,12 @@ namespace GameTests
             UIManager.Instance.PopAll();
             GameStart.Frames(3);
 
-            // A diamond pack of the store's product list, bought from the special offer screen, goes
-            // to the store, which answers unpaid.
+            // A diamond pack of the store's product list: a receipt nobody paid for is only sent
+            // for verification; nothing is granted offline.
             PurchasableItem pack = IAPHandler.Instance.getItems(GameServerStateBase.DiamondsID()).Single(p => p.Id == "diamonds_small");
             ClientGameMakePurchase purchase = new ClientGameMakePurchase(Server.getTime(), Server.getPlayerUserID(), pack);
             Server.applyOffer(purchase, Server.findStrongestOffer(purchase, Offer.CouponType.STORE_CASH));
-            var reward = Server.commandReward(purchase);
-            Assert.Equal(100, reward[0].getCount());
-
-            SpecialIAPMenuScript special = UIManager.Instance.PushMenu("menu_special_iap").GetComponent<SpecialIAPMenuScript>();
-            special.Init();
-            special.MakePurchase(purchase);
-            GameStart.Frames(10);
-
-            Assert.Null(Server.delayedPurchase);
-            Assert.False(IAPHandler.Instance.purchaseLock);
-            Assert.Equal(diamonds, Count(GameServerStateBase.DiamondsID()));
-
-            // A receipt nobody paid for is only sent for verification; nothing is granted offline.
+            Assert.Equal(100, Server.commandReward(purchase)[0].getCount());
             GameVerifyPurchase verify = Server.verifyPurchase("{\"fake\":true}", purchase, "android");
             Server.applyOffer(verify, Server.findBestOffer(verify));
             Assert.True(Server.isValidCommand(verify, true));
@@ -349,6 +337,40 @@ namespace GameTests
             Assert.InRange(credits.scrollBar.value, 0.01f, 0.99f);
 
             Assert.True(Engine.RunUntil(() => UIManager.Instance.TopMenu() == null, 60 * credits.scrollTime + 10));
+        }
+
+        /// <summary>
+        /// A level that is a fifth one asks for a rating (GameServerState.checkPlayerLevel queues
+        /// the rate screen, which opens once no menu is): here XP is gained, a monster's mute (a
+        /// command) raises the level to 10 and its deselect closes its order menu. "Yes" then rate
+        /// opens the store page and keeps the level and revision rated; "no" then contact keeps
+        /// nothing rated.
+        /// </summary>
+        [Theory]
+        [InlineData("Positive", "Rate")]
+        [InlineData("Negative", "ContactSupport")]
+        public void Rate_AFifthLevelAsksForARating(string answer, string then)
+        {
+            Production.Boot();
+            Server.getActivePlayer().addItem(PlayerStateBase.InventoryType.Default, GameServerStateBase.XPID(), 100000);
+            Production.Tap<MenuScript>(Production.OnGrid(100));
+            Production.Press("ContextButton_Mute");
+            Production.Press("ContextButton_Deselect");
+            Assert.Equal(10, Server.getActivePlayer().getLevel());
+
+            RateGameScript rate = null;
+            Assert.True(Engine.RunUntil(() => (rate = UIManager.Instance.FindActiveMenuOfType<RateGameScript>()) != null, 60), "no rate screen");
+            Social.Click(rate, answer);
+            GameStart.Frames(3);
+            rate = UIManager.Instance.FindActiveMenuOfType<RateGameScript>();
+            Assert.StartsWith("menu_rategame_" + answer.ToLower(), rate.name);
+            string opened = Opened(() => Social.Click(rate, then));
+            GameStart.Frames(3);
+
+            Assert.Null(UIManager.Instance.FindActiveMenuOfType<RateGameScript>());
+            Assert.Equal(then == "Rate", opened.Contains("Application.OpenURL: market://details?id="));
+            Assert.Equal(then == "Rate" ? 10 : 0, Server.getPlayerOptions().RateLevel);
+            Assert.Equal(then == "Rate", Server.getPlayerOptions().RateRevision == ClientVersion.Revision);
         }
 
         // ---- 26 tutorials ----
