@@ -251,7 +251,8 @@ namespace GameTests
         public void Options_MutedGamePlaysNoSound(bool mute)
         {
             GameStart.Boot();
-            Server.getPlayerOptions().SetMuteAmbience(mute);
+            OpenOptions().muteAmbienceWidget.toggle.value = mute;
+            Assert.Equal(mute, Server.getPlayerOptions().MuteAmbience);
             AudioClip clip = new AudioClip();
             AudioSource menuSource = AudioManager.Instance.GetComponentsInChildren<AudioSource>()[(int)AudioManager.SoundContext.MENU];
             AudioClip before = menuSource.clip;
@@ -299,11 +300,12 @@ namespace GameTests
                 Assert.Contains(ClientVersion.GetClientVersionString(), support.clientVersion.text);
                 Assert.Contains("SUPPORT_URL?supportId=" + Server.userGameID + "&", Opened(() => Social.Click(support, "ViewFAQ")));
 
-                // The screen's contact form cannot load its page without a web view; its send
-                // button sends the form.
+                // The screen's contact form cannot load its page without a web view: it offers the
+                // web form, and its send button sends the form.
                 CSRSupportForm form = support.GetComponentInChildren<CSRSupportForm>();
                 GameStart.Frames(3);
                 Assert.True(form.notificationCommFail.gameObject.activeSelf);
+                Assert.Contains("SUPPORT_URL?supportId=", Opened(() => Social.Click(support, "WebForm")));
 
                 Social.Click(support, "TryAgain");
                 Assert.True(Engine.RunUntil(() => form.notification.gameObject.activeSelf, 500));
