@@ -171,9 +171,9 @@ namespace GameTests
             Func<QuestListEntryScript> entry = () => goals.grid.GetComponentsInChildren<QuestListEntryScript>(true)
                 .FirstOrDefault(e => e.getQuest() != null && e.getQuest().getStaticQuest().name == "tutorial_buy_monster");
             Assert.True(Engine.RunUntil(() => entry() != null && entry().collectRewardButton.gameObject.activeSelf, 300), "the tutorial's quest cannot be collected");
-            entry().CollectQuest();
+            entry().collectRewardButton.SendMessage("OnClick");
             Frames(2);
-            goals.CloseButtonPressed();
+            goals.closeButton.SendMessage("OnClick");
             Frames(2);
         }
 

@@ -74,16 +74,16 @@ namespace GameTests
             GoalMenuScript menu = OpenGoalMenu();
             QuestListEntryScript entry = Entry<QuestListEntryScript>(menu, 900);
             Assert.True(entry.collectRewardButton.gameObject.activeSelf);
-            entry.ToggleDetails();
+            entry.SendMessage("OnClick");
             GameStart.Frames(1);
             QuestDetailScript details = UIManager.Instance.TopMenu().GetComponent<QuestDetailScript>();
             Assert.Equal("First Plank", details.questName.text);
             Assert.Equal("Craft a Plank in the Workshop", details.fullDescription.text);
-            details.ToggleMenu();
+            Social.Click(details, "Close");
             GameStart.Frames(1);
 
             entry = Entry<QuestListEntryScript>(menu, 900);
-            entry.CollectQuest();
+            entry.collectRewardButton.SendMessage("OnClick");
             GameStart.Frames(2);
 
             Assert.Equal(coins + 100, Player.getInventory().count(GameServerStateBase.CoinsID()));
@@ -106,14 +106,19 @@ namespace GameTests
             long coins = Player.getInventory().count(GameServerStateBase.CoinsID());
 
             GoalMenuScript menu = OpenGoalMenu();
-            menu.ViewAchievements();
+            menu.achievementsButton.SendMessage("OnClick");
             GameStart.Frames(5);
-            Entry<AchievementListEntry>(menu, 952).CollectAchievement();
+            Entry<AchievementListEntry>(menu, 952).collectButton.SendMessage("OnClick");
             GameStart.Frames(2);
 
             Assert.Equal(coins + 300, Player.getInventory().count(GameServerStateBase.CoinsID()));
             Assert.DoesNotContain(crafter, Player.getActiveAchievements());
             Assert.Contains(952, Player.getCollectedQuests());
+
+            // The quests tab lists the quests again.
+            menu.questsButton.SendMessage("OnClick");
+            GameStart.Frames(5);
+            Assert.NotNull(Entry<QuestListEntryScript>(menu, 902));
         }
 
         /// <summary>
@@ -157,7 +162,7 @@ namespace GameTests
 
             QuestListEntryScript entry = Entry<QuestListEntryScript>(OpenGoalMenu(), -1);
             Assert.True(entry.dailyCancelButton.gameObject.activeSelf);
-            entry.ReplaceDailyQuest();
+            entry.dailyCancelButton.SendMessage("OnClick");
             Social.Click(UIManager.Instance.TopMenu().transform, "Confirm");
             GameStart.Frames(2);
 

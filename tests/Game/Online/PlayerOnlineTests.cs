@@ -146,7 +146,7 @@ namespace GameTests
                 GameStart.Frames(5);
                 GoalMenuScript menu = UIManager.Instance.TopMenu().GetComponent<GoalMenuScript>();
                 QuestListEntryScript entry = menu.grid.GetComponentsInChildren<QuestListEntryScript>(true).First(e => e.getQuest() != null && e.getQuest().isGenerated());
-                entry.ReplaceDailyQuest();
+                entry.dailyCancelButton.SendMessage("OnClick");
                 Social.Click(UIManager.Instance.TopMenu().transform, "Confirm");
 
                 Assert.True(RunUntil(() => Server.outstandingCommands() == 0 && Diamonds(Stored(server)) == diamonds - 5), "the server did not take the replacement");
