@@ -69,10 +69,12 @@ namespace GameTests
 
         /// <summary>
         /// The new board lasts until the end of its active time window, so the chart's menu
-        /// counts down to it and offers no buyout by itself.
+        /// counts down to it and offers no buyout by itself. Once the window has ended, the
+        /// context bar's next chart offers the buyout: its confirm buys the missing steps with
+        /// diamonds and the grand prize is placed on the star island.
         /// </summary>
         [Fact]
-        public void TheNewBoardRunsUntilItsWindowEndsWithoutABuyout()
+        public void TheNewBoardRunsUntilItsWindowEndsThenIsBoughtOut()
         {
             StartOnTheStarChart();
             GameStart.Frames(10);
@@ -82,6 +84,20 @@ namespace GameTests
             Assert.True(board.getBoardExpiry().isAfter(Server.getTime()));
             Assert.NotNull(UnityEngine.Object.FindObjectOfType<ZodiacStarChartMenuScript>());
             Assert.Null(UnityEngine.Object.FindObjectOfType<ZodiacBoardBuyoutConfirmation>());
+
+            Player.cheatTime += (int)Server.getTime().elapsedSeconds(board.getBoardExpiry()) + 1;
+            GameStart.Frames(2);
+            long diamonds = Production.Count(Production.Diamonds);
+            Production.Press("ContextButton_Zodiac_NextChart");
+            ZodiacBoardBuyoutConfirmation buyout = UnityEngine.Object.FindObjectOfType<ZodiacBoardBuyoutConfirmation>();
+            long price = Server.commandCost(buyout.Command)[0].getCount();
+            Assert.True(price > 0);
+            Social.Click(buyout, "Confirm");
+            Assert.True(UnityEngine.Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<Grid>() != null && UnityEngine.Object.FindObjectOfType<Grid>().MovingEntity != null, 600), "the prize is not placed");
+            Production.Press("ContextButton_Confirm");
+
+            Assert.Equal(diamonds - price, Production.Count(Production.Diamonds));
+            Assert.Equal(board.getStaticData().boardLength - 1, board.getLastCollected());
         }
 
         /// <summary>
