@@ -90,6 +90,7 @@ public class TutorialLauncherScript : MonoBehaviour
 			this.DestroyTutorial();
 			this.activeTutorialSet.OnTutorialSetDone();
 			this.EnableIAP(true);
+			UIManager.Instance.hud.EnableLevelUp(true);
 			SOLVEDEXTapjoyEvents.TrackEvent("tutorial_complete");
 		}
 	}

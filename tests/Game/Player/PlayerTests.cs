@@ -377,7 +377,9 @@ namespace GameTests
         [Fact]
         public void Level_XpFromPurchasesRaisesTheLevel()
         {
-            GameStart.Boot();
+            // A new player, on in the session where the intro tutorial ended.
+            GameStart.Boot(atStart: true);
+            GameStart.PlayIntroTutorial();
             Assert.Equal(1, Server.getActivePlayer().getLevel());
             int island = GameStateManager.Instance.GetCurrentIsland().getDatabaseID();
 
@@ -405,7 +407,7 @@ namespace GameTests
             // Done plays the exit, whose end closes the menu and tells the HUD's listeners the level.
             int told = 0;
             UIManager.Instance.hud.PlayerLevelUp += delegate(int level) { told = level; };
-            levelUp.DoneButtonPressed();
+            Social.Click(levelUp, "Done");
             GameStart.Frames(3);
             Assert.Null(UIManager.Instance.TopMenu());
             Assert.Equal(2, told);
