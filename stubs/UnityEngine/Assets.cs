@@ -276,7 +276,7 @@ namespace UnityEngine
     // serialized fields of that asset. A prefab (GameObject) is described: it holds just the
     // components listed (fields given under the component's type name), "children" maps each child
     // object's name to its content in the same form, "tag" sets the object's tag, "layer" its layer (by
-    // name) and "active" its active flag; it holds no component it is not given, and a field that refers to an engine or
+    // name; a child without one takes its parent's) and "active" its active flag; it holds no component it is not given, and a field that refers to an engine or
     // package asset or widget (a sprite, a sound, a label) that it does not name gets a blank one
     // (Placeholder.FillDescribed: fields given as objects fill it), while a field of the project's
     // own types stays unset. Private [SerializeField] fields are given as public ones are; a name
@@ -339,14 +339,17 @@ namespace UnityEngine
         }
 
         // Makes the described objects and components first, so that fields can refer to any of them.
+        // A child described without a layer stands in its parent's.
         static void Build(GameObject go, Newtonsoft.Json.Linq.JObject description, List<KeyValuePair<Component, Newtonsoft.Json.Linq.JObject>> fields)
         {
+            if (description["layer"] != null)
+                go.layer = LayerMask.NameToLayer((string)description["layer"]);
             foreach (var entry in description)
             {
                 if (entry.Key == "tag")
                     go.tagValue = (string)entry.Value;
                 else if (entry.Key == "layer")
-                    go.layer = LayerMask.NameToLayer((string)entry.Value);
+                    continue;
                 else if (entry.Key == "active")
                     go.activeSelfValue = (bool)entry.Value;
                 else if (entry.Key == "children")
@@ -355,6 +358,7 @@ namespace UnityEngine
                     {
                         GameObject childObject = new GameObject(child.Key);
                         childObject.transform.SetParent(go.transform, false);
+                        childObject.layer = go.layer;
                         Build(childObject, (Newtonsoft.Json.Linq.JObject)child.Value, fields);
                     }
                 }
