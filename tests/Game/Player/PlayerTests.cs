@@ -484,8 +484,7 @@ namespace GameTests
             GameStart.Boot();
             Assert.True(Engine.RunUntil(() => MainGameHost.IslandLoaded, 600), "the island's entities did not load");
             Grid grid = Object.FindObjectOfType<Grid>();
-            ContextBarScript bar = UIManager.Instance.hud.contextbar_;
-            bar.luaReplacement.ShowStore();
+            Production.Press("ContextButton_Shop");
             GameStart.Frames(3);
             BladeMenuScript store = UIManager.Instance.TopMenu().GetComponent<BladeMenuScript>();
             store.CategoryTab_CategorySelected(Game.Shared.EntityType.STRUCTURE);
@@ -493,18 +492,16 @@ namespace GameTests
             store.table.GetComponentsInChildren<BladeEntryGameEntity>().Single(e => e.EntityStatic.getDatabaseID() == 311).objectSprite.SendMessage("OnClick");
             store.bladeInfoScreen.BuyItem();
             GameStart.Frames(3);
-            bar.luaReplacement.ConfirmMove(bar);
+            Production.Press("ContextButton_Confirm");
             Assert.True(Engine.RunUntil(() => grid.IslandEntityMap.Values.OfType<UIBullitinBoard>().Any(), 100), "no board on the island");
             GameStart.Frames(5);
             Assert.True(Server.getBulletinNews().isDataLoaded());
             Assert.False(Server.getBulletinNews().getUnseenNews());
 
-            Assert.True(grid.AttemptSelectEntity(grid.IslandEntityMap.Values.OfType<UIBullitinBoard>().Single()));
-            GameStart.Frames(5);
-
-            BulletinMenuScript bulletin = UIManager.Instance.TopMenu().GetComponent<BulletinMenuScript>();
+            BulletinMenuScript bulletin = Production.Tap<BulletinMenuScript>(grid.IslandEntityMap.Values.OfType<UIBullitinBoard>().Single());
+            GameStart.Frames(3);
             Assert.Equal(0, bulletin.entryList.grid.transform.childCount);
-            UIManager.Instance.PopSpecificMenu(bulletin.gameObject);
+            Social.Click(bulletin, "Close");
             GameStart.Frames(5);
             Assert.Null(UIManager.Instance.TopMenu());
         }
