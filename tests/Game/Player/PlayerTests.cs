@@ -484,7 +484,8 @@ namespace GameTests
             GameStart.Boot();
             Assert.True(Engine.RunUntil(() => MainGameHost.IslandLoaded, 600), "the island's entities did not load");
             Grid grid = Object.FindObjectOfType<Grid>();
-            Production.Press("ContextButton_Shop");
+            ContextBarScript bar = UIManager.Instance.hud.contextbar_;
+            bar.luaReplacement.ShowStore();
             GameStart.Frames(3);
             BladeMenuScript store = UIManager.Instance.TopMenu().GetComponent<BladeMenuScript>();
             store.CategoryTab_CategorySelected(Game.Shared.EntityType.STRUCTURE);
@@ -492,7 +493,7 @@ namespace GameTests
             store.table.GetComponentsInChildren<BladeEntryGameEntity>().Single(e => e.EntityStatic.getDatabaseID() == 311).objectSprite.SendMessage("OnClick");
             store.bladeInfoScreen.BuyItem();
             GameStart.Frames(3);
-            Production.Press("ContextButton_Confirm");
+            bar.luaReplacement.ConfirmMove(bar);
             Assert.True(Engine.RunUntil(() => grid.IslandEntityMap.Values.OfType<UIBullitinBoard>().Any(), 100), "no board on the island");
             GameStart.Frames(5);
             Assert.True(Server.getBulletinNews().isDataLoaded());
