@@ -311,7 +311,7 @@ namespace GameTests
                 Social.Click(screen, "AccountInfo");
                 LoginAccountInfoMenuScript info = UIManager.Instance.TopMenu().GetComponent<LoginAccountInfoMenuScript>();
                 GameStart.Frames(3);
-                Assert.Contains("SUPPORT_URL?supportId=", PlayerTests.Opened(() => Social.Click(info, "ViewFAQ")));
+                Assert.Contains(PlayerTests.Text("SUPPORT_URL") + "?supportId=", PlayerTests.Opened(() => Social.Click(info, "ViewFAQ")));
                 Social.Click(info, "Close");
                 GameStart.Frames(3);
                 Assert.True(info == null, "the account info stayed open");

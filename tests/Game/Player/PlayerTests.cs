@@ -174,6 +174,11 @@ namespace GameTests
             return UIManager.Instance.TopMenu().GetComponent<OptionsMenuScript>();
         }
 
+        internal static string Text(string key)
+        {
+            return UnityCommon.Singleton.SingletonBehaviour<SOLVEDEXLocalization>.Instance.getString(key);
+        }
+
         /// <summary>
         /// What the game writes to the console (an opened address) while a tap runs.
         /// </summary>
@@ -298,14 +303,14 @@ namespace GameTests
                 SupportMenuScript support = UIManager.Instance.TopMenu().GetComponent<SupportMenuScript>();
                 Assert.Contains(Server.userGameID.ToUpper(), support.solvedexId.text);
                 Assert.Contains(ClientVersion.GetClientVersionString(), support.clientVersion.text);
-                Assert.Contains("SUPPORT_URL?supportId=" + Server.userGameID + "&", Opened(() => Social.Click(support, "ViewFAQ")));
+                Assert.Contains(Text("SUPPORT_URL") + "?supportId=" + Server.userGameID + "&", Opened(() => Social.Click(support, "ViewFAQ")));
 
                 // The screen's contact form cannot load its page without a web view: it offers the
                 // web form, and its send button sends the form.
                 CSRSupportForm form = support.GetComponentInChildren<CSRSupportForm>();
                 GameStart.Frames(3);
                 Assert.True(form.notificationCommFail.gameObject.activeSelf);
-                Assert.Contains("SUPPORT_URL?supportId=", Opened(() => Social.Click(support, "WebForm")));
+                Assert.Contains(Text("SUPPORT_URL") + "?supportId=", Opened(() => Social.Click(support, "WebForm")));
 
                 Social.Click(support, "TryAgain");
                 Assert.True(Engine.RunUntil(() => form.notification.gameObject.activeSelf, 500));
@@ -331,7 +336,7 @@ namespace GameTests
         {
             GameStart.Boot();
             OptionsMenuScript options = OpenOptions();
-            Assert.Contains("Application.OpenURL: PRIVACY_POLICY_URL", Opened(() => Social.Click(options, "PrivacyPolicy")));
+            Assert.Contains("Application.OpenURL: " + Text("PRIVACY_POLICY_URL"), Opened(() => Social.Click(options, "PrivacyPolicy")));
             Social.Click(options, "Credits");
             GameStart.Frames(2);
             CreditsMenuScript credits = UIManager.Instance.TopMenu().GetComponent<CreditsMenuScript>();
