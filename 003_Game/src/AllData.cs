@@ -35,6 +35,9 @@ public class AllData : SingletonScriptableObjectWithPath<AllData>, IScriptablePa
     // An island's monster entry may name the monster's island data (its animations and song there).
     private const string ISLAND_DATA_KEY = "island_data";
 
+    // An island's entity types the store offers there (set on the island asset in the inspector).
+    private const string PLACABLE_TYPES_KEY = "placableTypes";
+
     // The file's sections whose entries may name their art.
     private static readonly string[] ART_SECTIONS = { GameStaticStateBase.ITEMS_KEY, GameStaticStateBase.DECORATIONS_KEY, GameStaticStateBase.MONSTERS_KEY, GameStaticStateBase.STRUCTURES_KEY, GameStaticStateBase.PORTRAITS_KEY };
 
@@ -339,6 +342,11 @@ public class AllData : SingletonScriptableObjectWithPath<AllData>, IScriptablePa
         for (int i = 0; islandEntries != null && i < islandEntries.size(); i++)
         {
             JsonObject islandEntry = islandEntries.getJsonObject(i);
+            JsonArray placableTypes = islandEntry.containsKey(PLACABLE_TYPES_KEY) ? islandEntry.getJsonArray(PLACABLE_TYPES_KEY) : null;
+            for (int j = 0; placableTypes != null && j < placableTypes.size(); j++)
+            {
+                islands[i].placableTypes.Add((EntityType)Enum.Parse(typeof(EntityType), placableTypes.getString(j)));
+            }
             JsonArray monsterEntries = islandEntry.containsKey("monsterIslandMap") ? islandEntry.getJsonArray("monsterIslandMap") : null;
             for (int j = 0; monsterEntries != null && j < monsterEntries.size(); j++)
             {

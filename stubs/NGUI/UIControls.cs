@@ -50,9 +50,23 @@ public class UIToggle : MonoBehaviour
 {
     public bool startsActive;
     public List<EventDelegate> onChange = new List<EventDelegate>();
+    // Toggles of one group (other than 0) are tabs: turning one on turns the others off, and the
+    // one on stays on when tapped.
+    public int group;
 
+    static readonly List<UIToggle> list = new List<UIToggle>();
     bool mIsActive;
     bool mStarted;
+
+    void OnEnable()
+    {
+        list.Add(this);
+    }
+
+    void OnDisable()
+    {
+        list.Remove(this);
+    }
 
     // Before Start the value is the starting state.
     public bool value
@@ -64,7 +78,7 @@ public class UIToggle : MonoBehaviour
             {
                 startsActive = value;
             }
-            else
+            else if (group == 0 || value)
             {
                 Set(value);
             }
@@ -94,6 +108,16 @@ public class UIToggle : MonoBehaviour
         if (mIsActive == state)
         {
             return;
+        }
+        if (state && group != 0)
+        {
+            foreach (UIToggle other in list.ToArray())
+            {
+                if (other != this && other != null && other.group == group)
+                {
+                    other.Set(false);
+                }
+            }
         }
         mIsActive = state;
         EventDelegate.Execute(onChange);

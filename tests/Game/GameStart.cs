@@ -146,7 +146,11 @@ namespace GameTests
 
             Assert.True(Engine.RunUntil(() => shown() && step is TutorialStoreMonster, 300), "the store's monster step does not show");
             BladeMenuScript store = UIManager.Instance.TopMenu().GetComponent<BladeMenuScript>();
-            store.CategoryTab_CategorySelected(Game.Shared.EntityType.MONSTER);
+            // The store opens on its monster tab before the step watches its tabs: the player
+            // looks at the structures, where the step points back at the monster tab, and taps it.
+            store.structureTab.gameObject.SendMessage("OnClick");
+            Frames(2);
+            store.monsterTab.gameObject.SendMessage("OnClick");
             // The monster tab shows with every entry but Mossback's locked (its collider off).
             Func<BladeEntryGameEntity, bool> touchable = e => e.objectSprite.GetComponent<BoxCollider>().enabled;
             Assert.True(Engine.RunUntil(() => store.table.GetComponentsInChildren<BladeEntryGameEntity>().Count(touchable) == 1, 300), "the store does not single out Mossback");

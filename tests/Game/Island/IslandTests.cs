@@ -120,7 +120,7 @@ namespace GameTests
             Production.Press("ContextButton_Shop");
             GameStart.Frames(3);
             BladeMenuScript store = UIManager.Instance.TopMenu().GetComponent<BladeMenuScript>();
-            store.CategoryTab_CategorySelected(category);
+            new[] { store.monsterTab, store.structureTab, store.decorationTab }.Single(t => t.entityType == category).gameObject.SendMessage("OnClick");
             GameStart.Frames(3);
             store.table.GetComponentsInChildren<BladeEntryGameEntity>()
                 .Single(e => e.EntityStatic.getDatabaseID() == databaseId).objectSprite.SendMessage("OnClick");
@@ -128,7 +128,7 @@ namespace GameTests
             Assert.True(info.gameObject.activeSelf);
             Assert.Equal(databaseId, info.selectedEntityStatic.getDatabaseID());
 
-            info.BuyItem();
+            info.buyButton.SendMessage("OnClick");
             GameStart.Frames(3);
             Assert.NotNull(grid.MovingEntity);
             Assert.Null(UIManager.Instance.TopMenu());
