@@ -165,9 +165,9 @@ namespace GameTests
             Production.DragMovingTo(UnityEngine.Object.FindObjectOfType<Grid>(), 16, 5);
             Production.Press("ContextButton_Confirm");
 
-            Assert.True(Engine.RunUntil(() => shown() && step is TutorialToDoListIntro, 300), "the goals step does not show");
+            Assert.True(Engine.RunUntil(() => shown() && step is TutorialToDoListIntro && hud.goalsButton.activeInHierarchy, 300), "the goals step does not show");
             atStep?.Invoke(step);
-            hud.goalsButton.GetComponent<QuestMenuManager>().ToggleMenu();
+            hud.goalsButton.SendMessage("OnClick");
             Assert.True(Engine.RunUntil(() => hud.Tutorial == null, 300), "the tutorial does not end");
 
             // The goals menu lists the tutorial's quest done: its reward is collected, and the menu closed.

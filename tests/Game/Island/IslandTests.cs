@@ -439,26 +439,30 @@ namespace GameTests
             Assert.Equal(ServerCommand.ValidationCode.INCORRECT_OBJECT_TYPE, Server.commandValidate(collect));
         }
 
+        /// <summary>
+        /// A tap on the HUD's piggybank (PiggybankStatusScript.ShowPiggybank) opens its menu, empty;
+        /// full, its button breaks it with the hammer for the diamonds it shows.
+        /// </summary>
         [Fact]
         public void Piggybank_EmptyThenBrokenWithHammerForDiamonds()
         {
             GameStart.Boot();
-            PiggybankStatusScript.ShowPiggybankMenu(null, null);
+            Social.Click(UIManager.Instance.hud, "PiggybankStatus");
             GameStart.Frames(2);
             PiggybankMenuScript menu = UIManager.Instance.TopMenu().GetComponent<PiggybankMenuScript>();
             Assert.Equal("TEMP_EMPTY", menu.buyLabel.text);
 
             Player.addPiggybank(PlayerStateStaticBase.CommandXPEnum.ENTITY_COLLECT, 3000000 - Count(PiggyCoinId));
-            UIManager.Instance.PopSpecificMenu(menu.gameObject);
-            GameStart.Frames(2);
-            PiggybankStatusScript.ShowPiggybankMenu(null, null);
+            Social.Click(menu, "Close");
+            Assert.True(Engine.RunUntil(() => UIManager.Instance.TopMenu() == null, 300), "the piggybank does not close");
+            Social.Click(UIManager.Instance.hud, "PiggybankStatus");
             GameStart.Frames(2);
             menu = UIManager.Instance.TopMenu().GetComponent<PiggybankMenuScript>();
             Assert.Equal("TEMP_COLLECT", menu.buyLabel.text);
             Assert.Equal("3", menu.diamondAmount.text);
             long diamonds = Count(DiamondsId);
 
-            menu.PurchasePiggybank();
+            Social.Click(menu, "Buy");
             GameStart.Frames(2);
 
             Assert.Equal(diamonds + 3, Count(DiamondsId));

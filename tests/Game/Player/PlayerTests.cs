@@ -48,9 +48,9 @@ namespace GameTests
 
             // The HUD's coin and diamond taps open the currency store, which offers no purchase
             // rows offline (they are listed only with the server enabled).
-            UIManager.Instance.hud.ShowCoinIAP();
+            Social.Click(UIManager.Instance.hud, "CoinPurchaseButton");
             Assert.Equal(0, UIManager.Instance.TopMenu().GetComponent<IAPMenuScript>().grid.transform.childCount);
-            UIManager.Instance.hud.ShowDiamondIAP();
+            Social.Click(UIManager.Instance.hud, "DiamondPurchaseButton");
             GameStart.Frames(3);
             IAPMenuScript menu = UIManager.Instance.TopMenu().GetComponent<IAPMenuScript>();
             Assert.Equal("menu_currency", UIManager.Instance.TopMenu().name.Replace("(Clone)", ""));
