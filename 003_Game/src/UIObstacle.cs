@@ -243,7 +243,7 @@ public class UIObstacle : UIStructure
                     // Tick runs right away so the new queue state is processed without waiting for
                     // the next frame.
                     Tick();
-                    Deselect();
+                    Grid.DeselectEntity();
 
                     this.craftQueueAddOffer = null;
                 }

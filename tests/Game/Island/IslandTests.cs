@@ -319,7 +319,8 @@ namespace GameTests
         /// <summary>
         /// A tap on the rock selects it; the context bar's remove (ContextbarFunctions.RemoveObstacle
         /// -> UIObstacle.DestroyObstacle) asks in its popup and the confirmation pays the clearing
-        /// recipe; once the clearing is done, the rock collects it and leaves the island.
+        /// recipe; a tap on the rock shows the clearing, whose speed-up ends it, and the rock
+        /// collects it and leaves the island.
         /// </summary>
         [Fact]
         public void RemoveObstacle_PaysRecipeThenClearsItWhenDone()
@@ -329,14 +330,17 @@ namespace GameTests
             WorldEntity item = rock.InstanceItem;
             long coins = Count(CoinsId);
 
-            Assert.True(grid.AttemptSelectEntity(rock));
+            Production.Tap<UIObstacle>(rock);
             Production.Press("ContextButton_RemoveObstacle");
             Social.Click(UIManager.Instance.TopMenu().transform, "Confirm");
             GameStart.Frames(2);
             Assert.Equal(coins - 100, Count(CoinsId));
 
+            // A moment later a tap on the rock shows its clearing, which its speed-up ends.
             long xp = Count(XpId);
-            Player.cheatTime += 60;
+            Production.ClockPassesASecond();
+            Production.Tap<UIObstacle>(rock);
+            Assert.True(Production.SpeedUpSelected() > 0);
             GameStart.Frames(2);
 
             Assert.Null(Server.findItemInstance(item.getInstanceId()));
