@@ -279,18 +279,36 @@ namespace GameTests
             Assert.Equal(ServerCommand.ValidationCode.LAST_ENTITY_OF_TYPE, Server.commandValidate(sellLast));
         }
 
+        /// <summary>
+        /// A decoration stored from its context bar (ContextbarFunctions.StoreDecoration) becomes
+        /// one in the inventory, which the store's entry places again for that item instead of
+        /// coins. A structure stored from the expanded context bar (StoreEntity) leaves the grid
+        /// for storage, and a restore puts it back on another spot.
+        /// </summary>
         [Fact]
         public void StoreAndRestore_StructureAndDecoration()
         {
-            GameStart.Boot();
+            Grid grid = LoadedGrid();
+            WorldEntity flower = BuyThroughStore(grid, EntityType.DECORATION, FlowerBed);
+            Production.Tap<UIGameEntity>(grid.IslandEntityMap[flower.getInstanceId()]);
+            Production.Press("ContextButton_StoreDecoration");
+            Assert.Equal(1, Count(FlowerBed));
+            Assert.Null(Server.findItemInstance(flower.getInstanceId()));
+            long coins = Count(CoinsId);
+            WorldEntity placed = BuyThroughStore(grid, EntityType.DECORATION, FlowerBed);
+            Assert.Equal(0, Count(FlowerBed));
+            Assert.Equal(coins, Count(CoinsId));
+            Assert.Equal(FlowerBed, placed.getEntityDatabaseID());
+
             WorldEntity workshop = OnIsland(Workshop);
             int x = workshop.getX();
             int y = workshop.getY();
-
-            // Grid.StoreGameEntity on a structure: it leaves the grid for storage.
-            GameEntityStorage store = Prepared(Server.storeItem(workshop));
-            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Server.commandValidate(store));
-            Server.commandExecute(store);
+            Production.Tap<UIGameEntity>(OnGrid(grid, Workshop));
+            ContextBarScript bar = UIManager.Instance.hud.contextbar_;
+            Assert.True(Engine.RunUntil(() => !bar.Tweening(), 300), "the context bar does not settle");
+            Social.Click(bar, "ExpandButton");
+            Assert.True(bar.Expanded);
+            Production.Press("ContextButton_Store");
             Assert.Null(Player.findGridItem(Core, 0, x, y));
             Assert.Contains(workshop, Server.getStoredItems(EntityType.STRUCTURE, Core));
 
@@ -300,20 +318,6 @@ namespace GameTests
             Server.commandExecute(restore);
             Assert.Same(workshop, Player.findGridItem(Core, 0, 0, 0));
             Assert.DoesNotContain(workshop, Server.getStoredItems(EntityType.STRUCTURE, Core));
-
-            // A stored decoration becomes one in the inventory (the vault), and placing it again
-            // costs that item instead of coins.
-            WorldEntity flower = Server.specialExecute_v2(StoreBuy(FlowerBed, 5, 5));
-            Server.commandExecute(Prepared(Server.storeItem(flower)));
-            Assert.Equal(1, Count(FlowerBed));
-            Assert.Null(Server.findItemInstance(flower.getInstanceId()));
-            long coins = Count(CoinsId);
-            GameEntityBuy again = StoreBuy(FlowerBed, 6, 6);
-            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Server.commandValidate(again));
-            WorldEntity placed = Server.specialExecute_v2(again);
-            Assert.Equal(0, Count(FlowerBed));
-            Assert.Equal(coins, Count(CoinsId));
-            Assert.Same(placed, Player.findGridItem(Core, 0, 6, 6));
         }
 
         /// <summary>
@@ -541,12 +545,12 @@ namespace GameTests
         {
             Grid grid = LoadedGrid();
             WorldEntity flower = BuyThroughStore(grid, EntityType.DECORATION, FlowerBed);
-            Assert.True(grid.AttemptSelectEntity(grid.IslandEntityMap[flower.getInstanceId()]));
+            Production.Tap<UIGameEntity>(grid.IslandEntityMap[flower.getInstanceId()]);
             Production.Press("ContextButton_StoreDecoration");
             GameStart.Frames(2);
             Assert.Equal(1, Count(FlowerBed));
 
-            Assert.True(grid.AttemptSelectEntity(OnGrid(grid, Vault)));
+            Production.Tap<VaultMenuScript>(OnGrid(grid, Vault));
             GameStart.Frames(20);
             VaultMenuScript menu = UIManager.Instance.TopMenu().GetComponent<VaultMenuScript>();
             VaultEntryScript entry = menu.vaultUI.nonStackableItemGrid.GetComponentsInChildren<VaultEntryScript>()
@@ -554,11 +558,17 @@ namespace GameTests
             Assert.Equal("vault_entry_" + SOLVEDEXLocalization.Instance.getString("Flower Bed").ToLower(), entry.gameObject.name);
             Assert.Equal(Server.getPlayerInventoryUsed() + " / " + Server.getPlayerInventoryLimit(), menu.vaultUI.capacityLabel.text);
 
-            entry.Select();
+            entry.gameObject.SendMessage("OnClick");
             Production.Press("ContextButton_Vault_Trash");
             TrashItemPopup trash = UIManager.Instance.TopMenu().GetComponent<TrashItemPopup>();
             Assert.Equal(1, trash.quantitySelector.Count());
-            trash.TrashSelectedItem();
+            // The one owned can be taken off and put back, not exceeded.
+            Social.Click(trash, "Minus");
+            Assert.Equal(0, trash.quantitySelector.Count());
+            Social.Click(trash, "Plus");
+            Social.Click(trash, "Plus");
+            Assert.Equal(1, trash.quantitySelector.Count());
+            Social.Click(trash, "Confirm");
             GameStart.Frames(2);
 
             Assert.Equal(0, Count(FlowerBed));
