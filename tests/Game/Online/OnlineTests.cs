@@ -45,27 +45,20 @@ namespace GameTests
                 Assert.Equal(server.State().getJsonObject(PlayerStateBase.PLAYER_INFO_KEY).getString(PlayerInfoBase.USER_ID_KEY), Server.getActivePlayer().getUserId());
                 Assert.NotEqual(string.Empty, Server.getActivePlayer().getFriendCode());
 
-                // The store's decoration tab, the Flower Bed's entry and its buy, placed where
-                // it stands by the context bar's confirm (as IslandTests' store buy does).
+                // The store's decoration tab, the Flower Bed's entry and its buy, dragged to a corner
+                // and placed there by the context bar's confirm (as IslandTests' store buy does).
                 Assert.True(Engine.RunUntil(() => MainGameHost.IslandLoaded, 600), "the island's entities did not load");
                 Grid grid = UnityEngine.Object.FindObjectOfType<Grid>();
                 Production.Press("ContextButton_Shop");
                 GameStart.Frames(3);
                 BladeMenuScript store = UIManager.Instance.TopMenu().GetComponent<BladeMenuScript>();
-                store.CategoryTab_CategorySelected(EntityType.DECORATION);
+                store.decorationTab.gameObject.SendMessage("OnClick");
                 GameStart.Frames(3);
                 store.table.GetComponentsInChildren<BladeEntryGameEntity>()
                     .Single(e => e.EntityStatic.getDatabaseID() == FlowerBed).objectSprite.SendMessage("OnClick");
-                BladeInfoScreenScript info = store.bladeInfoScreen;
-                info.StartCoroutine(grid.CreateEntityAtAsync(info.selectedEntityStatic, grid.GridChunk(0), 0, 0, true, true, x =>
-                {
-                    UIManager.Instance.hud.contextbar_.Enable();
-                    UIManager.Instance.PopMenu();
-                    x.StartMoving();
-                    grid.ObjectPlacementSubmission += grid.PurchaseNewEntity;
-                    x.Show();
-                }));
+                store.bladeInfoScreen.buyButton.SendMessage("OnClick");
                 GameStart.Frames(3);
+                Production.DragMovingTo(grid, 0, 0);
                 Production.Press("ContextButton_Confirm");
                 GameStart.Frames(3);
                 Assert.Equal(FlowerBed, Server.getActivePlayer().findGridItem(Core, 0, 0, 0).getEntityDatabaseID());
