@@ -141,8 +141,7 @@ namespace GameTests
                 Assert.True(RunUntil(() => Server.getQuestManager().getNumDailyQuests(Player) == 1), "the preset did not arrive");
                 long diamonds = Diamonds(Player);
 
-                QuestMenuManager manager = UIManager.Instance.hud.goalsButton.GetComponent<QuestMenuManager>();
-                manager.ToggleMenu();
+                UIManager.Instance.hud.goalsButton.SendMessage("OnClick");
                 GameStart.Frames(5);
                 GoalMenuScript menu = UIManager.Instance.TopMenu().GetComponent<GoalMenuScript>();
                 QuestListEntryScript entry = menu.grid.GetComponentsInChildren<QuestListEntryScript>(true).First(e => e.getQuest() != null && e.getQuest().isGenerated());
@@ -201,7 +200,7 @@ namespace GameTests
             {
                 OnlineTests.BootOnline(server);
                 long diamonds = Diamonds(Player);
-                HUDScript.ShowDiamondIAPStatic();
+                Social.Click(UIManager.Instance.hud, "DiamondPurchaseButton");
                 IAPMenuScript menu = UIManager.Instance.TopMenu().GetComponent<IAPMenuScript>();
 
                 // Online the store lists the catalogue's diamond packs; the small pack's row is tapped.
