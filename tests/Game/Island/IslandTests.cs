@@ -112,7 +112,7 @@ namespace GameTests
         /// <summary>
         /// The store's path to a new island object: the store button, the category tab, a tap on
         /// the entry, the info screen's buy, a drag onto (x, y) where given, then the context bar's
-        /// confirm.
+        /// confirm. Returns the object bought, or null.
         /// </summary>
         static WorldEntity BuyThroughStore(Grid grid, EntityType category, int databaseId, int x = -1, int y = -1)
         {
@@ -139,7 +139,7 @@ namespace GameTests
 
             Production.Press("ContextButton_Confirm");
             GameStart.Frames(3);
-            return Server.getIslandItems(Core).Single(e => !before.Contains(e.getInstanceId()));
+            return Server.getIslandItems(Core).SingleOrDefault(e => !before.Contains(e.getInstanceId()));
         }
 
         static Grid LoadedGrid()
@@ -163,27 +163,25 @@ namespace GameTests
         }
 
         /// <summary>
-        /// Too few coins: Grid.PurchaseNewEntity opens the buy-currency popup listing the price; a
+        /// Too few coins: the store's buy, confirmed (Grid.PurchaseNewEntity), opens the
+        /// buy-currency popup listing the price and places nothing; a
         /// store buy has no diamond price, so buying its missing coins with diamonds is refused.
         /// </summary>
         [Fact]
         public void StoreBuy_TooFewCoins_OffersCurrencyNotDiamondBuyMissing()
         {
-            GameStart.Boot();
+            Grid grid = LoadedGrid();
             Player.addItem(PlayerStateBase.InventoryType.Default, CoinsId, -(Count(CoinsId) - 20));
-            GameEntityBuy cmd = StoreBuy(FlowerBed, 0, 0);
-            ServerCommand.ValidationCode res = Server.commandValidate(cmd);
-            Assert.Equal(ServerCommand.ValidationCode.INSUFFICIENT_CURRENCY, res);
+            Assert.Null(BuyThroughStore(grid, EntityType.DECORATION, FlowerBed));
 
-            GameObject popup = UIManager.Instance.DisplayBuyCurrency("ERROR_" + res, cmd);
-            BuyMaterialsConfirmationScript script = popup.GetComponent<BuyMaterialsConfirmationScript>();
+            BuyMaterialsConfirmationScript script = UIManager.Instance.TopMenu().GetComponent<BuyMaterialsConfirmationScript>();
             Assert.Single(script.Items);
             Assert.Equal(CoinsId, script.Items[0].entity.getDatabaseID());
             Assert.Equal(50, script.Items[0].count);
 
-            GameDiamondsBuyMissing buyMissing = Prepared(Server.diamondBuyMissing(cmd));
+            GameDiamondsBuyMissing buyMissing = Prepared(Server.diamondBuyMissing(StoreBuy(FlowerBed, 0, 0)));
             Assert.Equal(ServerCommand.ValidationCode.INVALID_COST_LIST, Server.commandValidate(buyMissing));
-            Assert.Null(Player.findGridItem(Core, 0, 0, 0));
+            Assert.Equal(20, Count(CoinsId));
         }
 
         // ---- 4: move, flip, sell, store, restore, remove obstacles ----
