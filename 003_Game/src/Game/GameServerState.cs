@@ -2338,7 +2338,7 @@ namespace Game
                 {
                     CraftingQueuedItem craftWork = queue.internalQueuedItems()[ii];
                     ret.queuedItems.Add(craftWork.recipeId);
-                    if (ret.totalRequired < ret.totalStart.elapsedSeconds(now))
+                    if (ii == 0 || ret.totalRequired < ret.totalStart.elapsedSeconds(now))
                     {
                         ret.currentStart.internalSetTime(ret.totalStart.getLong());
                         ret.currentStart.addSeconds(ret.totalRequired);

@@ -59,7 +59,7 @@ namespace GameTests
             CaveMenuScript menu = Production.Tap<CaveMenuScript>(ui);
             CaveMonsterEntry entry = menu.monsterGrid.GetComponentsInChildren<CaveMonsterEntry>().Single(e => e.ReferenceMonster.InstanceItem == mossback);
             Production.DragOnto(entry.dropSprite, menu.dropZone.gameObject);
-            menu.missionDetails.BeginMission();
+            menu.missionDetails.beginButton.SendMessage("OnClick");
             GameStart.Frames(2);
             CaveResults results = Server.resultsCaveCollect(cave);
             Assert.Equal(530, results.recipeStatic.getDatabaseID());
@@ -70,7 +70,7 @@ namespace GameTests
             long coins = Player.getInventory().count(GameServerStateBase.CoinsID());
             CaveRewardMenuScript rewards = Production.Tap<CaveRewardMenuScript>(ui);
             Assert.NotEmpty(rewards.rewardGrid.GetComponentsInChildren<CaveCollectRewardScript>());
-            rewards.CollectRewards();
+            Social.Click(rewards, "Collect");
             GameStart.Frames(2);
 
             Assert.Equal(coins + 50, Player.getInventory().count(GameServerStateBase.CoinsID()));

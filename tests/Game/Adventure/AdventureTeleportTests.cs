@@ -54,7 +54,7 @@ namespace GameTests
 
             Assert.False(Player.hasIsland(2));
             long coins = Coins;
-            menu.GetComponentsInChildren<TeleportIslandEntry>(true).First(e => e.IslandStatic.getDatabaseID() == 2).Pressed();
+            menu.GetComponentsInChildren<TeleportIslandEntry>(true).First(e => e.IslandStatic.getDatabaseID() == 2).SendMessage("OnClick");
             Assert.True(Player.hasIsland(2));
             Assert.Equal(coins - 1000, Coins);
 

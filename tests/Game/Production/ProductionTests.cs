@@ -54,8 +54,7 @@ namespace GameTests
         }
 
         /// <summary>
-        /// A tap on the context bar's button (NGUI sends it OnClick) once the bar shows it enabled
-        /// (a speed-up button is enabled once its work's first second has passed).
+        /// A tap on the context bar's button (NGUI sends it OnClick) once the bar shows it enabled.
         /// </summary>
         public static void Press(string button)
         {
@@ -260,6 +259,11 @@ namespace GameTests
             Assert.Equal(2, Production.SpeedUpSelected());
             Assert.True(Production.Game.getOrder(monster).timer.isActiveAt(Production.Game.getTime()));
             Assert.Equal(ServerCommand.ValidationCode.REQUIREMENTS_NOT_MET, Production.Offer(Production.Game.orderComplete(monster)));
+
+            // The order menu's cancel (MonsterOrderMenuScript.CancelOrder) gives yet another order.
+            int cancelled = Production.Game.getOrder(monster).getStaticQuest().getDatabaseID();
+            Social.Click(UIManager.Instance.TopMenu().transform, "Cancel");
+            Assert.NotEqual(cancelled, Production.Game.getOrder(monster).getStaticQuest().getDatabaseID());
         }
 
         [Fact]
@@ -300,7 +304,7 @@ namespace GameTests
             {
                 Production.DragOnto(entry.dropSprite, breeding.dropZone.gameObject);
             }
-            breeding.BreedMonsters();
+            breeding.breedingButton.SendMessage("OnClick");
             GameStart.Frames(2);
             Structure nestItem = (Structure)nest.InstanceItem;
             Assert.Single(nestItem.craftingQueue.internalQueuedItems());
@@ -322,7 +326,7 @@ namespace GameTests
             HatchMonsterMenuScript hatch = Production.Tap<HatchMonsterMenuScript>(nursery);
             Assert.Same(nursery, hatch.target);
             List<Monster> monsters = Production.Game.getIslandItems(1).OfType<Monster>().ToList();
-            hatch.HatchCompletedMonster();
+            hatch.placeButton.SendMessage("OnClick");
             GameStart.Frames(3);
             Production.DragMovingTo(grid, 16, 16);
             Production.Press("ContextButton_Confirm");
@@ -344,7 +348,7 @@ namespace GameTests
         [Fact]
         public void ReadyEggWaitsForRoomOrIsSold()
         {
-            GameStart.Boot();
+            Production.Boot();
             Structure nest = Production.Find<Structure>(Production.Nest);
             Structure nursery = Production.Find<Structure>(Production.Nursery);
             Monster mossback = Production.Find<Monster>(Production.Mossback);
@@ -360,13 +364,15 @@ namespace GameTests
             // The castle stands at (2,2).
             Assert.Equal(ServerCommand.ValidationCode.INVALID_GRID_SPACE, Production.Offer(Production.Game.hatcherCollect(nursery, 0, 2, 2)));
 
-            // UIHatchery.SellCompletedMonster sells the hatched monster for coins instead.
+            // The hatch menu's sell, confirmed, sells the hatched monster for coins instead.
             GameCraftQueueSell sell = Production.Game.craftQueueSell(nursery);
             Production.Offer(sell);
             long value = Production.Game.commandReward(sell)[0].getCount();
             long coins = Production.Count(Production.Coins);
             int monsters = Production.Game.getIslandItems(1).OfType<Monster>().Count();
-            Production.Execute(sell);
+            Production.Tap<HatchMonsterMenuScript>(Production.OnGrid(Production.Nursery)).sellButton.SendMessage("OnClick");
+            Social.Click(UIManager.Instance.TopMenu().transform, "Confirm");
+            GameStart.Frames(2);
             Assert.Equal(coins + value, Production.Count(Production.Coins));
             Assert.Empty(nursery.craftingQueue.internalQueuedItems());
             Assert.Equal(monsters, Production.Game.getIslandItems(1).OfType<Monster>().Count());
@@ -397,6 +403,11 @@ namespace GameTests
             Assert.Equal(4, slots.Length);
             Production.DragOnto(recipes.Single(r => r.RecipeStatic.getDatabaseID() == 500).DraggableUIElement, slots[0].gameObject);
             Assert.Equal(coins - 10, Production.Count(Production.Coins));
+            // The speed-up's popup stays open in the craft's first second too; its cancel closes it.
+            Social.Click(menu, "SpeedUp");
+            GameStart.Frames(2);
+            Social.Click(UIManager.Instance.TopMenu().GetComponent<SpeedupConfirmationScript>(), "Cancel");
+            GameStart.Frames(2);
             Production.DragOnto(recipes.Single(r => r.RecipeStatic.getDatabaseID() == 501).DraggableUIElement, slots[1].gameObject);
             Assert.Equal(new[] { 500, 501 }, item.craftingQueue.internalQueuedItems().Select(q => q.recipeId));
 
@@ -464,17 +475,23 @@ namespace GameTests
         [Fact]
         public void ExtraSlotCostsDiamondsUpToTheMaximum()
         {
-            GameStart.Boot();
+            Production.Boot();
             Structure workshop = Production.Find<Structure>(Production.Workshop);
-            // QueueSlotScript.UnlockQueueSlot -> ConstructorQueueScript confirmation.
-            GameStructureAddSlot add = Production.Game.structureAddSlot(workshop);
-            Production.Offer(add);
-            long price = Production.Game.commandCost(add)[0].getCount();
-            Assert.Equal(price, Production.Execute(add));
-            Assert.Equal(3, workshop.craftingQueue.getSlotCount());
-
-            Production.Execute(Production.Game.structureAddSlot(workshop));
-            Assert.Equal(4, workshop.craftingQueue.getSlotCount());
+            ConstructorQueueScript queue = Production.Tap<MenuConstructorScript>(Production.OnGrid(Production.Workshop)).queueScript;
+            // The locked slot's unlock button, confirmed in its popup, buys a slot for the diamonds
+            // it shows; the next slot then offers its unlock.
+            for (int slots = 3; slots <= 4; slots++)
+            {
+                GameStructureAddSlot add = Production.Game.structureAddSlot(workshop);
+                Production.Offer(add);
+                long diamonds = Production.Count(Production.Diamonds) - Production.Game.commandCost(add)[0].getCount();
+                Assert.True(Engine.RunUntil(() => queue.LockedQueueSlot != null && queue.LockedQueueSlot.lockedButton.gameObject.activeInHierarchy, 600));
+                queue.LockedQueueSlot.lockedButton.SendMessage("OnClick");
+                Social.Click(UIManager.Instance.TopMenu().transform, "Confirm");
+                GameStart.Frames(2);
+                Assert.Equal(slots, workshop.craftingQueue.getSlotCount());
+                Assert.Equal(diamonds, Production.Count(Production.Diamonds));
+            }
             Assert.Equal(ServerCommand.ValidationCode.INSUFFICIENT_LEVEL, Production.Offer(Production.Game.structureAddSlot(workshop)));
         }
 
@@ -507,6 +524,11 @@ namespace GameTests
 
             CastleMenuScript menu = Production.Tap<CastleMenuScript>(castle);
             Assert.Equal(Production.Game.usedBeds(1) + "/" + beds, menu.bedsStat.result.text);
+            // The upgrade menu's close goes back to the castle's menu.
+            Production.Press("ContextButton_Upgrade");
+            Social.Click(UIManager.Instance.TopMenu().transform, "Close");
+            GameStart.Frames(2);
+            Assert.NotNull(Social.Top<CastleMenuScript>());
             for (int level = 2; level <= 3; level++)
             {
                 Production.Press("ContextButton_Upgrade");
@@ -514,7 +536,7 @@ namespace GameTests
                 Assert.Equal(level.ToString(), upgrade.toLevel.text);
                 // The Planks it needs are missing: the buy-materials popup buys them with diamonds.
                 long diamonds = Production.Count(Production.Diamonds);
-                upgrade.UpgradeStructure();
+                Social.Click(upgrade, "Upgrade");
                 Social.Click(UIManager.Instance.TopMenu().transform, "Confirm");
                 GameStart.Frames(2);
                 Assert.True(Production.Count(Production.Diamonds) < diamonds);
