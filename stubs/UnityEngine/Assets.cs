@@ -284,15 +284,18 @@ namespace UnityEngine
     // given for an object reference names: a ScriptableObject, the live one of the field's type with
     // that name; else an object in the prefab by its path from the component's object or else from
     // the prefab's root ("." the root); else another asset of this bundle (loaded once). A name the bundle does not hold goes to
-    // Resources (a ScriptableObject there is made blank, with the values its file gives).
+    // Resources (a ScriptableObject there is made blank, with the values its file gives). A TextAsset
+    // described as {"file": NAME} holds the bytes of the file NAME beside the bundle file.
     public class AssetBundle : Object
     {
         private readonly Newtonsoft.Json.Linq.JObject assets;
         private readonly Dictionary<string, Object> loadedAssets = new Dictionary<string, Object>();
+        private readonly string folder;
 
-        internal AssetBundle(string name, byte[] data)
+        internal AssetBundle(string name, byte[] data, string folder = null)
         {
             this.name = name;
+            this.folder = folder;
             string json = data == null ? "" : System.Text.Encoding.UTF8.GetString(data).Trim();
             assets = json.StartsWith("{") ? Newtonsoft.Json.Linq.JObject.Parse(json) : new Newtonsoft.Json.Linq.JObject();
         }
@@ -331,9 +334,10 @@ namespace UnityEngine
                 }
                 return typeof(Component).IsAssignableFrom(type) ? go.GetComponent(type) : go;
             }
-            asset = Placeholder.CreateAsset(type, name);
+            string file = type == typeof(TextAsset) && folder != null ? (string)description["file"] : null;
+            asset = file != null ? new TextAsset(System.IO.File.ReadAllBytes(System.IO.Path.Combine(folder, file))) { name = name } : Placeholder.CreateAsset(type, name);
             loadedAssets[key] = asset;
-            if (asset != null)
+            if (asset != null && file == null)
                 SetFields(asset, description, null);
             return asset;
         }

@@ -92,7 +92,7 @@ namespace UnityEngine
             get
             {
                 if (bundle == null && isDone && errorText == null)
-                    bundle = new AssetBundle(Path.GetFileName(new Uri(url).AbsolutePath), data);
+                    bundle = new AssetBundle(Path.GetFileName(new Uri(url).AbsolutePath), data, url.StartsWith("file://", StringComparison.OrdinalIgnoreCase) ? Path.GetDirectoryName(Uri.UnescapeDataString(url.Substring("file://".Length))) : null);
                 return bundle;
             }
         }

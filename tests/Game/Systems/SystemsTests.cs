@@ -253,61 +253,50 @@ namespace GameTests
 namespace GameTests
 {
     using System.Collections.Generic;
-    using System.Linq;
-    using System.Text;
+    using UnityCommon.Anim2D;
     using UnityCommon.Midi;
 
     /// <summary>
-    /// Island music (job 31): the island load gives the MidiManager its song; a singing object
-    /// takes its own copy of a track and follows the animation track while the song plays.
+    /// Island music (job 31): the island load gives the MidiManager the island's shipped song; each
+    /// monster plays its own copy of its track and its animation follows the track's notes.
     /// </summary>
     [Collection("Engine")]
     public class SystemsMusicTests
     {
-        private static byte[] Chunk(string id, params byte[] data)
-        {
-            List<byte> chunk = new List<byte>(Encoding.ASCII.GetBytes(id));
-            chunk.AddRange(new[] { (byte)(data.Length >> 24), (byte)(data.Length >> 16), (byte)(data.Length >> 8), (byte)data.Length });
-            chunk.AddRange(data);
-            return chunk.ToArray();
-        }
-
-        /// <summary>
-        /// 96 ticks per quarter at 120 BPM; track "lead" holds one quarter note 60.
-        /// </summary>
-        private static TextAsset Song()
-        {
-            byte[] tempo = Chunk("MTrk", 0x00, 0xFF, 0x51, 0x03, 0x07, 0xA1, 0x20, 0x00, 0xFF, 0x2F, 0x00);
-            byte[] lead = Chunk("MTrk", 0x00, 0xFF, 0x03, 0x04, (byte)'l', (byte)'e', (byte)'a', (byte)'d',
-                0x00, 0x90, 0x3C, 0x64, 0x60, 0x3C, 0x00, 0x60, 0xFF, 0x2F, 0x00);
-            return new TextAsset(Chunk("MThd", 0x00, 0x01, 0x00, 0x02, 0x00, 0x60).Concat(tempo).Concat(lead).ToArray()) { name = "song" };
-        }
-
         [Fact]
         public void IslandSongPlaysAndSingersFollowTheirTracks()
         {
             GameStart.Boot();
-            MidiManager manager = MidiManager.Instance;
-            Assert.True(manager.IsLoaded);
+            UIMonster mossback = Object.FindObjectOfType<UIMonster>();
+            MidiTrackInstance singer = mossback.DisplayGO.GetComponent<MidiTrackInstance>();
+            AnimRenderer2D renderer = mossback.GetAnimRenderer();
+            Assert.True(Engine.RunUntil(() => singer.track != null, 600), "the Mossback takes no track of the song");
+            Assert.Equal("mossback", singer.track.name());
 
-            MidiTrackInstance singer = new GameObject("singer").AddComponent<MidiTrackInstance>();
-            singer.NoteConfig = new MidiTrackNoteConfig { TrackName = "lead" };
-            singer.AnimConfig = new MidiTrackAnimConfig { TrackName = "lead" };
-            singer.Init();
-            manager.Load(Song(), -0.1f, false);
-            int tracks = manager.Midi.tracks();
-            Assert.Equal(3, tracks);
-            Assert.NotNull(singer.track);
-            Assert.Null(singer.animtrack.currentEvent());
+            // The song's clock is the audio clock: frames run until the singer has sung its three
+            // notes, heard, and its animation has gone from singing back to idle.
+            HashSet<int> notes = new HashSet<int>();
+            HashSet<string> anims = new HashSet<string>();
+            HashSet<float> times = new HashSet<float>();
+            bool heard = false;
+            Assert.True(Engine.RunUntil(delegate
+            {
+                MidiEvent note = singer.track.currentEvent();
+                if (note != null && note.type == 9)
+                    notes.Add(note.param1);
+                heard |= singer.track.note_.Exists(n => n.handle.isPlaying && n.handle.volume > 0);
+                anims.Add(renderer.AnimData.name);
+                times.Add(renderer.CurrentTime);
+                return notes.Count == 3 && anims.Count == 2 && renderer.AnimData.name == "monster_idle";
+            }, 100000), "the Mossback sings no three notes");
+            Assert.True(heard);
+            Assert.Contains("monster_sing", anims);
+            Assert.True(times.Count > 10);
 
-            // The song's clock is the audio clock, so frames run until the first note is due.
-            manager.Play();
-            Assert.True(Engine.RunUntil(() => singer.animtrack.currentEvent() != null, 20000));
-            Assert.Equal(60, singer.animtrack.currentEvent().param1);
-
-            manager.Unload();
-            Assert.False(manager.IsLoaded);
-            Assert.Null(singer.track);
+            // Muted from its context bar, it stays silent.
+            Production.Tap<UIMonster>(mossback);
+            Production.Press("ContextButton_Mute");
+            Assert.False(Engine.RunUntil(() => singer.track.note_.Exists(n => n.handle.isPlaying && n.handle.volume > 0), 300));
         }
     }
 }
