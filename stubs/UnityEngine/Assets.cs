@@ -285,7 +285,8 @@ namespace UnityEngine
     // that name; else an object in the prefab by its path from the component's object or else from
     // the prefab's root ("." the root); else another asset of this bundle (loaded once). A name the bundle does not hold goes to
     // Resources (a ScriptableObject there is made blank, with the values its file gives). A TextAsset
-    // described as {"file": NAME} holds the bytes of the file NAME beside the bundle file.
+    // described as {"file": NAME} holds the bytes of the file NAME beside the bundle file; an asset
+    // asked for by a base type names its own type as "script", as the engine keeps an asset's script.
     public class AssetBundle : Object
     {
         private readonly Newtonsoft.Json.Linq.JObject assets;
@@ -334,6 +335,8 @@ namespace UnityEngine
                 }
                 return typeof(Component).IsAssignableFrom(type) ? go.GetComponent(type) : go;
             }
+            if (description["script"] != null)
+                type = ComponentType((string)description["script"], type);
             string file = type == typeof(TextAsset) && folder != null ? (string)description["file"] : null;
             asset = file != null ? new TextAsset(System.IO.File.ReadAllBytes(System.IO.Path.Combine(folder, file))) { name = name } : Placeholder.CreateAsset(type, name);
             loadedAssets[key] = asset;
@@ -490,13 +493,13 @@ namespace UnityEngine
         }
         public T LoadAsset<T>(string name) where T : Object { return LoadAsset(name, typeof(T)) as T; }
 
-        // A type by its full name; the engine's own types may drop "UnityEngine.".
-        static Type ComponentType(string name)
+        // A type (a component's, or baseType's) by its full name; the engine's own types may drop "UnityEngine.".
+        static Type ComponentType(string name, Type baseType = null)
         {
             foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
                 Type t = assembly.GetType(name) ?? assembly.GetType("UnityEngine." + name);
-                if (t != null && typeof(Component).IsAssignableFrom(t))
+                if (t != null && (baseType ?? typeof(Component)).IsAssignableFrom(t))
                     return t;
             }
             throw new ArgumentException("No component type " + name);

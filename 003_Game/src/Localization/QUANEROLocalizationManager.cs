@@ -376,14 +376,14 @@ namespace Localization
 
 
         /// <summary>
-        /// Tries configurations in dictionary enumeration order. The first configuration holding
-        /// the key wins, not the most recent one.
+        /// Tries configurations from the last added to the first, so the server's text, loaded
+        /// after the start's DLC text, wins over it.
         /// </summary>
         TSourceType get<TSourceType>(string key, TSourceType defaultValue)
         {
             if (Application.isPlaying && readyValues.TryGetValue(typeof(TSourceType), out var typeSourceList))
             {
-                foreach (var config in typeSourceList.Keys)
+                foreach (var config in typeSourceList.Keys.Reverse())
                 {   
                     if (tryGet(config, key, out TSourceType result))
                     {
