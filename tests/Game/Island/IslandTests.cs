@@ -233,7 +233,7 @@ namespace GameTests
             GameEntityMove cmd = Prepared(Server.entityMove(item, islandId, 0, x, y, false));
             Assert.False(Server.isValidCommand(cmd, true));
             Assert.Equal(expected, Server.commandValidate(cmd));
-            Assert.Equal("ERROR_" + expected, TopNotification());
+            Assert.Equal(SOLVEDEXLocalization.Instance.getString("ERROR_" + expected), TopNotification());
         }
 
         /// <summary>

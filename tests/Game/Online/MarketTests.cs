@@ -263,7 +263,7 @@ namespace GameTests
                     ad.GetComponentInParent<NewspaperMenuScript>().GetComponentInChildren<NewspaperConfirmationPopup>().BuyItem();
 
                     Assert.True(OnlineTests.RunUntil(() => Social.Notification() != null, 5), "no answer came");
-                    Assert.Equal("NOTIFICATION_MARKET_ITEM_ALREADY_SOLD", Social.Notification());
+                    Assert.Equal(SOLVEDEXLocalization.Instance.getString("NOTIFICATION_MARKET_ITEM_ALREADY_SOLD"), Social.Notification());
                     Assert.True(ad.Sold);
                     Assert.True(OnlineTests.RunUntil(() => Count(GameServerStateBase.CoinsID()) == coins, 5), "the price did not come back");
                     Assert.Equal(0, Count(Plank));

@@ -270,7 +270,7 @@ namespace GameTests
 
                 referral = SubmitReferral("NOSUCHCODE");
                 Assert.True(RunUntil(() => TopNotification() != null), "the unknown code was not refused");
-                Assert.Equal("ERROR_UNKNOWN_FAILURE", TopNotification());
+                Assert.Equal(SOLVEDEXLocalization.Instance.getString("ERROR_UNKNOWN_FAILURE"), TopNotification());
                 GameStart.Frames(2);
                 Assert.True(referral == null, "the referral menu stayed open");
 

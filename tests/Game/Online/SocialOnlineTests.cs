@@ -152,7 +152,7 @@ namespace GameTests
                 popup.addButton.SendMessage("OnClick");
 
                 Assert.True(OnlineTests.RunUntil(() => Social.Notification() != null, 5), "no answer came");
-                Assert.Equal("ERROR_INVALID_FRIEND_CODE", Social.Notification());
+                Assert.Equal(SOLVEDEXLocalization.Instance.getString("ERROR_INVALID_FRIEND_CODE"), Social.Notification());
                 Assert.True(popup.addButton.isEnabled);
                 Assert.False(popup.loadingSpinner.activeSelf);
                 Assert.Empty(GameServerState.Instance.getLastViewedFriendsList());

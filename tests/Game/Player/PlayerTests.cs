@@ -147,7 +147,7 @@ namespace GameTests
             GameStart.Frames(5);
 
             Assert.Equal(shown ?? before, Server.getDisplayName());
-            Assert.Equal(name.StartsWith("darn") ? "ERROR_BAD_WORD" : null, TopNotification());
+            Assert.Equal(name.StartsWith("darn") ? SOLVEDEXLocalization.Instance.getString("ERROR_BAD_WORD") : null, TopNotification());
         }
 
         /// <summary>

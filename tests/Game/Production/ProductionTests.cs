@@ -269,7 +269,7 @@ namespace GameTests
             // A structure has no order to cancel; the menu shows the validation error.
             Assert.False(Production.Game.isValidCommand(Production.Game.orderCancel(Production.Find<Structure>(Production.Nest)), true));
             NotificationScript note = UIManager.Instance.TopMenu().GetComponent<NotificationScript>();
-            Assert.Equal("ERROR_QUEST_INVALID", note.notificationText_.text);
+            Assert.Equal(SOLVEDEXLocalization.Instance.getString("ERROR_QUEST_INVALID"), note.notificationText_.text);
             // Requesting a new order is for airships only.
             Assert.Equal(ServerCommand.ValidationCode.INCORRECT_OBJECT_TYPE,
                 Production.Offer(new GameOrderRequestOrder(Production.Game.getTime(), Production.Find<Monster>(Production.Mossback).getInstanceId())));

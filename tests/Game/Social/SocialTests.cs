@@ -286,7 +286,7 @@ namespace GameTests
             SlidePrice(modify, max - 2);
             Social.Click(modify, "Submit");
             Assert.Equal(max - 1, Social.Player.getMarket().listings[0].price);
-            Assert.Contains("MODIFY_TIMER_DELAY", Social.Notification());
+            Assert.StartsWith(SOLVEDEXLocalization.Instance.getString("MODIFY_TIMER_DELAY").Split('{')[0], Social.Notification());
 
             modify.trashTab.SendMessage("OnClick");
             Assert.True(modify.trashContent.activeSelf);
@@ -454,7 +454,7 @@ namespace GameTests
             FriendsMenuScript menu = Social.Top<FriendsMenuScript>();
 
             FriendsList list = Social.Child<FriendsList>(menu);
-            Assert.NotEqual("ERROR_LOADING_FRIENDS", list.emptyLabel.text);
+            Assert.NotEqual(SOLVEDEXLocalization.Instance.getString("ERROR_LOADING_FRIENDS"), list.emptyLabel.text);
             Assert.False(list.emptyLabel.gameObject.activeSelf);
             Assert.False(list.loadingSpinner.activeSelf);
             Assert.Equal(1, list.grid.transform.childCount);
@@ -468,7 +468,7 @@ namespace GameTests
 
             popup.addButton.SendMessage("OnClick");
 
-            Assert.Contains("INVALID_FRIEND_CODE", Social.Notification());
+            Assert.Equal(SOLVEDEXLocalization.Instance.getString("ERROR_INVALID_FRIEND_CODE"), Social.Notification());
         }
 
         [Fact]

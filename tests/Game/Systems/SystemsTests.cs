@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Game;
 using Game.Shared.QUANERO;
 using javax.json;
@@ -6,14 +7,13 @@ using MoonSharp.Interpreter;
 using SharpLua;
 using UnityCommon;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace GameTests
 {
     /// <summary>
-    /// Text localization of screens (job 30): the server's master text reaches the screens' labels
-    /// and comes back from the save pack at the next start.
+    /// Text localization of screens (job 30): the shipped English text reaches the screens' labels,
+    /// the server's master text wins over it and comes back from the save pack at the next start.
     /// </summary>
     [Collection("Engine")]
     public class SystemsLocalizationTests
@@ -23,51 +23,54 @@ namespace GameTests
             return new SOLVEDEXServerMasterText(1, JsonReader.createReader(json).readObject());
         }
 
+        /// <summary>
+        /// The sell popup's text for the island's workshop, from its context bar's sell; cancelled.
+        /// </summary>
+        private static string SellWorkshopText()
+        {
+            Production.Tap<UIGameEntity>(Object.FindObjectOfType<Grid>().IslandEntityMap.Values.Single(e => e.EntityStatic.getDatabaseID() == 303));
+            Production.Press("ContextButton_Sell");
+            ConfirmationScript popup = UIManager.Instance.TopMenu().GetComponent<ConfirmationScript>();
+            string text = popup.confirmationText_.text;
+            Social.Click(popup, "Cancel");
+            GameStart.Frames(2);
+            return text;
+        }
+
         [Fact]
         public void ServerTextLocalizesScreensAndIsKeptForTheNextStart()
         {
+            // Offline, the shipped English text shows: the context bar's labels and the popups' texts.
             string folder = GameStart.Boot();
+            Assert.Equal("en", SOLVEDEXLocalization.Instance.CurrentLanguage);
+            Assert.Equal("OPTIONS", UIManager.Instance.hud.contextbar_.GetButtonObject("ContextButton_Options").GetComponent<ContextBarButtonScript>().label.text);
+            Assert.StartsWith("Sell Workshop for ", SellWorkshopText());
+
+            // The server's text wins over the shipped one and is kept for the next start.
             GameServerState.Instance.setQUANERO(ServerText(
-                "{\"timestamp\":7,\"en\":{\"DEFAULT_PLAYER_NAME\":\"Islander\",\"LABEL_RETRY\":\"Retry\"},\"de\":{\"DEFAULT_PLAYER_NAME\":\"Inselbewohner\"}}"));
-
-            // The support screen (options, then support) shows the default name for a player without one.
-            Production.Press("ContextButton_Options");
-            GameStart.Frames(2);
-            UIManager.Instance.TopMenu().GetComponent<OptionsMenuScript>().ShowSupport();
-            GameStart.Frames(2);
-            Assert.EndsWith(" Islander", UIManager.Instance.TopMenu().GetComponent<SupportMenuScript>().displayName.text);
-
-            GameObject button = new GameObject("retry");
-            Text text = button.AddComponent<Text>();
-            text.text = "LABEL_RETRY";
-            button.AddComponent<uguiSOLVEDEXLocalize>();
-            GameStart.Frames(2);
-            Assert.Equal("Retry", text.text);
-            Assert.Null(button.GetComponent<uguiSOLVEDEXLocalize>());
+                "{\"timestamp\":7,\"en\":{\"CONFIRMATION_SELL_MSG\":\"Part with the {MONSTER_NAME}?\"},\"de\":{\"CONFIRMATION_SELL_MSG\":\"{MONSTER_NAME} verkaufen?\"}}"));
+            Assert.Equal("Part with the Workshop?", SellWorkshopText());
 
             GameServerState.Instance.setSaveStateAsDirty();
             GameStart.Boot(folder);
-            Assert.Equal("Islander", SOLVEDEXLocalization.Instance.getString("DEFAULT_PLAYER_NAME"));
+            Assert.Equal("Part with the Workshop?", SellWorkshopText());
             Assert.Equal("en", SOLVEDEXLocalization.Instance.CurrentLanguage);
         }
 
         /// <summary>
-        /// A newer server text replaces the older one as a whole; a text it lacks comes back as its
-        /// key.
+        /// A newer server text replaces the older one as a whole; a text it lacks comes back as the
+        /// shipped one.
         /// </summary>
         [Theory]
-        [InlineData("LABEL_RETRY", "Again")]
-        [InlineData("LABEL_OLD_ONLY", "LABEL_OLD_ONLY")]
-        public void NewerServerTextReplacesTheOlder(string key, string shown)
+        [InlineData("{\"CONFIRMATION_SELL_MSG\":\"Let the {MONSTER_NAME} go?\"}", "Let the Workshop go?")]
+        [InlineData("{\"LABEL_RETRY\":\"Again\"}", "Sell Workshop for ")]
+        public void NewerServerTextReplacesTheOlder(string newer, string shown)
         {
             GameStart.Boot();
-            GameServerState.Instance.setQUANERO(ServerText("{\"timestamp\":1,\"en\":{\"LABEL_RETRY\":\"Retry\",\"LABEL_OLD_ONLY\":\"Old\"}}"));
-            GameServerState.Instance.setQUANERO(ServerText("{\"timestamp\":2,\"en\":{\"LABEL_RETRY\":\"Again\"}}"));
+            GameServerState.Instance.setQUANERO(ServerText("{\"timestamp\":1,\"en\":{\"CONFIRMATION_SELL_MSG\":\"Old {MONSTER_NAME}?\"}}"));
+            GameServerState.Instance.setQUANERO(ServerText("{\"timestamp\":2,\"en\":" + newer + "}"));
 
-            AlreadyLoggedInPopupScript popup = UIManager.Instance.PushMenu("menu_popup_already_logged", UIManager.Instance.frontPopupRoot).GetComponent<AlreadyLoggedInPopupScript>();
-            popup.Init();
-            Assert.Equal("Again", popup.retryLabel.text);
-            Assert.Equal(shown, SOLVEDEXLocalization.Instance.getString(key));
+            Assert.StartsWith(shown, SellWorkshopText());
         }
     }
 
@@ -128,8 +131,8 @@ namespace GameTests
 
             LoginAccountInfoMenuScript info = UIManager.Instance.PushMenu("menu_login_account_info", null).GetComponent<LoginAccountInfoMenuScript>();
             GameStart.Frames(3);
-            Assert.Equal("LABEL_ACCOUNT_INFO_LAST_ACCOUNT", info.subTitle.text);
-            Assert.Equal("LABEL_ACCOUNT_INFO_SUPPORT_ID " + userGameId.ToUpper(), info.supportCode.text);
+            Assert.Equal(SOLVEDEXLocalization.Instance.getString("LABEL_ACCOUNT_INFO_LAST_ACCOUNT"), info.subTitle.text);
+            Assert.Equal(SOLVEDEXLocalization.Instance.getString("LABEL_ACCOUNT_INFO_SUPPORT_ID") + " " + userGameId.ToUpper(), info.supportCode.text);
             // Offline no server record carries the account id, so name and level stay hidden.
             Assert.False(info.level.gameObject.activeSelf);
             Assert.False(info.displayName.gameObject.activeSelf);
