@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Game;
 using Game.Shared.QUANERO;
 using javax.json;
@@ -6,14 +7,13 @@ using MoonSharp.Interpreter;
 using SharpLua;
 using UnityCommon;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace GameTests
 {
     /// <summary>
-    /// Text localization of screens (job 30): the server's master text reaches the screens' labels
-    /// and comes back from the save pack at the next start.
+    /// Text localization of screens (job 30): the shipped English text reaches the screens' labels,
+    /// the server's master text wins over it and comes back from the save pack at the next start.
     /// </summary>
     [Collection("Engine")]
     public class SystemsLocalizationTests
@@ -23,51 +23,54 @@ namespace GameTests
             return new SOLVEDEXServerMasterText(1, JsonReader.createReader(json).readObject());
         }
 
+        /// <summary>
+        /// The sell popup's text for the island's workshop, from its context bar's sell; cancelled.
+        /// </summary>
+        private static string SellWorkshopText()
+        {
+            Production.Tap<UIGameEntity>(Object.FindObjectOfType<Grid>().IslandEntityMap.Values.Single(e => e.EntityStatic.getDatabaseID() == 303));
+            Production.Press("ContextButton_Sell");
+            ConfirmationScript popup = UIManager.Instance.TopMenu().GetComponent<ConfirmationScript>();
+            string text = popup.confirmationText_.text;
+            Social.Click(popup, "Cancel");
+            GameStart.Frames(2);
+            return text;
+        }
+
         [Fact]
         public void ServerTextLocalizesScreensAndIsKeptForTheNextStart()
         {
+            // Offline, the shipped English text shows: the context bar's labels and the popups' texts.
             string folder = GameStart.Boot();
+            Assert.Equal("en", SOLVEDEXLocalization.Instance.CurrentLanguage);
+            Assert.Equal("OPTIONS", UIManager.Instance.hud.contextbar_.GetButtonObject("ContextButton_Options").GetComponent<ContextBarButtonScript>().label.text);
+            Assert.StartsWith("Sell Workshop for ", SellWorkshopText());
+
+            // The server's text wins over the shipped one and is kept for the next start.
             GameServerState.Instance.setQUANERO(ServerText(
-                "{\"timestamp\":7,\"en\":{\"DEFAULT_PLAYER_NAME\":\"Islander\",\"LABEL_RETRY\":\"Retry\"},\"de\":{\"DEFAULT_PLAYER_NAME\":\"Inselbewohner\"}}"));
-
-            // The support screen (options, then support) shows the default name for a player without one.
-            Production.Press("ContextButton_Options");
-            GameStart.Frames(2);
-            UIManager.Instance.TopMenu().GetComponent<OptionsMenuScript>().ShowSupport();
-            GameStart.Frames(2);
-            Assert.EndsWith(" Islander", UIManager.Instance.TopMenu().GetComponent<SupportMenuScript>().displayName.text);
-
-            GameObject button = new GameObject("retry");
-            Text text = button.AddComponent<Text>();
-            text.text = "LABEL_RETRY";
-            button.AddComponent<uguiSOLVEDEXLocalize>();
-            GameStart.Frames(2);
-            Assert.Equal("Retry", text.text);
-            Assert.Null(button.GetComponent<uguiSOLVEDEXLocalize>());
+                "{\"timestamp\":7,\"en\":{\"CONFIRMATION_SELL_MSG\":\"Part with the {MONSTER_NAME}?\"},\"de\":{\"CONFIRMATION_SELL_MSG\":\"{MONSTER_NAME} verkaufen?\"}}"));
+            Assert.Equal("Part with the Workshop?", SellWorkshopText());
 
             GameServerState.Instance.setSaveStateAsDirty();
             GameStart.Boot(folder);
-            Assert.Equal("Islander", SOLVEDEXLocalization.Instance.getString("DEFAULT_PLAYER_NAME"));
+            Assert.Equal("Part with the Workshop?", SellWorkshopText());
             Assert.Equal("en", SOLVEDEXLocalization.Instance.CurrentLanguage);
         }
 
         /// <summary>
-        /// A newer server text replaces the older one as a whole; a text it lacks comes back as its
-        /// key.
+        /// A newer server text replaces the older one as a whole; a text it lacks comes back as the
+        /// shipped one.
         /// </summary>
         [Theory]
-        [InlineData("LABEL_RETRY", "Again")]
-        [InlineData("LABEL_OLD_ONLY", "LABEL_OLD_ONLY")]
-        public void NewerServerTextReplacesTheOlder(string key, string shown)
+        [InlineData("{\"CONFIRMATION_SELL_MSG\":\"Let the {MONSTER_NAME} go?\"}", "Let the Workshop go?")]
+        [InlineData("{\"LABEL_RETRY\":\"Again\"}", "Sell Workshop for ")]
+        public void NewerServerTextReplacesTheOlder(string newer, string shown)
         {
             GameStart.Boot();
-            GameServerState.Instance.setQUANERO(ServerText("{\"timestamp\":1,\"en\":{\"LABEL_RETRY\":\"Retry\",\"LABEL_OLD_ONLY\":\"Old\"}}"));
-            GameServerState.Instance.setQUANERO(ServerText("{\"timestamp\":2,\"en\":{\"LABEL_RETRY\":\"Again\"}}"));
+            GameServerState.Instance.setQUANERO(ServerText("{\"timestamp\":1,\"en\":{\"CONFIRMATION_SELL_MSG\":\"Old {MONSTER_NAME}?\"}}"));
+            GameServerState.Instance.setQUANERO(ServerText("{\"timestamp\":2,\"en\":" + newer + "}"));
 
-            AlreadyLoggedInPopupScript popup = UIManager.Instance.PushMenu("menu_popup_already_logged", UIManager.Instance.frontPopupRoot).GetComponent<AlreadyLoggedInPopupScript>();
-            popup.Init();
-            Assert.Equal("Again", popup.retryLabel.text);
-            Assert.Equal(shown, SOLVEDEXLocalization.Instance.getString(key));
+            Assert.StartsWith(shown, SellWorkshopText());
         }
     }
 
@@ -128,8 +131,8 @@ namespace GameTests
 
             LoginAccountInfoMenuScript info = UIManager.Instance.PushMenu("menu_login_account_info", null).GetComponent<LoginAccountInfoMenuScript>();
             GameStart.Frames(3);
-            Assert.Equal("LABEL_ACCOUNT_INFO_LAST_ACCOUNT", info.subTitle.text);
-            Assert.Equal("LABEL_ACCOUNT_INFO_SUPPORT_ID " + userGameId.ToUpper(), info.supportCode.text);
+            Assert.Equal(SOLVEDEXLocalization.Instance.getString("LABEL_ACCOUNT_INFO_LAST_ACCOUNT"), info.subTitle.text);
+            Assert.Equal(SOLVEDEXLocalization.Instance.getString("LABEL_ACCOUNT_INFO_SUPPORT_ID") + " " + userGameId.ToUpper(), info.supportCode.text);
             // Offline no server record carries the account id, so name and level stay hidden.
             Assert.False(info.level.gameObject.activeSelf);
             Assert.False(info.displayName.gameObject.activeSelf);
@@ -253,61 +256,48 @@ namespace GameTests
 namespace GameTests
 {
     using System.Collections.Generic;
-    using System.Linq;
-    using System.Text;
+    using UnityCommon.Anim2D;
     using UnityCommon.Midi;
 
     /// <summary>
-    /// Island music (job 31): the island load gives the MidiManager its song; a singing object
-    /// takes its own copy of a track and follows the animation track while the song plays.
+    /// Island music (job 31): the island load gives the MidiManager the island's shipped song; each
+    /// monster plays its own copy of its track and its animation follows the track's notes.
     /// </summary>
     [Collection("Engine")]
     public class SystemsMusicTests
     {
-        private static byte[] Chunk(string id, params byte[] data)
-        {
-            List<byte> chunk = new List<byte>(Encoding.ASCII.GetBytes(id));
-            chunk.AddRange(new[] { (byte)(data.Length >> 24), (byte)(data.Length >> 16), (byte)(data.Length >> 8), (byte)data.Length });
-            chunk.AddRange(data);
-            return chunk.ToArray();
-        }
-
-        /// <summary>
-        /// 96 ticks per quarter at 120 BPM; track "lead" holds one quarter note 60.
-        /// </summary>
-        private static TextAsset Song()
-        {
-            byte[] tempo = Chunk("MTrk", 0x00, 0xFF, 0x51, 0x03, 0x07, 0xA1, 0x20, 0x00, 0xFF, 0x2F, 0x00);
-            byte[] lead = Chunk("MTrk", 0x00, 0xFF, 0x03, 0x04, (byte)'l', (byte)'e', (byte)'a', (byte)'d',
-                0x00, 0x90, 0x3C, 0x64, 0x60, 0x3C, 0x00, 0x60, 0xFF, 0x2F, 0x00);
-            return new TextAsset(Chunk("MThd", 0x00, 0x01, 0x00, 0x02, 0x00, 0x60).Concat(tempo).Concat(lead).ToArray()) { name = "song" };
-        }
-
         [Fact]
         public void IslandSongPlaysAndSingersFollowTheirTracks()
         {
             GameStart.Boot();
-            MidiManager manager = MidiManager.Instance;
-            Assert.True(manager.IsLoaded);
+            UIMonster mossback = Object.FindObjectOfType<UIMonster>();
+            MidiTrackInstance singer = mossback.DisplayGO.GetComponent<MidiTrackInstance>();
+            AnimRenderer2D renderer = mossback.GetAnimRenderer();
+            Assert.True(Engine.RunUntil(() => singer.track != null, 600), "the Mossback takes no track of the song");
+            Assert.Equal("mossback", singer.track.name());
 
-            MidiTrackInstance singer = new GameObject("singer").AddComponent<MidiTrackInstance>();
-            singer.NoteConfig = new MidiTrackNoteConfig { TrackName = "lead" };
-            singer.AnimConfig = new MidiTrackAnimConfig { TrackName = "lead" };
-            singer.Init();
-            manager.Load(Song(), -0.1f, false);
-            int tracks = manager.Midi.tracks();
-            Assert.Equal(3, tracks);
-            Assert.NotNull(singer.track);
-            Assert.Null(singer.animtrack.currentEvent());
+            // The song's clock is the audio clock: frames run until the singer's notes have changed,
+            // one of them heard, and its animation has gone from idle to singing.
+            HashSet<int> notes = new HashSet<int>();
+            HashSet<string> anims = new HashSet<string>();
+            HashSet<float> times = new HashSet<float>();
+            bool heard = false;
+            Assert.True(Engine.RunUntil(delegate
+            {
+                MidiEvent note = singer.track.currentEvent();
+                if (note != null && note.type == 9)
+                    notes.Add(note.param1);
+                heard |= singer.track.note_.Exists(n => n.handle.isPlaying && n.handle.volume > 0);
+                anims.Add(renderer.AnimData.name);
+                times.Add(renderer.CurrentTime);
+                return notes.Count >= 2 && heard && anims.Contains("monster_idle") && anims.Contains("monster_sing");
+            }, 1000000), "the Mossback does not sing its track");
+            Assert.True(times.Count > 10);
 
-            // The song's clock is the audio clock, so frames run until the first note is due.
-            manager.Play();
-            Assert.True(Engine.RunUntil(() => singer.animtrack.currentEvent() != null, 20000));
-            Assert.Equal(60, singer.animtrack.currentEvent().param1);
-
-            manager.Unload();
-            Assert.False(manager.IsLoaded);
-            Assert.Null(singer.track);
+            // Muted from its context bar, it stays silent.
+            Production.Tap<UIMonster>(mossback);
+            Production.Press("ContextButton_Mute");
+            Assert.False(Engine.RunUntil(() => singer.track.note_.Exists(n => n.handle.isPlaying && n.handle.volume > 0), 300));
         }
     }
 }
