@@ -284,15 +284,19 @@ namespace UnityEngine
     // given for an object reference names: a ScriptableObject, the live one of the field's type with
     // that name; else an object in the prefab by its path from the component's object or else from
     // the prefab's root ("." the root); else another asset of this bundle (loaded once). A name the bundle does not hold goes to
-    // Resources (a ScriptableObject there is made blank, with the values its file gives).
+    // Resources (a ScriptableObject there is made blank, with the values its file gives). A TextAsset
+    // described as {"file": NAME} holds the bytes of the file NAME beside the bundle file; an asset
+    // asked for by a base type names its own type as "script", as the engine keeps an asset's script.
     public class AssetBundle : Object
     {
         private readonly Newtonsoft.Json.Linq.JObject assets;
         private readonly Dictionary<string, Object> loadedAssets = new Dictionary<string, Object>();
+        private readonly string folder;
 
-        internal AssetBundle(string name, byte[] data)
+        internal AssetBundle(string name, byte[] data, string folder = null)
         {
             this.name = name;
+            this.folder = folder;
             string json = data == null ? "" : System.Text.Encoding.UTF8.GetString(data).Trim();
             assets = json.StartsWith("{") ? Newtonsoft.Json.Linq.JObject.Parse(json) : new Newtonsoft.Json.Linq.JObject();
         }
@@ -331,9 +335,12 @@ namespace UnityEngine
                 }
                 return typeof(Component).IsAssignableFrom(type) ? go.GetComponent(type) : go;
             }
-            asset = Placeholder.CreateAsset(type, name);
+            if (description["script"] != null)
+                type = ComponentType((string)description["script"], type);
+            string file = type == typeof(TextAsset) && folder != null ? (string)description["file"] : null;
+            asset = file != null ? new TextAsset(System.IO.File.ReadAllBytes(System.IO.Path.Combine(folder, file))) { name = name } : Placeholder.CreateAsset(type, name);
             loadedAssets[key] = asset;
-            if (asset != null)
+            if (asset != null && file == null)
                 SetFields(asset, description, null);
             return asset;
         }
@@ -490,13 +497,13 @@ namespace UnityEngine
         }
         public T LoadAsset<T>(string name) where T : Object { return LoadAsset(name, typeof(T)) as T; }
 
-        // A type by its full name; the engine's own types may drop "UnityEngine.".
-        static Type ComponentType(string name)
+        // A type (a component's, or baseType's) by its full name; the engine's own types may drop "UnityEngine.".
+        static Type ComponentType(string name, Type baseType = null)
         {
             foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
                 Type t = assembly.GetType(name) ?? assembly.GetType("UnityEngine." + name);
-                if (t != null && typeof(Component).IsAssignableFrom(t))
+                if (t != null && (baseType ?? typeof(Component)).IsAssignableFrom(t))
                     return t;
             }
             throw new ArgumentException("No component type " + name);
