@@ -194,19 +194,21 @@ namespace GameTests
             GameStart.Frames(3);
         }
 
+        /// <summary>
+        /// The workshop's speed-up popup (a tap on the workshop, its menu's speed-up) offers no
+        /// video: no ad placement exists.
+        /// </summary>
         [Fact]
         public void NoAdMeansNoVideoButtonAndAFinishedAdSpeedsUpTheCraft()
         {
-            GameStart.Boot();
+            Production.Boot();
             WorldEntity workshop = Placed(303);
             Craft(workshop, 500);
-            CraftingProgress progress;
-            Assert.True(GameServerState.Instance.craftingProgress(workshop, out progress));
-            ServerTime end = progress.currentStart;
-            end.addSeconds(progress.currentRequired);
 
-            SpeedupConfirmationScript popup = UIManager.Instance.PushMenu("menu_popup_speedup", UIManager.Instance.frontPopupRoot).GetComponent<SpeedupConfirmationScript>();
-            popup.Init(workshop, "speed up?", end, "speedup");
+            MenuConstructorScript menu = Production.Tap<MenuConstructorScript>(Production.OnGrid(Production.Workshop));
+            Social.Click(menu, "SpeedUp");
+            GameStart.Frames(2);
+            SpeedupConfirmationScript popup = UIManager.Instance.TopMenu().GetComponent<SpeedupConfirmationScript>();
             Assert.False(ads.UnityAdManager.HasPlacement("speedup"));
             Assert.False(popup.watchVideoBtn.GetComponent<BoxCollider>().enabled);
 
