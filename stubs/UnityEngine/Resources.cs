@@ -44,8 +44,9 @@ namespace UnityEngine
             if (!loaded.TryGetValue(key, out asset) || asset == null)
             {
                 string file = FindFile(path);
-                if (prefab && file != null)
-                    asset = new AssetBundle(path, File.ReadAllBytes(file)).LoadAsset(Path.GetFileName(path), typeof(GameObject));
+                AssetBundle described = prefab && file != null ? new AssetBundle(path, File.ReadAllBytes(file)) : null;
+                if (described != null && described.Contains(Path.GetFileName(path)))
+                    asset = described.LoadAsset(Path.GetFileName(path), typeof(GameObject));
                 else
                     asset = Placeholder.CreateAsset(prefab ? typeof(GameObject) : type, Path.GetFileName(path));
                 if (asset is ScriptableObject && file != null)
