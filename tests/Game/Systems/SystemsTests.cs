@@ -114,8 +114,8 @@ namespace GameTests
 namespace GameTests
 {
     /// <summary>
-    /// Accounts (job 34): the local anonymous login the auth plugin stand-in gives, the account
-    /// info screen, logout from the options, and the plugin's cancel and error answers.
+    /// Accounts (job 34): the local anonymous login the auth plugin stand-in gives, logout from the
+    /// options, and the plugin's cancel answers to the options' account and bind buttons.
     /// </summary>
     [Collection("Engine")]
     public class SystemsAccountTests
