@@ -208,6 +208,13 @@ public class UIProgressBar : MonoBehaviour
         }
     }
 
+    // Once started, the bar tells its listeners its value.
+    void Start()
+    {
+        ForceUpdate();
+        EventDelegate.Execute(onChange);
+    }
+
     public float alpha
     {
         get

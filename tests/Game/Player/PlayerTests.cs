@@ -267,6 +267,30 @@ namespace GameTests
             Assert.Equal(mute ? before : clip, menuSource.clip);
         }
 
+        /// <summary>
+        /// A monster's volume: its move's volume button shows the slider, which plays the monster's
+        /// track at the slider's volume; the move's confirm keeps it (GameEntityMute), across starts.
+        /// </summary>
+        [Fact]
+        public void Options_MonsterVolumeSliderIsKeptWhenItsMoveIsConfirmed()
+        {
+            string run = GameStart.Boot();
+            UIGameEntity monster = Production.OnGrid(Production.Mossback);
+            Production.Tap<MenuScript>(monster);
+            Production.Press("ContextButton_Move");
+            Production.Press("ContextButton_Volume");
+            UISlider slider = ((VolumeAttachment)UIManager.Instance.hud.contextbar_.ButtonDictionary["ContextButton_Volume"].Attachments[0]).slider;
+
+            slider.value = 0.4f;
+            Assert.Equal(0.4f, monster.GetComponentInChildren<UnityCommon.Midi.MidiTrackInstance>().Volume);
+            Assert.Equal(100, monster.getVolume());
+            Production.Press("ContextButton_Confirm");
+
+            Assert.Equal(40, monster.getVolume());
+            GameStart.Boot(run);
+            Assert.Equal(40, Production.OnGrid(Production.Mossback).getVolume());
+        }
+
         // ---- 25 support ----
 
         [Fact]
