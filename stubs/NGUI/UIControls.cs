@@ -106,6 +106,7 @@ public class UIInput : MonoBehaviour
     // The longest value kept; 0 for no limit.
     public int characterLimit;
     public List<EventDelegate> onChange = new List<EventDelegate>();
+    public List<EventDelegate> onSubmit = new List<EventDelegate>();
 
     string mValue = "";
     string mDefaultText = "";
@@ -144,6 +145,12 @@ public class UIInput : MonoBehaviour
     // There is no keyboard focus headless.
     public void RemoveFocus()
     {
+    }
+
+    // The player's return key ends the typing: the input sends its onSubmit.
+    public void Submit()
+    {
+        EventDelegate.Execute(onSubmit);
     }
 
     void UpdateLabel()

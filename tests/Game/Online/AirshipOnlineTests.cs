@@ -77,8 +77,7 @@ namespace GameTests
         static SkyboatOrderEntry OpenOrder()
         {
             Grid grid = Object.FindObjectOfType<Grid>();
-            Assert.True(grid.AttemptSelectEntity(grid.IslandEntityMap.Values.Single(e => e.InstanceItem.getEntityDatabaseID() == Social.Dock)));
-            SkyboatMenuScript menu = Social.Top<SkyboatMenuScript>();
+            SkyboatMenuScript menu = Production.Tap<SkyboatMenuScript>(grid.IslandEntityMap.Values.Single(e => e.InstanceItem.getEntityDatabaseID() == Social.Dock));
             Assert.NotNull(menu);
             Assert.True(OnlineTests.RunUntil(() => menu.orderList.grid.transform.childCount > 0 && !menu.orderList.loadingSpinner.gameObject.activeSelf, 5), "the order did not show");
             return menu.orderList.grid.GetComponentsInChildren<SkyboatOrderEntry>(true).Single();
@@ -102,7 +101,7 @@ namespace GameTests
                 DockWithAnOrder(server, run);
                 SkyboatOrderEntry entry = OpenOrder();
                 entry.requestHelpButton.SendMessage("OnClick");
-                Social.Top<ConfirmationScript>().Confirm();
+                Social.Click(Social.Top<ConfirmationScript>(), "Confirm");
                 Assert.True(Player.getMarket().boatRequests.ContainsKey(Part));
                 Assert.True(OnlineTests.RunUntil(() => SocialOnlineTests.Stored(server).getMarket().boatRequests.ContainsKey(Part), 30), "the server does not hold the request");
 
@@ -132,14 +131,21 @@ namespace GameTests
                 Assert.True(OnlineTests.RunUntil(() => UIManager.Instance.FindActiveMenuOfType<SkyboatHelpFriendPopup>() == null, 10), "the help was not answered");
                 Assert.True(StoredPlayer(server, requester).getMarket().boatAssists.ContainsKey(Part));
 
-                // The requester, back, opens the dock: the order's part shows helped and is collected.
+                // The requester, back, opens the dock: the order's part shows helped and is collected,
+                // which completes the order: the reward menu's chest collects its reward.
                 List<int> sent = new List<int>();
                 MarketTests.PlayAs(run, "requester");
                 MarketTests.Home();
                 GameServerState.Instance.CommandExecuted += delegate(ServerCommand command) { sent.Add(command.commandType()); };
                 Grid grid = Object.FindObjectOfType<Grid>();
-                Assert.True(grid.AttemptSelectEntity(grid.IslandEntityMap.Values.Single(e => e.InstanceItem.getEntityDatabaseID() == Social.Dock)));
+                Production.Tap<MenuScript>(grid.IslandEntityMap.Values.Single(e => e.InstanceItem.getEntityDatabaseID() == Social.Dock));
                 Assert.True(OnlineTests.RunUntil(() => sent.Contains(GameOrderCollectHelp.commandCode), 10), "the help was not collected");
+                SkyboatRewardCollectMenu reward = Social.Top<SkyboatRewardCollectMenu>();
+                long xp = Social.Count(GameServerStateBase.XPID());
+                Social.Click(reward, "Chest");
+                Assert.Contains(GameOrderComplete.commandCode, sent);
+                Assert.Equal(xp + 10, Social.Count(GameServerStateBase.XPID()));
+                Assert.Null(UIManager.Instance.FindActiveMenuOfType<SkyboatRewardCollectMenu>());
                 MarketTests.DeletePutAside(run);
             }
         }

@@ -179,11 +179,11 @@ namespace GameTests
                     Assert.Equal(Plank, ad.Listing.listing.itemId);
                     ad.SendMessage("OnClick");
                     GameStart.Frames(2);
-                    ad.GetComponentInParent<NewspaperMenuScript>().GetComponentInChildren<NewspaperConfirmationPopup>().VisitMarket();
+                    Social.Click(ad.GetComponentInParent<NewspaperMenuScript>().GetComponentInChildren<NewspaperConfirmationPopup>(), "Visit");
                     MarketMenuUser market = Social.Top<MarketMenuUser>();
                     Assert.True(OnlineTests.RunUntil(() => !market.loadingSpinner.activeSelf, 5), "the seller's market did not come");
                     long coins = Count(GameServerStateBase.CoinsID());
-                    Entry(market, 0).SendMessage("OnClick");
+                    Entry(market, 0).buyButton.SendMessage("OnClick");
                     Social.Click(Social.Top<MarketBuyConfirmationScript>(), "Confirm");
                     Assert.True(OnlineTests.RunUntil(() => Count(Plank) == 2, 5), "the Planks did not come");
                     Assert.Equal(coins - price, Count(GameServerStateBase.CoinsID()));
@@ -192,13 +192,13 @@ namespace GameTests
                     PlayAs(run, "seller");
                     market = OwnMarket();
                     Assert.True(market.GetComponentInChildren<MarketEntriesListUser>().CurrentPlayerMarket.isSold(0));
-                    Entry(market, 0).SendMessage("OnClick");
+                    Entry(market, 0).buyButton.SendMessage("OnClick");
                     Assert.Equal(sellerCoins + price, Count(GameServerStateBase.CoinsID()));
                     Assert.False(Game.getActivePlayer().getMarket().listings.ContainsKey(0));
 
                     // Opened again, the market asks the server, which gets the collect with it and pays it
                     // from the sale it holds.
-                    market.CloseMenu();
+                    Social.Click(market, "Close");
                     OwnMarket();
                     Assert.True(OnlineTests.RunUntil(() => !Stored(server, seller).getMarket().listings.ContainsKey(0), 5), "the server's market keeps the sold listing");
                     Assert.Equal(sellerCoins + price, Stored(server, seller).getInventory().count(GameServerStateBase.CoinsID()));
@@ -260,7 +260,7 @@ namespace GameTests
                     Assert.True(Stored(server, seller).getMarket().isSold(0));
                     long coins = Count(GameServerStateBase.CoinsID());
 
-                    ad.GetComponentInParent<NewspaperMenuScript>().GetComponentInChildren<NewspaperConfirmationPopup>().BuyItem();
+                    Social.Click(ad.GetComponentInParent<NewspaperMenuScript>().GetComponentInChildren<NewspaperConfirmationPopup>(), "Buy");
 
                     Assert.True(OnlineTests.RunUntil(() => Social.Notification() != null, 5), "no answer came");
                     Assert.Equal("NOTIFICATION_MARKET_ITEM_ALREADY_SOLD", Social.Notification());

@@ -108,8 +108,9 @@ namespace GameTests
                 Assert.Equal(friendId, GameServerState.Instance.getUIPlayer().getUserId());
                 Assert.Null(UIManager.Instance.FindActiveMenuOfType<LoadingIslandMenu>());
 
-                // The visiting context bar's rating button; then home by its home button.
-                UIManager.Instance.hud.contextbar_.GetComponentsInChildren<RateIslandAttachment>(true).Single().Like();
+                // The visiting context bar's rating button and its like; then home by its home button.
+                Production.Press("button_rate_island");
+                Social.Click(UIManager.Instance.hud.contextbar_.GetComponentsInChildren<RateIslandAttachment>(true).Single(), "Like");
                 Production.Press("button_go_home");
                 Assert.True(OnlineTests.RunUntil(() => !GameServerState.Instance.isVisiting()
                     && UIManager.Instance.FindActiveMenuOfType<VisitingIslandMenuScript>() == null, 10), "the way home did not load");
@@ -122,17 +123,19 @@ namespace GameTests
                 TopIslandEntry island = top.grid.GetComponentsInChildren<TopIslandEntry>().Single();
                 Assert.Equal(new object[] { friendId, 1, GameServerStateBase.coreIsland().getDatabaseID() }, new object[] { island.Entry.userId, island.Entry.score, island.IslandId });
 
-                // Favourite, then removed: each reopened list is the server's.
-                entry = OpenFriends().grid.GetComponentsInChildren<FriendEntry>().Single();
+                // Favourite, then removed: each list reopened after the close button is the server's.
+                list = OpenFriends();
+                entry = list.grid.GetComponentsInChildren<FriendEntry>().Single();
                 entry.SendMessage("OnClick");
                 Production.Press("ContextButton_Favourite");
-                UIManager.Instance.PopMenu();
-                entry = OpenFriends().grid.GetComponentsInChildren<FriendEntry>().Single();
+                Social.Click(list, "Close");
+                list = OpenFriends();
+                entry = list.grid.GetComponentsInChildren<FriendEntry>().Single();
                 Assert.True(entry.Favourite);
                 entry.SendMessage("OnClick");
                 Production.Press("ContextButton_RemoveFriend");
                 Social.Click(Social.Top<ConfirmationScript>(), "Confirm");
-                UIManager.Instance.PopMenu();
+                Social.Click(list, "Close");
                 Assert.Empty(OpenFriends().grid.GetComponentsInChildren<FriendEntry>());
             }
         }
@@ -161,8 +164,9 @@ namespace GameTests
 
         /// <summary>
         /// Job 12: mail the player's stored mailbox holds (here an admin's gift, as a preset the
-        /// load-preset popup loads) is listed by the mailbox; once its Planks are collected,
-        /// deleting it takes it out of the stored mailbox, and the mailbox opened again is empty.
+        /// load-preset popup loads) is listed by the mailbox; its trash button is enabled once its
+        /// Planks are collected, deleting it takes it out of the stored mailbox (the refresh button
+        /// shows the server's answer), and the mailbox opened again is empty.
         /// </summary>
         [Fact]
         public void Mailbox_ListsTheStoredMail_AndDeleteTakesItAway()
@@ -182,15 +186,21 @@ namespace GameTests
                 Social.Tap(grid, Social.Mailbox);
                 MailboxMenuScript mailbox = Social.Top<MailboxMenuScript>();
                 Assert.True(OnlineTests.RunUntil(() => mailbox.mailList.grid.transform.childCount > 0, 5), "the mailbox did not arrive");
+                Social.Click(mailbox, "Refresh");
                 mailbox.mailList.grid.GetComponentsInChildren<MailEntryScript>(true).Single().attachmentButton.SendMessage("OnClick");
                 GameStart.Frames(2);
-                Social.Child<MailBoxAttachmentEntry>(mailbox.mailContents.attachmentGrid).SendMessage("OnClick");
+                MailContentsScript contents = mailbox.mailContents;
+                Social.Click(contents, "MessageTab");
+                Assert.True(contents.messageWidget.activeSelf);
+                Social.Click(contents, "AttachmentsTab");
+                Assert.False(contents.trashButton.isEnabled);
+                Social.Child<MailBoxAttachmentEntry>(contents.attachmentGrid).SendMessage("OnClick");
                 Assert.Equal(3, Social.Count(Social.Plank));
-                mailbox.mailContents.ShowDeleteConfirmation();
+                Social.Click(contents, "Trash");
                 Social.Click(Social.Top<ConfirmationScript>(), "Confirm");
-                GameStart.Frames(2);
+                Assert.True(OnlineTests.RunUntil(() => mailbox.mailList.mailboxEmpty.gameObject.activeSelf, 5), "the server's mailbox did not come");
                 Assert.Equal(0, mailbox.mailList.grid.transform.childCount);
-                UIManager.Instance.PopMenu();
+                mailbox.GetComponentInChildren<UIFader>().SendMessage("OnClick");
 
                 Social.Tap(grid, Social.Mailbox);
                 mailbox = Social.Top<MailboxMenuScript>();
@@ -202,8 +212,9 @@ namespace GameTests
 
         /// <summary>
         /// Job 14: the airship dock's leaderboards button shows the boards the server ranks from
-        /// the stored players (here two, neither with tickets yet), with the player's own rank.
-        /// The player reaches the dock's level by an admin's preset, then buys the dock.
+        /// the stored players (here two, neither with tickets yet), with the player's own rank,
+        /// all-time and monthly. The player reaches the dock's level by an admin's preset, then
+        /// buys the dock.
         /// </summary>
         [Fact]
         public void Leaderboards_RankTheStoredPlayers()
@@ -230,6 +241,14 @@ namespace GameTests
                 Assert.Equal(new[] { other, Player.getUserId() }.OrderBy(u => u), shippers);
                 Assert.Equal(2, boards.mostHelpfulGrid.transform.childCount);
                 Assert.Equal((System.Array.IndexOf(shippers, Player.getUserId()) + 1).ToString(), boards.shipperPlayerParent.GetComponentInChildren<LeaderboardEntry>().rankLabel.text);
+
+                foreach (string view in new[] { "AllTime", "Monthly" })
+                {
+                    Social.Click(boards, view);
+                    Assert.False(boards.GetComponentsInChildren<UIButton>().Single(b => b.name == view).isEnabled);
+                    Assert.True(OnlineTests.RunUntil(() => !boards.rightSpinner.activeSelf, 5), "the " + view + " boards did not show");
+                    Assert.Equal(shippers, boards.topShipperGrid.GetComponentsInChildren<LeaderboardEntry>(true).Select(e => e.UserId));
+                }
             }
         }
     }

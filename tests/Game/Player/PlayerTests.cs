@@ -97,15 +97,14 @@ namespace GameTests
         // ---- 23 player identity ----
 
         /// <summary>
-        /// The friends menu's own profile (ContextbarFunctions.ShowFriends, then its profile button)
-        /// edits the name and message in the detail widget.
+        /// The friends menu's own profile (ContextbarFunctions.ShowFriends, then its profile button,
+        /// ShowMyProfile): the detail widget, whose inputs submit the name and message.
         /// </summary>
         static FriendDetailWidget MyProfile()
         {
             Production.Press("ContextButton_Friends");
-            FriendsMenuScript friends = UIManager.Instance.TopMenu().GetComponent<FriendsMenuScript>();
-            friends.DisplayMyProfile();
-            return friends.GetComponentInChildren<FriendDetailWidget>();
+            Production.Press("ContextButton_MyProfile");
+            return UIManager.Instance.TopMenu().GetComponentInChildren<FriendDetailWidget>();
         }
 
         [Fact]
@@ -115,9 +114,9 @@ namespace GameTests
 
             FriendDetailWidget widget = MyProfile();
             widget.playerNameInput.value = "Mossy";
-            widget.UpdatePlayerName();
+            widget.playerNameInput.Submit();
             widget.playerMessageInput.value = "Welcome to my island";
-            widget.UpdatePlayerMessage();
+            widget.playerMessageInput.Submit();
             GameStart.Frames(5);
 
             Assert.Equal("Mossy", Server.getDisplayName());
@@ -143,7 +142,7 @@ namespace GameTests
 
             FriendDetailWidget widget = MyProfile();
             widget.playerNameInput.value = name;
-            widget.UpdatePlayerName();
+            widget.playerNameInput.Submit();
             GameStart.Frames(5);
 
             Assert.Equal(shown ?? before, Server.getDisplayName());
@@ -160,7 +159,7 @@ namespace GameTests
             GameStart.Boot();
             Server.getActivePlayer().addItem(PlayerStateBase.InventoryType.Default, 801, 1);
 
-            MyProfile().ShowPictureSelect();
+            MyProfile().playerImage.SendMessage("OnClick");
             GameStart.Frames(3);
             PortraitSelectMenu picker = UIManager.Instance.TopMenu().GetComponent<PortraitSelectMenu>();
             PortraitEntry[] entries = picker.grid.GetComponentsInChildren<PortraitEntry>();

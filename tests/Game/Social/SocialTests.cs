@@ -40,11 +40,6 @@ namespace GameTests
             return sent;
         }
 
-        public static T Menu<T>(string name) where T : Component
-        {
-            return UIManager.Instance.PushMenu(name).GetComponent<T>();
-        }
-
         public static T Top<T>() where T : Component
         {
             GameObject top = UIManager.Instance.TopMenu();
@@ -115,7 +110,7 @@ namespace GameTests
         {
             WorldEntity item = GameServerState.Instance.getIslandItems(1).First(e => e.getEntityDatabaseID() == databaseId);
             UIGameEntity entity = grid.IslandEntityMap[item.getInstanceId()];
-            Assert.True(grid.AttemptSelectEntity(entity));
+            Production.Tap<MenuScript>(entity);
             return entity;
         }
 
@@ -143,8 +138,8 @@ namespace GameTests
 
         /// <summary>
         /// Lists count Planks in slot through the sell screen at the lowest price: taps the empty
-        /// slot, drops the Plank from the item strip onto the sell spot, sets the count and
-        /// presses finish; advertise ticks the newspaper toggle.
+        /// slot, drops the Plank from the item strip onto the sell spot, slides the count and
+        /// price and presses finish; advertise ticks the newspaper toggle.
         /// </summary>
         public static void Sell(MarketMenuUser market, int slot, int count, float price = 0f, bool advertise = false)
         {
@@ -156,10 +151,11 @@ namespace GameTests
             plank.transform.position = sell.itemDisplay.itemDropWidget.transform.position;
             Release(plank);
             sell.itemQuantity.slider.value = (count - 1f) / (sell.itemQuantity.slider.numberOfSteps - 1f);
-            sell.itemQuantity.SliderValueChanged();
             sell.costQuantity.slider.value = price;
-            sell.costQuantity.SliderValueChanged();
-            sell.advertiseInMarket.value = advertise;
+            if (advertise)
+            {
+                sell.advertiseInMarket.SendMessage("OnClick");
+            }
             sell.finishProcessButton.SendMessage("OnClick");
             GameStart.Frames(2);
         }
@@ -264,7 +260,6 @@ namespace GameTests
         {
             BoundItemQuantitySlider slider = modify.quantitySlider;
             slider.slider.value = (price - slider.MinBound + 0.5f) / (slider.MaxBound - slider.MinBound);
-            modify.slider_QuantityChanged();
         }
 
         [Fact]
@@ -337,19 +332,17 @@ namespace GameTests
 
     /// <summary>
     /// Job 12: mail is delivered, refreshed and deleted by the game server only; offline the
-    /// mailbox closes at once. Mail already in the saved state can be collected.
+    /// mailbox closes at once (SocialOnlineTests lists, collects and deletes mail).
     /// </summary>
     [Collection("Engine")]
     public class SocialMailboxTests
     {
-        static MailSystem.Mail SavedMail(int item, int amount)
+        static void SavedMail(int item, int amount)
         {
             string json = "{\"key\":\"m1\",\"sender_id\":\"admin\",\"sender_name\":\"Admin\",\"message\":\"Gift\",\"title\":\"Hello\","
                 + "\"auto_collect\":false,\"collected\":false,\"start_time\":0,\"end_time\":0,\"viewed\":false,\"platform\":0,"
                 + "\"entities\":[{\"id\":\"a1\",\"dbId\":" + item + ",\"amount\":" + amount + ",\"num_collected\":0,\"level\":1,\"island\":0,\"rewardId\":\"r1\"}]}";
-            MailSystem.Mail mail = new MailSystem.Mail(1, javax.json.JsonReader.createReader(json).readObject());
-            Social.Player.mailbox.addMail(mail);
-            return mail;
+            Social.Player.mailbox.addMail(new MailSystem.Mail(1, javax.json.JsonReader.createReader(json).readObject()));
         }
 
         /// <summary>
@@ -369,32 +362,6 @@ namespace GameTests
             Assert.Equal(new[] { "menu_mailbox" }, opened);
             Assert.Null(Social.Top<MailboxMenuScript>());
             Assert.False(UIManager.Instance.hud.contextbar_.IsDisabled());
-        }
-
-        /// <summary>
-        /// Mail in the saved state, as the mailbox lists it once the server answers: the entry's
-        /// attachment button shows the mail's gifts, and tapping one puts it into the inventory.
-        /// </summary>
-        [Fact]
-        public void MailContents_CollectsAttachmentIntoInventory()
-        {
-            GameStart.Boot();
-            MailSystem.Mail mail = SavedMail(Social.Plank, 3);
-            MailboxMenuScript mailbox = Social.Menu<MailboxMenuScript>("menu_mailbox");
-            GameStart.Frames(1);
-            mailbox.StartCoroutine(mailbox.mailList.DisplayMailList(null, Social.Player.mailbox));
-            GameStart.Frames(2);
-
-            mailbox.mailList.grid.GetComponentsInChildren<MailEntryScript>(true).Single().attachmentButton.SendMessage("OnClick");
-            GameStart.Frames(2);
-            MailContentsScript contents = mailbox.mailContents;
-            Assert.True(contents.gameObject.activeSelf);
-            Assert.False(contents.trashButton.isEnabled);
-            Social.Child<MailBoxAttachmentEntry>(contents.attachmentGrid).SendMessage("OnClick");
-
-            Assert.Equal(3, Social.Count(Social.Plank));
-            Assert.True(mail.allAttachmentsCollected());
-            Assert.True(contents.trashButton.isEnabled);
         }
 
         [Fact]
