@@ -1,3 +1,5 @@
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Game;
@@ -82,7 +84,9 @@ namespace GameTests
 
         /// <summary>
         /// Job 13: the second player adds the first by friend code, sees them in the list, visits
-        /// their island and rates it, goes home, marks them favourite and removes them.
+        /// their island and rates it, goes home, marks them favourite and removes them. Twenty
+        /// more players' islands it liked before (an admin's preset of its votes) take the top
+        /// islands to a second page.
         /// </summary>
         [Fact]
         public void Friends_AddByCode_VisitAndRate_ThenFavouriteAndRemove()
@@ -92,7 +96,19 @@ namespace GameTests
                 NewPlayer(server);
                 string friendId = Player.getUserId();
                 string code = Player.getFriendCode();
+                // Twenty more players the server holds: copies of the friend's account under other ids.
+                string friendAccount = File.ReadAllText(Directory.GetFiles(server.accounts, "*.json").Single());
+                List<string> others = Enumerable.Range(0, 20).Select(i => "other" + i).ToList();
+                foreach (string other in others)
+                {
+                    JsonObject account = JsonReader.createReader(friendAccount).readObject();
+                    Hashtable info = account.getJsonObject("state").getJsonObject(PlayerStateBase.PLAYER_INFO_KEY).obj;
+                    info[PlayerInfoBase.USER_ID_KEY] = info["friend_code"] = other;
+                    File.WriteAllText(Path.Combine(server.accounts, other + ".json"), account.toString());
+                }
                 NewPlayer(server);
+                LoadPreset(server, preset => others.ForEach(other => preset.getVoterBox().addVote(other, GameServerStateBase.coreIsland().getDatabaseID())));
+                Assert.True(OnlineTests.RunUntil(() => !Player.getVoterBox().canVote(others[0], GameServerStateBase.coreIsland().getDatabaseID()), 5), "the preset did not load");
 
                 TypeFriendCode(code.ToLowerInvariant()).addButton.SendMessage("OnClick");
                 Assert.True(OnlineTests.RunUntil(() => Social.Top<FriendsMenuScript>() != null, 5), "the friend code was not taken");
@@ -115,13 +131,22 @@ namespace GameTests
                 Assert.True(OnlineTests.RunUntil(() => !GameServerState.Instance.isVisiting()
                     && UIManager.Instance.FindActiveMenuOfType<VisitingIslandMenuScript>() == null, 10), "the way home did not load");
 
-                // The top islands (job 14) tally the vote for the friend's home island.
+                // The top islands (job 14) tally the vote for the friend's home island, twenty a page.
                 Production.Press("ContextButton_Friends");
                 Production.Press("ContextButton_TopIslands");
                 TopIslandsMenuScript top = Social.Top<TopIslandsMenuScript>();
-                Assert.True(OnlineTests.RunUntil(() => top.grid.transform.childCount > 0, 5), "the top islands did not arrive");
-                TopIslandEntry island = top.grid.GetComponentsInChildren<TopIslandEntry>().Single();
-                Assert.Equal(new object[] { friendId, 1, GameServerStateBase.coreIsland().getDatabaseID() }, new object[] { island.Entry.userId, island.Entry.score, island.IslandId });
+                System.Func<int, object[][]> page = count =>
+                {
+                    Assert.True(OnlineTests.RunUntil(() => top.grid.transform.childCount == count && !top.loadingSpinner.activeSelf, 5), "the top islands' page did not show");
+                    return top.grid.GetComponentsInChildren<TopIslandEntry>().Select(e => new object[] { e.Entry.userId, e.Entry.score, e.IslandId }).ToArray();
+                };
+                object[][] islands = page(20);
+                Social.Click(top, "Forward");
+                islands = islands.Concat(page(1)).ToArray();
+                Social.Click(top, "Back");
+                Assert.Equal(islands.Take(20), page(20));
+                Assert.Equal(new[] { friendId }.Concat(others).OrderBy(u => u), islands.Select(i => (string)i[0]).OrderBy(u => u));
+                Assert.Equal(new object[] { friendId, 1, GameServerStateBase.coreIsland().getDatabaseID() }, islands.Single(i => (string)i[0] == friendId));
 
                 // Favourite, then removed: each list reopened after the close button is the server's.
                 list = OpenFriends();
