@@ -119,17 +119,12 @@ namespace GameTests
 
                 entry.SendMessage("OnClick");
                 Production.Press("ContextButton_VisitIsland");
-                Assert.True(OnlineTests.RunUntil(() => UIManager.Instance.FindActiveMenuOfType<VisitingIslandMenuScript>() != null
-                    && !UIManager.Instance.hud.contextbar_.IsDisabled(), 10), "the visit did not arrive");
-                Assert.Equal(friendId, GameServerState.Instance.getUIPlayer().getUserId());
-                Assert.Null(UIManager.Instance.FindActiveMenuOfType<LoadingIslandMenu>());
+                Visiting(friendId);
 
                 // The visiting context bar's rating button and its like; then home by its home button.
                 Production.Press("button_rate_island");
                 Social.Click(UIManager.Instance.hud.contextbar_.GetComponentsInChildren<RateIslandAttachment>(true).Single(), "Like");
-                Production.Press("button_go_home");
-                Assert.True(OnlineTests.RunUntil(() => !GameServerState.Instance.isVisiting()
-                    && UIManager.Instance.FindActiveMenuOfType<VisitingIslandMenuScript>() == null, 10), "the way home did not load");
+                GoHome();
 
                 // The top islands (job 14) tally the vote for the friend's home island, twenty a page.
                 Production.Press("ContextButton_Friends");
@@ -147,6 +142,9 @@ namespace GameTests
                 Assert.Equal(islands.Take(20), page(20));
                 Assert.Equal(new[] { friendId }.Concat(others).OrderBy(u => u), islands.Select(i => (string)i[0]).OrderBy(u => u));
                 Assert.Equal(new object[] { friendId, 1, GameServerStateBase.coreIsland().getDatabaseID() }, islands.Single(i => (string)i[0] == friendId));
+                Social.Click(top.grid.GetComponentsInChildren<TopIslandEntry>().Single(e => e.Entry.userId == friendId), "Visit");
+                Visiting(friendId);
+                GoHome();
 
                 // Favourite, then removed: each list reopened after the close button is the server's.
                 list = OpenFriends();
@@ -163,6 +161,27 @@ namespace GameTests
                 Social.Click(list, "Close");
                 Assert.Empty(OpenFriends().grid.GetComponentsInChildren<FriendEntry>());
             }
+        }
+
+        /// <summary>
+        /// The user's island once the visit has arrived.
+        /// </summary>
+        internal static void Visiting(string user)
+        {
+            Assert.True(OnlineTests.RunUntil(() => UIManager.Instance.FindActiveMenuOfType<VisitingIslandMenuScript>() != null
+                && !UIManager.Instance.hud.contextbar_.IsDisabled(), 10), "the visit did not arrive");
+            Assert.Equal(user, GameServerState.Instance.getUIPlayer().getUserId());
+            Assert.Null(UIManager.Instance.FindActiveMenuOfType<LoadingIslandMenu>());
+        }
+
+        /// <summary>
+        /// The visiting context bar's home button, once the home island is shown again.
+        /// </summary>
+        static void GoHome()
+        {
+            Production.Press("button_go_home");
+            Assert.True(OnlineTests.RunUntil(() => !GameServerState.Instance.isVisiting()
+                && UIManager.Instance.FindActiveMenuOfType<VisitingIslandMenuScript>() == null, 10), "the way home did not load");
         }
 
         /// <summary>
@@ -238,8 +257,8 @@ namespace GameTests
         /// <summary>
         /// Job 14: the airship dock's leaderboards button shows the boards the server ranks from
         /// the stored players (here two, neither with tickets yet), with the player's own rank,
-        /// all-time and monthly. The player reaches the dock's level by an admin's preset, then
-        /// buys the dock.
+        /// all-time and monthly; the other's entry visits their island. The player reaches the
+        /// dock's level by an admin's preset, then buys the dock.
         /// </summary>
         [Fact]
         public void Leaderboards_RankTheStoredPlayers()
@@ -274,6 +293,9 @@ namespace GameTests
                     Assert.True(OnlineTests.RunUntil(() => !boards.rightSpinner.activeSelf, 5), "the " + view + " boards did not show");
                     Assert.Equal(shippers, boards.topShipperGrid.GetComponentsInChildren<LeaderboardEntry>(true).Select(e => e.UserId));
                 }
+                boards.topShipperGrid.GetComponentsInChildren<LeaderboardEntry>(true).Single(e => e.UserId == other).SendMessage("OnClick");
+                Social.Click(boards, "Visit");
+                Visiting(other);
             }
         }
     }
