@@ -312,7 +312,7 @@ namespace GameTests
 
         /// <summary>
         /// The market menu's buy button opens the newspaper; offline the paper holds only the
-        /// player's own ads, so no page is shown.
+        /// player's own ads, so no page is shown. Its close button closes it.
         /// </summary>
         [Fact]
         public void Newspaper_OfflinePaperHoldsOnlyOwnAds()
@@ -327,6 +327,10 @@ namespace GameTests
             Assert.True(Social.Player.latestPaper.isValid());
             Assert.True(paper.newspaperUnavailableMessage.gameObject.activeSelf);
             Assert.Equal(0, paper.pageGrid.transform.childCount);
+
+            Social.Click(paper, "Close");
+            GameStart.Frames(2);
+            Assert.Null(UIManager.Instance.FindActiveMenuOfType<NewspaperMenuScript>());
         }
     }
 
