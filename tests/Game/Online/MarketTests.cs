@@ -158,8 +158,9 @@ namespace GameTests
 
         /// <summary>
         /// A lists two Planks; B (a new player) finds them in the newspaper, goes from the ad to
-        /// A's market and buys them there: the Planks are B's, the listing sold on the server.
-        /// A's next start shows the slot sold; a tap collects its price.
+        /// A's market and buys them there: the Planks are B's, the listing sold on the server; the
+        /// market's visit button takes B to A's island. A's next start shows the slot sold; a tap
+        /// collects its price.
         /// </summary>
         [Fact]
         public void ListedPlanks_AreBoughtByAnotherPlayerFromTheNewspaper_AndTheSellerCollects()
@@ -188,6 +189,8 @@ namespace GameTests
                     Assert.True(OnlineTests.RunUntil(() => Count(Plank) == 2, 5), "the Planks did not come");
                     Assert.Equal(coins - price, Count(GameServerStateBase.CoinsID()));
                     Assert.True(Stored(server, seller).getMarket().isSold(0));
+                    Social.Click(market, "VisitIsland");
+                    SocialOnlineTests.Visiting(seller);
 
                     PlayAs(run, "seller");
                     market = OwnMarket();
