@@ -125,8 +125,7 @@ namespace GameTests
                 // The requester's dock: the order's Planks dropped on the airship's chest.
                 entry = OpenOrder();
                 SkyboatMenuScript menu = Social.Top<SkyboatMenuScript>();
-                entry.itemSprite.transform.position = menu.chestWidget.Chest.transform.position;
-                Social.Release(entry.DraggableUIElement);
+                Production.DragOnto(entry.DraggableUIElement, menu.chestWidget.Chest);
                 Assert.Equal(0, Social.Count(Social.Plank));
                 Assert.True(OnlineTests.RunUntil(() => UIManager.Instance.FindActiveMenuOfType<SkyboatHelpFriendPopup>() == null, 10), "the help was not answered");
                 Assert.True(StoredPlayer(server, requester).getMarket().boatAssists.ContainsKey(Part));

@@ -127,18 +127,8 @@ namespace GameTests
         }
 
         /// <summary>
-        /// The touch's release on a UI element (the engine's SendMessage("OnPress", false); the
-        /// stand-in engine's SendMessage takes no value).
-        /// </summary>
-        public static void Release(Component element)
-        {
-            element.GetType().GetMethod("OnPress", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)
-                .Invoke(element, new object[] { false });
-        }
-
-        /// <summary>
         /// Lists count Planks in slot through the sell screen at the lowest price: taps the empty
-        /// slot, drops the Plank from the item strip onto the sell spot, slides the count and
+        /// slot, drags the Plank from the item strip onto the sell spot, slides the count and
         /// price and presses finish; advertise ticks the newspaper toggle.
         /// </summary>
         public static void Sell(MarketMenuUser market, int slot, int count, float price = 0f, bool advertise = false)
@@ -148,8 +138,7 @@ namespace GameTests
             SellItemProcessManager sell = market.GetComponentsInChildren<SellItemProcessManager>(true).Single();
             DraggableUIElement plank = sell.itemSelector.GetComponentsInChildren<VaultEntryScript>(true)
                 .First(e => e.EntityData != null && e.EntityData.getDatabaseID() == Plank).DraggableUIElement;
-            plank.transform.position = sell.itemDisplay.itemDropWidget.transform.position;
-            Release(plank);
+            Production.DragOnto(plank, sell.itemDisplay.itemDropWidget.gameObject);
             sell.itemQuantity.slider.value = (count - 1f) / (sell.itemQuantity.slider.numberOfSteps - 1f);
             sell.costQuantity.slider.value = price;
             if (advertise)
