@@ -112,7 +112,7 @@ namespace GameTests
         /// <summary>
         /// The store's path to a new island object: the store button, the category tab, a tap on
         /// the entry, the info screen's buy, a drag onto (x, y) where given, then the context bar's
-        /// confirm.
+        /// confirm. Returns the object bought, or null.
         /// </summary>
         static WorldEntity BuyThroughStore(Grid grid, EntityType category, int databaseId, int x = -1, int y = -1)
         {
@@ -120,7 +120,7 @@ namespace GameTests
             Production.Press("ContextButton_Shop");
             GameStart.Frames(3);
             BladeMenuScript store = UIManager.Instance.TopMenu().GetComponent<BladeMenuScript>();
-            store.CategoryTab_CategorySelected(category);
+            new[] { store.monsterTab, store.structureTab, store.decorationTab }.Single(t => t.entityType == category).gameObject.SendMessage("OnClick");
             GameStart.Frames(3);
             store.table.GetComponentsInChildren<BladeEntryGameEntity>()
                 .Single(e => e.EntityStatic.getDatabaseID() == databaseId).objectSprite.SendMessage("OnClick");
@@ -128,7 +128,7 @@ namespace GameTests
             Assert.True(info.gameObject.activeSelf);
             Assert.Equal(databaseId, info.selectedEntityStatic.getDatabaseID());
 
-            info.BuyItem();
+            info.buyButton.SendMessage("OnClick");
             GameStart.Frames(3);
             Assert.NotNull(grid.MovingEntity);
             Assert.Null(UIManager.Instance.TopMenu());
@@ -139,7 +139,7 @@ namespace GameTests
 
             Production.Press("ContextButton_Confirm");
             GameStart.Frames(3);
-            return Server.getIslandItems(Core).Single(e => !before.Contains(e.getInstanceId()));
+            return Server.getIslandItems(Core).SingleOrDefault(e => !before.Contains(e.getInstanceId()));
         }
 
         static Grid LoadedGrid()
@@ -163,27 +163,25 @@ namespace GameTests
         }
 
         /// <summary>
-        /// Too few coins: Grid.PurchaseNewEntity opens the buy-currency popup listing the price; a
+        /// Too few coins: the store's buy, confirmed (Grid.PurchaseNewEntity), opens the
+        /// buy-currency popup listing the price and places nothing; a
         /// store buy has no diamond price, so buying its missing coins with diamonds is refused.
         /// </summary>
         [Fact]
         public void StoreBuy_TooFewCoins_OffersCurrencyNotDiamondBuyMissing()
         {
-            GameStart.Boot();
+            Grid grid = LoadedGrid();
             Player.addItem(PlayerStateBase.InventoryType.Default, CoinsId, -(Count(CoinsId) - 20));
-            GameEntityBuy cmd = StoreBuy(FlowerBed, 0, 0);
-            ServerCommand.ValidationCode res = Server.commandValidate(cmd);
-            Assert.Equal(ServerCommand.ValidationCode.INSUFFICIENT_CURRENCY, res);
+            Assert.Null(BuyThroughStore(grid, EntityType.DECORATION, FlowerBed));
 
-            GameObject popup = UIManager.Instance.DisplayBuyCurrency("ERROR_" + res, cmd);
-            BuyMaterialsConfirmationScript script = popup.GetComponent<BuyMaterialsConfirmationScript>();
+            BuyMaterialsConfirmationScript script = UIManager.Instance.TopMenu().GetComponent<BuyMaterialsConfirmationScript>();
             Assert.Single(script.Items);
             Assert.Equal(CoinsId, script.Items[0].entity.getDatabaseID());
             Assert.Equal(50, script.Items[0].count);
 
-            GameDiamondsBuyMissing buyMissing = Prepared(Server.diamondBuyMissing(cmd));
+            GameDiamondsBuyMissing buyMissing = Prepared(Server.diamondBuyMissing(StoreBuy(FlowerBed, 0, 0)));
             Assert.Equal(ServerCommand.ValidationCode.INVALID_COST_LIST, Server.commandValidate(buyMissing));
-            Assert.Null(Player.findGridItem(Core, 0, 0, 0));
+            Assert.Equal(20, Count(CoinsId));
         }
 
         // ---- 4: move, flip, sell, store, restore, remove obstacles ----
@@ -233,7 +231,7 @@ namespace GameTests
             GameEntityMove cmd = Prepared(Server.entityMove(item, islandId, 0, x, y, false));
             Assert.False(Server.isValidCommand(cmd, true));
             Assert.Equal(expected, Server.commandValidate(cmd));
-            Assert.Equal("ERROR_" + expected, TopNotification());
+            Assert.Equal(SOLVEDEXLocalization.Instance.getString("ERROR_" + expected), TopNotification());
         }
 
         /// <summary>
@@ -279,18 +277,36 @@ namespace GameTests
             Assert.Equal(ServerCommand.ValidationCode.LAST_ENTITY_OF_TYPE, Server.commandValidate(sellLast));
         }
 
+        /// <summary>
+        /// A decoration stored from its context bar (ContextbarFunctions.StoreDecoration) becomes
+        /// one in the inventory, which the store's entry places again for that item instead of
+        /// coins. A structure stored from the expanded context bar (StoreEntity) leaves the grid
+        /// for storage, and a restore puts it back on another spot.
+        /// </summary>
         [Fact]
         public void StoreAndRestore_StructureAndDecoration()
         {
-            GameStart.Boot();
+            Grid grid = LoadedGrid();
+            WorldEntity flower = BuyThroughStore(grid, EntityType.DECORATION, FlowerBed);
+            Production.Tap<UIGameEntity>(grid.IslandEntityMap[flower.getInstanceId()]);
+            Production.Press("ContextButton_StoreDecoration");
+            Assert.Equal(1, Count(FlowerBed));
+            Assert.Null(Server.findItemInstance(flower.getInstanceId()));
+            long coins = Count(CoinsId);
+            WorldEntity placed = BuyThroughStore(grid, EntityType.DECORATION, FlowerBed);
+            Assert.Equal(0, Count(FlowerBed));
+            Assert.Equal(coins, Count(CoinsId));
+            Assert.Equal(FlowerBed, placed.getEntityDatabaseID());
+
             WorldEntity workshop = OnIsland(Workshop);
             int x = workshop.getX();
             int y = workshop.getY();
-
-            // Grid.StoreGameEntity on a structure: it leaves the grid for storage.
-            GameEntityStorage store = Prepared(Server.storeItem(workshop));
-            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Server.commandValidate(store));
-            Server.commandExecute(store);
+            Production.Tap<UIGameEntity>(OnGrid(grid, Workshop));
+            ContextBarScript bar = UIManager.Instance.hud.contextbar_;
+            Assert.True(Engine.RunUntil(() => !bar.Tweening(), 300), "the context bar does not settle");
+            Social.Click(bar, "ExpandButton");
+            Assert.True(bar.Expanded);
+            Production.Press("ContextButton_Store");
             Assert.Null(Player.findGridItem(Core, 0, x, y));
             Assert.Contains(workshop, Server.getStoredItems(EntityType.STRUCTURE, Core));
 
@@ -300,26 +316,13 @@ namespace GameTests
             Server.commandExecute(restore);
             Assert.Same(workshop, Player.findGridItem(Core, 0, 0, 0));
             Assert.DoesNotContain(workshop, Server.getStoredItems(EntityType.STRUCTURE, Core));
-
-            // A stored decoration becomes one in the inventory (the vault), and placing it again
-            // costs that item instead of coins.
-            WorldEntity flower = Server.specialExecute_v2(StoreBuy(FlowerBed, 5, 5));
-            Server.commandExecute(Prepared(Server.storeItem(flower)));
-            Assert.Equal(1, Count(FlowerBed));
-            Assert.Null(Server.findItemInstance(flower.getInstanceId()));
-            long coins = Count(CoinsId);
-            GameEntityBuy again = StoreBuy(FlowerBed, 6, 6);
-            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, Server.commandValidate(again));
-            WorldEntity placed = Server.specialExecute_v2(again);
-            Assert.Equal(0, Count(FlowerBed));
-            Assert.Equal(coins, Count(CoinsId));
-            Assert.Same(placed, Player.findGridItem(Core, 0, 6, 6));
         }
 
         /// <summary>
         /// A tap on the rock selects it; the context bar's remove (ContextbarFunctions.RemoveObstacle
         /// -> UIObstacle.DestroyObstacle) asks in its popup and the confirmation pays the clearing
-        /// recipe; once the clearing is done, the rock collects it and leaves the island.
+        /// recipe; a tap on the rock shows the clearing, whose speed-up ends it, and the rock
+        /// collects it and leaves the island.
         /// </summary>
         [Fact]
         public void RemoveObstacle_PaysRecipeThenClearsItWhenDone()
@@ -329,14 +332,17 @@ namespace GameTests
             WorldEntity item = rock.InstanceItem;
             long coins = Count(CoinsId);
 
-            Assert.True(grid.AttemptSelectEntity(rock));
+            Production.Tap<UIObstacle>(rock);
             Production.Press("ContextButton_RemoveObstacle");
             Social.Click(UIManager.Instance.TopMenu().transform, "Confirm");
             GameStart.Frames(2);
             Assert.Equal(coins - 100, Count(CoinsId));
 
+            // A moment later a tap on the rock shows its clearing, which its speed-up ends.
             long xp = Count(XpId);
-            Player.cheatTime += 60;
+            Production.ClockPassesASecond();
+            Production.Tap<UIObstacle>(rock);
+            Assert.True(Production.SpeedUpSelected() > 0);
             GameStart.Frames(2);
 
             Assert.Null(Server.findItemInstance(item.getInstanceId()));
@@ -439,26 +445,30 @@ namespace GameTests
             Assert.Equal(ServerCommand.ValidationCode.INCORRECT_OBJECT_TYPE, Server.commandValidate(collect));
         }
 
+        /// <summary>
+        /// A tap on the HUD's piggybank (PiggybankStatusScript.ShowPiggybank) opens its menu, empty;
+        /// full, its button breaks it with the hammer for the diamonds it shows.
+        /// </summary>
         [Fact]
         public void Piggybank_EmptyThenBrokenWithHammerForDiamonds()
         {
             GameStart.Boot();
-            PiggybankStatusScript.ShowPiggybankMenu(null, null);
+            Social.Click(UIManager.Instance.hud, "PiggybankStatus");
             GameStart.Frames(2);
             PiggybankMenuScript menu = UIManager.Instance.TopMenu().GetComponent<PiggybankMenuScript>();
             Assert.Equal("TEMP_EMPTY", menu.buyLabel.text);
 
             Player.addPiggybank(PlayerStateStaticBase.CommandXPEnum.ENTITY_COLLECT, 3000000 - Count(PiggyCoinId));
-            UIManager.Instance.PopSpecificMenu(menu.gameObject);
-            GameStart.Frames(2);
-            PiggybankStatusScript.ShowPiggybankMenu(null, null);
+            Social.Click(menu, "Close");
+            Assert.True(Engine.RunUntil(() => UIManager.Instance.TopMenu() == null, 300), "the piggybank does not close");
+            Social.Click(UIManager.Instance.hud, "PiggybankStatus");
             GameStart.Frames(2);
             menu = UIManager.Instance.TopMenu().GetComponent<PiggybankMenuScript>();
             Assert.Equal("TEMP_COLLECT", menu.buyLabel.text);
             Assert.Equal("3", menu.diamondAmount.text);
             long diamonds = Count(DiamondsId);
 
-            menu.PurchasePiggybank();
+            Social.Click(menu, "Buy");
             GameStart.Frames(2);
 
             Assert.Equal(diamonds + 3, Count(DiamondsId));
@@ -533,12 +543,12 @@ namespace GameTests
         {
             Grid grid = LoadedGrid();
             WorldEntity flower = BuyThroughStore(grid, EntityType.DECORATION, FlowerBed);
-            Assert.True(grid.AttemptSelectEntity(grid.IslandEntityMap[flower.getInstanceId()]));
+            Production.Tap<UIGameEntity>(grid.IslandEntityMap[flower.getInstanceId()]);
             Production.Press("ContextButton_StoreDecoration");
             GameStart.Frames(2);
             Assert.Equal(1, Count(FlowerBed));
 
-            Assert.True(grid.AttemptSelectEntity(OnGrid(grid, Vault)));
+            Production.Tap<VaultMenuScript>(OnGrid(grid, Vault));
             GameStart.Frames(20);
             VaultMenuScript menu = UIManager.Instance.TopMenu().GetComponent<VaultMenuScript>();
             VaultEntryScript entry = menu.vaultUI.nonStackableItemGrid.GetComponentsInChildren<VaultEntryScript>()
@@ -546,11 +556,17 @@ namespace GameTests
             Assert.Equal("vault_entry_" + SOLVEDEXLocalization.Instance.getString("Flower Bed").ToLower(), entry.gameObject.name);
             Assert.Equal(Server.getPlayerInventoryUsed() + " / " + Server.getPlayerInventoryLimit(), menu.vaultUI.capacityLabel.text);
 
-            entry.Select();
+            entry.gameObject.SendMessage("OnClick");
             Production.Press("ContextButton_Vault_Trash");
             TrashItemPopup trash = UIManager.Instance.TopMenu().GetComponent<TrashItemPopup>();
             Assert.Equal(1, trash.quantitySelector.Count());
-            trash.TrashSelectedItem();
+            // The one owned can be taken off and put back, not exceeded.
+            Social.Click(trash, "Minus");
+            Assert.Equal(0, trash.quantitySelector.Count());
+            Social.Click(trash, "Plus");
+            Social.Click(trash, "Plus");
+            Assert.Equal(1, trash.quantitySelector.Count());
+            Social.Click(trash, "Confirm");
             GameStart.Frames(2);
 
             Assert.Equal(0, Count(FlowerBed));

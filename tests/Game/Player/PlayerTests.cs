@@ -48,9 +48,9 @@ namespace GameTests
 
             // The HUD's coin and diamond taps open the currency store, which offers no purchase
             // rows offline (they are listed only with the server enabled).
-            UIManager.Instance.hud.ShowCoinIAP();
+            Social.Click(UIManager.Instance.hud, "CoinPurchaseButton");
             Assert.Equal(0, UIManager.Instance.TopMenu().GetComponent<IAPMenuScript>().grid.transform.childCount);
-            UIManager.Instance.hud.ShowDiamondIAP();
+            Social.Click(UIManager.Instance.hud, "DiamondPurchaseButton");
             GameStart.Frames(3);
             IAPMenuScript menu = UIManager.Instance.TopMenu().GetComponent<IAPMenuScript>();
             Assert.Equal("menu_currency", UIManager.Instance.TopMenu().name.Replace("(Clone)", ""));
@@ -146,7 +146,7 @@ namespace GameTests
             GameStart.Frames(5);
 
             Assert.Equal(shown ?? before, Server.getDisplayName());
-            Assert.Equal(name.StartsWith("darn") ? "ERROR_BAD_WORD" : null, TopNotification());
+            Assert.Equal(name.StartsWith("darn") ? SOLVEDEXLocalization.Instance.getString("ERROR_BAD_WORD") : null, TopNotification());
         }
 
         /// <summary>
@@ -438,15 +438,15 @@ namespace GameTests
             Assert.True(Engine.RunUntil(() => MainGameHost.IslandLoaded, 600), "the island's entities did not load");
             Grid grid = Object.FindObjectOfType<Grid>();
             ContextBarScript bar = UIManager.Instance.hud.contextbar_;
-            bar.luaReplacement.ShowStore();
+            Production.Press("ContextButton_Shop");
             GameStart.Frames(3);
             BladeMenuScript store = UIManager.Instance.TopMenu().GetComponent<BladeMenuScript>();
-            store.CategoryTab_CategorySelected(Game.Shared.EntityType.STRUCTURE);
+            store.structureTab.gameObject.SendMessage("OnClick");
             GameStart.Frames(3);
             store.table.GetComponentsInChildren<BladeEntryGameEntity>().Single(e => e.EntityStatic.getDatabaseID() == 311).objectSprite.SendMessage("OnClick");
-            store.bladeInfoScreen.BuyItem();
+            store.bladeInfoScreen.buyButton.SendMessage("OnClick");
             GameStart.Frames(3);
-            bar.luaReplacement.ConfirmMove(bar);
+            Production.Press("ContextButton_Confirm");
             Assert.True(Engine.RunUntil(() => grid.IslandEntityMap.Values.OfType<UIBullitinBoard>().Any(), 100), "no board on the island");
             GameStart.Frames(5);
             Assert.True(Server.getBulletinNews().isDataLoaded());
