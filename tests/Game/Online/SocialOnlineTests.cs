@@ -86,7 +86,7 @@ namespace GameTests
         /// Job 13: the second player adds the first by friend code, sees them in the list, visits
         /// their island and rates it, goes home, marks them favourite and removes them. Twenty
         /// more players' islands it liked before (an admin's preset of its votes) take the top
-        /// islands to a second page.
+        /// islands to a second page; the friend's top island is visited from its entry.
         /// </summary>
         [Fact]
         public void Friends_AddByCode_VisitAndRate_ThenFavouriteAndRemove()
