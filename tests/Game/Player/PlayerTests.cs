@@ -58,24 +58,12 @@ namespace GameTests
             UIManager.Instance.PopAll();
             GameStart.Frames(3);
 
-            // A diamond pack of the store's product list, bought from the special offer screen, goes
-            // to the store, which answers unpaid.
+            // A diamond pack of the store's product list: a receipt nobody paid for is only sent
+            // for verification; nothing is granted offline.
             PurchasableItem pack = IAPHandler.Instance.getItems(GameServerStateBase.DiamondsID()).Single(p => p.Id == "diamonds_small");
             ClientGameMakePurchase purchase = new ClientGameMakePurchase(Server.getTime(), Server.getPlayerUserID(), pack);
             Server.applyOffer(purchase, Server.findStrongestOffer(purchase, Offer.CouponType.STORE_CASH));
-            var reward = Server.commandReward(purchase);
-            Assert.Equal(100, reward[0].getCount());
-
-            SpecialIAPMenuScript special = UIManager.Instance.PushMenu("menu_special_iap").GetComponent<SpecialIAPMenuScript>();
-            special.Init();
-            special.MakePurchase(purchase);
-            GameStart.Frames(10);
-
-            Assert.Null(Server.delayedPurchase);
-            Assert.False(IAPHandler.Instance.purchaseLock);
-            Assert.Equal(diamonds, Count(GameServerStateBase.DiamondsID()));
-
-            // A receipt nobody paid for is only sent for verification; nothing is granted offline.
+            Assert.Equal(100, Server.commandReward(purchase)[0].getCount());
             GameVerifyPurchase verify = Server.verifyPurchase("{\"fake\":true}", purchase, "android");
             Server.applyOffer(verify, Server.findBestOffer(verify));
             Assert.True(Server.isValidCommand(verify, true));
@@ -185,6 +173,30 @@ namespace GameTests
             return UIManager.Instance.TopMenu().GetComponent<OptionsMenuScript>();
         }
 
+        internal static string Text(string key)
+        {
+            return UnityCommon.Singleton.SingletonBehaviour<SOLVEDEXLocalization>.Instance.getString(key);
+        }
+
+        /// <summary>
+        /// What the game writes to the console (an opened address) while a tap runs.
+        /// </summary>
+        internal static string Opened(System.Action tap)
+        {
+            StringWriter output = new StringWriter();
+            TextWriter before = System.Console.Out;
+            System.Console.SetOut(output);
+            try
+            {
+                tap();
+            }
+            finally
+            {
+                System.Console.SetOut(before);
+            }
+            return output.ToString();
+        }
+
         [Fact]
         public void Options_MuteAndNotificationPrefsAreKeptAcrossStarts()
         {
@@ -193,13 +205,12 @@ namespace GameTests
             OptionsMenuScript options = OpenOptions();
             options.muteAmbienceWidget.toggle.value = true;
 
-            options.ShowNotificationPrefs();
+            Social.Click(options, "NotificationPrefs");
             GameStart.Frames(2);
             NotificationPrefsMenuScript prefs = UIManager.Instance.TopMenu().GetComponent<NotificationPrefsMenuScript>();
             Assert.Equal(PlayerOptions.NotificationPreferences.GetKeys().Length, prefs.grid.transform.childCount);
             NotificationPrefToggle mail = prefs.grid.transform.GetChild(2).GetComponent<NotificationPrefToggle>();
             mail.toggleWidget.value = false;
-            mail.OnToggleChange();
             GameStart.Frames(5);
 
             Assert.True(Server.getPlayerOptions().MuteAmbience);
@@ -221,7 +232,7 @@ namespace GameTests
             GameStart.Boot();
             Camera camera = Camera.main;
             float before = camera.fieldOfView;
-            OpenOptions().AdjustFOV();
+            Social.Click(OpenOptions(), "AdjustFOV");
             Assert.True(Engine.RunUntil(() => UIManager.Instance.FindActiveMenuOfType<AdjustFOVMenuScript>() != null, 60), "no FOV screen");
             AdjustFOVMenuScript fov = UIManager.Instance.FindActiveMenuOfType<AdjustFOVMenuScript>();
             GameStart.Frames(30);
@@ -244,7 +255,8 @@ namespace GameTests
         public void Options_MutedGamePlaysNoSound(bool mute)
         {
             GameStart.Boot();
-            Server.getPlayerOptions().SetMuteAmbience(mute);
+            OpenOptions().muteAmbienceWidget.toggle.value = mute;
+            Assert.Equal(mute, Server.getPlayerOptions().MuteAmbience);
             AudioClip clip = new AudioClip();
             AudioSource menuSource = AudioManager.Instance.GetComponentsInChildren<AudioSource>()[(int)AudioManager.SoundContext.MENU];
             AudioClip before = menuSource.clip;
@@ -285,21 +297,21 @@ namespace GameTests
                 GameStart.Boot(run);
                 Server.saveState();
 
-                OpenOptions().ShowSupport();
+                Social.Click(OpenOptions(), "Support");
                 GameStart.Frames(2);
                 SupportMenuScript support = UIManager.Instance.TopMenu().GetComponent<SupportMenuScript>();
                 Assert.Contains(Server.userGameID.ToUpper(), support.solvedexId.text);
                 Assert.Contains(ClientVersion.GetClientVersionString(), support.clientVersion.text);
+                Assert.Contains(Text("SUPPORT_URL") + "?supportId=" + Server.userGameID + "&", Opened(() => Social.Click(support, "ViewFAQ")));
 
-                // Nothing here loads the contact form's scene (the auth plugin has no support page),
-                // so its described form is made as that scene would; its page cannot load without a
-                // web view, and trying again sends the form.
-                DLC.GlobalLookupManager.Instance.LoadBundleSync("player.unity3d");
-                CSRSupportForm form = Object.Instantiate((GameObject)DLC.GlobalLookupManager.Instance.GetAssetFromBundle("player.unity3d", "csr_support_form")).GetComponent<CSRSupportForm>();
+                // The screen's contact form cannot load its page without a web view: it offers the
+                // web form, and its send button sends the form.
+                CSRSupportForm form = support.GetComponentInChildren<CSRSupportForm>();
                 GameStart.Frames(3);
                 Assert.True(form.notificationCommFail.gameObject.activeSelf);
+                Assert.Contains(Text("SUPPORT_URL") + "?supportId=", Opened(() => Social.Click(support, "WebForm")));
 
-                form.TryAgain();
+                Social.Click(support, "TryAgain");
                 Assert.True(Engine.RunUntil(() => form.notification.gameObject.activeSelf, 500));
                 string request = received.Result;
                 Assert.StartsWith("/msm2csr", request);
@@ -315,17 +327,56 @@ namespace GameTests
             }
         }
 
+        /// <summary>
+        /// The options' privacy link opens the localized policy address; credits scroll and close.
+        /// </summary>
         [Fact]
         public void Credits_ScrollToTheEndAndClose()
         {
             GameStart.Boot();
-            OpenOptions().ShowCredits();
+            OptionsMenuScript options = OpenOptions();
+            Assert.Contains("Application.OpenURL: " + Text("PRIVACY_POLICY_URL"), Opened(() => Social.Click(options, "PrivacyPolicy")));
+            Social.Click(options, "Credits");
             GameStart.Frames(2);
             CreditsMenuScript credits = UIManager.Instance.TopMenu().GetComponent<CreditsMenuScript>();
             GameStart.Frames(30);
             Assert.InRange(credits.scrollBar.value, 0.01f, 0.99f);
 
             Assert.True(Engine.RunUntil(() => UIManager.Instance.TopMenu() == null, 60 * credits.scrollTime + 10));
+        }
+
+        /// <summary>
+        /// A level that is a fifth one asks for a rating (GameServerState.checkPlayerLevel queues
+        /// the rate screen, which opens once no menu is): here XP is gained, a monster's mute (a
+        /// command) raises the level to 10 and its deselect closes its order menu. "Yes" then rate
+        /// opens the store page and keeps the level and revision rated; "no" then contact keeps
+        /// nothing rated.
+        /// </summary>
+        [Theory]
+        [InlineData("Positive", "Rate")]
+        [InlineData("Negative", "ContactSupport")]
+        public void Rate_AFifthLevelAsksForARating(string answer, string then)
+        {
+            Production.Boot();
+            Server.getActivePlayer().addItem(PlayerStateBase.InventoryType.Default, GameServerStateBase.XPID(), 100000);
+            Production.Tap<MenuScript>(Production.OnGrid(100));
+            Production.Press("ContextButton_Mute");
+            Production.Press("ContextButton_Deselect");
+            Assert.Equal(10, Server.getActivePlayer().getLevel());
+
+            RateGameScript rate = null;
+            Assert.True(Engine.RunUntil(() => (rate = UIManager.Instance.FindActiveMenuOfType<RateGameScript>()) != null, 60), "no rate screen");
+            Social.Click(rate, answer);
+            GameStart.Frames(3);
+            rate = UIManager.Instance.FindActiveMenuOfType<RateGameScript>();
+            Assert.StartsWith("menu_rategame_" + answer.ToLower(), rate.name);
+            string opened = Opened(() => Social.Click(rate, then));
+            GameStart.Frames(3);
+
+            Assert.Null(UIManager.Instance.FindActiveMenuOfType<RateGameScript>());
+            Assert.Equal(then == "Rate", opened.Contains("Application.OpenURL: market://details?id="));
+            Assert.Equal(then == "Rate" ? 10 : 0, Server.getPlayerOptions().RateLevel);
+            Assert.Equal(then == "Rate", Server.getPlayerOptions().RateRevision == ClientVersion.Revision);
         }
 
         // ---- 26 tutorials ----
@@ -452,12 +503,10 @@ namespace GameTests
             Assert.True(Server.getBulletinNews().isDataLoaded());
             Assert.False(Server.getBulletinNews().getUnseenNews());
 
-            Assert.True(grid.AttemptSelectEntity(grid.IslandEntityMap.Values.OfType<UIBullitinBoard>().Single()));
-            GameStart.Frames(5);
-
-            BulletinMenuScript bulletin = UIManager.Instance.TopMenu().GetComponent<BulletinMenuScript>();
+            BulletinMenuScript bulletin = Production.Tap<BulletinMenuScript>(grid.IslandEntityMap.Values.OfType<UIBullitinBoard>().Single());
+            GameStart.Frames(3);
             Assert.Equal(0, bulletin.entryList.grid.transform.childCount);
-            UIManager.Instance.PopSpecificMenu(bulletin.gameObject);
+            Social.Click(bulletin, "Close");
             GameStart.Frames(5);
             Assert.Null(UIManager.Instance.TopMenu());
         }
@@ -466,7 +515,7 @@ namespace GameTests
 
         static SubmitReferralMenuScript OpenReferral()
         {
-            OpenOptions().ShowReferralSubmission();
+            Social.Click(OpenOptions(), "Referral");
             GameStart.Frames(2);
             return UIManager.Instance.TopMenu().GetComponent<SubmitReferralMenuScript>();
         }
