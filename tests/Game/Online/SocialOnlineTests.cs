@@ -46,7 +46,8 @@ namespace GameTests
 
         /// <summary>
         /// Loads the player's stored state with a change, as an admin's preset that the
-        /// load-preset popup loads.
+        /// load-preset popup loads: the options' cheat root, its preset button (the popup opens
+        /// once the options close), the name typed and the popup's load.
         /// </summary>
         internal static void LoadPreset(OnlineTests.StandIn server, System.Action<PlayerState> change)
         {
@@ -54,9 +55,14 @@ namespace GameTests
             change(preset);
             Directory.CreateDirectory(Path.Combine(server.accounts, "presets"));
             File.WriteAllText(Path.Combine(server.accounts, "presets", "test.json"), preset.toJson().toString());
-            LoadPresetPopup load = UIManager.Instance.PushMenu("menu_load_preset").GetComponent<LoadPresetPopup>();
-            load.presetNameInput.label.text = "test";
-            load.LoadPreset();
+            Production.Press("ContextButton_Options");
+            OptionsMenuScript options = Social.Top<OptionsMenuScript>();
+            Social.Click(options, "ShowCheats");
+            Social.Click(options, "LoadPreset");
+            LoadPresetPopup load = null;
+            Assert.True(Engine.RunUntil(() => (load = UIManager.Instance.FindActiveMenuOfType<LoadPresetPopup>()) != null, 60), "no preset popup");
+            load.presetNameInput.value = "test";
+            Social.Click(load, "Load");
         }
 
         /// <summary>
