@@ -169,12 +169,21 @@ namespace GameServerStandIn
         /// server holds (the session and sequence it last had accepted), or the one before the
         /// queue the client says it sent last: the client then sends that queue again in the new
         /// session (as sequence 0, which repeats its answer) and its saved queue after it.
+        /// A login that names another session than the account's current one comes from another
+        /// device (a new install names none of the account's): it is refused with error 16 unless
+        /// it takes over (kick -1), which opens a new session.
         /// </summary>
         void Login(Account account, AuthRequest request, NameValueCollection form, JsonArrayBuilder answer)
         {
             if (account == null)
             {
                 answer.add(new ResponseRequireAuth { message = "not signed in" }.toJson());
+                return;
+            }
+            if (account.state != null && request.previousSession != account.session && request.kick != -1)
+            {
+                answer.add(new ResponseError { errorId = 16, message = "The account is signed in on another device" }.toJson());
+                Console.WriteLine("login " + account.userId + " refused: session " + account.session + " is active elsewhere");
                 return;
             }
             bool sync = account.state == null || request.previousSession != account.session

@@ -30,9 +30,10 @@ namespace GameTests
         /// emptied run folder when null, as a first start; returns the folder. A player who has not
         /// finished the intro tutorial plays it through first, as a new player does (offline, a new
         /// start begins from a copy of the first player who did), and one who starts on the star
-        /// chart goes home; unless atStart asks to stay where the start shows.
+        /// chart goes home; unless atStart asks to stay where the start shows. A start that waits
+        /// on the player (atStart) runs only until waitsOn holds.
         /// </summary>
-        public static string Boot(string runFolder = null, bool atStart = false)
+        public static string Boot(string runFolder = null, bool atStart = false, Func<bool> waitsOn = null)
         {
             bool restart = started;
             Quit();
@@ -51,7 +52,11 @@ namespace GameTests
             // A new start of the program also reads the per-user setting that makes the game play
             // online, in GameServerState's static initializer.
             Game.GameServerState.disableServer = !ServerSettings.serverEnabled;
-            Assert.True(MainGameHost.Boot(MaxFrames, null), "the game did not finish loading");
+            if (waitsOn != null)
+            {
+                Engine.LoadScene(MainGameHost.SceneName);
+            }
+            Assert.True(waitsOn != null ? Engine.RunUntil(waitsOn, MaxFrames) : MainGameHost.Boot(MaxFrames, null), "the game did not finish loading");
             if (restart)
             {
                 // A new start of the program runs InputManager's static constructor again, which

@@ -15,7 +15,8 @@ namespace GameTests
 {
     /// <summary>
     /// The player's own online jobs against the game server stand-in: daily goals (11), the star
-    /// chart's board (18), purchases (22), referral codes (29), admin presets (32) and logout (34).
+    /// chart's board (18), purchases (22), referral codes (29), admin presets (32), logout and
+    /// the already-logged-in popup (34).
     /// </summary>
     [Collection("Engine")]
     public class PlayerOnlineTests
@@ -323,6 +324,39 @@ namespace GameTests
                 GameStartLoadScreen.onGameStartLoadComplete -= onLoaded;
                 Assert.Equal(userGameId, SOLVEDEXAuth.Instance.UserGameId);
                 Assert.Equal(userId, Player.getUserId());
+            }
+        }
+
+        /// <summary>
+        /// A new install of the same account (its sign-in as the device's keychain holds it) starts
+        /// while the first device holds the session: the server refuses it (16) and the popup asks;
+        /// Retry asks again, Kick takes the session over and the account's player loads.
+        /// </summary>
+        [Fact]
+        public void AlreadyLoggedIn_AnotherDeviceIsAsked_AndKickTakesTheSessionOver()
+        {
+            using (StandIn server = new StandIn())
+            {
+                OnlineTests.BootOnline(server);
+                string userId = Player.getUserId();
+                string keychain = Path.Combine(Application.persistentDataPath, "AuthClient", "account.json");
+                string signIn = File.ReadAllText(keychain);
+                int session = new Accounts(server.accounts).Find(SOLVEDEXAuth.Instance.Token).session;
+
+                string run = GameStart.Boot(atStart: true);
+                File.WriteAllText(keychain, signIn);
+                MainGameHost.PlayOnline(server.Port);
+                AlreadyLoggedInPopupScript popup = null;
+                Func<bool> asked = () => (popup = UnityEngine.Object.FindObjectOfType<AlreadyLoggedInPopupScript>()) != null;
+                GameStart.Boot(run, true, asked);
+                AlreadyLoggedInPopupScript first = popup;
+                Social.Click(first, "RetryLogin");
+                Assert.True(RunUntil(() => first == null && asked()), "Retry was not asked again");
+
+                Social.Click(popup, "KickAccount");
+                Assert.True(RunUntil(() => MainGameHost.LoadComplete), "the takeover did not load");
+                Assert.Equal(userId, Player.getUserId());
+                Assert.NotEqual(session, new Accounts(server.accounts).Find(SOLVEDEXAuth.Instance.Token).session);
             }
         }
     }
