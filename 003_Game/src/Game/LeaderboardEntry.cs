@@ -40,6 +40,7 @@ namespace Game
 		public void Init (LeaderboardMenuScript menu) {
 	        playerPortrait.SetImage(GameServerState.Instance.getDisplayImage());
 			nameLabel.text = GetPlayerName (GameServerState.Instance.getDisplayName());
+			userId = GameServerState.Instance.getPlayerUserID ();
 			this.menu = menu;
 		}
 
@@ -92,8 +93,7 @@ namespace Game
 	  }
 
 		public void OpenEntry() {
-			// Tapping your own row does nothing; this needs userId set, which only the player
-			// overload of Init does, so other rows throw here.
+			// Tapping your own row does nothing.
 			if (!userId.Equals (GameServerState.Instance.getPlayerUserID ())) {
 				menu.OpenEntry (this);
 			}
