@@ -189,8 +189,9 @@ namespace GameTests
         // ---- 22 purchases ----
 
         /// <summary>
-        /// Online the diamond store lists the catalogue's packs; a tap on one goes to the store,
-        /// which answers unpaid, and nothing is granted. A receipt sent for verification anyway
+        /// Online the HUD's sale sticker opens the special offers with the catalogue's bundle pack,
+        /// and the diamond store lists the catalogue's packs; a tap on Buy or a pack goes to the
+        /// store, which answers unpaid, and nothing is granted. A receipt sent for verification anyway
         /// is not one a store took: the server verifies none and the store shows the failure.
         /// </summary>
         [Fact]
@@ -200,12 +201,24 @@ namespace GameTests
             {
                 OnlineTests.BootOnline(server);
                 long diamonds = Diamonds(Player);
+
+                // The HUD's sale sticker shows the catalogue's bundle pack; a tap opens the special
+                // offers, which list it, and its Buy goes to the store, which answers unpaid.
+                HUDSaleSticker sticker = UIManager.Instance.hud.saleSticker;
+                Assert.True(RunUntil(() => sticker.GetComponent<BoxCollider>().enabled), "no sale sticker");
+                sticker.SendMessage("OnClick");
+                SpecialIAPMenuScript offers = UIManager.Instance.TopMenu().GetComponent<SpecialIAPMenuScript>();
+                Social.Click(offers.grid.GetComponentsInChildren<SpecialIAPWidget>().Single(), "Buy");
+                Assert.Equal("bundlepack_small", Server.delayedPurchase.purchaseId);
+                Assert.True(RunUntil(() => Server.delayedPurchase == null && !IAPHandler.Instance.purchaseLock), "the purchase did not end");
+                Assert.Equal(diamonds, Diamonds(Player));
+
                 Social.Click(UIManager.Instance.hud, "DiamondPurchaseButton");
                 IAPMenuScript menu = UIManager.Instance.TopMenu().GetComponent<IAPMenuScript>();
 
                 // Online the store lists the catalogue's diamond packs; the small pack's row is tapped.
                 IAPPurchaseEntry[] rows = menu.grid.GetComponentsInChildren<IAPPurchaseEntry>();
-                Assert.Equal(IAPHandler.Instance.getItems(GameServerStateBase.DiamondsID()).Select(p => p.Id), rows.Select(r => r.ItemData.Id));
+                Assert.Equal(new[] { "diamonds_small", "diamonds_large" }, rows.Select(r => r.ItemData.Id));
                 rows.Single(r => r.ItemData.Id == "diamonds_small").SendMessage("OnClick");
                 // The store answers unpaid: the purchase ends and nothing is granted.
                 Assert.True(RunUntil(() => Server.delayedPurchase == null && !IAPHandler.Instance.purchaseLock && !menu.blocker.gameObject.activeSelf), "the purchase did not end");
