@@ -1,3 +1,5 @@
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Game;
@@ -44,7 +46,8 @@ namespace GameTests
 
         /// <summary>
         /// Loads the player's stored state with a change, as an admin's preset that the
-        /// load-preset popup loads.
+        /// load-preset popup loads: the options' cheat root, its preset button (the popup opens
+        /// once the options close), the name typed and the popup's load.
         /// </summary>
         internal static void LoadPreset(OnlineTests.StandIn server, System.Action<PlayerState> change)
         {
@@ -52,9 +55,14 @@ namespace GameTests
             change(preset);
             Directory.CreateDirectory(Path.Combine(server.accounts, "presets"));
             File.WriteAllText(Path.Combine(server.accounts, "presets", "test.json"), preset.toJson().toString());
-            LoadPresetPopup load = UIManager.Instance.PushMenu("menu_load_preset").GetComponent<LoadPresetPopup>();
-            load.presetNameInput.label.text = "test";
-            load.LoadPreset();
+            Production.Press("ContextButton_Options");
+            OptionsMenuScript options = Social.Top<OptionsMenuScript>();
+            Social.Click(options, "ShowCheats");
+            Social.Click(options, "LoadPreset");
+            LoadPresetPopup load = null;
+            Assert.True(Engine.RunUntil(() => (load = UIManager.Instance.FindActiveMenuOfType<LoadPresetPopup>()) != null, 60), "no preset popup");
+            load.presetNameInput.value = "test";
+            Social.Click(load, "Load");
         }
 
         /// <summary>
@@ -82,7 +90,9 @@ namespace GameTests
 
         /// <summary>
         /// Job 13: the second player adds the first by friend code, sees them in the list, visits
-        /// their island and rates it, goes home, marks them favourite and removes them.
+        /// their island and rates it, goes home, marks them favourite and removes them. Twenty
+        /// more players' islands it liked before (an admin's preset of its votes) take the top
+        /// islands to a second page; the friend's top island is visited from its entry.
         /// </summary>
         [Fact]
         public void Friends_AddByCode_VisitAndRate_ThenFavouriteAndRemove()
@@ -92,7 +102,19 @@ namespace GameTests
                 NewPlayer(server);
                 string friendId = Player.getUserId();
                 string code = Player.getFriendCode();
+                // Twenty more players the server holds: copies of the friend's account under other ids.
+                string friendAccount = File.ReadAllText(Directory.GetFiles(server.accounts, "*.json").Single());
+                List<string> others = Enumerable.Range(0, 20).Select(i => "other" + i).ToList();
+                foreach (string other in others)
+                {
+                    JsonObject account = JsonReader.createReader(friendAccount).readObject();
+                    Hashtable info = account.getJsonObject("state").getJsonObject(PlayerStateBase.PLAYER_INFO_KEY).obj;
+                    info[PlayerInfoBase.USER_ID_KEY] = info["friend_code"] = other;
+                    File.WriteAllText(Path.Combine(server.accounts, other + ".json"), account.toString());
+                }
                 NewPlayer(server);
+                LoadPreset(server, preset => others.ForEach(other => preset.getVoterBox().addVote(other, GameServerStateBase.coreIsland().getDatabaseID())));
+                Assert.True(OnlineTests.RunUntil(() => !Player.getVoterBox().canVote(others[0], GameServerStateBase.coreIsland().getDatabaseID()), 5), "the preset did not load");
 
                 TypeFriendCode(code.ToLowerInvariant()).addButton.SendMessage("OnClick");
                 Assert.True(OnlineTests.RunUntil(() => Social.Top<FriendsMenuScript>() != null, 5), "the friend code was not taken");
@@ -103,38 +125,69 @@ namespace GameTests
 
                 entry.SendMessage("OnClick");
                 Production.Press("ContextButton_VisitIsland");
-                Assert.True(OnlineTests.RunUntil(() => UIManager.Instance.FindActiveMenuOfType<VisitingIslandMenuScript>() != null
-                    && !UIManager.Instance.hud.contextbar_.IsDisabled(), 10), "the visit did not arrive");
-                Assert.Equal(friendId, GameServerState.Instance.getUIPlayer().getUserId());
-                Assert.Null(UIManager.Instance.FindActiveMenuOfType<LoadingIslandMenu>());
+                Visiting(friendId);
 
-                // The visiting context bar's rating button; then home by its home button.
-                UIManager.Instance.hud.contextbar_.GetComponentsInChildren<RateIslandAttachment>(true).Single().Like();
-                Production.Press("button_go_home");
-                Assert.True(OnlineTests.RunUntil(() => !GameServerState.Instance.isVisiting()
-                    && UIManager.Instance.FindActiveMenuOfType<VisitingIslandMenuScript>() == null, 10), "the way home did not load");
+                // The visiting context bar's rating button and its like; then home by its home button.
+                Production.Press("button_rate_island");
+                Social.Click(UIManager.Instance.hud.contextbar_.GetComponentsInChildren<RateIslandAttachment>(true).Single(), "Like");
+                GoHome();
 
-                // The top islands (job 14) tally the vote for the friend's home island.
+                // The top islands (job 14) tally the vote for the friend's home island, twenty a page.
                 Production.Press("ContextButton_Friends");
                 Production.Press("ContextButton_TopIslands");
                 TopIslandsMenuScript top = Social.Top<TopIslandsMenuScript>();
-                Assert.True(OnlineTests.RunUntil(() => top.grid.transform.childCount > 0, 5), "the top islands did not arrive");
-                TopIslandEntry island = top.grid.GetComponentsInChildren<TopIslandEntry>().Single();
-                Assert.Equal(new object[] { friendId, 1, GameServerStateBase.coreIsland().getDatabaseID() }, new object[] { island.Entry.userId, island.Entry.score, island.IslandId });
+                System.Func<int, object[][]> page = count =>
+                {
+                    Assert.True(OnlineTests.RunUntil(() => top.grid.transform.childCount == count && !top.loadingSpinner.activeSelf, 5), "the top islands' page did not show");
+                    return top.grid.GetComponentsInChildren<TopIslandEntry>().Select(e => new object[] { e.Entry.userId, e.Entry.score, e.IslandId }).ToArray();
+                };
+                object[][] islands = page(20);
+                Social.Click(top, "Forward");
+                islands = islands.Concat(page(1)).ToArray();
+                Social.Click(top, "Back");
+                Assert.Equal(islands.Take(20), page(20));
+                Assert.Equal(new[] { friendId }.Concat(others).OrderBy(u => u), islands.Select(i => (string)i[0]).OrderBy(u => u));
+                Assert.Equal(new object[] { friendId, 1, GameServerStateBase.coreIsland().getDatabaseID() }, islands.Single(i => (string)i[0] == friendId));
+                Social.Click(top.grid.GetComponentsInChildren<TopIslandEntry>().Single(e => e.Entry.userId == friendId), "Visit");
+                Visiting(friendId);
+                GoHome();
 
-                // Favourite, then removed: each reopened list is the server's.
-                entry = OpenFriends().grid.GetComponentsInChildren<FriendEntry>().Single();
+                // Favourite, then removed: each list reopened after the close button is the server's.
+                list = OpenFriends();
+                entry = list.grid.GetComponentsInChildren<FriendEntry>().Single();
                 entry.SendMessage("OnClick");
                 Production.Press("ContextButton_Favourite");
-                UIManager.Instance.PopMenu();
-                entry = OpenFriends().grid.GetComponentsInChildren<FriendEntry>().Single();
+                Social.Click(list, "Close");
+                list = OpenFriends();
+                entry = list.grid.GetComponentsInChildren<FriendEntry>().Single();
                 Assert.True(entry.Favourite);
                 entry.SendMessage("OnClick");
                 Production.Press("ContextButton_RemoveFriend");
                 Social.Click(Social.Top<ConfirmationScript>(), "Confirm");
-                UIManager.Instance.PopMenu();
+                Social.Click(list, "Close");
                 Assert.Empty(OpenFriends().grid.GetComponentsInChildren<FriendEntry>());
             }
+        }
+
+        /// <summary>
+        /// The user's island once the visit has arrived.
+        /// </summary>
+        internal static void Visiting(string user)
+        {
+            Assert.True(OnlineTests.RunUntil(() => UIManager.Instance.FindActiveMenuOfType<VisitingIslandMenuScript>() != null
+                && !UIManager.Instance.hud.contextbar_.IsDisabled(), 10), "the visit did not arrive");
+            Assert.Equal(user, GameServerState.Instance.getUIPlayer().getUserId());
+            Assert.Null(UIManager.Instance.FindActiveMenuOfType<LoadingIslandMenu>());
+        }
+
+        /// <summary>
+        /// The visiting context bar's home button, once the home island is shown again.
+        /// </summary>
+        static void GoHome()
+        {
+            Production.Press("button_go_home");
+            Assert.True(OnlineTests.RunUntil(() => !GameServerState.Instance.isVisiting()
+                && UIManager.Instance.FindActiveMenuOfType<VisitingIslandMenuScript>() == null, 10), "the way home did not load");
         }
 
         /// <summary>
@@ -161,8 +214,9 @@ namespace GameTests
 
         /// <summary>
         /// Job 12: mail the player's stored mailbox holds (here an admin's gift, as a preset the
-        /// load-preset popup loads) is listed by the mailbox; once its Planks are collected,
-        /// deleting it takes it out of the stored mailbox, and the mailbox opened again is empty.
+        /// load-preset popup loads) is listed by the mailbox; its trash button is enabled once its
+        /// Planks are collected, deleting it takes it out of the stored mailbox (the refresh button
+        /// shows the server's answer), and the mailbox opened again is empty.
         /// </summary>
         [Fact]
         public void Mailbox_ListsTheStoredMail_AndDeleteTakesItAway()
@@ -182,15 +236,21 @@ namespace GameTests
                 Social.Tap(grid, Social.Mailbox);
                 MailboxMenuScript mailbox = Social.Top<MailboxMenuScript>();
                 Assert.True(OnlineTests.RunUntil(() => mailbox.mailList.grid.transform.childCount > 0, 5), "the mailbox did not arrive");
+                Social.Click(mailbox, "Refresh");
                 mailbox.mailList.grid.GetComponentsInChildren<MailEntryScript>(true).Single().attachmentButton.SendMessage("OnClick");
                 GameStart.Frames(2);
-                Social.Child<MailBoxAttachmentEntry>(mailbox.mailContents.attachmentGrid).SendMessage("OnClick");
+                MailContentsScript contents = mailbox.mailContents;
+                Social.Click(contents, "MessageTab");
+                Assert.True(contents.messageWidget.activeSelf);
+                Social.Click(contents, "AttachmentsTab");
+                Assert.False(contents.trashButton.isEnabled);
+                Social.Child<MailBoxAttachmentEntry>(contents.attachmentGrid).SendMessage("OnClick");
                 Assert.Equal(3, Social.Count(Social.Plank));
-                mailbox.mailContents.ShowDeleteConfirmation();
+                Social.Click(contents, "Trash");
                 Social.Click(Social.Top<ConfirmationScript>(), "Confirm");
-                GameStart.Frames(2);
+                Assert.True(OnlineTests.RunUntil(() => mailbox.mailList.mailboxEmpty.gameObject.activeSelf, 5), "the server's mailbox did not come");
                 Assert.Equal(0, mailbox.mailList.grid.transform.childCount);
-                UIManager.Instance.PopMenu();
+                mailbox.GetComponentInChildren<UIFader>().SendMessage("OnClick");
 
                 Social.Tap(grid, Social.Mailbox);
                 mailbox = Social.Top<MailboxMenuScript>();
@@ -202,8 +262,9 @@ namespace GameTests
 
         /// <summary>
         /// Job 14: the airship dock's leaderboards button shows the boards the server ranks from
-        /// the stored players (here two, neither with tickets yet), with the player's own rank.
-        /// The player reaches the dock's level by an admin's preset, then buys the dock.
+        /// the stored players (here two, neither with tickets yet), with the player's own rank,
+        /// all-time and monthly; the other's entry visits their island. The player reaches the
+        /// dock's level by an admin's preset, then buys the dock.
         /// </summary>
         [Fact]
         public void Leaderboards_RankTheStoredPlayers()
@@ -230,6 +291,17 @@ namespace GameTests
                 Assert.Equal(new[] { other, Player.getUserId() }.OrderBy(u => u), shippers);
                 Assert.Equal(2, boards.mostHelpfulGrid.transform.childCount);
                 Assert.Equal((System.Array.IndexOf(shippers, Player.getUserId()) + 1).ToString(), boards.shipperPlayerParent.GetComponentInChildren<LeaderboardEntry>().rankLabel.text);
+
+                foreach (string view in new[] { "AllTime", "Monthly" })
+                {
+                    Social.Click(boards, view);
+                    Assert.False(boards.GetComponentsInChildren<UIButton>().Single(b => b.name == view).isEnabled);
+                    Assert.True(OnlineTests.RunUntil(() => !boards.rightSpinner.activeSelf, 5), "the " + view + " boards did not show");
+                    Assert.Equal(shippers, boards.topShipperGrid.GetComponentsInChildren<LeaderboardEntry>(true).Select(e => e.UserId));
+                }
+                boards.topShipperGrid.GetComponentsInChildren<LeaderboardEntry>(true).Single(e => e.UserId == other).SendMessage("OnClick");
+                Social.Click(boards, "Visit");
+                Visiting(other);
             }
         }
     }
