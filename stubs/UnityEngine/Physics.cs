@@ -145,7 +145,8 @@ namespace UnityEngine
                 tmin = Math.Max(tmin, Math.Min(t1, t2));
                 tmax = Math.Min(tmax, Math.Max(t1, t2));
             }
-            if (tmax < Math.Max(tmin, 0f))
+            // A box whose bounds are not numbers (a NaN scale) is not hit.
+            if (!(tmax >= Math.Max(tmin, 0f)))
                 return false;
             float t = tmin >= 0f ? tmin : tmax;
             Vector3 point = transform.TransformPoint(o + d * t);

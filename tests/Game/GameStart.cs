@@ -84,6 +84,9 @@ namespace GameTests
                     Production.Press("ContextButton_Zodiac_GoHome");
                     Assert.True(Engine.RunUntil(() => grid() != null && grid().GridEntitiesLoaded, 600), "the star chart does not go home");
                 }
+                // The island's tutorial launcher holds input off until it finds no tutorial to play
+                // and enables the context bar.
+                Assert.True(Engine.RunUntil(() => !UIManager.Instance.hud.contextbar_.Disabled, 600), "the island takes no finger");
             }
             return runFolder;
         }

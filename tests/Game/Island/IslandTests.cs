@@ -482,28 +482,20 @@ namespace GameTests
             UIGameEntity monster = OnGrid(grid, Mossback);
             WorldEntity monsterItem = monster.InstanceItem;
 
-            Assert.True(grid.AttemptSelectEntity(hotel));
-            GameStart.Frames(2);
-            HotelMenuScript menu = UIManager.Instance.TopMenu().GetComponent<HotelMenuScript>();
+            HotelMenuScript menu = Production.Tap<HotelMenuScript>(hotel);
             Assert.True(menu.emptyHotelLabel.gameObject.activeSelf);
             Production.Press("ContextButton_Hotel_Store");
             GameStart.Frames(2);
             Assert.NotNull(UIManager.Instance.TopMenu().GetComponent<HotelStoringMenuScript>());
             // In storing mode the grid hands a tap on the monster to its forwarding handler (Grid.Update).
-            Vector3 at = Camera.main.WorldToScreenPoint(monster.transform.position);
-            Input.SetTouch(new Vector2(at.x, at.y));
-            GameStart.Frames(2);
-            Input.SetTouch(null);
-            GameStart.Frames(2);
+            Production.Tap<HotelStoringMenuScript>(monster);
             Production.Press("ContextButton_Hotel_Confirm");
             GameStart.Frames(2);
 
             Assert.Contains(monsterItem, Server.getStoredItems(EntityType.MONSTER, Core));
             Assert.Null(Player.findGridItem(Core, 0, monsterItem.getX(), monsterItem.getY()));
             Assert.Equal(1, Server.usedStorageBeds(Core));
-            Assert.True(grid.AttemptSelectEntity(hotel));
-            GameStart.Frames(2);
-            menu = UIManager.Instance.TopMenu().GetComponent<HotelMenuScript>();
+            menu = Production.Tap<HotelMenuScript>(hotel);
             Assert.False(menu.emptyHotelLabel.gameObject.activeSelf);
             Assert.Same(monsterItem, menu.uiGrid.transform.GetChild(0).GetComponent<HotelEntryScript>().WorldEntity);
             Assert.Equal("1 / 4", menu.capacityWidget.capacityLabel.text);

@@ -43,11 +43,19 @@ namespace GameTests
         }
 
         /// <summary>
-        /// A tap on the in-world object (Grid.AttemptSelectEntity); returns the top menu's T.
+        /// A finger's tap on the in-world object at its screen point; returns the top menu's T.
+        /// The finger comes down once the camera's glide has ended, a frame after the island's
+        /// entities have loaded (an island shown anew then launches its tutorial check, which drops
+        /// a press begun meanwhile).
         /// </summary>
         public static T Tap<T>(UIGameEntity entity) where T : Component
         {
-            Assert.True(entity.Grid.AttemptSelectEntity(entity));
+            Assert.True(Engine.RunUntil(() => entity.Grid.GridEntitiesLoaded && !Camera.main.GetComponent<CameraScroller>().IsMoving, 600), "the island does not come to rest");
+            GameStart.Frames(1);
+            Vector3 at = Camera.main.WorldToScreenPoint(entity.transform.position);
+            Input.SetTouch(new Vector2(at.x, at.y));
+            GameStart.Frames(1);
+            Input.SetTouch(null);
             GameStart.Frames(2);
             GameObject top = UIManager.Instance.TopMenu();
             return top != null ? top.GetComponent<T>() : null;
