@@ -189,7 +189,7 @@ namespace GameTests
         // ---- 4: move, flip, sell, store, restore, remove obstacles ----
 
         /// <summary>
-        /// A tap on the vault selects it (Grid.AttemptSelectEntity) and opens its menu; the context
+        /// A finger's tap on the vault selects it and opens its menu; the context
         /// bar's move (ContextbarFunctions.MoveObject) lifts it, the drag sets its spot, flip
         /// (FlipMovingObject) turns it and confirm (ConfirmMove) moves it (Grid.MoveGameEntity).
         /// </summary>
@@ -201,9 +201,7 @@ namespace GameTests
             WorldEntity item = vault.InstanceItem;
             int oldX = item.getX();
             int oldY = item.getY();
-            Assert.True(grid.AttemptSelectEntity(vault));
-            GameStart.Frames(2);
-            Assert.NotNull(UIManager.Instance.TopMenu().GetComponent<VaultMenuScript>());
+            Assert.NotNull(Production.Tap<VaultMenuScript>(vault));
 
             Production.Press("ContextButton_Move");
             Assert.NotNull(grid.MovingEntity);
@@ -237,7 +235,7 @@ namespace GameTests
         }
 
         /// <summary>
-        /// Tapping a structure selects it (Grid.AttemptSelectEntity); the context bar's sell
+        /// A finger's tap on a structure selects it; the context bar's sell
         /// (ContextbarFunctions.DisplaySellConfirmation -> UIGameEntity.SellEntity) asks, and the
         /// confirmation sells it (Grid.SellGameEntity).
         /// </summary>
@@ -250,7 +248,7 @@ namespace GameTests
             long coins = Count(CoinsId);
             long paid = Server.commandReward(Prepared(Server.sellItem(workshop.InstanceItem))).Single(r => r.getDatabaseID() == CoinsId).getCount();
 
-            Assert.True(grid.AttemptSelectEntity(workshop));
+            Production.Tap<MenuScript>(workshop);
             Production.Press("ContextButton_Sell");
             Social.Click(UIManager.Instance.TopMenu().transform, "Confirm");
             GameStart.Frames(3);
