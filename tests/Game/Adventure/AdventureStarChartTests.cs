@@ -61,10 +61,13 @@ namespace GameTests
             GameStart.Frames(120);
             Assert.Equal(Server.getStaticData().getPlayerStaticState().getZodiacIsland().getDatabaseID(), GameStateManager.Instance.GetCurrentIsland().getDatabaseID());
             // The prize is shown there while it is placed on the island's second grid (a prize that is
-            // not a monster shows as the chart's placeholder monster).
+            // not a monster shows as the chart's placeholder monster); the context bar's confirm places it.
             Grid grid = UnityEngine.Object.FindObjectOfType<Grid>();
             UIGameEntity prize = grid.MovingEntity.GetComponent<UIGameEntity>();
             Assert.Equal("Mossback", prize.EntityStatic.getName());
+            int island = GameStateManager.Instance.GetCurrentIsland().getDatabaseID();
+            Production.Press("ContextButton_Confirm");
+            Assert.Contains(Server.getIslandItems(island), e => e.getEntityDatabaseID() == Production.Mossback);
         }
 
         /// <summary>
