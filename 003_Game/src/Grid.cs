@@ -1401,6 +1401,10 @@ public class Grid : MonoBehaviour, Game.IslandService {
       Game.GameServerState.Instance.applyOffer(cmd, Game.GameServerState.Instance.findBestOffer(cmd, false));
       ServerCommand.ValidationCode res = Game.GameServerState.Instance.commandValidate(cmd);
       if (res == ServerCommand.ValidationCode.SUCCESS) {
+         // The stored entity leaves the selection first, so the context bar shows its default.
+         if (entity == SelectedEntity) {
+            DeselectEntity();
+         }
          Game.GameServerState.Instance.commandExecute(cmd);
          DestroyGameEntity(entity);
       }
