@@ -106,6 +106,8 @@ namespace UnityEngine
         }
 
         public float fieldOfView { get; set; } = 60f;
+        public bool orthographic { get; set; }
+        public float orthographicSize { get; set; } = 5f;
         private const float nearClipPlane = 0.3f;
         public float depth { get; set; }
         public int cullingMask { get; set; } = -1;
@@ -152,10 +154,10 @@ namespace UnityEngine
             return transform.position + transform.rotation * local;
         }
 
-        // Half extents of the (perspective) view at distance 1.
+        // Half extents of the view at distance 1 (orthographic: at any distance).
         private Vector2 HalfExtents()
         {
-            float h = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+            float h = orthographic ? orthographicSize : Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
             return new Vector2(h * aspect, h);
         }
 
@@ -163,7 +165,7 @@ namespace UnityEngine
         {
             Vector3 p = ToLocal(position);
             Vector2 half = HalfExtents();
-            float d = p.z;
+            float d = orthographic ? 1f : p.z;
             if (d == 0f)
                 d = 1e-6f;
             return new Vector3(0.5f + p.x / (d * half.x) * 0.5f, 0.5f + p.y / (d * half.y) * 0.5f, p.z);
@@ -172,7 +174,7 @@ namespace UnityEngine
         public Vector3 ViewportToWorldPoint(Vector3 position)
         {
             Vector2 half = HalfExtents();
-            float d = position.z;
+            float d = orthographic ? 1f : position.z;
             return ToWorld(new Vector3((position.x - 0.5f) * 2f * half.x * d, (position.y - 0.5f) * 2f * half.y * d, position.z));
         }
 
@@ -200,7 +202,7 @@ namespace UnityEngine
         public Ray ViewportPointToRay(Vector3 position)
         {
             Vector3 near = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
-            return new Ray(near, near - transform.position);
+            return new Ray(near, orthographic ? transform.rotation * Vector3.forward : near - transform.position);
         }
 
         public Ray ScreenPointToRay(Vector3 position)
