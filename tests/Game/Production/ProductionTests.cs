@@ -88,16 +88,33 @@ namespace GameTests
         }
 
         /// <summary>
-        /// A finger drags the moving entity over a cell of its chunk: as its drag does for a touch
-        /// there (UIGameEntity.Tick), the grid's overlay checks the cell (enabling the context
-        /// bar's confirm) and the entity stands on it (a press on the described prefabs' blank
-        /// colliders may land on an entity in front of it, so the drag's effect is applied here).
+        /// A finger drags the moving entity onto a cell of its chunk: pressed on a part of it that
+        /// nothing stands in front of, held at the screen's edge while the camera pans (as the grid
+        /// pans it for a drag there) until the cell shows inside the edges, moved onto the cell (the
+        /// grid's overlay checks it, enabling the context bar's confirm) and lifted.
         /// </summary>
         public static void DragMovingTo(Grid grid, int x, int y)
         {
-            Transform moving = grid.MovingEntity.transform;
-            grid.UpdateGridOverlay(moving.parent.GetComponent<GridChunk>(), x, y);
-            moving.localPosition = new Vector3(x, moving.localPosition.y, y);
+            Assert.True(Engine.RunUntil(() => !Camera.main.GetComponent<CameraScroller>().IsMoving, 600), "the camera does not come to rest");
+            GameObject moving = grid.MovingEntity;
+            Bounds box = moving.GetComponent<BoxCollider>().bounds;
+            Vector3 press = new[] { 0f, 0.4f, -0.4f }.SelectMany(dx => new[] { 0f, 0.4f, -0.4f }.Select(dz => Camera.main.WorldToScreenPoint(box.center + Vector3.Scale(box.size, new Vector3(dx, 0, dz)))))
+                .FirstOrDefault(at => GameObjectSelection.SelectAt(at, GameObjectSelection.SelectionType.ALL) == moving);
+            Assert.True(press != Vector3.zero, "the moving entity is covered");
+            Input.SetTouch(new Vector2(press.x, press.y));
+            GameStart.Frames(2);
+            Rect inside = new Rect(Screen.width * 0.25f, Screen.height * 0.4f, Screen.width * 0.5f, Screen.height * 0.2f);
+            Vector3 at = Vector3.zero;
+            for (int i = 0; i < 600 && !inside.Contains(at = Camera.main.WorldToScreenPoint(moving.transform.parent.TransformPoint(new Vector3((x + 0.5f) * grid.tileWidth, 0, (y + 0.5f) * grid.tileHeight)))); i++)
+            {
+                Input.SetTouch(new Vector2(Mathf.Clamp(at.x, 1, Screen.width - 1), Mathf.Clamp(at.y, 1, Screen.height - 1)));
+                GameStart.Frames(1);
+            }
+            Input.SetTouch(new Vector2(at.x, at.y));
+            GameStart.Frames(1);
+            Input.SetTouch(null);
+            GameStart.Frames(2);
+            Assert.Equal(new Vector2(x, y), new Vector2(moving.transform.localPosition.x, moving.transform.localPosition.z));
         }
 
         /// <summary>
