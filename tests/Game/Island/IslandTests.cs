@@ -371,8 +371,10 @@ namespace GameTests
         // ---- 5: monster coins and piggybank ----
 
         /// <summary>
-        /// Job 5: a monster bought for a second island earns coins there; with that island shown
-        /// and the time passed, a tap on the monster (UIMonster.Select) collects them.
+        /// Job 5: a monster bought for a second island earns coins there; the context bar's map
+        /// button opens the map, a tap on the island's entry takes the player there, and with the
+        /// time passed a finger's tap on the monster whose coin icon shows (UIMonster.Select)
+        /// collects its coins.
         /// </summary>
         [Fact]
         public void CollectMonsterCoins_TapOnMonsterOnAnotherIsland()
@@ -380,17 +382,18 @@ namespace GameTests
             GameStart.Boot();
             Server.commandExecute(Prepared(Server.addIsland(2)));
             WorldEntity monster = Server.specialExecute_v2(Prepared(Server.entityBuy_v2(Mossback, 2, 0, 3, 3, false)));
-            GameStateManager.Instance.LoadIsland(2);
+            Player.cheatTime += 3600;
+            Production.Press("ContextButton_Map");
+            MapSatelliteEntry entry = null;
+            Assert.True(Engine.RunUntil(() => (entry = UIManager.Instance.TopMenu()?.GetComponentsInChildren<MapSatelliteEntry>().FirstOrDefault(e => e.IslandStatic?.getDatabaseID() == 2)) != null, 600), "the map does not list island 2");
+            entry.SendMessage("OnClick");
             Grid grid = null;
             Assert.True(Engine.RunUntil(() => (grid = Object.FindObjectOfType<Grid>()) != null && grid.GridEntitiesLoaded && grid.IslandEntityMap.ContainsKey(monster.getInstanceId()), 600), "island 2 did not load");
-            UIGameEntity ui = grid.IslandEntityMap[monster.getInstanceId()];
-            Player.cheatTime += 3600;
-            GameStart.Frames(2);
+            Assert.True(Engine.RunUntil(() => grid.GetEntityForCoinCollection(monster.getStaticData()) == monster, 600), "no coin icon shows");
             long coins = Count(CoinsId);
             long paid = Server.commandReward(Prepared(Server.entityCollect(monster))).Single(r => r.getDatabaseID() == CoinsId).getCount();
 
-            Assert.True(grid.AttemptSelectEntity(ui));
-            GameStart.Frames(2);
+            Production.Tap<MenuScript>(grid.IslandEntityMap[monster.getInstanceId()]);
 
             Assert.True(paid > 0);
             Assert.Equal(coins + paid, Count(CoinsId));
