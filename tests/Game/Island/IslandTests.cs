@@ -553,17 +553,17 @@ namespace GameTests
         // ---- 20: crystals ----
 
         /// <summary>
-        /// Job 20: a tap on the crystal tree (UICrystalSpawner) shows its context bar; its forced
-        /// spawn (ForceSpawnCrystal: the spawn command, then the crystal at the island's fixed
-        /// placement) puts the island's crystal in the world, and a tap on it (UIHiddenObject)
-        /// collects the grid recipe's reward item.
+        /// Job 20: a finger's tap on the crystal tree (UICrystalSpawner) shows its context bar; its
+        /// forced spawn (ForceSpawnCrystal: the spawn command, then the crystal at the island's fixed
+        /// placement, on the grid's ground) puts the island's crystal in the world, and a tap on it
+        /// (NGUI's OnClick to UIHiddenObject) collects the grid recipe's reward item.
         /// </summary>
         [Fact]
         public void Crystals_ForcedSpawnIsTappedAndCollected()
         {
             Grid grid = LoadedGrid();
             UICrystalSpawner tree = (UICrystalSpawner)OnGrid(grid, CrystalTree);
-            Assert.True(grid.AttemptSelectEntity(tree));
+            Production.Tap<MenuScript>(tree);
             GameStart.Frames(20);
             Assert.Equal("context_structure", UIManager.Instance.hud.contextbar_.ActiveContext.name);
             int crystalId = Player.getIslandByID(Core).getGridByID(0).getStaticData().crystalRecipe.getRewards()[0].getDatabaseID();
@@ -573,6 +573,7 @@ namespace GameTests
             UIHiddenObject crystal = null;
             Assert.True(Engine.RunUntil(() => (crystal = Object.FindObjectOfType<UIHiddenObject>()) != null, 600), "no crystal spawned");
             Assert.Equal(crystalId, crystal.HiddenObjInstance.staticData.getDatabaseID());
+            Assert.Equal(0, crystal.transform.position.y);
             long before = Count(crystalId);
             crystal.SendMessage("OnClick");
             GameStart.Frames(2);
