@@ -276,7 +276,7 @@ namespace UnityEngine
     // serialized fields of that asset. A prefab (GameObject) is described: it holds just the
     // components listed (fields given under the component's type name), "children" maps each child
     // object's name to its content in the same form, "tag" sets the object's tag, "layer" its layer (by
-    // name) and "active" its active flag; it holds no component it is not given, and a field that refers to an engine or
+    // name; a child without one takes its parent's) and "active" its active flag; it holds no component it is not given, and a field that refers to an engine or
     // package asset or widget (a sprite, a sound, a label) that it does not name gets a blank one
     // (Placeholder.FillDescribed: fields given as objects fill it), while a field of the project's
     // own types stays unset. Private [SerializeField] fields are given as public ones are; a name
@@ -284,15 +284,19 @@ namespace UnityEngine
     // given for an object reference names: a ScriptableObject, the live one of the field's type with
     // that name; else an object in the prefab by its path from the component's object or else from
     // the prefab's root ("." the root); else another asset of this bundle (loaded once). A name the bundle does not hold goes to
-    // Resources (a ScriptableObject there is made blank, with the values its file gives).
+    // Resources (a ScriptableObject there is made blank, with the values its file gives). A TextAsset
+    // described as {"file": NAME} holds the bytes of the file NAME beside the bundle file; an asset
+    // asked for by a base type names its own type as "script", as the engine keeps an asset's script.
     public class AssetBundle : Object
     {
         private readonly Newtonsoft.Json.Linq.JObject assets;
         private readonly Dictionary<string, Object> loadedAssets = new Dictionary<string, Object>();
+        private readonly string folder;
 
-        internal AssetBundle(string name, byte[] data)
+        internal AssetBundle(string name, byte[] data, string folder = null)
         {
             this.name = name;
+            this.folder = folder;
             string json = data == null ? "" : System.Text.Encoding.UTF8.GetString(data).Trim();
             assets = json.StartsWith("{") ? Newtonsoft.Json.Linq.JObject.Parse(json) : new Newtonsoft.Json.Linq.JObject();
         }
@@ -331,22 +335,28 @@ namespace UnityEngine
                 }
                 return typeof(Component).IsAssignableFrom(type) ? go.GetComponent(type) : go;
             }
-            asset = Placeholder.CreateAsset(type, name);
+            if (description["script"] != null)
+                type = ComponentType((string)description["script"], type);
+            string file = type == typeof(TextAsset) && folder != null ? (string)description["file"] : null;
+            asset = file != null ? new TextAsset(System.IO.File.ReadAllBytes(System.IO.Path.Combine(folder, file))) { name = name } : Placeholder.CreateAsset(type, name);
             loadedAssets[key] = asset;
-            if (asset != null)
+            if (asset != null && file == null)
                 SetFields(asset, description, null);
             return asset;
         }
 
         // Makes the described objects and components first, so that fields can refer to any of them.
+        // A child described without a layer stands in its parent's.
         static void Build(GameObject go, Newtonsoft.Json.Linq.JObject description, List<KeyValuePair<Component, Newtonsoft.Json.Linq.JObject>> fields)
         {
+            if (description["layer"] != null)
+                go.layer = LayerMask.NameToLayer((string)description["layer"]);
             foreach (var entry in description)
             {
                 if (entry.Key == "tag")
                     go.tagValue = (string)entry.Value;
                 else if (entry.Key == "layer")
-                    go.layer = LayerMask.NameToLayer((string)entry.Value);
+                    continue;
                 else if (entry.Key == "active")
                     go.activeSelfValue = (bool)entry.Value;
                 else if (entry.Key == "children")
@@ -355,6 +365,7 @@ namespace UnityEngine
                     {
                         GameObject childObject = new GameObject(child.Key);
                         childObject.transform.SetParent(go.transform, false);
+                        childObject.layer = go.layer;
                         Build(childObject, (Newtonsoft.Json.Linq.JObject)child.Value, fields);
                     }
                 }
@@ -486,13 +497,13 @@ namespace UnityEngine
         }
         public T LoadAsset<T>(string name) where T : Object { return LoadAsset(name, typeof(T)) as T; }
 
-        // A type by its full name; the engine's own types may drop "UnityEngine.".
-        static Type ComponentType(string name)
+        // A type (a component's, or baseType's) by its full name; the engine's own types may drop "UnityEngine.".
+        static Type ComponentType(string name, Type baseType = null)
         {
             foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
                 Type t = assembly.GetType(name) ?? assembly.GetType("UnityEngine." + name);
-                if (t != null && typeof(Component).IsAssignableFrom(t))
+                if (t != null && (baseType ?? typeof(Component)).IsAssignableFrom(t))
                     return t;
             }
             throw new ArgumentException("No component type " + name);

@@ -149,7 +149,11 @@ namespace GameTests
 
             Assert.True(Engine.RunUntil(() => shown() && step is TutorialStoreMonster, 300), "the store's monster step does not show");
             BladeMenuScript store = UIManager.Instance.TopMenu().GetComponent<BladeMenuScript>();
-            store.CategoryTab_CategorySelected(Game.Shared.EntityType.MONSTER);
+            // The store opens on its monster tab before the step watches its tabs: the player
+            // looks at the structures, where the step points back at the monster tab, and taps it.
+            store.structureTab.gameObject.SendMessage("OnClick");
+            Frames(2);
+            store.monsterTab.gameObject.SendMessage("OnClick");
             // The monster tab shows with every entry but Mossback's locked (its collider off).
             Func<BladeEntryGameEntity, bool> touchable = e => e.objectSprite.GetComponent<BoxCollider>().enabled;
             Assert.True(Engine.RunUntil(() => store.table.GetComponentsInChildren<BladeEntryGameEntity>().Count(touchable) == 1, 300), "the store does not single out Mossback");
@@ -164,9 +168,9 @@ namespace GameTests
             Production.DragMovingTo(UnityEngine.Object.FindObjectOfType<Grid>(), 16, 5);
             Production.Press("ContextButton_Confirm");
 
-            Assert.True(Engine.RunUntil(() => shown() && step is TutorialToDoListIntro, 300), "the goals step does not show");
+            Assert.True(Engine.RunUntil(() => shown() && step is TutorialToDoListIntro && hud.goalsButton.activeInHierarchy, 300), "the goals step does not show");
             atStep?.Invoke(step);
-            hud.goalsButton.GetComponent<QuestMenuManager>().ToggleMenu();
+            hud.goalsButton.SendMessage("OnClick");
             Assert.True(Engine.RunUntil(() => hud.Tutorial == null, 300), "the tutorial does not end");
 
             // The goals menu lists the tutorial's quest done: its reward is collected, and the menu closed.
@@ -174,9 +178,9 @@ namespace GameTests
             Func<QuestListEntryScript> entry = () => goals.grid.GetComponentsInChildren<QuestListEntryScript>(true)
                 .FirstOrDefault(e => e.getQuest() != null && e.getQuest().getStaticQuest().name == "tutorial_buy_monster");
             Assert.True(Engine.RunUntil(() => entry() != null && entry().collectRewardButton.gameObject.activeSelf, 300), "the tutorial's quest cannot be collected");
-            entry().CollectQuest();
+            entry().collectRewardButton.SendMessage("OnClick");
             Frames(2);
-            goals.CloseButtonPressed();
+            goals.closeButton.SendMessage("OnClick");
             Frames(2);
         }
 
