@@ -569,10 +569,10 @@ namespace GameTests
         // ---- 20: crystals ----
 
         /// <summary>
-        /// Job 20: a finger's tap on the crystal tree (UICrystalSpawner) shows its context bar; its
-        /// forced spawn (ForceSpawnCrystal: the spawn command, then the crystal at the island's fixed
-        /// placement, on the grid's ground) puts the island's crystal in the world, and a tap on it
-        /// (NGUI's OnClick to UIHiddenObject) collects the grid recipe's reward item.
+        /// Job 20: a finger's tap on the crystal tree (UICrystalSpawner) shows its context bar; once
+        /// its recipe's time has passed it spawns the island's crystal at one of the island's fixed
+        /// placements, on the grid's ground, and a tap on it (NGUI's OnClick to UIHiddenObject)
+        /// collects the grid recipe's reward item.
         /// </summary>
         [Fact]
         public void Crystals_ForcedSpawnIsTappedAndCollected()
@@ -585,7 +585,8 @@ namespace GameTests
             int crystalId = Player.getIslandByID(Core).getGridByID(0).getStaticData().crystalRecipe.getRewards()[0].getDatabaseID();
             Assert.Null(Object.FindObjectOfType<UIHiddenObject>());
 
-            tree.ForceSpawnCrystal();
+            // The tree's timer grows a crystal once its recipe's time has passed (UICrystalSpawner.Tick).
+            Player.cheatTime += Player.getIslandByID(Core).getGridByID(0).getStaticData().crystalRecipe.getBaseTime() + 1;
             UIHiddenObject crystal = null;
             Assert.True(Engine.RunUntil(() => (crystal = Object.FindObjectOfType<UIHiddenObject>()) != null, 600), "no crystal spawned");
             Assert.Equal(crystalId, crystal.HiddenObjInstance.staticData.getDatabaseID());
