@@ -15,7 +15,8 @@ namespace GameTests
 {
     /// <summary>
     /// The player's own online jobs against the game server stand-in: daily goals (11), the star
-    /// chart's board (18), purchases (22), referral codes (29), admin presets (32) and logout (34).
+    /// chart's board (18), purchases (22), referral codes (29), admin presets (32), logout and
+    /// the already-logged-in popup (34).
     /// </summary>
     [Collection("Engine")]
     public class PlayerOnlineTests
@@ -58,18 +59,18 @@ namespace GameTests
         }
 
         /// <summary>
-        /// The options' cheat root, its button's push of the preset popup, the name typed and
-        /// the popup's load.
+        /// The options' cheat root, its preset button (the preset popup opens once the options
+        /// close), the name typed and the popup's load.
         /// </summary>
         static void LoadPreset(string name)
         {
             OptionsMenuScript options = OpenOptions();
-            options.ShowCheats();
-            Assert.True(options.cheatRoot.activeSelf);
-            new ContextbarFunctions().PushMenu("menu_load_preset");
-            LoadPresetPopup popup = UIManager.Instance.TopMenu().GetComponent<LoadPresetPopup>();
+            Social.Click(options, "ShowCheats");
+            Social.Click(options, "LoadPreset");
+            LoadPresetPopup popup = null;
+            Assert.True(Engine.RunUntil(() => (popup = UIManager.Instance.FindActiveMenuOfType<LoadPresetPopup>()) != null, 60), "no preset popup");
             popup.presetNameInput.value = name;
-            popup.LoadPreset();
+            Social.Click(popup, "Load");
         }
 
         /// <summary>
@@ -189,8 +190,9 @@ namespace GameTests
         // ---- 22 purchases ----
 
         /// <summary>
-        /// Online the diamond store lists the catalogue's packs; a tap on one goes to the store,
-        /// which answers unpaid, and nothing is granted. A receipt sent for verification anyway
+        /// Online the HUD's sale sticker opens the special offers with the catalogue's bundle pack,
+        /// and the diamond store lists the catalogue's packs; a tap on Buy or a pack goes to the
+        /// store, which answers unpaid, and nothing is granted. A receipt sent for verification anyway
         /// is not one a store took: the server verifies none and the store shows the failure.
         /// </summary>
         [Fact]
@@ -200,12 +202,24 @@ namespace GameTests
             {
                 OnlineTests.BootOnline(server);
                 long diamonds = Diamonds(Player);
+
+                // The HUD's sale sticker shows the catalogue's bundle pack; a tap opens the special
+                // offers, which list it, and its Buy goes to the store, which answers unpaid.
+                HUDSaleSticker sticker = UIManager.Instance.hud.saleSticker;
+                Assert.True(RunUntil(() => sticker.GetComponent<BoxCollider>().enabled), "no sale sticker");
+                sticker.SendMessage("OnClick");
+                SpecialIAPMenuScript offers = UIManager.Instance.TopMenu().GetComponent<SpecialIAPMenuScript>();
+                Social.Click(offers.grid.GetComponentsInChildren<SpecialIAPWidget>().Single(), "Buy");
+                Assert.Equal("bundlepack_small", Server.delayedPurchase.purchaseId);
+                Assert.True(RunUntil(() => Server.delayedPurchase == null && !IAPHandler.Instance.purchaseLock), "the purchase did not end");
+                Assert.Equal(diamonds, Diamonds(Player));
+
                 Social.Click(UIManager.Instance.hud, "DiamondPurchaseButton");
                 IAPMenuScript menu = UIManager.Instance.TopMenu().GetComponent<IAPMenuScript>();
 
                 // Online the store lists the catalogue's diamond packs; the small pack's row is tapped.
                 IAPPurchaseEntry[] rows = menu.grid.GetComponentsInChildren<IAPPurchaseEntry>();
-                Assert.Equal(IAPHandler.Instance.getItems(GameServerStateBase.DiamondsID()).Select(p => p.Id), rows.Select(r => r.ItemData.Id));
+                Assert.Equal(new[] { "diamonds_small", "diamonds_large" }, rows.Select(r => r.ItemData.Id));
                 rows.Single(r => r.ItemData.Id == "diamonds_small").SendMessage("OnClick");
                 // The store answers unpaid: the purchase ends and nothing is granted.
                 Assert.True(RunUntil(() => Server.delayedPurchase == null && !IAPHandler.Instance.purchaseLock && !menu.blocker.gameObject.activeSelf), "the purchase did not end");
@@ -232,11 +246,11 @@ namespace GameTests
 
         static SubmitReferralMenuScript SubmitReferral(string code)
         {
-            OpenOptions().ShowReferralSubmission();
+            Social.Click(OpenOptions(), "Referral");
             GameStart.Frames(2);
             SubmitReferralMenuScript referral = UIManager.Instance.TopMenu().GetComponent<SubmitReferralMenuScript>();
             referral.referralContent.input.value = code;
-            referral.referralContent.SubmitReferral();
+            Social.Click(referral, "Submit");
             return referral;
         }
 
@@ -264,7 +278,7 @@ namespace GameTests
                 Assert.True(validation.loadingSpinner.activeSelf);
                 Assert.True(RunUntil(() => !validation.loadingSpinner.activeSelf), "the server did not answer the code");
                 Assert.Equal("+250", validation.rewardPanel.GetComponentInChildren<UILabel>().text);
-                referral.CloseMenu();
+                Social.Click(referral, "Close");
                 GameStart.Frames(2);
 
                 referral = SubmitReferral("NOSUCHCODE");
@@ -296,7 +310,7 @@ namespace GameTests
                 string userGameId = SOLVEDEXAuth.Instance.UserGameId;
                 string userId = Player.getUserId();
 
-                OpenOptions().Logout();
+                Social.Click(OpenOptions(), "LogOut");
                 Social.Click(UIManager.Instance.TopMenu().transform, "Confirm");
                 Assert.StartsWith("menu_popup_logging_out", UIManager.Instance.TopMenu().name);
 
@@ -305,14 +319,57 @@ namespace GameTests
                 Assert.False(SOLVEDEXAuth.Instance.IsLoggedIn);
                 Assert.True(SOLVEDEXAuth.Instance.isLoggedOut());
 
+                // The start screen's account info (the game's support page for the account, then
+                // closed).
+                Social.Click(screen, "AccountInfo");
+                LoginAccountInfoMenuScript info = UIManager.Instance.TopMenu().GetComponent<LoginAccountInfoMenuScript>();
+                GameStart.Frames(3);
+                Assert.Contains(PlayerTests.Text("SUPPORT_URL") + "?supportId=", PlayerTests.Opened(() => Social.Click(info, "ViewFAQ")));
+                Social.Click(info, "Close");
+                GameStart.Frames(3);
+                Assert.True(info == null, "the account info stayed open");
+
                 bool loaded = false;
                 System.Action onLoaded = delegate { loaded = true; };
                 GameStartLoadScreen.onGameStartLoadComplete += onLoaded;
-                screen.login();
+                Social.Click(screen, "LoginButton");
                 Assert.True(Engine.RunUntil(() => loaded, GameStart.MaxFrames));
                 GameStartLoadScreen.onGameStartLoadComplete -= onLoaded;
                 Assert.Equal(userGameId, SOLVEDEXAuth.Instance.UserGameId);
                 Assert.Equal(userId, Player.getUserId());
+            }
+        }
+
+        /// <summary>
+        /// A new install of the same account (its sign-in as the device's keychain holds it) starts
+        /// while the first device holds the session: the server refuses it (16) and the popup asks;
+        /// Retry asks again, Kick takes the session over and the account's player loads.
+        /// </summary>
+        [Fact]
+        public void AlreadyLoggedIn_AnotherDeviceIsAsked_AndKickTakesTheSessionOver()
+        {
+            using (StandIn server = new StandIn())
+            {
+                OnlineTests.BootOnline(server);
+                string userId = Player.getUserId();
+                string keychain = Path.Combine(Application.persistentDataPath, "AuthClient", "account.json");
+                string signIn = File.ReadAllText(keychain);
+                int session = new Accounts(server.accounts).Find(SOLVEDEXAuth.Instance.Token).session;
+
+                string run = GameStart.Boot(atStart: true);
+                File.WriteAllText(keychain, signIn);
+                MainGameHost.PlayOnline(server.Port);
+                AlreadyLoggedInPopupScript popup = null;
+                Func<bool> asked = () => (popup = UnityEngine.Object.FindObjectOfType<AlreadyLoggedInPopupScript>()) != null;
+                GameStart.Boot(run, true, asked);
+                AlreadyLoggedInPopupScript first = popup;
+                Social.Click(first, "RetryLogin");
+                Assert.True(RunUntil(() => first == null && asked()), "Retry was not asked again");
+
+                Social.Click(popup, "KickAccount");
+                Assert.True(RunUntil(() => MainGameHost.LoadComplete), "the takeover did not load");
+                Assert.Equal(userId, Player.getUserId());
+                Assert.NotEqual(session, new Accounts(server.accounts).Find(SOLVEDEXAuth.Instance.Token).session);
             }
         }
     }

@@ -40,11 +40,6 @@ namespace GameTests
             return sent;
         }
 
-        public static T Menu<T>(string name) where T : Component
-        {
-            return UIManager.Instance.PushMenu(name).GetComponent<T>();
-        }
-
         public static T Top<T>() where T : Component
         {
             GameObject top = UIManager.Instance.TopMenu();
@@ -115,7 +110,7 @@ namespace GameTests
         {
             WorldEntity item = GameServerState.Instance.getIslandItems(1).First(e => e.getEntityDatabaseID() == databaseId);
             UIGameEntity entity = grid.IslandEntityMap[item.getInstanceId()];
-            Assert.True(grid.AttemptSelectEntity(entity));
+            Production.Tap<MenuScript>(entity);
             return entity;
         }
 
@@ -132,19 +127,9 @@ namespace GameTests
         }
 
         /// <summary>
-        /// The touch's release on a UI element (the engine's SendMessage("OnPress", false); the
-        /// stand-in engine's SendMessage takes no value).
-        /// </summary>
-        public static void Release(Component element)
-        {
-            element.GetType().GetMethod("OnPress", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)
-                .Invoke(element, new object[] { false });
-        }
-
-        /// <summary>
         /// Lists count Planks in slot through the sell screen at the lowest price: taps the empty
-        /// slot, drops the Plank from the item strip onto the sell spot, sets the count and
-        /// presses finish; advertise ticks the newspaper toggle.
+        /// slot, drags the Plank from the item strip onto the sell spot, slides the count and
+        /// price and presses finish; advertise ticks the newspaper toggle.
         /// </summary>
         public static void Sell(MarketMenuUser market, int slot, int count, float price = 0f, bool advertise = false)
         {
@@ -153,13 +138,13 @@ namespace GameTests
             SellItemProcessManager sell = market.GetComponentsInChildren<SellItemProcessManager>(true).Single();
             DraggableUIElement plank = sell.itemSelector.GetComponentsInChildren<VaultEntryScript>(true)
                 .First(e => e.EntityData != null && e.EntityData.getDatabaseID() == Plank).DraggableUIElement;
-            plank.transform.position = sell.itemDisplay.itemDropWidget.transform.position;
-            Release(plank);
+            Production.DragOnto(plank, sell.itemDisplay.itemDropWidget.gameObject);
             sell.itemQuantity.slider.value = (count - 1f) / (sell.itemQuantity.slider.numberOfSteps - 1f);
-            sell.itemQuantity.SliderValueChanged();
             sell.costQuantity.slider.value = price;
-            sell.costQuantity.SliderValueChanged();
-            sell.advertiseInMarket.value = advertise;
+            if (advertise)
+            {
+                sell.advertiseInMarket.SendMessage("OnClick");
+            }
             sell.finishProcessButton.SendMessage("OnClick");
             GameStart.Frames(2);
         }
@@ -264,7 +249,6 @@ namespace GameTests
         {
             BoundItemQuantitySlider slider = modify.quantitySlider;
             slider.slider.value = (price - slider.MinBound + 0.5f) / (slider.MaxBound - slider.MinBound);
-            modify.slider_QuantityChanged();
         }
 
         [Fact]
@@ -317,7 +301,7 @@ namespace GameTests
 
         /// <summary>
         /// The market menu's buy button opens the newspaper; offline the paper holds only the
-        /// player's own ads, so no page is shown.
+        /// player's own ads, so no page is shown. Its close button closes it.
         /// </summary>
         [Fact]
         public void Newspaper_OfflinePaperHoldsOnlyOwnAds()
@@ -332,24 +316,26 @@ namespace GameTests
             Assert.True(Social.Player.latestPaper.isValid());
             Assert.True(paper.newspaperUnavailableMessage.gameObject.activeSelf);
             Assert.Equal(0, paper.pageGrid.transform.childCount);
+
+            Social.Click(paper, "Close");
+            GameStart.Frames(2);
+            Assert.Null(UIManager.Instance.FindActiveMenuOfType<NewspaperMenuScript>());
         }
     }
 
     /// <summary>
     /// Job 12: mail is delivered, refreshed and deleted by the game server only; offline the
-    /// mailbox closes at once. Mail already in the saved state can be collected.
+    /// mailbox closes at once (SocialOnlineTests lists, collects and deletes mail).
     /// </summary>
     [Collection("Engine")]
     public class SocialMailboxTests
     {
-        static MailSystem.Mail SavedMail(int item, int amount)
+        static void SavedMail(int item, int amount)
         {
             string json = "{\"key\":\"m1\",\"sender_id\":\"admin\",\"sender_name\":\"Admin\",\"message\":\"Gift\",\"title\":\"Hello\","
                 + "\"auto_collect\":false,\"collected\":false,\"start_time\":0,\"end_time\":0,\"viewed\":false,\"platform\":0,"
                 + "\"entities\":[{\"id\":\"a1\",\"dbId\":" + item + ",\"amount\":" + amount + ",\"num_collected\":0,\"level\":1,\"island\":0,\"rewardId\":\"r1\"}]}";
-            MailSystem.Mail mail = new MailSystem.Mail(1, javax.json.JsonReader.createReader(json).readObject());
-            Social.Player.mailbox.addMail(mail);
-            return mail;
+            Social.Player.mailbox.addMail(new MailSystem.Mail(1, javax.json.JsonReader.createReader(json).readObject()));
         }
 
         /// <summary>
@@ -369,32 +355,6 @@ namespace GameTests
             Assert.Equal(new[] { "menu_mailbox" }, opened);
             Assert.Null(Social.Top<MailboxMenuScript>());
             Assert.False(UIManager.Instance.hud.contextbar_.IsDisabled());
-        }
-
-        /// <summary>
-        /// Mail in the saved state, as the mailbox lists it once the server answers: the entry's
-        /// attachment button shows the mail's gifts, and tapping one puts it into the inventory.
-        /// </summary>
-        [Fact]
-        public void MailContents_CollectsAttachmentIntoInventory()
-        {
-            GameStart.Boot();
-            MailSystem.Mail mail = SavedMail(Social.Plank, 3);
-            MailboxMenuScript mailbox = Social.Menu<MailboxMenuScript>("menu_mailbox");
-            GameStart.Frames(1);
-            mailbox.StartCoroutine(mailbox.mailList.DisplayMailList(null, Social.Player.mailbox));
-            GameStart.Frames(2);
-
-            mailbox.mailList.grid.GetComponentsInChildren<MailEntryScript>(true).Single().attachmentButton.SendMessage("OnClick");
-            GameStart.Frames(2);
-            MailContentsScript contents = mailbox.mailContents;
-            Assert.True(contents.gameObject.activeSelf);
-            Assert.False(contents.trashButton.isEnabled);
-            Social.Child<MailBoxAttachmentEntry>(contents.attachmentGrid).SendMessage("OnClick");
-
-            Assert.Equal(3, Social.Count(Social.Plank));
-            Assert.True(mail.allAttachmentsCollected());
-            Assert.True(contents.trashButton.isEnabled);
         }
 
         [Fact]

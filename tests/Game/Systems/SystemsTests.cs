@@ -114,34 +114,26 @@ namespace GameTests
 namespace GameTests
 {
     /// <summary>
-    /// Accounts (job 34): the local anonymous login the auth plugin stand-in gives, the account
-    /// info screen, logout from the options, and the plugin's cancel and error answers.
+    /// Accounts (job 34): the local anonymous login the auth plugin stand-in gives, logout from the
+    /// options, and the plugin's cancel answers to the options' account and bind buttons.
     /// </summary>
     [Collection("Engine")]
     public class SystemsAccountTests
     {
+        /// <summary>
+        /// A first start's login is new; the options' logout asks and waits for the server (the
+        /// account info on the start screen: PlayerOnlineTests).
+        /// </summary>
         [Fact]
-        public void AccountInfoShowsTheLoginAndOptionsLogOut()
+        public void FirstStartLogsInAndOptionsLogOut()
         {
-            // A first start: the login is new, and no saved player record without an id hides it.
             GameStart.Boot(atStart: true);
             string userGameId = SOLVEDEXAuth.Instance.UserGameId;
             Assert.StartsWith("anon-", userGameId);
             Assert.Equal(userGameId, GameServerState.Instance.userGameID);
 
-            LoginAccountInfoMenuScript info = UIManager.Instance.PushMenu("menu_login_account_info", null).GetComponent<LoginAccountInfoMenuScript>();
-            GameStart.Frames(3);
-            Assert.Equal(SOLVEDEXLocalization.Instance.getString("LABEL_ACCOUNT_INFO_LAST_ACCOUNT"), info.subTitle.text);
-            Assert.Equal(SOLVEDEXLocalization.Instance.getString("LABEL_ACCOUNT_INFO_SUPPORT_ID") + " " + userGameId.ToUpper(), info.supportCode.text);
-            // Offline no server record carries the account id, so name and level stay hidden.
-            Assert.False(info.level.gameObject.activeSelf);
-            Assert.False(info.displayName.gameObject.activeSelf);
-            UIManager.Instance.PopSpecificMenu(info.gameObject);
-            GameStart.Frames(3);
-
             Production.Press("ContextButton_Options");
-            OptionsMenuScript options = UIManager.Instance.TopMenu().GetComponent<OptionsMenuScript>();
-            options.Logout();
+            Social.Click(UIManager.Instance.TopMenu().GetComponent<OptionsMenuScript>(), "LogOut");
             Social.Click(UIManager.Instance.TopMenu().transform, "Confirm");
             GameStart.Frames(3);
             // The server's answer finishes the logout (PlayerOnlineTests); offline none comes.
@@ -152,8 +144,8 @@ namespace GameTests
         /// The plugin's account and bind screens close cancelled here; the login and the game stay.
         /// </summary>
         [Theory]
-        [InlineData("showAuth")]
-        [InlineData("bindAccount")]
+        [InlineData("ShowAuth")]
+        [InlineData("BindAccount")]
         public void CancelledAccountScreensKeepTheLogin(string button)
         {
             GameStart.Boot();
@@ -162,15 +154,7 @@ namespace GameTests
             SOLVEDEXAuth.Instance.Plugin.OnLoginCancelled += delegate { cancelled = true; };
 
             Production.Press("ContextButton_Options");
-            OptionsMenuScript options = UIManager.Instance.TopMenu().GetComponent<OptionsMenuScript>();
-            if (button == "showAuth")
-            {
-                options.showAuth();
-            }
-            else
-            {
-                options.bindAccount();
-            }
+            Social.Click(UIManager.Instance.TopMenu().GetComponent<OptionsMenuScript>(), button);
             GameStart.Frames(5);
 
             Assert.True(cancelled);
@@ -210,19 +194,21 @@ namespace GameTests
             GameStart.Frames(3);
         }
 
+        /// <summary>
+        /// The workshop's speed-up popup (a tap on the workshop, its menu's speed-up) offers no
+        /// video: no ad placement exists.
+        /// </summary>
         [Fact]
         public void NoAdMeansNoVideoButtonAndAFinishedAdSpeedsUpTheCraft()
         {
-            GameStart.Boot();
+            Production.Boot();
             WorldEntity workshop = Placed(303);
             Craft(workshop, 500);
-            CraftingProgress progress;
-            Assert.True(GameServerState.Instance.craftingProgress(workshop, out progress));
-            ServerTime end = progress.currentStart;
-            end.addSeconds(progress.currentRequired);
 
-            SpeedupConfirmationScript popup = UIManager.Instance.PushMenu("menu_popup_speedup", UIManager.Instance.frontPopupRoot).GetComponent<SpeedupConfirmationScript>();
-            popup.Init(workshop, "speed up?", end, "speedup");
+            MenuConstructorScript menu = Production.Tap<MenuConstructorScript>(Production.OnGrid(Production.Workshop));
+            Social.Click(menu, "SpeedUp");
+            GameStart.Frames(2);
+            SpeedupConfirmationScript popup = UIManager.Instance.TopMenu().GetComponent<SpeedupConfirmationScript>();
             Assert.False(ads.UnityAdManager.HasPlacement("speedup"));
             Assert.False(popup.watchVideoBtn.GetComponent<BoxCollider>().enabled);
 
