@@ -67,6 +67,9 @@ namespace GameTests
 
             Production.SpeedUpSelected();
             Grid.DeselectEntity();
+            // The level reached shows its level-up popup once the island is free; the player closes it.
+            Assert.True(Engine.RunUntil(() => UIManager.Instance.TopMenu()?.GetComponent<LevelUpMenuScript>() != null, 600), "no level-up popup shows");
+            Social.Click(UIManager.Instance.TopMenu().transform, "Done");
             long coins = Player.getInventory().count(GameServerStateBase.CoinsID());
             CaveRewardMenuScript rewards = Production.Tap<CaveRewardMenuScript>(ui);
             Assert.NotEmpty(rewards.rewardGrid.GetComponentsInChildren<CaveCollectRewardScript>());

@@ -68,6 +68,9 @@ namespace GameTests
 
             Player.cheatTime += 61;
             GameStart.Frames(1);
+            // The level reached shows its level-up popup once the island is free; the player closes it.
+            Assert.True(Engine.RunUntil(() => UIManager.Instance.TopMenu()?.GetComponent<LevelUpMenuScript>() != null, 600), "no level-up popup shows");
+            Social.Click(UIManager.Instance.TopMenu().transform, "Done");
             Production.Tap<MenuScript>(ui);
             Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<TeleporterTransition>() == null && Grid != null && Grid.MovingEntity != null, 600), "the transition did not bring the monster to the island");
             Assert.Equal(2, GameStateManager.Instance.GetCurrentIsland().getDatabaseID());

@@ -187,7 +187,7 @@ namespace GameTests
         // ---- 4: move, flip, sell, store, restore, remove obstacles ----
 
         /// <summary>
-        /// A tap on the vault selects it (Grid.AttemptSelectEntity) and opens its menu; the context
+        /// A finger's tap on the vault selects it and opens its menu; the context
         /// bar's move (ContextbarFunctions.MoveObject) lifts it, the drag sets its spot, flip
         /// (FlipMovingObject) turns it and confirm (ConfirmMove) moves it (Grid.MoveGameEntity).
         /// </summary>
@@ -199,9 +199,7 @@ namespace GameTests
             WorldEntity item = vault.InstanceItem;
             int oldX = item.getX();
             int oldY = item.getY();
-            Assert.True(grid.AttemptSelectEntity(vault));
-            GameStart.Frames(2);
-            Assert.NotNull(UIManager.Instance.TopMenu().GetComponent<VaultMenuScript>());
+            Assert.NotNull(Production.Tap<VaultMenuScript>(vault));
 
             Production.Press("ContextButton_Move");
             Assert.NotNull(grid.MovingEntity);
@@ -235,7 +233,7 @@ namespace GameTests
         }
 
         /// <summary>
-        /// Tapping a structure selects it (Grid.AttemptSelectEntity); the context bar's sell
+        /// A finger's tap on a structure selects it; the context bar's sell
         /// (ContextbarFunctions.DisplaySellConfirmation -> UIGameEntity.SellEntity) asks, and the
         /// confirmation sells it (Grid.SellGameEntity).
         /// </summary>
@@ -248,7 +246,7 @@ namespace GameTests
             long coins = Count(CoinsId);
             long paid = Server.commandReward(Prepared(Server.sellItem(workshop.InstanceItem))).Single(r => r.getDatabaseID() == CoinsId).getCount();
 
-            Assert.True(grid.AttemptSelectEntity(workshop));
+            Production.Tap<MenuScript>(workshop);
             Production.Press("ContextButton_Sell");
             Social.Click(UIManager.Instance.TopMenu().transform, "Confirm");
             GameStart.Frames(3);
@@ -379,8 +377,10 @@ namespace GameTests
         // ---- 5: monster coins and piggybank ----
 
         /// <summary>
-        /// Job 5: a monster bought for a second island earns coins there; with that island shown
-        /// and the time passed, a tap on the monster (UIMonster.Select) collects them.
+        /// Job 5: a monster bought for a second island earns coins there; the context bar's map
+        /// button opens the map, a tap on the island's entry takes the player there, and with the
+        /// time passed a finger's tap on the monster whose coin icon shows (UIMonster.Select)
+        /// collects its coins.
         /// </summary>
         [Fact]
         public void CollectMonsterCoins_TapOnMonsterOnAnotherIsland()
@@ -388,17 +388,18 @@ namespace GameTests
             GameStart.Boot();
             Server.commandExecute(Prepared(Server.addIsland(2)));
             WorldEntity monster = Server.specialExecute_v2(Prepared(Server.entityBuy_v2(Mossback, 2, 0, 3, 3, false)));
-            GameStateManager.Instance.LoadIsland(2);
+            Player.cheatTime += 3600;
+            Production.Press("ContextButton_Map");
+            MapSatelliteEntry entry = null;
+            Assert.True(Engine.RunUntil(() => (entry = UIManager.Instance.TopMenu()?.GetComponentsInChildren<MapSatelliteEntry>().FirstOrDefault(e => e.IslandStatic?.getDatabaseID() == 2)) != null, 600), "the map does not list island 2");
+            entry.SendMessage("OnClick");
             Grid grid = null;
             Assert.True(Engine.RunUntil(() => (grid = Object.FindObjectOfType<Grid>()) != null && grid.GridEntitiesLoaded && grid.IslandEntityMap.ContainsKey(monster.getInstanceId()), 600), "island 2 did not load");
-            UIGameEntity ui = grid.IslandEntityMap[monster.getInstanceId()];
-            Player.cheatTime += 3600;
-            GameStart.Frames(2);
+            Assert.True(Engine.RunUntil(() => grid.GetEntityForCoinCollection(monster.getStaticData()) == monster, 600), "no coin icon shows");
             long coins = Count(CoinsId);
             long paid = Server.commandReward(Prepared(Server.entityCollect(monster))).Single(r => r.getDatabaseID() == CoinsId).getCount();
 
-            Assert.True(grid.AttemptSelectEntity(ui));
-            GameStart.Frames(2);
+            Production.Tap<MenuScript>(grid.IslandEntityMap[monster.getInstanceId()]);
 
             Assert.True(paid > 0);
             Assert.Equal(coins + paid, Count(CoinsId));
@@ -492,28 +493,20 @@ namespace GameTests
             UIGameEntity monster = OnGrid(grid, Mossback);
             WorldEntity monsterItem = monster.InstanceItem;
 
-            Assert.True(grid.AttemptSelectEntity(hotel));
-            GameStart.Frames(2);
-            HotelMenuScript menu = UIManager.Instance.TopMenu().GetComponent<HotelMenuScript>();
+            HotelMenuScript menu = Production.Tap<HotelMenuScript>(hotel);
             Assert.True(menu.emptyHotelLabel.gameObject.activeSelf);
             Production.Press("ContextButton_Hotel_Store");
             GameStart.Frames(2);
             Assert.NotNull(UIManager.Instance.TopMenu().GetComponent<HotelStoringMenuScript>());
             // In storing mode the grid hands a tap on the monster to its forwarding handler (Grid.Update).
-            Vector3 at = Camera.main.WorldToScreenPoint(monster.transform.position);
-            Input.SetTouch(new Vector2(at.x, at.y));
-            GameStart.Frames(2);
-            Input.SetTouch(null);
-            GameStart.Frames(2);
+            Production.Tap<HotelStoringMenuScript>(monster);
             Production.Press("ContextButton_Hotel_Confirm");
             GameStart.Frames(2);
 
             Assert.Contains(monsterItem, Server.getStoredItems(EntityType.MONSTER, Core));
             Assert.Null(Player.findGridItem(Core, 0, monsterItem.getX(), monsterItem.getY()));
             Assert.Equal(1, Server.usedStorageBeds(Core));
-            Assert.True(grid.AttemptSelectEntity(hotel));
-            GameStart.Frames(2);
-            menu = UIManager.Instance.TopMenu().GetComponent<HotelMenuScript>();
+            menu = Production.Tap<HotelMenuScript>(hotel);
             Assert.False(menu.emptyHotelLabel.gameObject.activeSelf);
             Assert.Same(monsterItem, menu.uiGrid.transform.GetChild(0).GetComponent<HotelEntryScript>().WorldEntity);
             Assert.Equal("1 / 4", menu.capacityWidget.capacityLabel.text);
@@ -576,9 +569,9 @@ namespace GameTests
         // ---- 20: crystals ----
 
         /// <summary>
-        /// Job 20: a tap on the crystal tree (UICrystalSpawner) shows its context bar; its forced
-        /// spawn (ForceSpawnCrystal: the spawn command, then the crystal at the island's fixed
-        /// placement) puts the island's crystal in the world, and a tap on it (UIHiddenObject)
+        /// Job 20: a finger's tap on the crystal tree (UICrystalSpawner) shows its context bar; once
+        /// its recipe's time has passed it spawns the island's crystal at one of the island's fixed
+        /// placements, on the grid's ground, and a tap on it (NGUI's OnClick to UIHiddenObject)
         /// collects the grid recipe's reward item.
         /// </summary>
         [Fact]
@@ -586,16 +579,18 @@ namespace GameTests
         {
             Grid grid = LoadedGrid();
             UICrystalSpawner tree = (UICrystalSpawner)OnGrid(grid, CrystalTree);
-            Assert.True(grid.AttemptSelectEntity(tree));
+            Production.Tap<MenuScript>(tree);
             GameStart.Frames(20);
             Assert.Equal("context_structure", UIManager.Instance.hud.contextbar_.ActiveContext.name);
             int crystalId = Player.getIslandByID(Core).getGridByID(0).getStaticData().crystalRecipe.getRewards()[0].getDatabaseID();
             Assert.Null(Object.FindObjectOfType<UIHiddenObject>());
 
-            tree.ForceSpawnCrystal();
+            // The tree's timer grows a crystal once its recipe's time has passed (UICrystalSpawner.Tick).
+            Player.cheatTime += Player.getIslandByID(Core).getGridByID(0).getStaticData().crystalRecipe.getBaseTime() + 1;
             UIHiddenObject crystal = null;
             Assert.True(Engine.RunUntil(() => (crystal = Object.FindObjectOfType<UIHiddenObject>()) != null, 600), "no crystal spawned");
             Assert.Equal(crystalId, crystal.HiddenObjInstance.staticData.getDatabaseID());
+            Assert.Equal(0, crystal.transform.position.y);
             long before = Count(crystalId);
             crystal.SendMessage("OnClick");
             GameStart.Frames(2);
