@@ -48,10 +48,9 @@ namespace GameTests
 
         static GoalMenuScript OpenGoalMenu()
         {
-            // The HUD's goals button.
-            QuestMenuManager manager = UIManager.Instance.hud.goalsButton.GetComponent<QuestMenuManager>();
+            // A tap on the HUD's goals button.
             GameStart.Frames(1);
-            manager.ToggleMenu();
+            UIManager.Instance.hud.goalsButton.SendMessage("OnClick");
             GameStart.Frames(5);
             return UIManager.Instance.TopMenu().GetComponent<GoalMenuScript>();
         }
