@@ -59,6 +59,8 @@ namespace GameTests
             CaveMenuScript menu = Production.Tap<CaveMenuScript>(ui);
             CaveMonsterEntry entry = menu.monsterGrid.GetComponentsInChildren<CaveMonsterEntry>().Single(e => e.ReferenceMonster.InstanceItem == mossback);
             Production.DragOnto(entry.dropSprite, menu.dropZone.gameObject);
+            // The mission fades in with its begin button.
+            Assert.True(Engine.RunUntil(() => menu.missionDetails.beginButton.gameObject.activeInHierarchy && menu.missionDetails.GetComponent<UIWidget>().alpha == 1, 600), "the mission's begin does not show");
             menu.missionDetails.beginButton.SendMessage("OnClick");
             GameStart.Frames(2);
             CaveResults results = Server.resultsCaveCollect(cave);
