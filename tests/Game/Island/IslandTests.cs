@@ -482,7 +482,8 @@ namespace GameTests
         /// A hotel bought in the store: a tap opens its menu, the context bar's store
         /// (ContextbarFunctions.BeginStoringMonsters) enters storing mode, a tap on a monster
         /// (forwarded by the grid) chooses it and the context bar's confirm (ConfirmStoring) checks it in; the hotel menu
-        /// then lists it with the beds it takes.
+        /// then lists it with the beds it takes. Its entry dragged out onto the island and confirmed there
+        /// (Grid.PlaceFromStorage) puts it back.
         /// </summary>
         [Fact]
         public void Hotel_StoresMonsterAndListsIt()
@@ -510,6 +511,22 @@ namespace GameTests
             Assert.False(menu.emptyHotelLabel.gameObject.activeSelf);
             Assert.Same(monsterItem, menu.uiGrid.transform.GetChild(0).GetComponent<HotelEntryScript>().WorldEntity);
             Assert.Equal("1 / 4", menu.capacityWidget.capacityLabel.text);
+
+            // A finger drags the entry out onto the island (NGUI sends the icon OnPress and OnDrag), then the monster onto its old spot.
+            DraggableToGrid icon = menu.uiGrid.transform.GetChild(0).GetComponent<HotelEntryScript>().draggableToGrid;
+            Vector3 at = UICamera.mainCamera.WorldToScreenPoint(icon.transform.position);
+            Input.SetTouch(new Vector2(at.x, at.y));
+            icon.SendMessage("OnPress", true);
+            GameStart.Frames(1);
+            Input.SetTouch(new Vector2(at.x - 150, at.y));
+            GameStart.Frames(1);
+            icon.SendMessage("OnDrag", new Vector2(-150, 0));
+            Assert.True(Engine.RunUntil(() => grid.MovingEntity != null, 600), "no monster comes out of the hotel");
+            Input.SetTouch(null);
+            Production.DragMovingTo(grid, monsterItem.getX(), monsterItem.getY());
+            Production.Press("ContextButton_Confirm");
+            Assert.Empty(Server.getStoredItems(EntityType.MONSTER, Core));
+            Assert.Same(monsterItem, Player.findGridItem(Core, 0, monsterItem.getX(), monsterItem.getY()));
         }
 
         [Fact]
