@@ -504,12 +504,16 @@ namespace GameTests
 
         /// <summary>
         /// A Bulletin Board bought in the store asks the ad network for its news as it comes up;
-        /// the answer holds no news, and a tap on the board opens the bulletin listing none.
+        /// the answer holds the news the ad stand-in's file lists, and a tap on the board opens
+        /// the bulletin listing it.
         /// </summary>
         [Fact]
-        public void Bulletin_TapOnTheStoreBoughtBoardShowsNoNews()
+        public void Bulletin_TapOnTheStoreBoughtBoardShowsTheNews()
         {
             GameStart.Boot();
+            Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "Ads"));
+            File.WriteAllText(Path.Combine(Application.persistentDataPath, "Ads", "news_list.json"),
+                "[{\"id\": 7, \"title\": \"Fair\", \"description\": \"A fair on the island\", \"action\": \"\", \"main_path\": \"\", \"icon_path\": \"\", \"placement\": \"news_list\"}]");
             Assert.True(Engine.RunUntil(() => MainGameHost.IslandLoaded, 600), "the island's entities did not load");
             Grid grid = Object.FindObjectOfType<Grid>();
             ContextBarScript bar = UIManager.Instance.hud.contextbar_;
@@ -525,11 +529,11 @@ namespace GameTests
             Assert.True(Engine.RunUntil(() => grid.IslandEntityMap.Values.OfType<UIBullitinBoard>().Any(), 100), "no board on the island");
             GameStart.Frames(5);
             Assert.True(Server.getBulletinNews().isDataLoaded());
-            Assert.False(Server.getBulletinNews().getUnseenNews());
+            Assert.True(Server.getBulletinNews().getUnseenNews());
 
             BulletinMenuScript bulletin = Production.Tap<BulletinMenuScript>(grid.IslandEntityMap.Values.OfType<UIBullitinBoard>().Single());
             GameStart.Frames(3);
-            Assert.Equal(0, bulletin.entryList.grid.transform.childCount);
+            Assert.Equal("Fair", bulletin.entryList.grid.GetComponentsInChildren<BulletinEntryScript>().Single().titleLabel.text);
             Social.Click(bulletin, "Close");
             GameStart.Frames(5);
             Assert.Null(UIManager.Instance.TopMenu());

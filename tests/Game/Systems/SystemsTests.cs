@@ -173,8 +173,8 @@ namespace GameTests
     using Game.Shared.Command;
 
     /// <summary>
-    /// Ads (job 33): the ad stand-in answers "no ad", so the speedup popup offers no video; the
-    /// ad speedup the game runs after a finished ad spends an ad token and shortens the craft.
+    /// Ads (job 33): the workshop's speed-up popup offers the ad stand-in's speed-up video; a
+    /// watched ad spends an ad token and cuts the craft.
     /// </summary>
     [Collection("Engine")]
     public class SystemsAdTests
@@ -185,42 +185,29 @@ namespace GameTests
             return island.getInstanceItems().First(e => e.getStaticData().getDatabaseID() == staticId);
         }
 
-        private static void Craft(WorldEntity workshop, int recipeId)
-        {
-            GameCraftQueueAdd add = GameServerState.Instance.craftQueueAdd(workshop, GameServerState.Instance.getStaticData().recipe(recipeId));
-            GameServerState.Instance.applyOffer(add, GameServerState.Instance.findBestOffer(add, false));
-            Assert.Equal(ServerCommand.ValidationCode.NONE, GameServerState.Instance.commandValidate(add));
-            GameServerState.Instance.commandExecute(add);
-            GameStart.Frames(3);
-        }
-
         /// <summary>
-        /// The workshop's speed-up popup (a tap on the workshop, its menu's speed-up) offers no
-        /// video: no ad placement exists.
+        /// A tap on the workshop, the Plank recipe dragged onto its queue, the menu's speed-up, and
+        /// the popup's watch-video: the ad is shown and dismissed, and the Plank is done.
         /// </summary>
         [Fact]
-        public void NoAdMeansNoVideoButtonAndAFinishedAdSpeedsUpTheCraft()
+        public void AWatchedAdSpeedsUpTheCraft()
         {
             Production.Boot();
-            WorldEntity workshop = Placed(303);
-            Craft(workshop, 500);
-
-            MenuConstructorScript menu = Production.Tap<MenuConstructorScript>(Production.OnGrid(Production.Workshop));
+            UIGameEntity workshop = Production.OnGrid(Production.Workshop);
+            MenuConstructorScript menu = Production.Tap<MenuConstructorScript>(workshop);
+            QueueSlotScript slot = menu.queueScript.grid.GetComponentsInChildren<QueueSlotScript>(true)[0];
+            Production.DragOnto(menu.recipeList.grid.GetComponentsInChildren<BladeEntryRecipe>().Single(r => r.RecipeStatic.getDatabaseID() == 500).DraggableUIElement, slot.gameObject);
             Social.Click(menu, "SpeedUp");
             GameStart.Frames(2);
             SpeedupConfirmationScript popup = UIManager.Instance.TopMenu().GetComponent<SpeedupConfirmationScript>();
-            Assert.False(ads.UnityAdManager.HasPlacement("speedup"));
-            Assert.False(popup.watchVideoBtn.GetComponent<BoxCollider>().enabled);
+            Assert.True(popup.watchVideoBtn.GetComponent<BoxCollider>().enabled);
 
             long tokens = GameServerState.Instance.getPlayerInventory().count(GameServerStateBase.AdCoinID());
-            GameStructureSpeedupAd adSpeedup = GameServerState.Instance.structureSpeedupAd(workshop);
-            GameServerState.Instance.applyOffer(adSpeedup, GameServerState.Instance.findBestOffer(adSpeedup));
-            Assert.True(GameServerState.Instance.isValidCommand(adSpeedup));
-            GameServerState.Instance.commandExecute(adSpeedup);
+            Social.Click(popup, "WatchVideo");
             GameStart.Frames(3);
 
             Assert.Equal(tokens - 1, GameServerState.Instance.getPlayerInventory().count(GameServerStateBase.AdCoinID()));
-            Structure crafter = (Structure)GameServerState.Instance.findItemInstance(workshop.getInstanceId());
+            Structure crafter = (Structure)workshop.InstanceItem;
             Assert.True(0 >= crafter.craftingQueue.remainingTimeForNextItem(crafter.craftingQueue.getStartTime().elapsedTime(GameServerState.Instance.getTime())));
         }
 
