@@ -207,7 +207,8 @@ public class ZodiacMiniGame : MonoBehaviour
     void RequestNewBoard() {
         var command = Game.GameServerState.Instance.bonusNewBoard(0);
         Game.GameServerState.Instance.applyOffer(command, Game.GameServerState.Instance.findBestOffer(command, preferTokens: false));
-        if (Game.GameServerState.Instance.isValidCommand(command, showError: true)) {
+        // Offline the board arrives as a response (ClientResponseBonusNewBoard), which validates as IS_RESPONSE.
+        if (Game.GameServerState.Instance.commandValidate(command) == Game.Shared.Command.ServerCommand.ValidationCode.IS_RESPONSE || Game.GameServerState.Instance.isValidCommand(command, showError: true)) {
             Game.GameServerState.Instance.commandExecute(command);
         }
     }

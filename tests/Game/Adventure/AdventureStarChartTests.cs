@@ -17,15 +17,20 @@ namespace GameTests
         static GameServerState Server { get { return GameServerState.Instance; } }
         static PlayerState Player { get { return GameServerState.Instance.getActivePlayer(); } }
 
+        static string run;
+
         /// <summary>
         /// A player who has finished the tutorial (it ends once the island is up) starts the next
-        /// run on the star chart.
+        /// run on the star chart; again, the run started last starts once more.
         /// </summary>
-        static ZodiacMiniGame StartOnTheStarChart()
+        static ZodiacMiniGame StartOnTheStarChart(bool again = false)
         {
-            string run = GameStart.Boot();
-            Assert.True(UnityEngine.Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<Grid>().GridEntitiesLoaded, 600), "the island's entities did not load");
-            GameStart.Frames(10);
+            if (!again)
+            {
+                run = GameStart.Boot();
+                Assert.True(UnityEngine.Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<Grid>().GridEntitiesLoaded, 600), "the island's entities did not load");
+                GameStart.Frames(10);
+            }
             GameStart.Boot(run, atStart: true);
             GameStart.Frames(5);
             return UnityEngine.Object.FindObjectOfType<ZodiacMiniGame>();
@@ -71,10 +76,21 @@ namespace GameTests
         }
 
         /// <summary>
+        /// The chart shows the active board, one with a window still open.
+        /// </summary>
+        static void ShowsANewBoard(ZodiacMiniGame chart)
+        {
+            Assert.True(UnityEngine.Engine.RunUntil(() => chart.SpinnerBoardProgress.getBoardExpiry().isAfter(Server.getTime()), 100), "the ended board is still shown");
+            Assert.Same(Player.getActiveBoardProgress(), chart.SpinnerBoardProgress);
+            Assert.Equal(0, chart.SpinnerBoardProgress.getPosition());
+        }
+
+        /// <summary>
         /// The new board lasts until the end of its active time window, so the chart's menu
         /// counts down to it and offers no buyout by itself. Once the window has ended, the
         /// context bar's next chart offers the buyout: its confirm buys the missing steps with
-        /// diamonds and the grand prize is placed on the star island.
+        /// diamonds and the grand prize is placed on the star island; the next start shows the
+        /// next board.
         /// </summary>
         [Fact]
         public void TheNewBoardRunsUntilItsWindowEndsThenIsBoughtOut()
@@ -101,6 +117,29 @@ namespace GameTests
 
             Assert.Equal(diamonds - price, Production.Count(Production.Diamonds));
             Assert.Equal(board.getStaticData().boardLength - 1, board.getLastCollected());
+            ShowsANewBoard(StartOnTheStarChart(again: true));
+        }
+
+        /// <summary>
+        /// Once the board's window has ended its buyout shows by itself; a player who declines it
+        /// and then the skip keeps the ended board, until the context bar's next chart offers the
+        /// buyout again: declined, the skip's confirm brings the next board.
+        /// </summary>
+        [Fact]
+        public void AnEndedBoardIsSkipped()
+        {
+            ZodiacMiniGame chart = StartOnTheStarChart();
+            SpinnerBoardProgress board = Player.getActiveBoardProgress();
+            Player.cheatTime += (int)Server.getTime().elapsedSeconds(board.getBoardExpiry()) + 1;
+            GameStart.Frames(2);
+            Social.Click(UIManager.Instance.TopMenu().GetComponent<ZodiacBoardBuyoutConfirmation>(), "Cancel");
+            Social.Click(UIManager.Instance.TopMenu().GetComponent<ConfirmationScript>(), "Cancel");
+            GameStart.Frames(2);
+            Assert.Same(board, chart.SpinnerBoardProgress);
+            Production.Press("ContextButton_Zodiac_NextChart");
+            Social.Click(UIManager.Instance.TopMenu().GetComponent<ZodiacBoardBuyoutConfirmation>(), "Cancel");
+            Social.Click(UIManager.Instance.TopMenu().GetComponent<ConfirmationScript>(), "Confirm");
+            ShowsANewBoard(chart);
         }
 
         /// <summary>

@@ -423,6 +423,7 @@ namespace GameTests
             long coins = Production.Count(Production.Coins);
 
             MenuConstructorScript menu = Production.Tap<MenuConstructorScript>(workshop);
+            Assert.Equal("Items", menu.categoryWidget.title.text);
             BladeEntryRecipe[] recipes = menu.recipeList.grid.GetComponentsInChildren<BladeEntryRecipe>();
             Assert.Contains(recipes, r => r.RecipeStatic.getDatabaseID() == 500);
             QueueSlotScript[] slots = menu.queueScript.grid.GetComponentsInChildren<QueueSlotScript>(true);
