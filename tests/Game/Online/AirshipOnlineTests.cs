@@ -122,12 +122,19 @@ namespace GameTests
                     && !UIManager.Instance.hud.contextbar_.IsDisabled() && Object.FindObjectOfType<Grid>() != null && Object.FindObjectOfType<Grid>().GridEntitiesLoaded, 10), "the visit did not arrive");
                 Assert.Equal(requester, GameServerState.Instance.getUIPlayer().getUserId());
 
-                // The requester's dock: the order's Planks dropped on the airship's chest.
+                // The requester's dock, its bar the visitor's info-only context: the order's Planks
+                // dropped on the airship's chest; no null context is queued meanwhile.
+                List<string> logged = new List<string>();
+                Application.LogCallback log = (text, trace, type) => logged.Add(text);
+                Application.logMessageReceived += log;
                 entry = OpenOrder();
+                Assert.True(Engine.RunUntil(() => UIManager.Instance.hud.contextbar_.GetButtonObject("ContextButton_Info") != null, 600), "the dock's info-only context did not show");
                 SkyboatMenuScript menu = Social.Top<SkyboatMenuScript>();
                 Production.DragOnto(entry.DraggableUIElement, menu.chestWidget.Chest);
                 Assert.Equal(0, Social.Count(Social.Plank));
                 Assert.True(OnlineTests.RunUntil(() => UIManager.Instance.FindActiveMenuOfType<SkyboatHelpFriendPopup>() == null, 10), "the help was not answered");
+                Application.logMessageReceived -= log;
+                Assert.DoesNotContain(logged, text => text.Contains("null context"));
                 Assert.True(StoredPlayer(server, requester).getMarket().boatAssists.ContainsKey(Part));
 
                 // The requester, back, opens the dock: the order's part shows helped and is collected,
