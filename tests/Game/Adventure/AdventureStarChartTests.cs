@@ -48,10 +48,9 @@ namespace GameTests
             ZodiacStarChart starChart = chart.zodiacStarChart;
             Assert.Equal(starChart.steps[0].position, starChart.token.position);
 
-            // The menu's roll button.
+            // The context bar's roll button.
             ZodiacStarChartMenuScript menu = UIManager.Instance.FindActiveMenuOfType<ZodiacStarChartMenuScript>();
-            menu.RollDice();
-            GameStart.Frames(1);
+            Production.Press("ContextButton_Zodiac_RollDice");
             Assert.False(Server.hasDailySpin());
             int position = board.getPosition();
             Assert.True(position >= 3);
