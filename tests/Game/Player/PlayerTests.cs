@@ -331,8 +331,7 @@ namespace GameTests
                 // The screen's contact form cannot load its page without a web view: it offers the
                 // web form, and its send button sends the form.
                 CSRSupportForm form = support.GetComponentInChildren<CSRSupportForm>();
-                GameStart.Frames(3);
-                Assert.True(form.notificationCommFail.gameObject.activeSelf);
+                Assert.True(Engine.RunUntil(() => form.notificationCommFail.gameObject.activeSelf, 500));
                 Assert.Contains(Text("SUPPORT_URL") + "?supportId=", Opened(() => Social.Click(support, "WebForm")));
 
                 Social.Click(support, "TryAgain");
