@@ -344,8 +344,8 @@ public class DraggableUIElement : MonoBehaviour
         NGUITools.MarkParentAsChanged(gameObject);
 
         ElementTweenComplete -= ReturnToOriginComplete;
-        // This clears all onFinished callbacks, OnElementTweenComplete included, so tweens that
-        // play after a return no longer raise ElementTweenComplete.
+        // This runs inside the tween's onFinished, which NGUI has already swapped for a new list:
+        // the clear empties only that one, and OnElementTweenComplete is added back after it.
         positionTween.onFinished.Clear();
 
         if(ElementReturnedToOrigin != null)

@@ -97,7 +97,13 @@ public class UITweener : MonoBehaviour
             enabled = false;
             UITweener previous = current;
             current = this;
-            EventDelegate.Execute(onFinished);
+            // As NGUI does: the listeners run from the list while onFinished starts anew (so a
+            // listener that clears it clears only the new one); those not one-shot go back on it.
+            List<EventDelegate> finishing = onFinished;
+            onFinished = new List<EventDelegate>();
+            EventDelegate.Execute(finishing);
+            foreach (EventDelegate del in finishing)
+                EventDelegate.Add(onFinished, del);
             current = previous;
         }
     }

@@ -56,16 +56,17 @@ namespace UnityEngine
             return pixels[y * width + x];
         }
 
-        // Copies pixels from the active render target; nothing renders into any target (the screen
-        // included), so they read as clear.
+        // Copies pixels from the active render target, as a camera drew them; nothing draws on the
+        // screen, so with no active target they read as clear.
         public void ReadPixels(Rect source, int destX, int destY)
         {
+            RenderTexture target = RenderTexture.active;
             for (int y = 0; y < (int)source.height; y++)
             {
                 for (int x = 0; x < (int)source.width; x++)
                 {
                     if (destX + x < width && destY + y < height)
-                        pixels[(destY + y) * width + destX + x] = new Color32();
+                        pixels[(destY + y) * width + destX + x] = target != null && target.drawn != null ? target.drawn((int)source.x + x, (int)source.y + y) : new Color32();
                 }
             }
         }
@@ -111,9 +112,12 @@ namespace UnityEngine
         }
     }
 
-    // A render target; nothing renders into it, so it holds no pixels.
+    // A render target. A camera that renders into it leaves what it drew (Camera.Render), the
+    // colour of a pixel worked out as the pixel is read.
     public class RenderTexture : Texture
     {
+        internal Func<int, int, Color32> drawn;
+
         public RenderTexture(int width, int height, int depth)
         {
             this.width = width;
@@ -210,6 +214,7 @@ namespace UnityEngine
         private readonly Dictionary<string, object> properties = new Dictionary<string, object>();
 
         public void SetColor(string name, Color value) { properties[name] = value; }
+        public Color GetColor(string name) { object v; return properties.TryGetValue(name, out v) ? (Color)v : Color.clear; }
 
         internal void CopyTo(MaterialPropertyBlock other)
         {
@@ -227,7 +232,7 @@ namespace UnityEngine
         public Vector2[] uv { get; set; } = new Vector2[0];
         public Color32[] colors32 { get; set; } = new Color32[0];
         public int subMeshCount { get; set; } = 1;
-        public Bounds bounds { get; private set; }
+        public Bounds bounds { get; set; }
 
         public int[] triangles
         {
@@ -279,7 +284,8 @@ namespace UnityEngine
     // name; a child without one takes its parent's) and "active" its active flag; it holds no component it is not given, and a field that refers to an engine or
     // package asset or widget (a sprite, a sound, a label) that it does not name gets a blank one
     // (Placeholder.FillDescribed: fields given as objects fill it), while a field of the project's
-    // own types stays unset. Private [SerializeField] fields are given as public ones are; a name
+    // own types stays unset. A layer mask (a camera's cullingMask) may be given as a list of layer
+    // names. Private [SerializeField] fields are given as public ones are; a name
     // for another asset that this bundle does not hold loads it from Resources (a text file). A string
     // given for an object reference names: a ScriptableObject, the live one of the field's type with
     // that name; else an object in the prefab by its path from the component's object or else from
@@ -382,6 +388,7 @@ namespace UnityEngine
         {
             Newtonsoft.Json.JsonSerializerSettings settings = new Newtonsoft.Json.JsonSerializerSettings();
             settings.Converters.Add(new ReferenceConverter(this, root, target as Component));
+            settings.Converters.Add(new LayerNamesConverter());
             settings.ContractResolver = SerializedFieldsResolver.Instance;
             Newtonsoft.Json.JsonConvert.PopulateObject(fields.ToString(), target, settings);
         }
@@ -414,6 +421,24 @@ namespace UnityEngine
                     if (p.PropertyName == name)
                         return true;
                 return false;
+            }
+        }
+
+        // Reads a mask given as layer names (see above); a number as it is.
+        class LayerNamesConverter : Newtonsoft.Json.JsonConverter
+        {
+            public override bool CanConvert(Type objectType) { return objectType == typeof(int); }
+            public override bool CanWrite { get { return false; } }
+            public override void WriteJson(Newtonsoft.Json.JsonWriter writer, object value, Newtonsoft.Json.JsonSerializer serializer) { throw new NotSupportedException(); }
+
+            public override object ReadJson(Newtonsoft.Json.JsonReader reader, Type objectType, object existingValue, Newtonsoft.Json.JsonSerializer serializer)
+            {
+                if (reader.TokenType != Newtonsoft.Json.JsonToken.StartArray)
+                    return Convert.ToInt32(reader.Value, System.Globalization.CultureInfo.InvariantCulture);
+                int mask = 0;
+                foreach (Newtonsoft.Json.Linq.JToken name in Newtonsoft.Json.Linq.JArray.Load(reader))
+                    mask |= 1 << LayerMask.NameToLayer((string)name);
+                return mask;
             }
         }
 

@@ -361,6 +361,27 @@ namespace UnityEngine
             m_Center = (a + b) * 0.5f;
             m_Extents = (b - a) * 0.5f;
         }
+
+        // Slab test; distance is how far along the ray it enters the box (0 from inside).
+        public bool IntersectRay(Ray ray, out float distance)
+        {
+            float[] o = { ray.origin.x, ray.origin.y, ray.origin.z }, d = { ray.direction.x, ray.direction.y, ray.direction.z };
+            float[] lo = { min.x, min.y, min.z }, hi = { max.x, max.y, max.z };
+            float tmin = 0f, tmax = float.PositiveInfinity;
+            for (int i = 0; i < 3; i++)
+            {
+                if (d[i] == 0f && (o[i] < lo[i] || o[i] > hi[i]))
+                    tmax = -1f;
+                else if (d[i] != 0f)
+                {
+                    float t1 = (lo[i] - o[i]) / d[i], t2 = (hi[i] - o[i]) / d[i];
+                    tmin = Math.Max(tmin, Math.Min(t1, t2));
+                    tmax = Math.Min(tmax, Math.Max(t1, t2));
+                }
+            }
+            distance = tmin;
+            return tmin <= tmax;
+        }
     }
 
     [Serializable]

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine API: renderers, cameras (with real projection math), canvases and
-// rect transforms. Nothing is drawn.
+// rect transforms. Nothing is drawn on the screen; a camera draws into a render texture only each
+// renderer's box in its pick colour (Camera.Render).
 using System.Collections.Generic;
 
 namespace UnityEngine.Rendering
@@ -56,6 +57,20 @@ namespace UnityEngine
             properties.CopyTo(propertyBlock);
         }
 
+        // The world box around its mesh (its MeshFilter's); a point at its position without one.
+        public Bounds bounds
+        {
+            get
+            {
+                MeshFilter filter = GetComponent<MeshFilter>();
+                Bounds local = filter != null && filter.sharedMesh != null ? filter.sharedMesh.bounds : new Bounds();
+                Bounds b = new Bounds(transform.TransformPoint(local.center), Vector3.zero);
+                for (int i = 0; i < 8; i++)
+                    b.Encapsulate(transform.TransformPoint(local.center + Vector3.Scale(local.extents, new Vector3((i & 1) == 0 ? -1f : 1f, (i & 2) == 0 ? -1f : 1f, (i & 4) == 0 ? -1f : 1f))));
+                return b;
+            }
+        }
+
         public void GetPropertyBlock(MaterialPropertyBlock dest)
         {
             if (propertyBlock != null)
@@ -95,7 +110,8 @@ namespace UnityEngine
 
     public enum TransparencySortMode { Default, Perspective, Orthographic, CustomAxis }
 
-    // A camera that draws nothing but maps between world, viewport and screen space like the engine's.
+    // A camera that maps between world, viewport and screen space like the engine's, and draws only
+    // into a render texture (Render).
     public class Camera : Behaviour
     {
         private static readonly List<Camera> cameras = new List<Camera>();
@@ -210,9 +226,35 @@ namespace UnityEngine
             return ViewportPointToRay(ScreenToViewportPoint(position));
         }
 
-        // Draws nothing: the target keeps its pixels.
+        // Draws into targetTexture each enabled renderer that it sees (on a layer in its culling mask)
+        // as its bounds' box, flat in the _PickColor of its property block (clear without one, as no
+        // art is drawn): a pixel takes the colour of the nearest box that the ray through it meets.
         public void Render()
         {
+            if (targetTexture == null)
+                return;
+            List<KeyValuePair<Bounds, Color32>> boxes = new List<KeyValuePair<Bounds, Color32>>();
+            MaterialPropertyBlock block = new MaterialPropertyBlock();
+            foreach (Renderer r in Object.FindObjectsOfType<Renderer>())
+            {
+                if (!r.enabled || r.gameObject.IsAsset || ((1 << r.gameObject.layer) & cullingMask) == 0)
+                    continue;
+                r.GetPropertyBlock(block);
+                boxes.Add(new KeyValuePair<Bounds, Color32>(r.bounds, block.GetColor("_PickColor")));
+            }
+            targetTexture.drawn = (x, y) =>
+            {
+                Ray ray = ScreenPointToRay(new Vector3(x + 0.5f, y + 0.5f, 0f));
+                Color32 colour = new Color32();
+                float nearest = float.PositiveInfinity, distance;
+                foreach (KeyValuePair<Bounds, Color32> box in boxes)
+                    if (box.Key.IntersectRay(ray, out distance) && distance < nearest)
+                    {
+                        nearest = distance;
+                        colour = box.Value;
+                    }
+                return colour;
+            };
         }
     }
 

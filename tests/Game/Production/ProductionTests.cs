@@ -118,15 +118,28 @@ namespace GameTests
         }
 
         /// <summary>
-        /// A finger drags a list entry's icon onto a drop zone and lets go: NGUI sends it OnPress,
-        /// OnDrag while it is moved over the zone, and OnPress on release (the stand-in's NGUI sends
-        /// widgets no touch events, so they are sent here and the icon is put over the zone).
+        /// A finger drags a list entry's icon onto a drop zone (a widget, or an in-world object at
+        /// its screen point) and lets go: NGUI sends it OnPress, OnDrag with each move (the first
+        /// one down, out of its list) and OnPress on release (the stand-in's NGUI sends widgets no
+        /// touch events, so they are sent here).
         /// </summary>
         public static void DragOnto(DraggableUIElement icon, GameObject zone)
         {
+            Assert.True(Engine.RunUntil(() => !Camera.main.GetComponent<CameraScroller>().IsMoving && !icon.PositionTween.enabled, 600), "the island or the icon does not come to rest");
+            Vector2 from = UICamera.mainCamera.WorldToScreenPoint(icon.transform.position);
+            Vector2 to = NGUITools.FindCameraForLayer(zone.layer).WorldToScreenPoint(zone.transform.position);
+            Input.SetTouch(from);
+            GameStart.Frames(1);
             icon.SendMessage("OnPress", true);
-            icon.transform.position = zone.transform.position;
-            icon.SendMessage("OnDrag", new Vector2(0, -1));
+            foreach (Vector2 at in new[] { from + new Vector2(0, -1), (from + to) * 0.5f, to })
+            {
+                Vector2 last = Input.mousePosition;
+                Input.SetTouch(at);
+                GameStart.Frames(1);
+                icon.SendMessage("OnDrag", at - last);
+            }
+            Input.SetTouch(null);
+            GameStart.Frames(1);
             icon.SendMessage("OnPress", false);
             GameStart.Frames(2);
         }
@@ -503,7 +516,8 @@ namespace GameTests
         {
             Production.Boot();
             Structure workshop = Production.Find<Structure>(Production.Workshop);
-            ConstructorQueueScript queue = Production.Tap<MenuConstructorScript>(Production.OnGrid(Production.Workshop)).queueScript;
+            MenuConstructorScript menu = Production.Tap<MenuConstructorScript>(Production.OnGrid(Production.Workshop));
+            ConstructorQueueScript queue = menu.queueScript;
             // The locked slot's unlock button, confirmed in its popup, buys a slot for the diamonds
             // it shows; the next slot then offers its unlock.
             for (int slots = 3; slots <= 4; slots++)
@@ -519,6 +533,15 @@ namespace GameTests
                 Assert.Equal(diamonds, Production.Count(Production.Diamonds));
             }
             Assert.Equal(ServerCommand.ValidationCode.INSUFFICIENT_LEVEL, Production.Offer(Production.Game.structureAddSlot(workshop)));
+
+            // Planks dragged onto the four slots fill the queue; one more dropped on the workshop
+            // itself is refused as the queue is full.
+            DraggableUIElement plank = menu.recipeList.grid.GetComponentsInChildren<BladeEntryRecipe>().Single(r => r.RecipeStatic.getDatabaseID() == 500).DraggableUIElement;
+            foreach (QueueSlotScript slot in queue.grid.GetComponentsInChildren<QueueSlotScript>(true))
+                Production.DragOnto(plank, slot.gameObject);
+            Assert.Equal(4, workshop.craftingQueue.internalQueuedItems().Count);
+            Production.DragOnto(plank, Production.OnGrid(Production.Workshop).gameObject);
+            Assert.Equal(SOLVEDEXLocalization.Instance.getString("ERROR_QUEUE_SLOTS_FULL"), Social.Notification());
         }
 
         [Theory]
