@@ -68,7 +68,7 @@ namespace GameTests
             Assert.Equal(mossback.getInstanceId(), results.worldEntity.getInstanceId());
 
             Production.SpeedUpSelected();
-            Grid.DeselectEntity();
+            Production.TapGround();
             // The level reached shows its level-up popup once the island is free; the player closes it.
             Assert.True(Engine.RunUntil(() => UIManager.Instance.TopMenu()?.GetComponent<LevelUpMenuScript>() != null, 600), "no level-up popup shows");
             Social.Click(UIManager.Instance.TopMenu().transform, "Done");

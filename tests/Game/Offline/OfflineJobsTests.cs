@@ -62,7 +62,7 @@ namespace GameTests
         {
             Production.Tap<MenuScript>(ui);
             Production.SpeedUpSelected();
-            ui.Grid.DeselectEntity();
+            Production.TapGround();
             Production.Tap<MenuScript>(ui);
             Assert.Empty(((Structure)ui.InstanceItem).craftingQueue.internalQueuedItems());
         }

@@ -62,6 +62,21 @@ namespace GameTests
         }
 
         /// <summary>
+        /// A finger's tap on the island where nothing stands (no entity, no widget): the grid
+        /// deselects its entity.
+        /// </summary>
+        public static void TapGround()
+        {
+            Vector2 at = Enumerable.Range(1, 9).SelectMany(i => Enumerable.Range(1, 9).Select(j => new Vector2(Screen.width * i / 10f, Screen.height * j / 10f)))
+                .First(p => !UICamera.Raycast(p) && GameObjectSelection.SelectAt(p, GameObjectSelection.SelectionType.ALL) == null);
+            Input.SetTouch(at);
+            GameStart.Frames(1);
+            Input.SetTouch(null);
+            GameStart.Frames(2);
+            Assert.Null(Object.FindObjectOfType<Grid>().SelectedEntity);
+        }
+
+        /// <summary>
         /// A tap on the context bar's button (NGUI sends it OnClick) once the bar shows it enabled.
         /// </summary>
         public static void Press(string button)
@@ -351,7 +366,7 @@ namespace GameTests
 
             Assert.Equal(1, Production.SpeedUpSelected());
             long xp = Production.Count(Production.XP);
-            grid.DeselectEntity();
+            Production.TapGround();
             Production.Tap<MenuScript>(nest);
             Assert.Empty(nestItem.craftingQueue.internalQueuedItems());
             Structure nurseryItem = (Structure)nursery.InstanceItem;
@@ -361,7 +376,7 @@ namespace GameTests
 
             Production.Tap<MenuScript>(nursery);
             Production.SpeedUpSelected();
-            grid.DeselectEntity();
+            Production.TapGround();
             HatchMonsterMenuScript hatch = Production.Tap<HatchMonsterMenuScript>(nursery);
             Assert.Same(nursery, hatch.target);
             List<Monster> monsters = Production.Game.getIslandItems(1).OfType<Monster>().ToList();
@@ -467,7 +482,7 @@ namespace GameTests
             Assert.Equal(diamonds - 1, Production.Count(Production.Diamonds));
             Production.ClockPassesASecond();
             long xp = Production.Count(Production.XP);
-            workshop.Grid.DeselectEntity();
+            Production.TapGround();
             Production.Tap<MenuScript>(workshop);
             Assert.Equal(1, Production.Count(Production.Plank));
             Assert.Equal(xp + 1, Production.Count(Production.XP));
@@ -592,10 +607,10 @@ namespace GameTests
                 Assert.True(Production.Count(Production.Diamonds) < diamonds);
                 Production.Tap<MenuScript>(castle);
                 Production.SpeedUpSelected();
-                castle.Grid.DeselectEntity();
+                Production.TapGround();
                 Production.Tap<MenuScript>(castle);
                 Assert.Equal(level, castle.InstanceItem.getLevel());
-                castle.Grid.DeselectEntity();
+                Production.TapGround();
                 Production.Tap<CastleMenuScript>(castle);
             }
             Assert.Equal(coins - 1000 - 2000, Production.Count(Production.Coins));
