@@ -55,7 +55,7 @@ namespace GameTests
             IAPMenuScript menu = UIManager.Instance.TopMenu().GetComponent<IAPMenuScript>();
             Assert.Equal("menu_currency", UIManager.Instance.TopMenu().name.Replace("(Clone)", ""));
             Assert.Equal(0, menu.grid.transform.childCount);
-            UIManager.Instance.PopAll();
+            Social.Click(menu, "Close");
             GameStart.Frames(3);
 
             // A diamond pack of the store's product list: a receipt nobody paid for is only sent

@@ -62,7 +62,7 @@ namespace GameTests
         /// </summary>
         public static void Click(Component root, string button)
         {
-            root.GetComponentsInChildren<UIButton>(true).Single(b => b.name == button).SendMessage("OnClick");
+            root.GetComponentsInChildren<UIButton>().Single(b => b.name == button).SendMessage("OnClick");
         }
 
         /// <summary>
