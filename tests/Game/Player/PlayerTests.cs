@@ -335,7 +335,7 @@ namespace GameTests
                 Assert.Contains(Text("SUPPORT_URL") + "?supportId=", Opened(() => Social.Click(support, "WebForm")));
 
                 Social.Click(support, "TryAgain");
-                Assert.True(Engine.RunUntil(() => form.notification.gameObject.activeSelf, 500));
+                Assert.True(OnlineTests.RunUntil(() => form.notification.gameObject.activeSelf, 10), "the form's answer does not show");
                 string request = received.Result;
                 Assert.StartsWith("/msm2csr", request);
                 Assert.Contains("coupons.sav", request);
