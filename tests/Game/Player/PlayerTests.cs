@@ -326,6 +326,7 @@ namespace GameTests
                 SupportMenuScript support = UIManager.Instance.TopMenu().GetComponent<SupportMenuScript>();
                 Assert.Contains(Server.userGameID.ToUpper(), support.solvedexId.text);
                 Assert.Contains(ClientVersion.GetClientVersionString(), support.clientVersion.text);
+                Assert.StartsWith("https://", Text("SUPPORT_URL"));
                 Assert.Contains(Text("SUPPORT_URL") + "?supportId=" + Server.userGameID + "&", Opened(() => Social.Click(support, "ViewFAQ")));
 
                 // The screen's contact form cannot load its page without a web view: it offers the
@@ -358,6 +359,7 @@ namespace GameTests
         {
             GameStart.Boot();
             OptionsMenuScript options = OpenOptions();
+            Assert.StartsWith("https://", Text("PRIVACY_POLICY_URL"));
             Assert.Contains("Application.OpenURL: " + Text("PRIVACY_POLICY_URL"), Opened(() => Social.Click(options, "PrivacyPolicy")));
             Social.Click(options, "Credits");
             GameStart.Frames(2);
