@@ -32,7 +32,7 @@ namespace DLC {
 			}
 		}
 		public override int GetHashCode() {
-			return base.GetHashCode();
+			return guid != null ? guid.GetHashCode() : 0;
 		}
 		/// <summary>
 		/// Two nulls compare equal and a single null never equals a reference. Otherwise only guid
