@@ -239,10 +239,10 @@ namespace UnityCommon.Anim2D
                                     Images[i].Alpha.mipMapBias = -0.5f;
                                 }
                             }
-                            // An entry that has a texture but no alpha texture throws on the next
-                            // line, because the alpha is read without a null check.
+                            // An entry that has a texture but no alpha texture gets the white
+                            // texture's id for its alpha.
                             this.ImageIDs[i, 0] = Images[i].texture.GetInstanceID();
-                            this.ImageIDs[i, 1] = Images[i].alpha.GetInstanceID();
+                            this.ImageIDs[i, 1] = (Images[i].alpha != null) ? Images[i].alpha.GetInstanceID() : Texture2D.whiteTexture.GetInstanceID();
                         }
                         else
                         {
