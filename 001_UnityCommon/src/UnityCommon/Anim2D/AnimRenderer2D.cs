@@ -51,9 +51,8 @@ namespace UnityCommon.Anim2D
         /// </summary>
         private void BuildParticles(AnimData2D animdata)
         {
-            // This list is built in ParticleNodes order and skips entries with no prefab, while
-            // UpdateParticles indexes node states by list position, so a skipped prefab shifts
-            // later effects onto the wrong nodes.
+            // This list is built in ParticleNodes order and skips entries with no prefab, so each
+            // view records its node index for UpdateParticles to find its node state.
             if (Application.isPlaying && (animdata.ParticleNodes.Length > 0))
             {
                 this.NodeParticles = new List<ParticleNodeView>();
@@ -63,6 +62,7 @@ namespace UnityCommon.Anim2D
                     if (node.ParticleSystemPrefab != null)
                     {
                         ParticleNodeView item = new ParticleNodeView();
+                        item.nodeIndex = i;
                         GameObject obj3 = UnityEngine.Object.Instantiate<GameObject>(node.ParticleSystemPrefab);
                         // DontSave keeps the spawned effect out of saved scenes.
                         obj3.hideFlags = HideFlags.DontSave;
@@ -408,9 +408,9 @@ namespace UnityCommon.Anim2D
             {
                 for (int i = 0; i < this.NodeParticles.Count; i++)
                 {
-                    // Assumes one particle view per node state starting at
-                    // nodeStatesParticleOffset.
-                    AnimController2D.Node node = this.AnimController.nodeStates[this.AnimController.nodeStatesParticleOffset + i];
+                    // Each view uses the node state at nodeStatesParticleOffset plus its node
+                    // index.
+                    AnimController2D.Node node = this.AnimController.nodeStates[this.AnimController.nodeStatesParticleOffset + this.NodeParticles[i].nodeIndex];
                     GameObject go = this.NodeParticles[i].go;
                     float num2 = node.currentKeyFrameValue[0];
                     float num3 = node.currentKeyFrameValue[1];
@@ -479,7 +479,10 @@ namespace UnityCommon.Anim2D
             {
                 this._flipped = value;
                 base.transform.forward = Anim2DConstants.GlobalDirForward * (this._flipped ? -1 : 1);
-                this.UpdateParticles();
+                if (this.AnimController != null)
+                {
+                    this.UpdateParticles();
+                }
             }
         }
 
@@ -494,7 +497,9 @@ namespace UnityCommon.Anim2D
                 this.tintColor = value;
                 // A tint change needs new materials, because the colour is part of the cached
                 // material key.
+                AnimController2D controller = (this.cachedController == null) ? this.AnimController : null;
                 this.Kill();
+                this.AnimController = controller;
                 this.Initialize();
             }
         }
@@ -632,6 +637,7 @@ namespace UnityCommon.Anim2D
 
         private struct ParticleNodeView
         {
+            public int nodeIndex;
             public GameObject go;
             public ParticleSystem ps;
             public ParticleScaling pscale;
