@@ -262,6 +262,11 @@ namespace UnityCommon.Anim2D
                     }
                 }
 
+                if (uvs[voffset + 0].x != u1 || uvs[voffset + 0].y != v1 || uvs[voffset + 3].x != u2 || uvs[voffset + 3].y != v2)
+                {
+                    dirtyUVs = true;
+                }
+
                 // dirtyUVs is shared by all sprites, so once one sprite sets it, every following
                 // sprite in this pass rewrites its UVs as well.
                 if (dirtyUVs)
@@ -386,8 +391,12 @@ namespace UnityCommon.Anim2D
             }
 
             // With a single material group, the mesh keeps one submesh. With zero sprites,
-            // trianglesCum stays null and this CopyTo throws.
-            if (trianglesSplit.Count == 0)
+            // trianglesCum stays null and the mesh gets no triangles.
+            if (trianglesCum == null)
+            {
+                mesh.triangles = new int[0];
+            }
+            else if (trianglesSplit.Count == 0)
             {
                 var arr = new int[trianglesCum.Count];
                 trianglesCum.CopyTo(arr);
