@@ -11,6 +11,7 @@ namespace UnityCommon
 	{
 		#region Members
 		private AssetBundle bundle_ = null;
+		private WWW www_ = null;
 		#endregion
 		#region Properties
 		public string Root
@@ -29,10 +30,9 @@ namespace UnityCommon
 			if (!String.IsNullOrEmpty(Root))
 			{
 				// The version is fixed at 1, so a cached bundle at this path is reused rather than
-				// downloaded again. The bundle is read straight away without waiting for the
-				// download to finish.
-				var www = WWW.LoadFromCacheOrDownload(bundlePath, 1);				
-				bundle_ = www.assetBundle;
+				// downloaded again. The bundle is taken in update once the download has
+				// finished.
+				www_ = WWW.LoadFromCacheOrDownload(bundlePath, 1);
 			}
 		}
 
@@ -40,6 +40,12 @@ namespace UnityCommon
 
 		public virtual void update()
 		{
+			if (www_ != null && www_.isDone)
+			{
+				if (string.IsNullOrEmpty(www_.error))
+					bundle_ = www_.assetBundle;
+				www_ = null;
+			}
 		}
 
 		/// <summary>
