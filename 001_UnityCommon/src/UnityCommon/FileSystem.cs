@@ -71,6 +71,8 @@ namespace UnityCommon
                             if (driver.exists(file, false))
                                 return driver.openFile(file, mode);
                         }
+                        if (mode == FileMode.OpenOrCreate)
+                            goto default;
                         break;
                     // Writes go only to the last driver added; if that driver cannot write, the
                     // result is null.
