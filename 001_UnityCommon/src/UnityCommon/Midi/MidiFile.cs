@@ -443,9 +443,16 @@ public class MidiFile : MonoBehaviour
 				// read in track data
 				midiMem.Read(tracks_[i].midiData_, 0, trackSize);
 			}
+			if(midiFormat_ == 0) {
+				while(tracks_.Count < 16) {
+					tracks_.Add(new MidiTrack());
+					tracks_[tracks_.Count - 1].trackindex = tracks_.Count - 1;
+				}
+			}
 			
 			loopStart_ = loopEnd_ = -1;
 
+			midiTempo_ = 0.5f;
 			firstEvent_ = 999999;
 			lastEvent_ = 0;
 			
@@ -514,6 +521,17 @@ public class MidiFile : MonoBehaviour
 										loopEnd_ = t.loopEnd_;
 								}
 							}
+						}
+						else if((byteCommand & 0xf) == 0x0 || (byteCommand & 0xf) == 0x7)
+						{
+							// System-exclusive data: a variable-length size, then that many bytes.
+							int sysexLength = 0;
+							int k = j;
+							do
+							{
+								sysexLength = (sysexLength << 7) + (t.midiData_[k] & 0x7f);
+							} while (t.midiData_[k++] >= 0x80);
+							step = (k - j) + sysexLength;
 						}
 						else
 							step = 1;
@@ -595,6 +613,8 @@ public class MidiFile : MonoBehaviour
 				tracks_[i].loopStart_ = loopStart_;
 			if(tracks_[i].loopEnd_ == -1)
 				tracks_[i].loopEnd_ = loopEnd_;
+			if(midiFormat_ == 0 && i > 0)
+				tracks_[i].events_.Sort();
 		}
 
 		// reset time
@@ -700,10 +720,8 @@ public class MidiFile : MonoBehaviour
 	{
 		for(int i = 0; i < tracks_.Count; i++) {
 			MidiTrack t = tracks_[i];
-			for(int j = 0; j < t.note_.Count; j++) {
-				t.note_[j].handle.Stop();
-			}
-			t.note_.Clear();
+			for(int j = t.note_.Count; j > 0; --j)
+				deleteNote(t, 0);
 		}
 	}
 
@@ -947,7 +965,7 @@ public class MidiFile : MonoBehaviour
 		n.pitch = pitch;
 
 		n.handle.volume = eventVolume * (track.muted_ ? 0 : track.volume_) * volume_ * fade_ * instrument_[track.instrumentBank_].vol;
-		n.handle.pitch = n.pitch * pitch_;
+		n.handle.pitch = rate_ * pitch_ * track.pitch_ * n.pitch;
 		n.handle.clip = sample;
 		n.handle.PlayScheduled(when);
 	}
@@ -960,7 +978,7 @@ public class MidiFile : MonoBehaviour
         n.pitch = pitch;
 
         n.handle.volume = eventVolume * (track.muted_ ? 0 : track.volume_) * volume_ * fade_  * instrument_[track.instrumentBank_].vol;
-		n.handle.pitch = n.pitch * pitch_;
+		n.handle.pitch = rate_ * pitch_ * track.pitch_ * n.pitch;
 		n.handle.clip = sample;
 		n.handle.Play();
 	}
