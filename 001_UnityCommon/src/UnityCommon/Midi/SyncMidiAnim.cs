@@ -134,8 +134,10 @@ public class SyncMidiAnim : UnityEngine.MonoBehaviour
 		// Only note-on events pick an animation. A note-off yields null, which makes the caller
 		// show the default animation.
 		if(trackinstance.animtrack.currentEvent().type == 9) { // note on
-			if(id < 0 || id >= trackinstance.AnimConfig.anims.Length)
+			if(id < 0 || id >= trackinstance.AnimConfig.anims.Length) {
 				Dbg.Assert(false,"no animation found for note #{0} in track '{1}'", curnote, trackinstance.AnimConfig.TrackName);
+				return null;
+			}
 
 
 
