@@ -119,7 +119,7 @@ namespace UnityCommon
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return Root.GetHashCode();
 		}
 	}
 }
