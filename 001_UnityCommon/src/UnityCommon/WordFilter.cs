@@ -31,7 +31,8 @@ namespace UnityCommon
             string word;
             while ( ( word = reader.ReadLine() ) != null )
             {
-                patterns.Add(new Regex(word, RegexOptions.IgnoreCase | RegexOptions.Singleline));
+                if (word.Trim().Length > 0)
+                    patterns.Add(new Regex(word, RegexOptions.IgnoreCase | RegexOptions.Singleline));
             }
         }
 
