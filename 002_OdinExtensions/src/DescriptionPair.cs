@@ -98,9 +98,8 @@ namespace OdinExtensions
 
 		public override int GetHashCode()
 		{
-			// This uses reference identity while Equals compares Value, so equal pairs can hash
-			// differently in dictionaries or sets.
-			return base.GetHashCode ();
+			// Hashes only Value, matching Equals; a null value hashes to 0.
+			return value == null ? 0 : value.GetHashCode ();
 		}
 
 		/// <summary>
