@@ -42,7 +42,7 @@ namespace AdminMailSystem.Shared
         }
 
         public AdminMailItemBase(String id, String subject, String message, String platform, Int32 minSpent, Int32 maxSpent, long startTime, long endTime, params MailSystem.Attachment[] attachments)
-            : this(subject, message, platform, minSpent, maxSpent, startTime, endTime, new MailSystem.Attachment[0])
+            : this(subject, message, platform, minSpent, maxSpent, startTime, endTime, attachments)
         {
             this.id = id;
         }
