@@ -107,6 +107,7 @@ public class AirshipMenuScript : MenuScript
 			AirshipOrderScript aos = orderGrid.transform.GetChild(0).GetComponent<AirshipOrderScript>();
 			aos.OrderClicked -= aos_OrderClicked;
 			aos.SelectionChanged -= aos_SelectionChanged;
+			orderDetails.OrderCompleted -= aos.HandleOrderCompleted;
 			NGUITools.Destroy(aos.gameObject);
 		}
 		while(rewardGrid.transform.childCount > 0)
@@ -186,6 +187,7 @@ public class AirshipMenuScript : MenuScript
 		Select(order);	
 		// The clicked row listens to completion events while it is selected, and stops when it is
 		// deselected.
+		orderDetails.OrderCompleted -= order.HandleOrderCompleted;
 		orderDetails.OrderCompleted += order.HandleOrderCompleted;
 	}
 	
