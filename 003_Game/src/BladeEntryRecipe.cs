@@ -179,6 +179,7 @@ public class BladeEntryRecipe : BladeEntryScript
                     {
                         if (recipeEntity.getDatabaseID() == (int)goal.value)
                         {
+                            wanted = true;
                             if (node is Monster && (node as Monster).getFavorite())
                                 favorite = true;
 
