@@ -152,10 +152,11 @@ public class BladeInfoScreenScript : MonoBehaviour {
     /// </summary>
     public void Init(Game.EntityStatic entityStatic) {
         // Returns early on the same entity. Because of this, re-initialising the same entity never
-        // refreshes the price or quantity, and never calls Show again.
+        // refreshes the price or quantity; it only calls Show again.
         if (selectedEntityStatic == entityStatic) {
             // Check if the entityStatic is different.
             // There is a Unity event hooked up to send something here twice.
+            Show();
             return;
         }
         
@@ -208,6 +209,7 @@ public class BladeInfoScreenScript : MonoBehaviour {
                 entityCost.effectColor = new Color(0.004f, 0.29f, 0.02f);
 
                 entityCost.alignment = NGUIText.Alignment.Center;
+                entityCost.gameObject.SetActive(true);
 
                 string textToUse = SOLVEDEXLocalization.Instance.getString("LABEL_INVENTORY_QUANTITY_IN_STORAGE");
                 // The pattern is a regular expression, so the braces are regex syntax rather than
@@ -243,6 +245,7 @@ public class BladeInfoScreenScript : MonoBehaviour {
 	            // cost label and currency icon are hidden.
 	            if (selectedOffer != null && cost.Count == 1) {
 	                entityCost.text = cost[0].getCount().ToString("N0");
+	                entityCost.gameObject.SetActive(true);
 	                currencySprite.load(cost[0].getStaticData().IconRef);
 	                
 	                currencySprite.gameObject.SetActive(true);
@@ -297,6 +300,7 @@ public class BladeInfoScreenScript : MonoBehaviour {
     /// </summary>
     public void Show() {
         closeButton.enabled = true;
+        alphaTween.RemoveOnFinished(new EventDelegate(Hidden));
         alphaTween.PlayForward();
     }
     
