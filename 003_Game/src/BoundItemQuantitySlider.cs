@@ -47,7 +47,7 @@ public class BoundItemQuantitySlider : ItemQuantitySlider {
         InitializeSlider(minBound, maxBound);
 
         float startPercentage = 0.5f;
-        float backgroundCenter = ((float)(maxBound - minBound) / 2.0f) / (float)(max - min);
+        float backgroundCenter = ((float)(minBound - min) + (float)(maxBound - minBound) / 2.0f) / (float)(max - min);
         Vector3 newPosition = new Vector3(trackWidth * (backgroundCenter - startPercentage), 0, 0);
         slider.backgroundWidget.transform.localPosition = newPosition;
 
