@@ -114,6 +114,7 @@ public class BuyMaterialsConfirmationScript : ConfirmationScript {
 			buyText_.text = string.Empty;
 		}
 
+		freeCurrencyOfferwall = null;
 		for (int i = 0; i < items.Count; ++i) {
 			GameObject obj = NGUITools.AddChild(grid.gameObject, recipeEntryPrefab);
 			OrderRequirementEntry entry = obj.GetComponent<OrderRequirementEntry>();
@@ -136,7 +137,7 @@ public class BuyMaterialsConfirmationScript : ConfirmationScript {
 				);
 				freeCurrencySprite.load(entityStatic.IconRef);
 				freeCurrencyOfferwall = entityStatic.getDatabaseID() == GameServerStateBase.CoinsID() ? "offerwall_coins" : "offerwall_diamonds";
-			} else {
+			} else if (freeCurrencyOfferwall == null) {
 				freeCurrencyWidget.SetActive(false);
 			}
 		}
