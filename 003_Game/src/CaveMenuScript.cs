@@ -15,6 +15,7 @@ public class CaveMenuScript : MenuStructureScript {
 	
 	public Transform reparentTarget;
 	public UIDropZone dropZone;
+	private Coroutine detailsRoutine;
 
 	/// <summary>
 	/// Start does not call the base Start. It only gathers the drop points the drop handling relies
@@ -110,7 +111,11 @@ public class CaveMenuScript : MenuStructureScript {
 			
 			if (entry.ReferenceMonster.InstanceItem is Monster)
 			{
-				StartCoroutine(missionDetails.ShowDetails(entry.ReferenceMonster.InstanceItem as Monster));
+				if (detailsRoutine != null)
+				{
+					StopCoroutine(detailsRoutine);
+				}
+				detailsRoutine = StartCoroutine(missionDetails.ShowDetails(entry.ReferenceMonster.InstanceItem as Monster));
 			}
 			
 			if (missionDetails.IsHidden())
