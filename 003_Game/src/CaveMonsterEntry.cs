@@ -66,7 +66,10 @@ public class CaveMonsterEntry : MonoBehaviour {
 
 		this.dropSprite.reparentTarget = parent.reparentTarget;
 		UI2DSprite dropBacking = this.dropSprite.GetComponent<UI2DSprite>();
-		dropBacking.load( ((Game.MonsterStatic)monster.EntityStatic).IconRef );
+		Game.MonsterStatic iconStatic = monster.EntityStatic as Game.MonsterStatic;
+		if (iconStatic != null) {
+			dropBacking.load( iconStatic.IconRef );
+		}
 
 		// Genes are only listed for monsters; other entity types leave the grid empty.
 		if (monster.InstanceItem.getStaticData().getType() == EntityType.MONSTER) {
