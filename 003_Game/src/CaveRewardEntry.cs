@@ -60,7 +60,7 @@ public class CaveRewardEntry : MonoBehaviour {
 				newSprite = percentageSprite;
 			} else {
 				// Only the first entry reuses the existing sprite; later ones are copies of it.
-				newSprite = Instantiate (percentageSprite) as UI2DSprite;
+				newSprite = Instantiate (percentageSprite, percentageSprite.transform.parent, false) as UI2DSprite;
 			}
 			newSprite.transform.localRotation = Quaternion.Euler (new Vector3 (0, 0, 360 * progressPercentage));
 			this.fillPercent = progressPercentage = progressPercentage + percentage;

@@ -105,6 +105,20 @@ namespace UnityEngine
             return (T)Clone(original);
         }
 
+        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object
+        {
+            T copy = (T)Clone(original);
+            Transform source = (original as GameObject ?? ((Component)(Object)original).gameObject).transform;
+            Transform placed = (copy as GameObject ?? ((Component)(Object)copy).gameObject).transform;
+            placed.SetParent(parent, instantiateInWorldSpace);
+            if (!instantiateInWorldSpace)
+            {
+                placed.localPosition = source.localPosition;
+                placed.localRotation = source.localRotation;
+            }
+            return copy;
+        }
+
         public static void Destroy(Object obj)
         {
             Engine.DestroyLater(obj);
