@@ -88,6 +88,11 @@ public class ConstructorQueueScript : MonoBehaviour {
 			ServerTime completeTime = craftingProgress.currentStart;
 			completeTime.addSeconds(craftingProgress.currentRequired);
 
+			// The current slot may not exist yet while Populate is still creating slots.
+			if ((int)craftingProgress.complete >= queueSlots.Count) {
+				return;
+			}
+
 			// Only on a change of the active slot are earlier slots forced to full and the main
 			// timer re-pointed, so this work is not redone every frame.
 			if (activeQueueSlot != queueSlots[(int)craftingProgress.complete]) {
@@ -105,7 +110,7 @@ public class ConstructorQueueScript : MonoBehaviour {
 		} else if (craftingProgress.queued > 0 && craftingProgress.complete == craftingProgress.queued && mainTimer.ActiveQueueSlot != null && mainTimer.ActiveQueueSlot.Completion < 1) {
 			queueSlots[(int)craftingProgress.complete - 1].UpdateProgress(1, 1);
 		} else {
-			for (int i = 0; i < craftingProgress.complete; i++) {
+			for (int i = 0; i < craftingProgress.complete && i < queueSlots.Count; i++) {
 				queueSlots[i].UpdateProgress(1, 1);
 			}
 		}
@@ -338,6 +343,7 @@ public class ConstructorQueueScript : MonoBehaviour {
 					CraftItemQueued(recipe.DraggableUIElement);
 				}
 			} else if (validationCode == ServerCommand.ValidationCode.INSUFFICIENT_LEVEL) {
+				recipe.RecipeDragged -= ElementDragged;
 
 				// display insufficient level message
 				string levelString = SOLVEDEXLocalization.Instance.getString("ERROR_INSUFFICIENT_LEVEL");
