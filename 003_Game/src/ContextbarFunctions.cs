@@ -665,8 +665,8 @@ public class ContextbarFunctions
         {
             Game.IslandStatic island = Game.GameServerState.Instance.getStaticData().island(islandId);
 
-            // The island is only added when the player does not own it. If validation fails the
-            // load still goes ahead.
+            // The island is only added when the player does not own it. If validation fails
+            // nothing is loaded.
             if(!Game.GameServerState.Instance.hasIsland(island.getDatabaseID()))
             {
                 Game.Shared.Command.GameAddIsland addIslandCmd = Game.GameServerState.Instance.addIsland(island.getDatabaseID());
@@ -677,6 +677,10 @@ public class ContextbarFunctions
                 if (code == Game.Shared.Command.ServerCommand.ValidationCode.kVALID)
                 {
                     Game.GameServerState.Instance.commandExecute(addIslandCmd);
+                }
+                else
+                {
+                    return;
                 }
             }
 
