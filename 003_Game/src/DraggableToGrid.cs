@@ -75,6 +75,7 @@ public class DraggableToGrid : DraggableUIElement {
 							if(dtg == null) {
                                 Debug.LogWarningFormat("Draggable was cancelled: {0}", result.name);
                                 Destroy(result);
+                                SendToGridBusy = false;
                                 return;
                             } else {
                                 if(dtg.DraggedToGrid != null) {
