@@ -59,7 +59,14 @@ public class DraggableUIGroup : MonoBehaviour
     /// </summary>
     public void RemoveAll()
     {
-        // Only the list is cleared; members keep this group's handlers subscribed.
+        // Each member's handlers are unsubscribed before the list is cleared.
+        foreach (DraggableUIElement member in members)
+        {
+            member.ElementGrabbed -= DraggableUIElement_ElementGrabbed;
+            member.ElementDropped -= DraggableUIElement_ElementDropped;
+            member.ElementDragged -= DraggableUIElement_ElementDragged;
+        }
+
         members.Clear();
     }
 
