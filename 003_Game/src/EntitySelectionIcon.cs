@@ -17,7 +17,7 @@ public class EntitySelectionIcon : MonoBehaviour {
 		if (punchScaleTween == null)
 		{
 			// The punch tween is created once and restarted each time the selection changes.
-			punchScaleTween = checkmark.transform.DOPunchScale(checkmark.transform.localScale * 1.2f, 0.5f, 3, 0.6f);
+			punchScaleTween = checkmark.transform.DOPunchScale(checkmark.transform.localScale * 1.2f, 0.5f, 3, 0.6f).SetAutoKill(false);
 		}
 		punchScaleTween.Restart();
 	}

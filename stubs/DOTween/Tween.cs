@@ -1,5 +1,5 @@
 // Stand-in for DOTween (Demigiant, namespace DG.Tweening): the tween base classes, their settings
-// (SetEase, SetDelay, OnComplete, Play) and the easing curves the game uses.
+// (SetEase, SetDelay, SetAutoKill, OnComplete, Play) and the easing curves the game uses.
 using System;
 using UnityEngine;
 
@@ -22,7 +22,8 @@ namespace DG.Tweening
 
     /// <summary>
     /// A tween runs on the frame loop (DOTweenRunner): it waits its delay, reads its start value,
-    /// applies the eased value each frame and, at the end, sets the end value and calls OnComplete.
+    /// applies the eased value each frame and, at the end, sets the end value, is killed unless
+    /// SetAutoKill(false) keeps it, and calls OnComplete.
     /// </summary>
     public abstract class Tween
     {
@@ -32,6 +33,7 @@ namespace DG.Tweening
         internal Ease ease = Ease.Unset;
         internal TweenCallback onComplete;
         internal bool killed;
+        internal bool autoKill = true;
         internal bool completed;
         internal bool started;
         float elapsed;
@@ -108,6 +110,7 @@ namespace DG.Tweening
             }
             Apply(1);
             completed = true;
+            killed = autoKill;
             DOTweenRunner.Remove(this);
             if (onComplete != null)
             {
@@ -252,6 +255,12 @@ namespace DG.Tweening
         public static T SetDelay<T>(this T t, float delay) where T : Tween
         {
             t.delay = delay;
+            return t;
+        }
+
+        public static T SetAutoKill<T>(this T t, bool autoKillOnCompletion) where T : Tween
+        {
+            t.autoKill = autoKillOnCompletion;
             return t;
         }
 
