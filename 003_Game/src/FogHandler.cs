@@ -56,8 +56,8 @@ public class FogHandler : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Does nothing unless TargetRoot is set. Runs on Start and after every data sync, so the
-	/// level-up handler can be added more than once; UnlockIsland removes only one of them.
+	/// Does nothing unless TargetRoot is set. Runs on Start and after every data sync; the
+	/// level-up handler stays attached at most once, and UnlockIsland removes it.
 	/// </summary>
 	void Init()
 	{
@@ -77,6 +77,7 @@ public class FogHandler : MonoBehaviour {
 			chunk.enabled = locked;
 
 			// listen for level up to disperse fog as well
+			UIManager.Instance.hud.PlayerLevelUp -= UIManager_PlayerLevelUp;
 			UIManager.Instance.hud.PlayerLevelUp += UIManager_PlayerLevelUp;
 		}
 	}
