@@ -547,7 +547,7 @@ namespace Game
                 {
                     string[] tokens = line.Split('=');
                     string key = tokens[0];
-                    string value = tokens[1];
+                    string value = tokens.Length > 1 ? tokens[1] : null;
 
                     if (key.ToLower().Equals("server"))
                     {
@@ -1759,7 +1759,7 @@ namespace Game
                             JsonObject coupons = loadDataFromFile(folderName, COUPON_FILE);
                             if (coupons != null)
                             {
-                                couponList = new CouponList(playerState.getInt(DATA_FORMAT_VERSION_KEY), coupons);
+                                couponList = new CouponList(fileDataFormat, coupons);
                             }
                             else
                             {
@@ -1774,7 +1774,7 @@ namespace Game
                                 JsonObject quanero = loadDataFromFile(folderName, QUANERO_FILE);
                                 if (quanero != null)
                                 {
-                                    setQUANERO(new SOLVEDEXServerMasterText(playerState.getInt(DATA_FORMAT_VERSION_KEY), quanero));
+                                    setQUANERO(new SOLVEDEXServerMasterText(fileDataFormat, quanero));
                                 }
                                 JsonObject market = loadDataFromFile(folderName, MARKET_FILE);
                                 if (market != null)
