@@ -77,9 +77,9 @@ namespace Game
 						{
 							// teleport
 							IslandDataContainer islandContainer = allData.Islands.FindByDatabaseID( islandMonsterDataEntry.island.Id );
-							// FindByDatabaseID may return null. In that case this dereference
-							// throws before the IslandInfo check is reached.
-							if( islandContainer.IslandInfo == null )
+							// FindByDatabaseID may return null. In that case the entry is
+							// skipped, the same as when IslandInfo is unassigned.
+							if( islandContainer == null || islandContainer.IslandInfo == null )
 							{
 								Debug.LogError( "ERROR: " + monsterContainer.MonsterInfo.getName() + " has an entry created for some teleport data, but no data has been assigned.");
 								continue;
@@ -348,13 +348,13 @@ namespace Game
 		}
 
 		/// <summary>
-		/// Linear search over a list that can contain nulls, which would throw on getDatabaseID.
+		/// Linear search over a list that can contain nulls, which are skipped.
 		/// </summary>
 		public MonsterDataContainer monsterContainer( int id )
 		{
 			for( int i = 0; i < monsterContainers.Count; ++i )
 			{
-				if( monsterContainers[ i ].getDatabaseID() == id )
+				if( monsterContainers[ i ] != null && monsterContainers[ i ].getDatabaseID() == id )
 				{
 					return monsterContainers[ i ];
 				}
