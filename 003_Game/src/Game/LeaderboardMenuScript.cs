@@ -20,8 +20,9 @@ namespace Game
         private const int REFRESH_TIME = 3600; // hour
 
         /// <summary>
-        /// Set at the start of Populate and cleared only in GridRepositionComplete, so the view
-        /// buttons and RefreshList ignore clicks for the whole populate and fly-in cycle.
+        /// Set at the start of Populate and cleared in GridRepositionComplete, or in Populate when
+        /// the leaderboards can't be requested, so the view buttons and RefreshList ignore clicks
+        /// for the whole populate and fly-in cycle.
         /// </summary>
         private bool isPopulating = false;
 
@@ -311,6 +312,14 @@ namespace Game
             // Step one, get players
             yield return StartCoroutine(RetreiveLeaderboards());
 
+            if (GameServerState.Instance.getLastViewedShippingLeaderboard() == null)
+            {
+                leftSpinner.SetActive(false);
+                rightSpinner.SetActive(false);
+                this.isPopulating = false;
+                yield break;
+            }
+
             // Hide panels
             this.topShipperGrid.transform.parent.GetComponent<UIPanel>().alpha = 0.0f;
             // The panels stay invisible while rows are added one per frame, so half-built lists
@@ -552,9 +561,13 @@ namespace Game
 				{
 					GameServerState.Instance.commandExecute(viewLeaderboards);
 				}
+				else
+				{
+					yield break;
+				}
 
 				// Only the shipping board is checked; it is taken as the sign that all boards have
-				// arrived. If validation fails, this wait never ends.
+				// arrived. If validation fails, no wait is made.
 				while (GameServerState.Instance.getLastViewedShippingLeaderboard() == null)
 				{
 					yield return null;
