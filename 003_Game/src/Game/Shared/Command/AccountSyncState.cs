@@ -14,8 +14,8 @@ namespace Game.Shared.Command
 		protected const string OLD_STATIC_KEY = "oldStatic";
 
 		/// <summary>
-		/// oldStaticVersion is never set by the constructor, so a freshly built command sends 0
-		/// unless fromJson filled it in.
+		/// oldStaticVersion is set by the constructor to the current static data version, or by
+		/// fromJson.
 		/// </summary>
 		protected int oldStaticVersion;
 		protected int newStaticVersion;
@@ -24,6 +24,7 @@ namespace Game.Shared.Command
 		public AccountSyncState(ServerTime when, int newStatic) : base(when)
 		{
 			this.newStaticVersion = newStatic;
+			this.oldStaticVersion = GameServerState.Instance.getStaticDataVersion();
 		}
 
 		public AccountSyncState() {}
