@@ -95,9 +95,9 @@ namespace Game.Shared.Command
                     }
                 }
             }
-            else if(spinType == 1)
+            else
             {
-                // Spin types other than 0 and 1 pass validation with no check.
+                // Every spin type other than 0 needs one spin item, matching cost and internalProcess.
                 if (player.getInventory().count(GameServerState.Instance.getStaticData().getPlayerStaticState().getSpinnerSpin().getDatabaseID()) < 1)
                 {
                     return ValidationCode.INSUFFICIENT_CURRENCY;
