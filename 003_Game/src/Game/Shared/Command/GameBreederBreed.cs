@@ -34,9 +34,8 @@ namespace Game.Shared.Command
             Entity p1 = player.findItemInstance(ent1);
             Entity p2 = player.findItemInstance(ent2);
 
-            // Assumes the breeder instance exists; a missing id throws here rather than returning
-            // a code.
-            if (breeder.getObjectType() != EntityType.STRUCTURE)
+            // A missing breeder instance is reported as an incorrect object type.
+            if (breeder == null || breeder.getObjectType() != EntityType.STRUCTURE)
             {
                 return ValidationCode.INCORRECT_OBJECT_TYPE;
             }
