@@ -33,7 +33,7 @@ namespace Game.Shared.Command
                 return ValidationCode.NO_ITEMS_FOUND;
             }
 
-            if (player.getInventory().count(ent2) < 1)
+            if (player.getInventory().count(ent2) < (ent1 == ent2 ? 2 : 1))
             {
                 return ValidationCode.NO_ITEMS_FOUND;
             }
