@@ -29,7 +29,7 @@ namespace Game.Shared.Command
 		public static ServerCommand.ValidationCode canSell(PlayerState player, ServerEntityCommand this2)
 		{
 			Entity item = player.findItemInstance(this2.instanceId);
-			if (item.getObjectType() != EntityType.STRUCTURE)
+			if (item == null || item.getObjectType() != EntityType.STRUCTURE)
 			{
 				return ServerCommand.ValidationCode.INCORRECT_OBJECT_TYPE;
 			}
