@@ -305,8 +305,10 @@ namespace Game.Shared.Command {
 					xpGain = 10;
 				}
 
-				// offer is dereferenced here without a null check, unlike in cost.
-				xpGain = offer.applyModXpUp(xpGain);
+				// Without an offer, no XP bonus is applied.
+				if (offer != null) {
+					xpGain = offer.applyModXpUp(xpGain);
+				}
 				player.addItem(PlayerStateBase.InventoryType.Default, new InventoryEntity(GameServerStateBase.XPID(), xpGain / 10));
 				if (entity.getType() == EntityType.DECORATION) {
 					GameServerState.Instance.getQuestManager().triggerEvent(player, command.when,
@@ -340,7 +342,7 @@ namespace Game.Shared.Command {
 				// orders are built for level 1.
 				monster.setLevel(1);
 				var orders = GameServerState.Instance.getQuestManager().createQuestOrder(player, monster,
-					monster.getIslandDatabaseID());
+					islandId);
 				GameServerState.Instance.registerDynamicQuests(player, orders);
 
 				player.updateRecipeList(monster.getEntityDatabaseID());
@@ -367,7 +369,7 @@ namespace Game.Shared.Command {
 				    structure.getStaticData() as StructureStatic is StructureStatic staticStruct &&
 				    staticStruct.canUpgrade()) {
 					var orders = GameServerState.Instance.getQuestManager().createQuestOrder(player, structure,
-						structure.getIslandDatabaseID());
+						islandId);
 					GameServerState.Instance.registerDynamicQuests(player, orders);
 				}
 			}
