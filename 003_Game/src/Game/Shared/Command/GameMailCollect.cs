@@ -95,7 +95,7 @@ namespace Game.Shared.Command
 			{
 				return global::Game.GameServerState.Instance.canPlaceItem(entity, islandId, gridId, x, y, flip);
 			}
-			else if (entity.getType() == EntityType.GENERIC)
+			else if (entity.getType() == EntityType.GENERIC || entity.getType() == EntityType.RECIPE)
 			{
 				if (entity.getStoreVisible())
 				{
