@@ -52,6 +52,8 @@ namespace Game.Shared.Command
 			if (player.getLevel() < global::Game.GameServerState.Instance.getStaticData().getPlayerStaticState().getMarket().getLevel())
 				return ValidationCode.INSUFFICIENT_LEVEL;
 
+			if (!player.getMarket().listings.ContainsKey(slot))
+				return ValidationCode.UNKNOWN_FAILURE;
 			Market.MarketListing listing = player.getMarket().listings[slot];
 
 			//check for time limits
