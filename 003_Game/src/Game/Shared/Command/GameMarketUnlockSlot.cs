@@ -29,6 +29,9 @@ namespace Game.Shared.Command {
             if (player.getLevel() < GameServerState.Instance.getStaticData().getPlayerStaticState().getMarket().getLevel()) {
                 return ValidationCode.INSUFFICIENT_LEVEL;
             }
+            if (player.getMarket() == null) {
+                return ValidationCode.REQUIREMENTS_NOT_MET;
+            }
             // Unlocking stops at the configured maximum slot count.
             if (player.getMarket().size >= GameServerState.Instance.getStaticData().getPlayerStaticState().marketMaxSlots) {
                 return ValidationCode.INSUFFICIENT_CRAFTING_SLOTS;
