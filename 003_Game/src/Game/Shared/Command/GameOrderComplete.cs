@@ -386,7 +386,7 @@ namespace Game.Shared.Command
         protected static int dumbDiamondCost(PlayerState player, Quest quest)
         {
             int total = 0;
-            foreach (InventoryEntity entity in missingOrderItems(player, quest))
+            foreach (InventoryEntity entity in missingOrderItems(player, quest) ?? new List<InventoryEntity>())
             {
                 long count = entity.getCount();
                 double calculatedDiamondValue = entity.getStaticData().getCalculatedDiamondValue();
