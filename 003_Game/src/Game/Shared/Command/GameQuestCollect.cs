@@ -100,6 +100,7 @@ namespace Game.Shared.Command
 				GameServerState.Instance.getQuestManager().collectQuest(player, quest);
 
 				//time to add in new quests.
+				bool nextAdded = false;
 				foreach (QuestStatic next in quest.getStaticQuest().next) {
 					Quest q = Quest.Create(next);
 					// A follow-up that is already active or completed is skipped, so a quest
@@ -122,13 +123,15 @@ namespace Game.Shared.Command
 							}
 						}
 
-                        // Events stored on the parent are replayed into the quest manager once per
-                        // follow-up that is added.
-                        if (quest.data.hasProperty(QuestPropertyEnum.PASS_EVENT_TO_NEXT_QUESTS) && quest.passedEvents != null) {
-                            for (int i = 0; i < quest.passedEvents.Count; i++) {
-                                GameServerState.Instance.getQuestManager().triggerEvent(player, when, quest.passedEvents[i]);
-                            }
-                        }
+                        nextAdded = true;
+					}
+				}
+
+				// Events stored on the parent are replayed into the quest manager once, after
+				// the follow-ups are added.
+				if (nextAdded && quest.data.hasProperty(QuestPropertyEnum.PASS_EVENT_TO_NEXT_QUESTS) && quest.passedEvents != null) {
+					for (int i = 0; i < quest.passedEvents.Count; i++) {
+						GameServerState.Instance.getQuestManager().triggerEvent(player, when, quest.passedEvents[i]);
 					}
 				}
 				additionalMetricsData.add(QUEST_ID_KEY, quest);
