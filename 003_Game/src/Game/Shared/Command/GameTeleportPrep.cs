@@ -237,7 +237,10 @@ namespace Game.Shared.Command
 				cost += GameServerState.Instance.entityDiamondCost(itemChecked.getStaticData(), itemChecked.getCount());
 			}
 			// The summed diamond price is discounted once more after summing.
-			return this2.offer.applyModDiamondDown(cost);
+			if (this2.offer != null) {
+				cost = this2.offer.applyModDiamondDown(cost);
+			}
+			return cost;
 		}
 
 	}
