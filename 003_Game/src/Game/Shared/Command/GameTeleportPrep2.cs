@@ -95,6 +95,10 @@ namespace Game.Shared.Command
 				return ValidationCode.REQUIREMENTS_NOT_MET;
 			}
 
+			if (teleportRecipe(monster, islandId, this) == null) {
+				return ValidationCode.MONSTER_CANT_GO_TO_ISLAND;
+			}
+
 			if (teleportPrepDiamondCost(player, monster, islandId, this) > 0) {
 				return ValidationCode.INSUFFICIENT_CURRENCY;
 			}
