@@ -94,9 +94,11 @@ namespace Game.Shared.Command
 
 		public override void internalProcess(PlayerState player, MetricsData additionalMetricsData)
 		{
-			// The visit quest fires whatever the result code, including on errors.
-			GameServerState.Instance.getQuestManager().triggerEvent(player, when,
-			                                              new QuestEvent(QuestEventName.VISIT_ISLAND, 0));
+			// The visit quest fires only when the visit succeeded.
+			if (this.result == RESULT_SUCCESS) {
+				GameServerState.Instance.getQuestManager().triggerEvent(player, when,
+				                                              new QuestEvent(QuestEventName.VISIT_ISLAND, 0));
+			}
 
 			if (this.friend != null) {
 				// Only the friend's summary info is logged, not the full state.
