@@ -91,8 +91,8 @@ namespace Game.Shared.Command
 			List<InventoryEntity> cost = buyCost(player, entity, islandId);
 			List<InventoryEntity> missing = new List<InventoryEntity>();
 			// Monsters, structures and decorations are never counted as missing, because diamonds
-			// do not buy them here; buyCost can return null, and this loop needs a list.
-			foreach (InventoryEntity e in cost) {
+			// do not buy them here; a null cost from buyCost leaves nothing missing.
+			foreach (InventoryEntity e in cost ?? new List<InventoryEntity>()) {
 				if (player.getInventory().count(e.getDatabaseID()) < e.getCount()) {
 					EntityType type = e.getStaticData().getType();
 					if (type != EntityType.MONSTER && type != EntityType.STRUCTURE && type != EntityType.DECORATION) {
