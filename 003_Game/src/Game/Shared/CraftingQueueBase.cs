@@ -220,9 +220,8 @@ public class CraftingQueueBase
 		{
 			totalQueuedSeconds += this.queuedItems[i].totalTime;
 		}
-		// This is the time left until the whole queue finishes, then divided by the modifier.
+		// This is the time left until the whole queue finishes; item times already include the modifier.
 		totalQueuedSeconds -= (int)this.startTime.elapsedSeconds(time);
-		totalQueuedSeconds = (int)(totalQueuedSeconds / timeModifier);
 
 		if(totalQueuedSeconds <= 1)
 		{
@@ -262,11 +261,11 @@ public class CraftingQueueBase
 			SOLVEDEXNotifications.cancelFutureLocalNotification(localNotifications[i]);
 		}
 
-		// If items remain after the cancel, a notice is scheduled again for the total minus the
-		// first item's time. Elapsed time is not subtracted from this total.
+		// If items remain after the cancel, a notice is scheduled again for the items after the
+		// one in progress, which the speedup finishes at once.
 		if(this.queuedItems.Count > 1)
 		{
-			totalQueuedSeconds -= this.queuedItems[0].totalTime;
+			totalQueuedSeconds -= this.totalSecondsForNextItem(this.startTime.elapsedTime(GameServerState.Instance.getTime()));
 
 			if(totalQueuedSeconds <= 1)
 			{
