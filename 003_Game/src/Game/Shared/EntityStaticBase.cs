@@ -338,7 +338,10 @@ namespace Game.Shared
                 {
                     foreach (InventoryEntity entity in cost)
                     {
-                        value += entity.getStaticData().getCalculatedCoinValue() * entity.getCount();
+                        if (entity.getStaticData().getDatabaseID() != getDatabaseID())
+                        {
+                            value += entity.getStaticData().getCalculatedCoinValue() * entity.getCount();
+                        }
                     }
                 }
             }
