@@ -74,8 +74,8 @@ namespace Game.Shared {
         }
 
         /// <summary>
-        /// Only counts for matching ids are compared. An id in list1 that is missing from list2 is
-        /// not caught, and neither is an id repeated in one list.
+        /// Only counts for matching ids are compared. An id in list1 that is missing from list2
+        /// gives false, but an id repeated in one list is not caught.
         /// </summary>
         public static bool sameContents(List<InventoryEntity> list1, List<InventoryEntity> list2) {
             if (list1 == null || list2 == null || list1.Count != list2.Count) {
@@ -83,13 +83,18 @@ namespace Game.Shared {
             }
 
             foreach (InventoryEntity entityList1 in list1) {
+                bool found = false;
                 foreach (InventoryEntity entityList2 in list2) {
                     if (entityList1.getDatabaseID() == entityList2.getDatabaseID()) {
                         if (entityList1.count != entityList2.count) {
                             return false;
                         }
+                        found = true;
                         break;
                     }
+                }
+                if (!found) {
+                    return false;
                 }
             }
 
