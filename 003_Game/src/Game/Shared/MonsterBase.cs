@@ -32,6 +32,11 @@ namespace Game.Shared
 			level = (byte)json.getInt(LEVEL_KEY);
 			xp = json.getInt(XP_KEY);
 
+			if (json.containsKey(COSTUME_KEY))
+			{
+				costume = (byte)json.getInt(COSTUME_KEY);
+			}
+
 			if (json.containsKey(FAVORITE_KEY))
 			{
 				setFavorite(json.getBoolean(FAVORITE_KEY));
@@ -107,12 +112,12 @@ namespace Game.Shared
 		}
 
 		/// <summary>
-		/// Only moves upward: a target below or beyond max level never equals this.level, so the
-		/// loop does not end.
+		/// Only moves upward: a target at or below the current level does nothing, and reaching
+		/// max level ends the loop.
 		/// </summary>
 		public void upgradeToLevel(PlayerState player, int level)
 		{
-			while (level != this.level)
+			while (level > this.level && !isMaxLevel())
 			{
 				addXp(player, nextLevel());
 				// Clears the leftover so each pass advances exactly one level.
