@@ -1366,14 +1366,14 @@ namespace Game.Shared
                 }
             }
 
-            // A new stamp is created but never added to the inventory, so setting a time when no
-            // stamp exists has no lasting effect.
+            // A new stamp is created and added to the inventory when none exists yet.
             private set
             {
                 TimeStampEntity stamp = getInventory().hasTimeStamp(tokenCollectTimerId);
                 if (stamp == null)
                 {
                     stamp = new TimeStampEntity(tokenCollectTimerId, value);
+                    getInventory().addTimeStamp(stamp);
                 }
                 else
                 {
