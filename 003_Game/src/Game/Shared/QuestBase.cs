@@ -409,6 +409,10 @@ using javax.json;
 								if((logLayer.uniques == null ? 0 : logLayer.uniques.Count) + 1 < goalLayer.count.count)
 									state= false;
 							}
+							else if(logLayer.uniques.Count < goalLayer.count.count)
+							{
+								state= false;
+							}
 							
 							if(setResult && uniqAdded)
 							{
@@ -618,7 +622,7 @@ using javax.json;
 						JsonArrayBuilder values= GameServerStateBase.getJsonFactory().createArrayBuilder();
 
 						// For other data types the "data" array is written empty.
-						if(type==QuestGenericDataType.TYPE_UNIQUE)
+						if(type==QuestGenericDataType.TYPE_UNIQUE && uniques!= null)
 						{
 							for(int i= 0; i< uniques.Count; ++i)
 							{
