@@ -43,6 +43,9 @@ namespace Game.Shared
 
 			if (json.containsKey(LEVEL_KEY))
 				level = json.getInt(LEVEL_KEY);
+
+			if (json.containsKey(TIMESTAMP_KEY))
+				timestamp = json.getJsonNumber(TIMESTAMP_KEY).longValue();
 		}
 
 		/// <summary>
