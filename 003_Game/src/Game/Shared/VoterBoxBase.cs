@@ -41,12 +41,12 @@ namespace Game.Shared {
 
             canReset = new ServerTime(NEXTRESET_KEY, json);
 
-            // Older data has no latestReset; canReset false maps to an invalid time, and otherwise
+            // Older data has no latestReset; canReset true maps to an invalid time, and otherwise
             // didReset equals canReset, which blocks a reset until a new next-reset time is set.
             if(json.containsKey(LASTRESET_KEY)) {
                 didReset = new ServerTime(LASTRESET_KEY, json);
             }
-            else if(json.containsKey(CANRESET_KEY) && !json.getBoolean(CANRESET_KEY)) {
+            else if(json.containsKey(CANRESET_KEY) && json.getBoolean(CANRESET_KEY)) {
                 didReset = ServerTime.InvalidTime();
             }
             else {
