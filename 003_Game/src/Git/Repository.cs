@@ -88,8 +88,9 @@ namespace Git
             UnityEngine.Debug.Log(psi.Arguments);
 
             using (var process = Process.Start(psi)) {
+                var errorTask = process.StandardError.ReadToEndAsync();
                 string output = process.StandardOutput.ReadToEnd();
-                string error = process.StandardError.ReadToEnd();
+                string error = errorTask.Result;
 
                 if (output.Length > 0)
                     UnityEngine.Debug.Log("OUTPUT: " + output);
