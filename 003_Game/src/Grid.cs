@@ -1051,6 +1051,7 @@ public class Grid : MonoBehaviour, Game.IslandService {
       yield return Resources.UnloadUnusedAssets();
       GC.Collect();
       syncToGridComplete = true;
+      syncCoroutine = null;
 
       if (DataSyncComplete != null) {
          DataSyncComplete();
