@@ -85,11 +85,15 @@ public class GridChunk : MonoBehaviour
     #region Grid Helpers
     /// <summary>
     /// Tiles are stored row-major, so on a width-10 grid (3, 2) maps to index 23. Out-of-range
-    /// coordinates count as blocked; an x past the row end wraps into the next row instead of
-    /// failing.
+    /// coordinates count as blocked, including an x past the row end or below zero.
     /// </summary>
     public bool blocked(int gridX, int gridY)
     {
+        if (gridX < 0 || gridX >= gridWidth)
+        {
+            return true;
+        }
+
         int index = gridY * (int)gridWidth + gridX;
 
         if (IsTileIndexValid(index))
