@@ -245,6 +245,7 @@ public class HUDSaleSticker : MonoBehaviour
         }
 
         displayedOffer = offer;
+        tokenStatic = null;
 
         if (displayedOffer.getRepresentativeEntity() != null && displayedOffer.getRepresentativeEntity() is TokenStatic)
         {
@@ -253,6 +254,7 @@ public class HUDSaleSticker : MonoBehaviour
 
 
         // find a SaleStickerData object that matches the desplayedOffer id.
+        activeStickerData = null;
         bool valid = false;
         foreach (SaleStickerData saleStickerData in stickerData)
         {
