@@ -214,7 +214,7 @@ public class HUDScript : MonoBehaviour
             {
                 SetXpImmediate();
             }
-            else if (!foundLevel && newLevel == GameServerState.Instance.maxPlayerLevel())
+            else if (!foundLevel && levelLabel.text == SOLVEDEXLocalization.Instance.getString("LABEL_MAX_LEVEL"))
             {
                 // Stop tweening
                 xpTweenValues.startTime = ServerTime.InvalidTime();
@@ -470,7 +470,7 @@ public class HUDScript : MonoBehaviour
             // If we are tweening to the same level, set fill
             if (newLevel == 0 || newLevel > GameServerState.Instance.getActivePlayer().getLevel())
             {
-                levelLabel.text = newLevel.ToString();
+                SetLevelLabel(GameServerState.Instance.getActivePlayer().getLevel());
                 long playerXp = GameServerState.Instance.getPlayerInventory().count(GameServerStateBase.XPID());
                 long xpToLevelUp = GameServerState.Instance.xpToLevel();
                 levelProgress.value = (float)playerXp / (float)xpToLevelUp;
@@ -1008,6 +1008,7 @@ public class HUDScript : MonoBehaviour
                 // The handler is removed only after a valid placement, so a rejected command
                 // leaves placement open for another try.
                 grid.ObjectPlacementSubmission -= PlaceGiftedObject;
+                giftPlacementArgs = null;
 
                 //only do this stuff on successful place
                 if (worldEntity.getStaticData().getType() == EntityType.MONSTER)
@@ -1029,10 +1030,8 @@ public class HUDScript : MonoBehaviour
         {
             grid.DestroyMovingEntity();
             grid.ObjectPlacementSubmission -= PlaceGiftedObject;
+            giftPlacementArgs = null;
         }
-
-        // The args are cleared even when the command fails validation.
-        giftPlacementArgs = null;
     }
     #endregion
 
@@ -1106,6 +1105,8 @@ public class HUDScript : MonoBehaviour
                 grid.PlaceGameEntity();
                 UIManager.Instance.hud.ItemGained(null, rewards);
                 grid.ObjectPlacementSubmission -= PlaceTeleportedMonster;
+                teleporter = null;
+                teleportingMonster = null;
 
                 GameServerState.ReturnInventoryEntityList(rewards, true);
             }
@@ -1114,11 +1115,9 @@ public class HUDScript : MonoBehaviour
         {
             grid.DestroyMovingEntity();
             grid.ObjectPlacementSubmission -= PlaceTeleportedMonster;
+            teleporter = null;
+            teleportingMonster = null;
         }
-
-        // The teleport state is cleared on every submission, even one that fails validation.
-        teleporter = null;
-        teleportingMonster = null;
     }
     #endregion
 
