@@ -235,7 +235,11 @@ public class HttpConnection
 	// we accidently change/kill that instance of the timer because its been superceded with another action
 	private void	TimeoutCallback()
 	{
-		lock(timer_)
+		Timer t = timer_;
+		if (t == null)
+			return;
+
+		lock(t)
 		{
 			timer_ = null;
 			request_.Abort();
@@ -282,7 +286,9 @@ public class HttpConnection
 			string url = response_.Headers.Get("Location");
 			if (url != null)
 			{
+				url = new Uri(request.RequestUri, url).AbsoluteUri;
 				LastUrl = url;
+				response_.Close();
 				// Redirect, start a new request closing this one
 				request_ = (HttpWebRequest)WebRequest.Create(url);
 				request_.AllowAutoRedirect = false; // We'll do it ourselves
@@ -292,8 +298,8 @@ public class HttpConnection
 
 				SetupTimeout();
 
-				// Note that we don't close the previous response here; it is held until the final
-				// response is read so that we still get a content length and such.
+				// Note that the previous response is closed here; only the final response is
+				// kept so that we still get a content length and such.
 			}
 			else
 			{
