@@ -244,7 +244,7 @@ public class HttpConnectionManager
 					}
 
 					// No pending connections left means there is nothing to download
-					if(pendingConnections_.Count == 0)
+					if(pendingConnections_.Count == 0 && c == 0)
 					{
 						// Every size check failed, so nothing remains to download.
 						State = ConnectionState.FinishedWithErrors;
