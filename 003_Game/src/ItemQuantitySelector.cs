@@ -34,7 +34,6 @@ public class ItemQuantitySelector : MonoBehaviour
 
     private void UpdateButtonStatus()
     {
-        long inventoryCount = GameServerState.Instance.getPlayerInventory().count(entityStatic.getDatabaseID());
         int quantity;
         string v = quantityLabel.text;
         bool parseSuccess = int.TryParse(v, out quantity);
@@ -42,9 +41,9 @@ public class ItemQuantitySelector : MonoBehaviour
         if (parseSuccess)
         {
             SetButtonEnabled(minusButton, quantity > min);
-            // Plus stays enabled only while the quantity is below both max and the owned count, so
-            // the player cannot pick more than they hold.
-            SetButtonEnabled(plusButton, quantity != max && quantity < inventoryCount);
+            // Plus stays enabled only while the quantity is below max, the same bound that typed
+            // input and the slider use.
+            SetButtonEnabled(plusButton, quantity < max);
         }
     }
 
