@@ -36,7 +36,7 @@ public class ItemQuantitySlider : MonoBehaviour
 			return;
 		}
 		int quantity = Count ();
-		float p = ((float) quantity - (float) min) / ((float)max - (float)min);
+		float p = max == min ? 0f : ((float) quantity - (float) min) / ((float)max - (float)min);
 		slider.value = p;
 	}
 
