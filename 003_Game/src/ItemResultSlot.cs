@@ -43,8 +43,8 @@ public class ItemResultSlot : MonoBehaviour
 		set { 
 			// Both renderers always show the same sprite; the effect copy is the additive overlay.
 			sprite_ = value;
-			spriteRenderer.sprite = sprite_.sprite;
-			effectSpriteRenderer.sprite = sprite_.sprite; 
+			spriteRenderer.sprite = sprite_ != null ? sprite_.sprite : null;
+			effectSpriteRenderer.sprite = sprite_ != null ? sprite_.sprite : null; 
 		}
 	}
 	
@@ -133,7 +133,7 @@ public class ItemResultSlot : MonoBehaviour
 	public void Pulse(float delay)
 	{
 		// Does nothing when no sprite is loaded or effects are turned off.
-		if(sprite_.sprite == null || !displayEffects)
+		if(sprite_ == null || sprite_.sprite == null || !displayEffects)
 		{
 			return;
 		}
