@@ -32,6 +32,8 @@ public class MailEntryScript : MonoBehaviour {
 
 	public Mail mailData { get; private set; }
 
+	private bool started = false;
+
 	public void OnButtonClick(bool viewAttachment) {
 		if (MessageSelected != null) {
 			MessageSelected(mailData, viewAttachment);
@@ -52,13 +54,18 @@ public class MailEntryScript : MonoBehaviour {
         sentLabel.text = localSDateRegex.Replace(UnityCommon.Singleton.SingletonBehaviour<SOLVEDEXLocalization>.Instance.getString("LABEL_MAIL_SENT_DATE"), localSDateString);
 
 		UpdateEntry();
+
+		if (started) {
+			playerPortrait.SetImage(mailData.senderImage);
+		}
 	}
 
 	void Start () {
+		started = true;
 		if (mailData != null)
 		{
-			// The portrait is set in Start, not Init, so it only runs if Init happened before the
-			// object's first frame.
+			// The portrait is set here when Init happened before the object's first frame; once
+			// Start has run, Init sets it instead.
 			playerPortrait.SetImage(mailData.senderImage);
 		}
 	}
