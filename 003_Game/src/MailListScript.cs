@@ -126,8 +126,10 @@ public class MailListScript : MonoBehaviour {
 	public void DeleteMessage (Mail mailData) {
 		MailEntryScript mailEntryScript;
 		if (mailLookup.TryGetValue(mailData.id, out mailEntryScript)) {
-			// The lookup entry is kept, so displaying the same inbox again will not rebuild this
-			// row until DismissAllMailEntries clears it.
+			// The lookup entry and the row's handler are released, so the pooled row can be
+			// reused for another mail.
+			mailEntryScript.MessageSelected -= MailEntryScript_MessageSelected;
+			mailLookup.Remove(mailData.id);
 			DismissMailEntry(mailEntryScript.gameObject);
 			grid.Reposition();
 		}
