@@ -70,7 +70,10 @@ namespace Market
 					owner.playerName = jsonNames.getString(i);
 					MarketListing listing = new MarketListing(jsonSlots.getInt(i), jsonItems.getInt(i), jsonCounts.getInt(i), jsonPrices.getInt(i), 0);
 					PaperListing sale = new PaperListing(listing, owner);
-					ads.Add(sale);
+					if (!removeInvalids || GameServerState.Instance.getStaticData().itemList().ContainsKey(listing.itemId))
+					{
+						ads.Add(sale);
+					}
 				}
 			}
 		}
