@@ -125,10 +125,9 @@ public class MarketEntriesListUser : MonoBehaviour
             clippingPanel.ResetAndUpdateAnchors();
         }
 
-        // Fresh pools drop any entries still queued from an earlier display, although those
-        // objects stay under entryRoot.
-        unusedEntryPool = new Queue<MarketEntryUser>();
-        unusedLockedEntryPool = new Queue<MarketEntryLocked>();
+        // Pools are created once, so entries queued from an earlier display are reused.
+        unusedEntryPool = unusedEntryPool ?? new Queue<MarketEntryUser>();
+        unusedLockedEntryPool = unusedLockedEntryPool ?? new Queue<MarketEntryLocked>();
         lockedEntries = new Queue<MarketEntryLocked>();
         string marketTitle = SOLVEDEXLocalization.Instance.getString("LABEL_USER_MARKET_TITLE");
 
