@@ -114,6 +114,7 @@ public class MarketEntryUser : MonoBehaviour
 		currencySprite.gameObject.SetActive(true);
 		itemCost.gameObject.SetActive(true);
 		itemName.gameObject.SetActive(true);
+		itemSprite.gameObject.SetActive(true);
 		// A negative advertise value means the listing is not advertised.
 		advertiseSprite.gameObject.SetActive(listing.advertise >= 0);
 		buyButton.gameObject.SetActive(!selfMarket);
@@ -202,13 +203,13 @@ public class MarketEntryUser : MonoBehaviour
             }
         }
 
-        // The reward list is handed back to GameServerState, so no entity taken from it may be
-        // used after this unless it was copied.
-        GameServerState.ReturnInventoryEntityList(rewards);
-
         InventoryEntity sellingItemEntity = new InventoryEntity(listing.itemId, listing.count);
 
         SetItemDetails(sellingItemEntity, currencyEntitity);
+
+        // The reward list is handed back to GameServerState, so no entity taken from it may be
+        // used after this unless it was copied.
+        GameServerState.ReturnInventoryEntityList(rewards);
 
     }
 
@@ -240,8 +241,6 @@ public class MarketEntryUser : MonoBehaviour
             }
         }
 
-        GameServerState.ReturnInventoryEntityList(rewards);
-
 
 
         InventoryEntity costEntity = null;
@@ -257,6 +256,8 @@ public class MarketEntryUser : MonoBehaviour
         }
 
         SetItemDetails(sellingItemEntity, costEntity);
+
+        GameServerState.ReturnInventoryEntityList(rewards);
     }
 
     /// <summary>
