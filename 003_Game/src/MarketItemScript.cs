@@ -29,6 +29,7 @@ public class MarketItemScript:MonoBehaviour
 	public event ElementDeselectedDelegate ElementDeselected;
 	
 	private bool selected = false;
+	private bool pressTinted = false;
 	/// <summary>
 	/// Added to or subtracted from RGB only (alpha delta is 0), so press and selection tints stack
 	/// and must be undone in equal pairs.
@@ -48,8 +49,9 @@ public class MarketItemScript:MonoBehaviour
 	{
 		//only do it for non-selected items, selected item colors are handled through outside classes
 		//this will be for mouse down and mouse up events
-		if(!selected)
+		if(isDown ? !selected : pressTinted)
 		{
+			pressTinted = isDown;
 			Color colorDelta = new Color(SELECTION_COLOR_DELTA, SELECTION_COLOR_DELTA, SELECTION_COLOR_DELTA, 0);
 			
 			//a press down darkens the item, releasing it restores the color
