@@ -76,6 +76,7 @@ public class MenuConstructorScript : MenuStructureScript
         // key starts selected.
         if (placableTypes.Count == 1) {
             categoryWidget.Init(new List<EntityType>(recipeList.RecipeLists.Keys));
+            CategoryTab_CategorySelected(placableTypes[0]);
             itemTab.gameObject.SetActive(false);
             decorationTab.gameObject.SetActive(false);
         } else {
