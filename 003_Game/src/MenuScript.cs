@@ -33,17 +33,19 @@ public class MenuScript : MonoBehaviour, IAndroidBackHandleable // parent class 
     public event PopEventDelegate PopEvent;
 
     private bool allowPop = true;
+    private bool backRegistered;
     private List<Action> onCloseCallback = new List<Action>();
 
     protected virtual void Start()
     {
         Show();
 
-        // The back button registers before a player is set or after the tutorial. Pop uses the
-        // same test so register and unregister stay paired.
+        // The back button registers before a player is set or after the tutorial. Pop unregisters
+        // only if it was registered here, so register and unregister stay paired.
         if (!GameServerState.Instance.playerIsSet || (GameServerState.Instance.playerIsSet && GameServerState.Instance.getPlayerTutorialComplete()))
         {
             AndroidInputRouter.Instance.Register(this);
+            backRegistered = true;
         }
     }
 
@@ -101,9 +103,10 @@ public class MenuScript : MonoBehaviour, IAndroidBackHandleable // parent class 
         UnsubscribeFromCameraScrollerDelegates();
 
         //unregister android back button
-        if (!GameServerState.Instance.playerIsSet || (GameServerState.Instance.playerIsSet && GameServerState.Instance.getPlayerTutorialComplete()))
+        if (backRegistered)
         {
             AndroidInputRouter.Instance.Unregister(this);
+            backRegistered = false;
         }		
 
         // Close callbacks run after unregistering. Null entries are skipped.
