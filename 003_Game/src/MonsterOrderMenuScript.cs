@@ -196,6 +196,7 @@ public class MonsterOrderMenuScript : MenuScript
 		}
 		UIManager.Instance.hud.contextbar_.ShowDefault();
 		Camera.main.GetComponent <CameraScroller>().CameraDragged -= PopEventHandler;
+		target.Grid.GridTouched -= PopEventHandler;
 		TransitionComplete();
 	}
 	
