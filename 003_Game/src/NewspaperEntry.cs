@@ -73,10 +73,7 @@ public class NewspaperEntry : MonoBehaviour
 		currencySprite.load(currencyItemStatic.IconRef);
 		currencyAmount.text = listing.listing.price.ToString();
 
-		if (this.listing.status == ListingStatus.SOLD)
-		{
-			SetSold(true);
-		}
+		SetSold(this.listing.status == ListingStatus.SOLD);
 
 		FontProperties.ApplyProperties(currencyItemStatic.fontProperties, currencyAmount);
 	}
