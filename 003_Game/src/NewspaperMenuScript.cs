@@ -459,5 +459,7 @@ public class NewspaperMenuScript : MenuScript
     protected virtual void OnDestroy()
     {
         GameServerState.Instance.marketupdated -= NewspaperUpdated;
+		ads.UnityAdManager.onAdDidLoad -= onAdDidLoad;
+		ads.UnityAdManager.onAdDidFailLoad -= onAdDidFailLoad;
     }
 }
