@@ -31,6 +31,7 @@ public class OceanHandler : MonoBehaviour
 				// set up tween from existing values
 				tween.enabled = true;
 				tween.value = 0;
+				EventDelegate.Remove(tween.onFinished, FadeOutComplete);
 				tween.delay = delay;
 				tween.from = 0;
 				tween.to = 1;
