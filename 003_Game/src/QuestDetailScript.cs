@@ -58,8 +58,19 @@ public class QuestDetailScript : MenuScript {
 	{
 		GameObject entryObject;
 		entryObject = NGUITools.AddChild(objectiveFrame, objectivePrefab);
-		// Index 0 is always passed, so a {total} placeholder in list sub-goals reads the first
-		// sub-log's count.
-		entryObject.GetComponent<QuestEntryObjectiveScript>().Init(objective, quest.log, 0);
+		// A single Goal uses index 0; a list sub-goal uses its own position in the list.
+		int index = 0;
+		if (quest.getStaticQuest().goals.goalType != QuestGoalBase.GoalType.Goal)
+		{
+			for (int j = 0; j < quest.getStaticQuest().goals.Count; j++)
+			{
+				if (quest.getStaticQuest().goals.get(j) == objective)
+				{
+					index = j;
+					break;
+				}
+			}
+		}
+		entryObject.GetComponent<QuestEntryObjectiveScript>().Init(objective, quest.log, index);
 	}
 }
