@@ -33,7 +33,7 @@ public class QuestMenuManager : MonoBehaviour
   /// </summary>
   private List<int> ids = new List<int>();
 	/// <summary>
-	/// Achievement quests already reported this session; each is reported only once.
+	/// Achievement quests already reported as complete this session; later updates for them are ignored.
 	/// </summary>
 	private List<int> achievementIds = new List<int>();
 
@@ -205,7 +205,10 @@ public class QuestMenuManager : MonoBehaviour
 			return;
 		}
 
-		achievementIds.Add(quest.getStaticQuest().getDatabaseID());
+		if (quest.IsDone)
+		{
+			achievementIds.Add(quest.getStaticQuest().getDatabaseID());
+		}
 		var achievements = quest.getStaticQuest().achievementData;
 		for (int i = 0; i < achievements.Count; i++)
 		{
