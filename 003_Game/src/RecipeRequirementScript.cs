@@ -50,7 +50,7 @@ public class RecipeRequirementScript : MonoBehaviour
 
         //set the name, icon name and time values to the first item in the rewards list
         EntityStatic entity = GameServerState.Instance.getStaticData().getItemByID(recipe.getRewards()[0].getDatabaseID());
-        itemName.text = entity.getName();
+        itemName.text = SOLVEDEXLocalization.Instance.getString(entity.getName());
         itemSprite.load(entity.IconRef);
         timeRequired.text = recipe.getBaseTime().ToString();
 
