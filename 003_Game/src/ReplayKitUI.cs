@@ -138,7 +138,10 @@ public class ReplayKitUI : MonoBehaviour
 
 			pulseCoroutine = null;
 			// Puts back the light's normal scale, which a stopped pulse may have left shrunk.
-			recordingLight.transform.localScale = recordingLightScale;
+			if(recordingLight != null)
+			{
+				recordingLight.transform.localScale = recordingLightScale;
+			}
 
 			switch(state)
 			{
