@@ -44,6 +44,10 @@ public class SatelliteHelpMenuScript : MenuScript
         {
             SetVisibleCategory(Tabs.ISLAND_INFO);
         }
+        else
+        {
+            InitializePages();
+        }
     }
 
     public void SetVisibleCategory(Tabs tab)
