@@ -39,7 +39,7 @@ public class SellItemMarketItem : MonoBehaviour
 
         onStarburstTransitionOut = new EventDelegate(new EventDelegate.Callback(StarburstTransitionOutComplete));
 
-        // The cost always starts as 1 coin; SetCost changes only its count, never its currency.
+        // The cost always starts as 1 coin; SetCost replaces it with the given currency and count.
         CostItem = new InventoryEntity(GameServerStateBase.CoinsID(), 1);
     }
 
@@ -54,9 +54,8 @@ public class SellItemMarketItem : MonoBehaviour
         costSprite.load(ie.getStaticData().IconRef);
         costAmount.text = ie.getCount().ToString();
         FontProperties.ApplyProperties(ie.getStaticData().fontProperties, this.costAmount);
-        // Only the count is copied, so the icon can show another currency while CostItem stays
-        // coins.
-        CostItem.internalSetCount(ie.getCount());
+        // Both the currency and the count are copied, so CostItem matches the shown icon.
+        CostItem = new InventoryEntity(ie.getStaticData().getDatabaseID(), ie.getCount());
     }
 
     public void SetQuantity(int quantity)
