@@ -34,6 +34,7 @@ public class SkyboatMenuScript : MenuScript
         base.Init();
 
         this.airship = airship;
+        this.order = order;
 
         var command = GameServerState.Instance.orderComplete(airship.InstanceItem);
         GameServerState.Instance.applyOffer(command, GameServerState.Instance.findBestOffer(command, false));
