@@ -114,8 +114,9 @@ public class SkyboatOrderEntry : MonoBehaviour
 			}
 		}
 
-		// Init adds this handler every time it runs, so repeated calls fire OrderDropped more than
+		// Init removes the handler before adding it, so repeated calls fire OrderDropped only
 		// once.
+		draggableUIElement.ElementDropped -= new EventHandler( draggableUIElement_ElementDropped );
 		draggableUIElement.ElementDropped += new EventHandler( draggableUIElement_ElementDropped );
 
 		UpdateStatus();
