@@ -39,6 +39,12 @@ public class SkyboatOrderList : MonoBehaviour
 		ServerCommand.ValidationCode result = GameServerState.Instance.commandValidate(command);
 		if (result == ServerCommand.ValidationCode.OK)
 		{
+			if (activePopulateCo != null)
+			{
+				StopCoroutine(activePopulateCo);
+				activePopulateCo = null;
+			}
+
 			// Destroys the first child each pass until the count reaches zero, so the loop relies
 			// on NGUITools.Destroy detaching the child immediately.
 			while (grid.transform.childCount > 0)
