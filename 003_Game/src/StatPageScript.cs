@@ -7,13 +7,13 @@ public class StatPageScript : MonoBehaviour
 
     public void Init(UIGameEntity entity)
     {
-        // The first invalid entry stops the whole loop, so later rows are skipped too, and the
-        // grid is not repositioned.
+        // Invalid entries are skipped, later rows are still added, and the
+        // grid is repositioned afterwards.
         foreach(StatBase entry in entity.statEntries)
         {
             if (!entry.Valid(entity))
             {
-                return;
+                continue;
             }
 
             GameObject newEntry = NGUITools.AddChild(grid.gameObject, entry.gameObject);
