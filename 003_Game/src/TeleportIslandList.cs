@@ -107,6 +107,7 @@ public class TeleportIslandList : MonoBehaviour
 				entry.gameObject.transform.parent = grid.gameObject.transform;
 				entry.GetComponent<UIDragScrollView>().scrollView = GetComponent<UIScrollView>();
 				entry.Init(island, monsterLists[island]);
+				entry.EntrySelected -= TeleportIslandEntry_EntrySelected;
 				entry.EntrySelected += TeleportIslandEntry_EntrySelected;
 			}
 		}
