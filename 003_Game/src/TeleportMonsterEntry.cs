@@ -192,8 +192,10 @@ public class TeleportMonsterEntry : MonoBehaviour
             busyLabel.gameObject.SetActive(false);
         }
 
-		// Each Init adds these handlers again, so a pooled entry that is initialised twice raises
-		// its events more than once.
+		// Handlers are removed before being added, so a pooled entry that is initialised twice
+		// raises its events only once.
+		draggable.ElementGrabbed -= draggable_ElementGrabbed;
+		draggable.ElementDropped -= draggable_ElementDropped;
 		draggable.ElementGrabbed += draggable_ElementGrabbed;
 		draggable.ElementDropped += draggable_ElementDropped;
 	}
