@@ -85,7 +85,7 @@ public class ToggleFavoriteMonster : MonoBehaviour
                     if (!CanUnfavoriteMonster(monster))
                     {
                         long maxTime = Game.GameServerState.Instance.getStaticData().getPlayerStaticState().getFavoriteMonsterState().lockoutTimer;
-                        long curTime = monster.getFavoriteLockout().secondsRemaining();
+                        long curTime = monster.getFavoriteLockout() != null ? monster.getFavoriteLockout().secondsRemaining() : -1L;
 
                         // Update the error string;
                         if (curTime >= 0L)
