@@ -36,7 +36,7 @@ public class ToggleFavoriteMonsterAttachment : ContextButtonAttachment
             Grid grid = UnityEngine.Object.FindObjectOfType<Grid>();
             // Falls back to the button's own label and icon when no grid is found or the monster
             // is not a favourite.
-            if (grid != null && (grid.SelectedEntity.InstanceItem as Game.Monster).getFavorite() )
+            if (grid != null && grid.SelectedEntity.InstanceItem is Game.Monster && ((Game.Monster)grid.SelectedEntity.InstanceItem).getFavorite() )
             { 
                 button.label.text = UnityCommon.Singleton.SingletonBehaviour<SOLVEDEXLocalization>.Instance.getString(unfavouriteLabel);
                 button.topSprite_.sprite2D = unfavouriteIcon;
