@@ -44,6 +44,11 @@ public class TutorialLauncherScript : MonoBehaviour
 		// Recomputed here because FindNextTutorialQuest may move tutorialIndex forward past steps
 		// whose quests are no longer active or are already collected.
 		GameServerState.Instance.getQuestManager().CurrentTutorial = this.FindNextTutorialQuest();
+		if (this.tutorialIndex >= this.activeTutorialSet.tutorialSteps.Count)
+		{
+			this.EndTutorial();
+			yield break;
+		}
 		GameObject tutorial = NGUITools.AddChild(base.gameObject, this.activeTutorialSet.tutorialSteps[this.tutorialIndex].TutorialScriptedPrefab);
 		this.currentTutorial = tutorial.GetComponent<TutorialBase>();
 		// Both handlers are removed again in Launcher_AdvanceTutorial and
@@ -71,9 +76,11 @@ public class TutorialLauncherScript : MonoBehaviour
 	{
 		this.currentTutorial.AdvanceTutorial -= new TutorialBase.TutorialCompleteHandler(this.Launcher_AdvanceTutorial);
 		this.currentTutorial.ReverseTutorial -= new TutorialBase.TutorialCompleteHandler(this.Launcher_ReverseTutorial);
-		// Reversing from step 0 leaves the index at -1, which still passes the bound check in
-		// EndTutorial.
-		this.tutorialIndex--;
+		// Reversing from step 0 keeps the index at 0.
+		if (this.tutorialIndex > 0)
+		{
+			this.tutorialIndex--;
+		}
 		this.EndTutorial();
 	}
 
