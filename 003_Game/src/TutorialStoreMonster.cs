@@ -42,6 +42,11 @@ public class TutorialStoreMonster : TutorialBase
 		}
 		else
 		{
+			if (demonstrationCoroutine != null)
+			{
+				StopCoroutine(demonstrationCoroutine);
+				demonstrationCoroutine = null;
+			}
 			DestroyDemonstration();
 			// Off the monster tab, points at the monster tab and locks all visible entries.
 			ActivateHUDNotification(base.menu.hudNotificationRoot, bladeMenu.monsterTab.gameObject, new Vector4(-2f, -25f, -115f, -131f), true, TutorialBase.NotificationDirection.DIRECTION_UP);
@@ -77,9 +82,15 @@ public class TutorialStoreMonster : TutorialBase
 			if (component.EntityStatic.getDatabaseID() == data.TutorialEntityStatic[0].getDatabaseID())
 			{
 				bladeEntry = component;
+				bladeEntry.objectSprite.GetComponent<DraggableUIElement>().ElementDragged -= TutorialStoreIntro_ElementDragged;
 				bladeEntry.objectSprite.GetComponent<DraggableUIElement>().ElementDragged += TutorialStoreIntro_ElementDragged;
+				bladeEntry.objectSprite.GetComponent<DraggableUIElement>().ElementDropped -= TutorialStoreIntro_ElementDropped;
 				bladeEntry.objectSprite.GetComponent<DraggableUIElement>().ElementDropped += TutorialStoreIntro_ElementDropped;
 				bladeEntry.ShowInfo = false;
+				if (demonstrationCoroutine != null)
+				{
+					StopCoroutine(demonstrationCoroutine);
+				}
 				demonstrationCoroutine = StartCoroutine(UpdateDemonstration());
 			}
 			else
