@@ -60,9 +60,9 @@ public class UGUIAlphaSprite : MonoBehaviour
             // sprites doesn't keep old materials.
             clearMaterial();
             mSprite = value;
-            renderer.sprite = sprite.sprite;
+            renderer.sprite = mSprite != null ? mSprite.sprite : null;
 
-            if (mSprite.sprite != null && mSprite.sprite != null && mSprite.sprite.texture != null)
+            if (mSprite != null && mSprite.sprite != null && mSprite.sprite.texture != null)
             {
                 Texture alpha = mSprite.alpha;
 
