@@ -30,7 +30,8 @@ public class UICalendar : UnityEngine.MonoBehaviour
         // The shown month starts at the current game date.
         currentMonth = currentDate;
 
-        Redraw();
+        if (Game.GameServerState.InstanceExists)
+            Redraw();
     }
 
     void UpdateDates()
