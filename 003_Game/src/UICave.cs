@@ -80,7 +80,7 @@ public class UICave : UIStructure
         {
             Game.Shared.CaveResults results = Game.GameServerState.Instance.resultsCaveCollect(InstanceItem as Game.Structure);
 
-            if (results.worldEntity != null)
+            if (results != null && results.worldEntity != null)
             {
                 //Check if we made the monster already
                 if (Grid.IslandEntityMap.ContainsKey(results.worldEntity.getInstanceId()))
@@ -227,11 +227,11 @@ public class UICave : UIStructure
                     }
                 }
 
-                // The list goes back to a pool here, while CollectReward coroutines still run
-                // later; that is why they copy what they need first.
-                Game.GameServerState.ReturnInventoryEntityList(rewards, true);
-
                 TriggerOnCraftCollect(this, rewards);
+
+                // The list goes back to a pool once the listeners have had it, while CollectReward
+                // coroutines still run later; that is why they copy what they need first.
+                Game.GameServerState.ReturnInventoryEntityList(rewards, true);
             }
             UpdateResultSlotContent();
         }
