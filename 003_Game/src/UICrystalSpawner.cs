@@ -9,8 +9,8 @@ using Game.Shared.Command;
 public class UICrystalSpawner : UIStructure 
 {
     /// <summary>
-    /// Forced spawns always use this placement index; the list must hold more than 10 entries or
-    /// the index is out of range.
+    /// Forced spawns use this placement index, or the last placement when the list holds 10 entries
+    /// or fewer.
     /// </summary>
     private const int FIXED_SPAWN_INDEX = 10;
     private Game.Shared.LimitedCollectionTimer spawnTimer;
@@ -82,7 +82,7 @@ public class UICrystalSpawner : UIStructure
             // use.
             if(forceSpawned)
             {
-                placement = validPlacements[FIXED_SPAWN_INDEX];
+                placement = validPlacements[Mathf.Min(FIXED_SPAWN_INDEX, validPlacements.Count - 1)];
                 forceSpawned = false;
             }
             else
