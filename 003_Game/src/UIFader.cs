@@ -21,9 +21,10 @@ public class UIFader : MonoBehaviour
 		fadeTween.enabled = true;
 
 		fadeTween.duration = .25f;
-		// Resetting first makes the reverse play always start from the tween's far end, over 0.25
-		// seconds.
+		// Resetting and then setting the factor to 1 makes the reverse play always start from the
+		// tween's far end, over 0.25 seconds.
 		fadeTween.ResetToBeginning();
+		fadeTween.tweenFactor = 1f;
 		fadeTween.PlayReverse();
 	}
 

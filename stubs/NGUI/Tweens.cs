@@ -43,6 +43,12 @@ public class UITweener : MonoBehaviour
         OnUpdate(mFactor, false);
     }
 
+    public float tweenFactor
+    {
+        get { return mFactor; }
+        set { mFactor = Mathf.Clamp01(value); }
+    }
+
     public void AddOnFinished(EventDelegate del)
     {
         EventDelegate.Add(onFinished, del);
