@@ -1279,7 +1279,7 @@ public class UIGameEntity :  MonoBehaviour, IAndroidBackHandleable
   protected virtual void Grid_ObjectPlacementSubmission(Grid.ObjectPlacementArgs args)
   {
     // Confirmed means the previewed volume is committed; cancelled means commitVolume discards it.
-    commitVolume(args.Confirmed);
+    commitVolume(!args.Confirmed);
     if (args.Confirmed)
     {
       GameCraftQueueCollect cmd = GameServerState.Instance.craftQueueCollect(InstanceItem);
