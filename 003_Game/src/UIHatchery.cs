@@ -266,6 +266,8 @@ public class UIHatchery : UIStructure
 			// back to the pool once shown.
 			IList<InventoryEntity> entityList = GameServerState.Instance.commandReward(command);
 			GameServerState.Instance.commandExecute(command);
+			MonsterIslandRefList.Unload();
+			hatchingMonsterAnim = null;
 			UIManager.Instance.hud.ItemGained(this.gameObject, entityList, false);
 			GameServerState.ReturnInventoryEntityList(entityList);
 
@@ -306,8 +308,8 @@ public class UIHatchery : UIStructure
 				{
 					this.Grid.MovingEntity.GetComponent<UIGameEntity>().InstanceItem = result; 
 					this.Grid.MoveGameEntity();
+					GameServerState.Instance.getPlayerOptions().SetEntityNew(result.getStaticData(), false);
 				}
-                GameServerState.Instance.getPlayerOptions().SetEntityNew(result.getStaticData(), false);
                 
 				// The hatched monster left the queue, so its display animation is released and
 				// Tick loads the next one.
