@@ -41,7 +41,7 @@ public class UILoadingEntity : UIGameEntity
 		int defWidth = w.getWidth(getCurrentIslandId());
 		if (anims.ContainsKey(defWidth))
 		{
-			GetComponent<AnimRenderer2D>().SetAnimData(anims[defWidth], -999999);
+			GetComponentInChildren<AnimRenderer2D>(true).SetAnimData(anims[defWidth], -999999);
 		}
 	}
 
