@@ -119,7 +119,12 @@ public class UIMonster : UIGameEntity
 				requestManager.startRequest(null, (DLC.ObjectRef<MonsterDataIsland>)currentBundle.data.IslandMonsterData, delegate (DLC.ObjectRef<MonsterDataIsland> objRef, MonsterDataIsland mdi)
 				{
 					// This may be destroyed (if the monster was unlocked and swapped for an entity, for instance)
-					if (this == null) { return; }
+					if (this == null)
+					{
+						MonsterIslandRefList.Add(objRef);
+						MonsterIslandRefList.Unload();
+						return;
+					}
 
 					Grid.EndAsyncLoad(this);
 
@@ -557,7 +562,7 @@ public class UIMonster : UIGameEntity
 		{
 			GetDataIsland(EntityStatic);
 		}
-		return MonsterIsland.DefaultAnimation;
+		return MonsterIsland != null ? MonsterIsland.DefaultAnimation : null;
 	}
 
 	/// <summary>
