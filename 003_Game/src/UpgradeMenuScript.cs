@@ -66,7 +66,9 @@ public class UpgradeMenuScript : MenuScript {
 
     void PopulateRequirements(UIGameEntity selectedEntity) {
         while (requirementGrid.transform.childCount > 0) {
-            Destroy(requirementGrid.transform.GetChild(0).gameObject);
+            Transform child = requirementGrid.transform.GetChild(0);
+            child.parent = null;
+            Destroy(child.gameObject);
         }
 
         upgradeCommand = (selectedEntity as UIStructure).UpgradeCommand();
