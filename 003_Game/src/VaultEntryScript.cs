@@ -48,14 +48,13 @@ public class VaultEntryScript : EntityStaticRepresentation
 	private bool isLastStack;
 
 	/// <summary>
-	/// Selected is read from the sprite colour, not the selected field, so it is true only when the
-	/// colour equals exactly gray.
+	/// Selected is read from the selected field, as last set by SetSelected.
 	/// </summary>
 	public bool Selected
 	{
 		get
 		{
-			return this.itemSprite.color == Color.gray;
+			return this.selected;
 		}
 	}
 
