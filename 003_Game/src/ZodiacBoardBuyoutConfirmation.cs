@@ -27,7 +27,7 @@ public class ZodiacBoardBuyoutConfirmation : ConfirmationScript
         var grandPrize = spinnerBoard.locationPrize(spinnerBoard.boardLength - 1);
 
         string confirmationText = SOLVEDEXLocalization.Instance.getString("CONFIRMATION_ZODIAC_BOARD_BUYOUT");
-        confirmationText = Regex.Replace(confirmationText, "{MONSTER_NAME}", SOLVEDEXLocalization.Instance.getString(grandPrize.getStaticData().getName()));
+        confirmationText = Regex.Replace(confirmationText, "{MONSTER_NAME}", grandPrize != null ? SOLVEDEXLocalization.Instance.getString(grandPrize.getStaticData().getName()) : "");
         // Uses the first cost entry as the diamond count.
         confirmationText = Regex.Replace(confirmationText, "{DIAMOND_COUNT}", GameServerState.Instance.commandCost(command)[0].getCount().ToString());
 
