@@ -495,7 +495,7 @@ namespace ads {
                 IntPtr classID = AndroidJNI.FindClass("com/rentalia/ads/SOLVEDEXNewsFlash");
                 IntPtr classObj = AndroidJNI.NewLocalRef(classID);
 
-                IntPtr methodID = AndroidJNI.GetStaticMethodID(classObj, "showNewsFlash", "(Ljava/lang/String;I)V");
+                IntPtr methodID = AndroidJNI.GetStaticMethodID(classObj, "showNewsFlash", "(Ljava/lang/String;)V");
                 jvalue[] param = new jvalue[1];
                 param[0].l = AndroidJNI.NewStringUTF(placement);
                 AndroidJNI.CallStaticVoidMethod(classObj, methodID, param);
