@@ -82,9 +82,9 @@ public class xmltext
 			// note: needed for nullified cells being omitted from XML.
 			index = SpecificIndex(index, xml3);
 			
-			// Turns position plus the last explicit index into a column, so cells after skipped
+			// Keeps a running column that jumps to any explicit index, so cells after skipped
 			// empties still line up; when no index was seen, column is cellIdx.
-			int column = cellIdx + index - (index != 0 ? 1 : 0);
+			int column = index++;
 			string text = xml3.InnerText;
 			if (text.Equals (REF_ID)) {
 				refIdCol = column;
@@ -110,7 +110,7 @@ public class xmltext
                 XmlElement xml5 = (XmlElement)cells2[cellIdx]; 
 				// note: needed for nullified cells being omitted from XML.
 				index = SpecificIndex(index, xml5);
-				int column = cellIdx + index - (index != 0 ? 1 : 0);
+				int column = index++;
 				if (column == refIdCol) {
 	                rowData[REF_ID] = xml5.InnerText;
 				} else {
