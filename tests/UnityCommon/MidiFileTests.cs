@@ -60,6 +60,26 @@ namespace UnityCommonTests
             Object.DestroyImmediate(midi.gameObject);
         }
 
+        [Fact]
+        public void ReadsAFormat0SongIntoOneTrackPerChannel()
+        {
+            // One chunk: tempo, a system-exclusive message, then one note of a quarter on channel 1.
+            byte[] song = Chunk("MThd", 0x00, 0x00, 0x00, 0x01, 0x00, 0x60).Concat(Chunk("MTrk",
+                0x00, 0xFF, 0x51, 0x03, 0x07, 0xA1, 0x20,
+                0x00, 0xF0, 0x03, 0x7E, 0x7F, 0xF7,
+                0x00, 0x91, 0x3C, 0x64,
+                0x60, 0x81, 0x3C, 0x40,
+                0x00, 0xFF, 0x2F, 0x00)).ToArray();
+
+            MidiFile midi = Read(song);
+
+            Assert.Equal(16, midi.tracks());
+            Assert.Equal(120f, midi.BPM, 3);
+            Assert.Equal(new[] { (9, 60, 1f / 96), (8, 60, 95f / 96) }, midi.track(1).events_.Select(e => (e.type, e.param1, e.time)));
+            Assert.Empty(midi.track(0).events_);
+            Object.DestroyImmediate(midi.gameObject);
+        }
+
         [Theory]
         [InlineData("MThx", "MTrk", 0)]
         [InlineData("MThd", "MTrx", 1)]
