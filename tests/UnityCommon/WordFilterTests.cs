@@ -24,5 +24,18 @@ namespace UnityCommonTests
             Assert.False(filter.IsBadString(null));
             Object.DestroyImmediate(go);
         }
+
+        [Fact]
+        public void BlankLinesInTheWordsFileMatchNothing()
+        {
+            GameObject go = new GameObject("words");
+            WordFilter filter = go.AddComponent<WordFilter>();
+            filter.wordsFile = new TextAsset("darn\n\nh[e3]ck\n");
+            Engine.RunFrame();
+
+            Assert.True(filter.IsBadString("darn"));
+            Assert.False(filter.IsBadString("hello"));
+            Object.DestroyImmediate(go);
+        }
     }
 }
