@@ -52,5 +52,24 @@ namespace UnityCommonTests
             Assert.False(controller.IsAnimationDone);
             UnityEngine.Object.DestroyImmediate(go);
         }
+
+        [Fact]
+        public void ATintKeepsTheControllerThatWasGiven()
+        {
+            AnimData2D data = ScriptableObject.CreateInstance<AnimData2D>();
+            data.EndTime = 1f;
+            data.Nodes = new[] { Node("controlpoint_top", AnimData2DNode.Type.ControlPoint, 0f, 100f, 200f) };
+            data.ParticleNodes = new AnimData2DNode[0];
+            AnimController2D controller = AnimController2D.Create();
+            controller.Init(data);
+            GameObject go = new GameObject("anim");
+            AnimRenderer2D renderer = go.AddComponent<AnimRenderer2D>();
+            renderer.SetAnimData(data, AnimRenderer2D.DEFAULT_START_TIME, controller);
+
+            renderer.TintColor = Color.red;
+
+            Assert.Same(controller, renderer.AnimController);
+            UnityEngine.Object.DestroyImmediate(go);
+        }
     }
 }
