@@ -227,7 +227,7 @@ namespace Game.Shared.Command
 					monsterInstance.setFlags(attachment.flags);
 					monsterInstance.setLevel(attachment.level);
 					//add monster quest
-					System.Collections.Generic.SortedDictionary<int, Quest> newQuests = GameServerState.Instance.getQuestManager().createQuestOrder(player, monsterInstance, monsterInstance.getIslandDatabaseID());
+					System.Collections.Generic.SortedDictionary<int, Quest> newQuests = GameServerState.Instance.getQuestManager().createQuestOrder(player, monsterInstance, islandId);
 					GameServerState.Instance.registerDynamicQuests(player, newQuests);
 					player.updateRecipeList(monsterInstance.getEntityDatabaseID());
 					commandMail.collectAttachment(attachmentId, itemsToCollect);
@@ -239,7 +239,7 @@ namespace Game.Shared.Command
 					structureInstance.setFlags(attachment.flags);
 					structureInstance.setLevel(attachment.level);
 					//add structure quest
-					System.Collections.Generic.SortedDictionary<int, Quest> newQuests = GameServerState.Instance.getQuestManager().createQuestOrder(player, structureInstance, structureInstance.getIslandDatabaseID());
+					System.Collections.Generic.SortedDictionary<int, Quest> newQuests = GameServerState.Instance.getQuestManager().createQuestOrder(player, structureInstance, islandId);
 					GameServerState.Instance.registerDynamicQuests(player, newQuests);
 					structureInstance.craftingQueue.internalSetSlotCount(attachment.slots);
 					commandMail.collectAttachment(attachmentId, itemsToCollect);
