@@ -52,8 +52,8 @@ namespace Game.Shared.Command
             WorldEntity breeder = player.findItemInstance(instanceId);
             WorldEntity nursery = player.findItemInstance(nurseryId);
 
-            // Assumes both instances exist; a missing id throws here.
-            if (breeder.getObjectType() != EntityType.STRUCTURE || nursery.getObjectType() != EntityType.STRUCTURE)
+            // A missing breeder or nursery instance is reported as an incorrect object type.
+            if (breeder == null || nursery == null || breeder.getObjectType() != EntityType.STRUCTURE || nursery.getObjectType() != EntityType.STRUCTURE)
             {
                 return ValidationCode.INCORRECT_OBJECT_TYPE;
             }
