@@ -365,6 +365,18 @@ namespace GameTests
 
             Assert.Equal(ServerCommand.ValidationCode.MAIL_NOT_EMPTY, GameServerState.Instance.commandValidate(GameServerState.Instance.deleteMailItem("m1")));
         }
+
+        /// <summary>
+        /// A recipe attachment (Craft Plank) can be collected like an item.
+        /// </summary>
+        [Fact]
+        public void CollectMail_TakesARecipeAttachment()
+        {
+            GameStart.Boot();
+            SavedMail(500, 1);
+
+            Assert.Equal(ServerCommand.ValidationCode.SUCCESS, GameServerState.Instance.commandValidate(GameServerState.Instance.collectMailItem("m1", "a1", 0, 0, 0, 1, false)));
+        }
     }
 
     /// <summary>
