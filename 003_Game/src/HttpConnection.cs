@@ -150,7 +150,9 @@ public class HttpConnection
 			// LastUrl records each hop.
 			if (url != null)
 			{
+				url = new Uri(request.RequestUri, url).AbsoluteUri;
 				LastUrl = url;
+				response_.Close();
 				// Redirect, start a new request closing this one
 				request_ = (HttpWebRequest)WebRequest.Create(url);
 				request_.AllowAutoRedirect = false; // We'll do it ourselves
@@ -160,8 +162,8 @@ public class HttpConnection
 
 				SetupTimeout();
 
-				// Note that we don't close the previous response here; it is held until the final
-				// response is read so that we still get a content length and such.
+				// Note that the previous response is closed here; only the final response is
+				// kept so that we still get a content length and such.
 			}
 			else
 			{
