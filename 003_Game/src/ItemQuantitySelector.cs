@@ -53,8 +53,8 @@ public class ItemQuantitySelector : MonoBehaviour
 		}
 		int quantity = Count ();
 		// Maps the quantity into 0..1; with min 1, max 11 and quantity 6 this gives 0.5. If max
-		// equals min the divisor is zero and the result is not a number.
-		float p = ((float)quantity-(float)min) / ((float)max - (float)min);
+		// equals min the slider stays at 0.
+		float p = max == min ? 0f : ((float)quantity-(float)min) / ((float)max - (float)min);
 		slider.value = p;
 	}
 
