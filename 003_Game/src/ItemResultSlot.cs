@@ -218,7 +218,7 @@ public class ItemResultSlot : MonoBehaviour
 
 	public void Clear()
 	{
-		Sprite.clear();
+		if(sprite_ != null) sprite_.clear();
 		Sprite = null;
 		entity_ = null;
 		dirty_ = true;
