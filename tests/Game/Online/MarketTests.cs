@@ -277,5 +277,46 @@ namespace GameTests
                 }
             }
         }
+
+        /// <summary>
+        /// B has A's market open when another player buys the listing: B's buy is answered sold and
+        /// the market is shown again with the slot sold, on the same entries as before.
+        /// </summary>
+        [Fact]
+        public void ListingAlreadySoldInTheMarket_ShowsTheMarketAgainOnItsEntries()
+        {
+            using (OnlineTests.StandIn server = new OnlineTests.StandIn())
+            {
+                string run = OnlineTests.BootOnline(server);
+                try
+                {
+                    string seller = SellerListsTwoPlanks(server);
+                    PlayAs(run, "buyer");
+                    NewspaperEntry ad = Newspaper().Single(e => e.Listing.owner.user == seller);
+                    GameMarketBuy_v2 buy = Game.marketBuy(ad.Listing);
+                    ad.SendMessage("OnClick");
+                    GameStart.Frames(2);
+                    Social.Click(ad.GetComponentInParent<NewspaperMenuScript>().GetComponentInChildren<NewspaperConfirmationPopup>(), "Visit");
+                    MarketMenuUser market = Social.Top<MarketMenuUser>();
+                    Assert.True(OnlineTests.RunUntil(() => !market.loadingSpinner.activeSelf, 5), "the seller's market did not come");
+                    int entries = market.GetComponentsInChildren<MarketEntryUser>(true).Length + market.GetComponentsInChildren<MarketEntryLocked>(true).Length;
+                    AnotherPlayerBuys(server, buy);
+
+                    Entry(market, 0).buyButton.SendMessage("OnClick");
+                    Social.Click(Social.Top<MarketBuyConfirmationScript>(), "Confirm");
+
+                    Assert.True(OnlineTests.RunUntil(() => Social.Notification() != null, 5), "no answer came");
+                    Assert.Equal(SOLVEDEXLocalization.Instance.getString("NOTIFICATION_MARKET_ITEM_ALREADY_SOLD"), Social.Notification());
+                    MarketEntriesListUser list = market.GetComponentInChildren<MarketEntriesListUser>();
+                    Assert.True(OnlineTests.RunUntil(() => list.CurrentPlayerMarket.isSold(0), 5), "the market was not shown again");
+                    Assert.Equal(entries, market.GetComponentsInChildren<MarketEntryUser>(true).Length + market.GetComponentsInChildren<MarketEntryLocked>(true).Length);
+                    Assert.Equal(0, Count(Plank));
+                }
+                finally
+                {
+                    DeletePutAside(run);
+                }
+            }
+        }
     }
 }
