@@ -151,6 +151,36 @@ namespace GameTests
             return Quest.Create(daily);
         }
 
+        /// <summary>
+        /// The details of a goal with two sub-goals show each sub-goal's own progress: after one
+        /// crafted item, the crafting row is ticked and the market row is not.
+        /// </summary>
+        [Fact]
+        public void QuestDetailsShowEachSubGoalsOwnProgress()
+        {
+            GameStart.Boot();
+            QuestStatic daily = DailyQuest().getStaticQuest();
+            QuestGoalBase craft = daily.goals.get(0);
+            craft.eventOperator = QuestGoalBase.OperatorType.OpAny;
+            craft.count.count = 1;
+            QuestGoalBase sell = new QuestGoal2();
+            sell.eventName = QuestEventName.MARKET_AD_SELL;
+            sell.eventOperator = QuestGoalBase.OperatorType.OpAny;
+            sell.count.type = QuestGoalBase.CounterType.Count;
+            sell.count.count = 1;
+            daily.goals.goalType = QuestGoalBase.GoalType.CompleteAll;
+            daily.goals.set(new List<QuestGoalBase> { craft, sell });
+            Server.commandExecute(new ClientResponseRequestQuests(new List<Quest> { Quest.Create(daily) }, Server.getTime()));
+            CraftPlank();
+
+            Entry<QuestListEntryScript>(OpenGoalMenu(), -1).SendMessage("OnClick");
+            GameStart.Frames(1);
+            QuestEntryObjectiveScript[] rows = UIManager.Instance.TopMenu().GetComponentsInChildren<QuestEntryObjectiveScript>(true);
+            Assert.Equal(2, rows.Length);
+            Assert.True(rows[0].objectiveToggle.value);
+            Assert.False(rows[1].objectiveToggle.value);
+        }
+
         [Fact]
         public void ReplacingADailyGoalCostsFiveDiamondsAndRemovesIt()
         {
