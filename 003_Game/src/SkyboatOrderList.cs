@@ -143,6 +143,12 @@ public class SkyboatOrderList : MonoBehaviour
 
 	public void ClearList()
 	{
+		if (activePopulateCo != null)
+		{
+			StopCoroutine(activePopulateCo);
+			activePopulateCo = null;
+		}
+
 		for(int i = grid.transform.childCount - 1; i >= 0; i--)
 		{
 			SkyboatOrderEntry entry = grid.transform.GetChild(i).GetComponent<SkyboatOrderEntry>();
