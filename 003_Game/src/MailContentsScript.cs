@@ -99,6 +99,7 @@ public class MailContentsScript : MonoBehaviour, IAndroidBackHandleable {
 			attachmentEntry.transform.parent = attachmentGrid.transform;
 			attachmentEntry.Init(attachment.Key, attachment.Value);
 			attachmentEntry.GetComponent<UIDragScrollView>().scrollView = scrollView;
+			attachmentEntry.AttachmentSelected -= MailBoxAttachmentEntry_AttachmentSelected;
 			attachmentEntry.AttachmentSelected += MailBoxAttachmentEntry_AttachmentSelected;
 
 			// Yields once about a frame's worth of time (16 ms, close to 60 fps) has been spent,
