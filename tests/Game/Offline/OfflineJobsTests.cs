@@ -166,5 +166,31 @@ namespace GameTests
             Assert.Null(Server.getQuestManager().CurrentTutorial);
             Assert.Null(Object.FindObjectOfType<TutorialBase>());
         }
+
+        /// <summary>
+        /// A set whose next step's quest the player has not been given ends once the step before it
+        /// is done, as a finished set does.
+        /// </summary>
+        [Fact]
+        public void TutorialSetEndsWhenItsNextStepsQuestIsNotGivenYet()
+        {
+            GameStart.Boot(atStart: true);
+            HUDScript hud = UIManager.Instance.hud;
+            TutorialStatic notGiven = ScriptableObject.CreateInstance<TutorialStatic>();
+            notGiven.TutorialQuest = Server.getStaticData().questList().Find(q => q.getDatabaseID() == 901);
+            notGiven.TutorialScriptedPrefab = Placeholder.CreateGameObject("tutorial_step");
+            TutorialSet set = ScriptableObject.CreateInstance<TutorialSet>();
+            set.menuPrefab = hud.introTutorialSet.menuPrefab;
+            set.tutorialSteps.Add(hud.introTutorialSet.tutorialSteps[0]);
+            set.tutorialSteps.Add(notGiven);
+            hud.LaunchTutorial(set);
+            TutorialNoggin step = null;
+            Assert.True(Engine.RunUntil(() => hud.Tutorial != null && (step = hud.Tutorial.GetComponentInChildren<TutorialNoggin>()) != null
+                && step.Menu.bannerWindow.activeSelf && step.Menu.bannerLabel.text.Length > 0, 600), "the set's first step does not show");
+            step.Menu.bannerNextButton.SendMessage("OnClick");
+
+            Assert.True(Engine.RunUntil(() => hud.Tutorial == null, 300), "the set does not end");
+            Assert.True(InputManager.Enabled);
+        }
     }
 }
