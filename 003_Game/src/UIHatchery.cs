@@ -443,9 +443,11 @@ public class UIHatchery : UIStructure
 					requestManager.startRequest(this, entry.data.IslandMonsterData,
 						delegate(ObjectRef<MonsterDataIsland> objRef, MonsterDataIsland mdi)
 					{
-						// Do nothing when destroyed.
+						// When destroyed, only the loaded data is released.
 						if (this == null)
 						{
+							MonsterIslandRefList.Add(objRef);
+							MonsterIslandRefList.Unload();
 							return;
 						}
 						MonsterIslandRefList.Add(objRef);
