@@ -276,7 +276,7 @@ public class ZodiacMiniGame : MonoBehaviour
 		string conf = UnityCommon.Singleton.SingletonBehaviour<SOLVEDEXLocalization>.Instance.getString ("CONFIRMATION_ZODIAC_SKIP_MONTH");
 		// The placeholder is used as a regex pattern. The braces stay literal here only because
 		// "{MONSTER_NAME}" is not a valid quantifier.
-		conf = System.Text.RegularExpressions.Regex.Replace(conf, "{MONSTER_NAME}", UnityCommon.Singleton.SingletonBehaviour<SOLVEDEXLocalization>.Instance.getString(reward.getStaticData().getName()));
+		conf = System.Text.RegularExpressions.Regex.Replace(conf, "{MONSTER_NAME}", reward != null ? UnityCommon.Singleton.SingletonBehaviour<SOLVEDEXLocalization>.Instance.getString(reward.getStaticData().getName()) : "");
 		
 		GameObject dialog = UIManager.Instance.DisplayConfirmation (conf);
 		ConfirmationScript confirmation = dialog.GetComponent<ConfirmationScript>();
