@@ -614,10 +614,10 @@ public class GameStartLoadScreen : MonoBehaviour
         UIManager.Instance.PopAll();
 
         // Notify the user
-        var duh = UIManager.Instance.DisplayNotification("ERROR_INSUFFICIENT_DISK_SPACE");
+        var notification = UIManager.Instance.DisplayNotification("ERROR_INSUFFICIENT_DISK_SPACE");
         // The low space handler removes itself first, so the notice is shown only once. Dismissing
         // the notice quits the app.
-        var ui = duh.GetComponent<NotificationScript>();
+        var ui = notification.GetComponent<NotificationScript>();
         ui.NotificationDismissed += OnLowSpaceDismissed;
 
         // UIManager is disabled so that no other menu can be opened over the notice.
