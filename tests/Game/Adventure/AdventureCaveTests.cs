@@ -8,7 +8,7 @@ using Xunit;
 namespace GameTests
 {
     /// <summary>
-    /// Job 16: caves. A tap on a bought cave opens its menu listing the island's monsters; one
+    /// Caves. A tap on a bought cave opens its menu listing the island's monsters; one
     /// dragged onto the cave shows its mission, whose begin sends it exploring. Sped up from the
     /// context bar, a tap opens the reward menu, whose collect pays the finds.
     /// </summary>

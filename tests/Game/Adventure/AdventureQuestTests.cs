@@ -8,7 +8,7 @@ using Xunit;
 namespace GameTests
 {
     /// <summary>
-    /// Job 11: quests, daily goals and achievements, through the goal menu (QuestMenuManager,
+    /// Quests, daily goals and achievements, through the goal menu (QuestMenuManager,
     /// GoalMenuScript, QuestListEntryScript, AchievementListEntry) and the quest commands.
     /// </summary>
     [Collection("Engine")]

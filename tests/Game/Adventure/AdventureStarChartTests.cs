@@ -6,7 +6,7 @@ using Xunit;
 namespace GameTests
 {
     /// <summary>
-    /// Job 18: star charts. A player who finished the tutorial and has a daily spin starts on the
+    /// Star charts. A player who finished the tutorial and has a daily spin starts on the
     /// star chart; ZodiacMiniGame asks for a board there (bonusNewBoard, answered offline by the
     /// game itself), shows it and opens the star chart menu, whose roll button spins and hands the
     /// loot to the dice roller; the dice that land on steps walk the chart.

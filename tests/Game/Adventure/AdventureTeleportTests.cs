@@ -8,7 +8,7 @@ using Xunit;
 namespace GameTests
 {
     /// <summary>
-    /// Job 17: teleporting a monster to another island through the Teleporter. A tap on the
+    /// Teleporting a monster to another island through the Teleporter. A tap on the
     /// teleporter opens its menu; the picked island is added and its monsters listed, and one
     /// dragged onto the teleporter and confirmed leaves (HandleTeleport). Once the trip is done,
     /// a tap on the teleporter plays the arrival transition, which loads the island; there the

@@ -8,7 +8,7 @@ using Xunit;
 namespace GameTests
 {
     /// <summary>
-    /// Job 15: the airship help commands. Airship orders and friends' help requests come from the game server (ResponseOrderCreation,
+    /// The airship help commands. Airship orders and friends' help requests come from the game server (ResponseOrderCreation,
     /// the friend's market), so offline only the refusals run.
     /// </summary>
     [Collection("Engine")]

@@ -377,7 +377,7 @@ namespace GameTests
         // ---- 5: monster coins and piggybank ----
 
         /// <summary>
-        /// Job 5: a monster bought for a second island earns coins there; the context bar's map
+        /// A monster bought for a second island earns coins there; the context bar's map
         /// button opens the map, a tap on the island's entry takes the player there, and with the
         /// time passed a finger's tap on the monster whose coin icon shows (UIMonster.Select)
         /// collects its coins.
@@ -586,7 +586,7 @@ namespace GameTests
         // ---- 20: crystals ----
 
         /// <summary>
-        /// Job 20: a finger's tap on the crystal tree (UICrystalSpawner) shows its context bar; once
+        /// A finger's tap on the crystal tree (UICrystalSpawner) shows its context bar; once
         /// its recipe's time has passed it spawns the island's crystal at one of the island's fixed
         /// placements, on the grid's ground, and a tap on it (NGUI's OnClick to UIHiddenObject)
         /// collects the grid recipe's reward item.

@@ -68,7 +68,7 @@ namespace GameTests
         }
 
         /// <summary>
-        /// Job 21: the whirlpool's menu lists the inventory's items; two dragged onto it fill its
+        /// The whirlpool's menu lists the inventory's items; two dragged onto it fill its
         /// drop points, its brew button (WhirlpoolMenuScript.Brew) queues the pair's recipe and closes
         /// the menu, and collecting the brew gives the recipe's result.
         /// </summary>

@@ -9,7 +9,7 @@ using Xunit;
 namespace GameTests
 {
     /// <summary>
-    /// Job 15 online: a friend's airship help. The requester's airship order comes from an
+    /// Online, a friend's airship help. The requester's airship order comes from an
     /// admin's preset (the server makes none: the shared code has no airship order maker).
     /// </summary>
     [Collection("Engine")]

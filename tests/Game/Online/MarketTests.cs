@@ -14,7 +14,7 @@ using Xunit;
 namespace GameTests
 {
     /// <summary>
-    /// Job 10 online: markets through the game server stand-in. Two players share the test's run
+    /// Markets online, through the game server stand-in. Two players share the test's run
     /// folder: each has its own Persistent folder (its sign-in and saves), kept beside the run
     /// folder while the other plays.
     /// </summary>

@@ -14,9 +14,9 @@ using StandIn = GameTests.OnlineTests.StandIn;
 namespace GameTests
 {
     /// <summary>
-    /// The player's own online jobs against the game server stand-in: daily goals (11), the star
-    /// chart's board (18), purchases (22), referral codes (29), admin presets (32), logout and
-    /// the already-logged-in popup (34).
+    /// The player's own online jobs against the game server stand-in: daily goals, the star
+    /// chart's board, purchases, referral codes, admin presets, logout and
+    /// the already-logged-in popup.
     /// </summary>
     [Collection("Engine")]
     public class PlayerOnlineTests

@@ -89,7 +89,7 @@ namespace GameTests
         }
 
         /// <summary>
-        /// Job 13: the second player adds the first by friend code, sees them in the list, visits
+        /// The second player adds the first by friend code, sees them in the list, visits
         /// their island and rates it, goes home, marks them favourite and removes them. Twenty
         /// more players' islands it liked before (an admin's preset of its votes) take the top
         /// islands to a second page; the friend's top island is visited from its entry.
@@ -132,7 +132,7 @@ namespace GameTests
                 Social.Click(UIManager.Instance.hud.contextbar_.GetComponentsInChildren<RateIslandAttachment>(true).Single(), "Like");
                 GoHome();
 
-                // The top islands (job 14) tally the vote for the friend's home island, twenty a page.
+                // The top islands tally the vote for the friend's home island, twenty a page.
                 Production.Press("ContextButton_Friends");
                 Production.Press("ContextButton_TopIslands");
                 TopIslandsMenuScript top = Social.Top<TopIslandsMenuScript>();
@@ -213,7 +213,7 @@ namespace GameTests
         }
 
         /// <summary>
-        /// Job 12: mail the player's stored mailbox holds (here an admin's gift, as a preset the
+        /// Mail the player's stored mailbox holds (here an admin's gift, as a preset the
         /// load-preset popup loads) is listed by the mailbox; its trash button is enabled once its
         /// Planks are collected, deleting it takes it out of the stored mailbox (the refresh button
         /// shows the server's answer), and the mailbox opened again is empty.
@@ -261,7 +261,7 @@ namespace GameTests
         }
 
         /// <summary>
-        /// Job 14: the airship dock's leaderboards button shows the boards the server ranks from
+        /// The airship dock's leaderboards button shows the boards the server ranks from
         /// the stored players (here two, neither with tickets yet), with the player's own rank,
         /// all-time and monthly; the other's entry visits their island. The player reaches the
         /// dock's level by an admin's preset, then buys the dock.

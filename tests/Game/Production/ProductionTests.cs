@@ -249,7 +249,7 @@ namespace GameTests
         }
 
         /// <summary>
-        /// Job 6: a tap on a monster opens its order menu and shows its level bar; orders completed
+        /// A tap on a monster opens its order menu and shows its level bar; orders completed
         /// there (each next one shown as it comes) level the monster, its bar counting up.
         /// </summary>
         [Fact]
@@ -338,7 +338,7 @@ namespace GameTests
     public class ProductionBreedingTests
     {
         /// <summary>
-        /// Job 7: a tap on the nest opens the breeding menu listing the island's monsters; both
+        /// A tap on the nest opens the breeding menu listing the island's monsters; both
         /// are dragged onto the nest and bred. Sped up, a tap collects the egg into the nursery;
         /// sped up, a tap on the nursery opens the hatch menu, whose place button puts the baby
         /// on the grid where the context bar's confirm drops it.
@@ -437,7 +437,7 @@ namespace GameTests
     public class ProductionCraftingTests
     {
         /// <summary>
-        /// Job 8: a tap on the workshop opens its menu listing the catalogue's recipes; the Plank
+        /// A tap on the workshop opens its menu listing the catalogue's recipes; the Plank
         /// recipe dragged onto the next open queue slot is queued for its coins, and the Rope
         /// behind it is cancelled from its slot's cancel popup. The menu's speed-up pays one
         /// diamond in its popup; a tap on the workshop then collects the Plank.
@@ -574,7 +574,7 @@ namespace GameTests
     public class ProductionUpgradeTests
     {
         /// <summary>
-        /// Job 9: a tap on the castle opens its menu with the island's beds; the context bar's
+        /// A tap on the castle opens its menu with the island's beds; the context bar's
         /// upgrade opens the upgrade menu with the catalogue's next level, whose upgrade queues
         /// the castle's upgrade recipe for its coins, the missing Planks bought with diamonds. Sped up and tapped, the castle reaches
         /// level 2 with more beds, then 3, its maximum, where no upgrade is left.

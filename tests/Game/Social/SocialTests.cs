@@ -151,7 +151,7 @@ namespace GameTests
     }
 
     /// <summary>
-    /// Job 10: the market stall's own market, selling, modifying, trashing, unlocking slots and the
+    /// The market stall's own market, selling, modifying, trashing, unlocking slots and the
     /// newspaper. Buying from others, collecting sales and delisting are answered by the game
     /// server only.
     /// </summary>
@@ -324,7 +324,7 @@ namespace GameTests
     }
 
     /// <summary>
-    /// Job 12: mail is delivered, refreshed and deleted by the game server only; offline the
+    /// Mail is delivered, refreshed and deleted by the game server only; offline the
     /// mailbox closes at once (SocialOnlineTests lists, collects and deletes mail).
     /// </summary>
     [Collection("Engine")]
@@ -380,7 +380,7 @@ namespace GameTests
     }
 
     /// <summary>
-    /// Job 13: the friend list, adding, favourites, removing and visits are answered by the game
+    /// The friend list, adding, favourites, removing and visits are answered by the game
     /// server only. Votes are kept in the player's own voter box.
     /// </summary>
     [Collection("Engine")]
@@ -468,7 +468,7 @@ namespace GameTests
     }
 
     /// <summary>
-    /// Job 14: leaderboards and top islands come from the game server only.
+    /// Leaderboards and top islands come from the game server only.
     /// </summary>
     [Collection("Engine")]
     public class SocialLeaderboardTests
@@ -525,7 +525,7 @@ namespace GameTests
     }
 
     /// <summary>
-    /// Job 15: the airship dock. Its orders arrive with the dock's docking timer; friends' help
+    /// The airship dock. Its orders arrive with the dock's docking timer; friends' help
     /// is answered by the game server only.
     /// </summary>
     [Collection("Engine")]

@@ -12,7 +12,7 @@ using Xunit;
 namespace GameTests
 {
     /// <summary>
-    /// Text localization of screens (job 30): the shipped English text reaches the screens' labels,
+    /// Text localization of screens: the shipped English text reaches the screens' labels,
     /// the server's master text wins over it and comes back from the save pack at the next start.
     /// </summary>
     [Collection("Engine")]
@@ -75,7 +75,7 @@ namespace GameTests
     }
 
     /// <summary>
-    /// Lua script modules (job 35): the game's modules registered through SwigWrapper and used
+    /// Lua script modules: the game's modules registered through SwigWrapper and used
     /// from a script on the running game.
     /// </summary>
     [Collection("Engine")]
@@ -114,7 +114,7 @@ namespace GameTests
 namespace GameTests
 {
     /// <summary>
-    /// Accounts (job 34): the local anonymous login the auth plugin stand-in gives, logout from the
+    /// Accounts: the local anonymous login the auth plugin stand-in gives, logout from the
     /// options, and the plugin's cancel answers to the options' account and bind buttons.
     /// </summary>
     [Collection("Engine")]
@@ -173,7 +173,7 @@ namespace GameTests
     using Game.Shared.Command;
 
     /// <summary>
-    /// Ads (job 33): the workshop's speed-up popup offers the ad stand-in's speed-up video; a
+    /// Ads: the workshop's speed-up popup offers the ad stand-in's speed-up video; a
     /// watched ad spends an ad token and cuts the craft.
     /// </summary>
     [Collection("Engine")]
@@ -233,7 +233,7 @@ namespace GameTests
     using UnityCommon.Midi;
 
     /// <summary>
-    /// Island music (job 31): the island load gives the MidiManager the island's shipped song; each
+    /// Island music: the island load gives the MidiManager the island's shipped song; each
     /// monster plays its own copy of its track and its animation follows the track's notes.
     /// </summary>
     [Collection("Engine")]
