@@ -115,6 +115,18 @@ namespace GameTests
             return paper.pageGrid.GetComponentsInChildren<NewspaperEntry>(true);
         }
 
+        /// <summary>
+        /// The buyer opens the seller's ad in the newspaper.
+        /// </summary>
+        static NewspaperEntry BuyerOpensTheAd(string run, string seller)
+        {
+            PlayAs(run, "buyer");
+            NewspaperEntry ad = Newspaper().Single(e => e.Listing.owner.user == seller);
+            ad.SendMessage("OnClick");
+            GameStart.Frames(2);
+            return ad;
+        }
+
         static MarketEntryUser Entry(MarketMenuUser market, int slot)
         {
             return market.GetComponentsInChildren<MarketEntryUser>(true).Single(e => e.name == "market_entry_00" + slot);
@@ -255,10 +267,7 @@ namespace GameTests
                 try
                 {
                     string seller = SellerListsTwoPlanks(server);
-                    PlayAs(run, "buyer");
-                    NewspaperEntry ad = Newspaper().Single(e => e.Listing.owner.user == seller);
-                    ad.SendMessage("OnClick");
-                    GameStart.Frames(2);
+                    NewspaperEntry ad = BuyerOpensTheAd(run, seller);
                     AnotherPlayerBuys(server, Game.marketBuy(ad.Listing));
                     Assert.True(Stored(server, seller).getMarket().isSold(0));
                     long coins = Count(GameServerStateBase.CoinsID());
@@ -291,11 +300,8 @@ namespace GameTests
                 try
                 {
                     string seller = SellerListsTwoPlanks(server);
-                    PlayAs(run, "buyer");
-                    NewspaperEntry ad = Newspaper().Single(e => e.Listing.owner.user == seller);
+                    NewspaperEntry ad = BuyerOpensTheAd(run, seller);
                     GameMarketBuy_v2 buy = Game.marketBuy(ad.Listing);
-                    ad.SendMessage("OnClick");
-                    GameStart.Frames(2);
                     Social.Click(ad.GetComponentInParent<NewspaperMenuScript>().GetComponentInChildren<NewspaperConfirmationPopup>(), "Visit");
                     MarketMenuUser market = Social.Top<MarketMenuUser>();
                     Assert.True(OnlineTests.RunUntil(() => !market.loadingSpinner.activeSelf, 5), "the seller's market did not come");
