@@ -536,7 +536,7 @@ public class GameStartLoadScreen : MonoBehaviour
     
     void OnApplicationPause(bool pause)
     {
-        if (pause) {
+        if (!pause) {
             GameServerState.Instance.OnAppFocus();
         }
         else if(serverStateReady) {

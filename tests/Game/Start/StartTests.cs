@@ -71,6 +71,24 @@ namespace GameTests
         }
     
 
+        /// <summary>
+        /// Sent to the background, the game saves its session.
+        /// </summary>
+        [Fact]
+        public void GoingToTheBackground_SavesTheSession()
+        {
+            GameStart.Boot();
+            string saves = Path.Combine(Application.persistentDataPath, GameServerState.packName);
+            foreach (string file in Directory.GetFiles(saves, "sessionData.sav", SearchOption.AllDirectories))
+            {
+                File.Delete(file);
+            }
+
+            Object.FindObjectOfType<GameStartLoadScreen>().SendMessage("OnApplicationPause", true);
+
+            Assert.NotEmpty(Directory.GetFiles(saves, "sessionData.sav", SearchOption.AllDirectories));
+        }
+
         // The load screen's sign-in handlers: a cancelled sign-in brings back the login button,
         // a failed one shows the error popup over the load screen.
         [Fact]
