@@ -207,6 +207,8 @@ namespace GameTests
                     PlayAs(run, "seller");
                     market = OwnMarket();
                     Assert.True(market.GetComponentInChildren<MarketEntriesListUser>().CurrentPlayerMarket.isSold(0));
+                    // A sold listing is collected, not delisted.
+                    Assert.Equal(ServerCommand.ValidationCode.UNKNOWN_FAILURE, Game.commandValidate(Game.delistMarketItem(Game.getActivePlayer().getMarket().owner, Game.getActivePlayer().getMarket().listings[0])));
                     Entry(market, 0).buyButton.SendMessage("OnClick");
                     Assert.Equal(sellerCoins + price, Count(GameServerStateBase.CoinsID()));
                     Assert.False(Game.getActivePlayer().getMarket().listings.ContainsKey(0));

@@ -52,7 +52,7 @@ namespace Game.Shared.Command
 			if (player.getLevel() < global::Game.GameServerState.Instance.getStaticData().getPlayerStaticState().getMarket().getLevel())
 				return ValidationCode.INSUFFICIENT_LEVEL;
 
-			if (!player.getMarket().listings.ContainsKey(slot))
+			if (!player.getMarket().listings.ContainsKey(slot) || player.getMarket().isSold(slot))
 				return ValidationCode.UNKNOWN_FAILURE;
 			Market.MarketListing listing = player.getMarket().listings[slot];
 
