@@ -405,10 +405,6 @@ public class GameStateManager
 
 	public void LoadZodiacCharts()
 	{
-		// Cleared before the fade starts; LoadZodiacChartsCo therefore always falls back to the
-		// core island as returnTo.
-		currentIsland = null;
-
 		// The fade camera draws just above the main camera with its culling mask and no clearing,
 		// so the fade overlays the scene instead of blanking it.
 		FadeTransition fade = new FadeTransition()
@@ -438,6 +434,7 @@ public class GameStateManager
 
 		// The island to return to is captured before UnLoad destroys the current island.
 		IslandStatic returnTo = (GetCurrentIsland() != null)?GetCurrentIsland().IslandInfo:GameServerState.Instance.getStaticData().getPlayerStaticState().getCoreIsland();
+		currentIsland = null;
 
 		// unload
 		UnLoad();
