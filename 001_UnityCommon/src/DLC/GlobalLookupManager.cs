@@ -129,7 +129,7 @@ namespace DLC
 			
 			foreach (var path in bundles[bundleName].GetAllAssetNames())
 			{
-				if (Path.GetFileNameWithoutExtension(path).CompareTo(assetName) == 0)
+				if (string.Compare(Path.GetFileNameWithoutExtension(path), assetName, System.StringComparison.OrdinalIgnoreCase) == 0)
 				{
 					return bundles[bundleName].LoadAsset<T>(path);
 				}
@@ -220,6 +220,7 @@ namespace DLC
 						
 						if(error != DLCError.None)
 						{
+							loadingBundles.Remove(bundleName);
 							yield break;
 						}
 					}
@@ -599,6 +600,8 @@ namespace DLC
 			}
 			
 			yield return StartCoroutine(LoadBundleCoroutine("master.unity3d", false));//All start with the master!
+			if(!IsBundleLoaded("master.unity3d"))
+				yield break;
 			var r = bundles["master.unity3d"].LoadAssetAsync(bundles["master.unity3d"].GetAllAssetNames()[0],typeof(GlobalLookupData));
 			yield return r;
 			globalData = r.asset as GlobalLookupData;
