@@ -312,9 +312,9 @@ public class HttpConnection
 				readStream_ = new MemoryStream();
 				ReadLength = 0;
 
-				// Only a positive Content-Length leads to reading the body. Zero or an unknown
-				// length (-1) completes with empty Data.
-				if (ContentLength > 0)
+				// The body is read unless Content-Length is zero; an unknown length (-1, as in a
+				// chunked response) is read until the stream ends.
+				if (ContentLength != 0)
 				{
 					Stream rs = response_.GetResponseStream();
 
