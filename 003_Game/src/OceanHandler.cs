@@ -141,14 +141,12 @@ public class OceanHandler : MonoBehaviour
 	/// <returns>The ocean data.</returns>
 	OceanData TargetOceanData()
 	{
-		// The lookup is keyed by chunkId in the ContainsKey checks but read by gridId, so both ids
-		// must be keys for a chunk.
 		OceanData targetOcean = oceanHeightLookup[startingChunk.GridData.gridId];
 		// loop through chunks, get the first unlocked grid chunk we find
 		for(int i = 0; i < grid.chunks.Length; i++)
 		{
 			GridChunk gridChunk = grid.chunks[i];
-			if(oceanHeightLookup.ContainsKey(gridChunk.chunkId) && Game.GameServerState.Instance.IsGridUnlocked(GameStateManager.Instance.GetCurrentIsland().getDatabaseID(), gridChunk.GridData.gridId))
+			if(oceanHeightLookup.ContainsKey(gridChunk.GridData.gridId) && Game.GameServerState.Instance.IsGridUnlocked(GameStateManager.Instance.GetCurrentIsland().getDatabaseID(), gridChunk.GridData.gridId))
 			{
 				// Keeps the lowest height among unlocked chunks, so the sea sits under the lowest
 				// open land.
@@ -164,7 +162,7 @@ public class OceanHandler : MonoBehaviour
 			}
 			// Chunks listed in the lookup that are still locked are hidden; chunks not listed are
 			// left as they are.
-			if(oceanHeightLookup.ContainsKey(gridChunk.chunkId))
+			if(oceanHeightLookup.ContainsKey(gridChunk.GridData.gridId))
 			{
 				gridChunk.enabled = false;
 				continue;
