@@ -41,6 +41,7 @@ public class NewspaperItemPopup : MonoBehaviour
 		itemName.text = SOLVEDEXLocalization.Instance.getString(item.getName());
 		currencySprite.load(currency.IconRef);
 		currencyQuantity.text = listing.listing.price.ToString();
+		sellerName.text = listing.owner.playerName;
 
 		FontProperties.ApplyProperties(currency.fontProperties, currencyQuantity);
 
