@@ -223,7 +223,8 @@ namespace Game.Shared {
 		/// </summary>
 		public override void fromJson(JsonObject jsonData) {
 			base.fromJson(jsonData);
-			JsonObject mail = jsonData.getJsonObject("mail");
+			// "mail" is an empty string when there is no mailbox.
+			JsonObject mail = jsonData.obj["mail"] is System.Collections.Hashtable ? jsonData.getJsonObject("mail") : null;
 			if(mail == null){
 				mailbox = null;
 			}else{
